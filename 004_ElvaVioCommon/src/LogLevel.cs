@@ -1,0 +1,15 @@
+namespace ElvaVio.Common
+{
+    /// <summary>
+    /// Ordered by severity, so numeric comparisons such as level &gt;= Warning select that level
+    /// and everything above it.
+    /// </summary>
+    public enum LogLevel
+    {
+        Verbose = 0,
+        Information = 1,
+        Warning = 2,
+        Error = 3,
+        Critical = 4
+    }
+}

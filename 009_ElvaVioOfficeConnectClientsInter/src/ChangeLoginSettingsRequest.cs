@@ -1,0 +1,15 @@
+namespace ElvaVio.OfficeConnect.Clients.Interfaces;
+
+public enum ChangeLoginSettingsRequest
+{
+    /// <summary>
+    /// Zero is the enum default, so a LoginResult built from anything other than a request reports
+    /// None.
+    /// </summary>
+    None = 0,
+    /// <summary>
+    /// This is the only change request defined; a login provider change is reported through
+    /// LoginResult.NewLoginProvider instead.
+    /// </summary>
+    ChangeConnection
+}

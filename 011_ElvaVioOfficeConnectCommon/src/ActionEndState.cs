@@ -1,0 +1,13 @@
+namespace ElvaVio.OfficeConnect.Common
+{
+    /// <summary>
+    /// None means no end state has been recorded.
+    /// </summary>
+    public enum ActionEndState
+    {
+        None,
+        Success,
+        Failed,
+        Canceled
+    }
+}

@@ -1,0 +1,12 @@
+namespace ElvaVio.OfficeConnect.Common
+{
+    public enum ProductIdentity
+    {
+        /// <summary>
+        /// Identifies which of the two products is running.
+        /// </summary>
+        Reporting, 
+
+        Planning
+    }
+}

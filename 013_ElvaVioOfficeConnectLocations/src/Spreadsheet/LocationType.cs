@@ -1,0 +1,17 @@
+namespace ElvaVio.OfficeConnect.Locations.Spreadsheet
+{
+    /// <summary>
+    /// Numeric values are written into XML 'type' attributes, so renumbering makes stored
+    /// identities read back as other kinds.
+    /// </summary>
+    public enum LocationType
+    {
+        Unknown = 0,
+        Book = 1,
+        Sheet = 2,
+        Column = 3,
+        Row = 4,
+        Cell = 5,
+        CellReference = 6
+    }
+}

@@ -1,0 +1,90 @@
+namespace SheetBeans
+{
+    using ElvaVio.OfficeConnect.Planning.Sheets;
+    using ElvaVio.Planning.Client.ExcelPlanning;
+    using Newtonsoft.Json;
+    using System.Collections.Generic;
+    using System.Xml;
+
+    // This is the generated class for JSON class 'AddSplit'.
+    public class AddSplit
+    {
+        /// <summary>
+        /// The two flags come straight from the reply JSON; a missing key leaves them false.
+        /// </summary>
+        public bool success;
+        public bool showUserMessage;
+
+        [JsonProperty("results")]
+        public AddSplitResults Results;
+        /// <summary>
+        /// Never read from the reply JSON; it stays null after loadXML and is left for the caller
+        /// to fill.
+        /// </summary>
+        [JsonIgnore]
+        public string newGridSerial;
+
+        // The bean for carving a JSON path from XML named 'results'.
+        public class Args
+        {
+            public string id;
+            public int aspid;
+            public string code;
+            public string label;
+            public int precision;
+            public bool planByDelta;
+            public bool cumulative;
+            public bool actualsByDelta;
+            public string displayAs;
+            public string parentRowId;
+            public int aid;
+            public int pid;
+        }
+
+        // The bean for carving a JSON path from XML named 'results'.
+        public class PlanningCommand
+        {
+            public string name;
+            public Args args;
+        }
+
+        // The bean for carving a JSON path from XML named 'results'.
+        public class AddSplitResults
+        {
+            public List<PlanningCommand> command;
+            public List<Cell> cells;
+        }
+
+        /// <summary>
+        /// Returns null when nothing could be carved from the reply, or when the XML or JSON fails
+        /// to parse; those two failures are logged, not thrown, so callers must check for null.
+        /// </summary>
+        public static AddSplit loadXML(string xml)
+        {
+            AddSplit addSplit = null;
+
+            try
+            {
+                string splitString = XmlUtilities.carveFeederJsonFromResponse(xml);
+                // A null carve result means the reply had no JSON payload, and the method returns
+                // null without trying to deserialize.
+                if (splitString != null)
+                {
+                    // deserialize the JSON
+                    addSplit = JsonConvert.DeserializeObject<AddSplit>(
+                        splitString);
+                }
+            }
+            catch (XmlException xex)
+            {
+                ElvaVio.Common.Logger.LogException(xex);
+            }
+            catch (JsonSerializationException ex)
+            {
+                ElvaVio.Common.Logger.LogException(ex);
+            }
+
+            return addSplit;
+        }
+    }
+}

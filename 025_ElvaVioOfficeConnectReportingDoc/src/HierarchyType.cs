@@ -1,0 +1,13 @@
+namespace ElvaVio.OfficeConnect.Reporting.DocumentModel
+{
+    /// <summary>
+    /// None is the default value, meaning no expansion.
+    /// </summary>
+    public enum HierarchyType
+    {
+        None,
+        ExpandToLevel,
+        ExpandToLeafLevel,
+        ExpandAll
+    }
+}

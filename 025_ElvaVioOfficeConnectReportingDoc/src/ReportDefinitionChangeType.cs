@@ -1,0 +1,13 @@
+namespace ElvaVio.OfficeConnect.Reporting.DocumentModel
+{
+    /// <summary>
+    /// Unspecified is the default value when no change kind is set.
+    /// </summary>
+    public enum ReportDefinitionChangeType
+    {
+        Unspecified,
+        Added,
+        Removed,
+        Updated
+    }
+}

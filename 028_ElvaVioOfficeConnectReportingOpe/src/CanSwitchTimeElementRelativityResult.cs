@@ -1,0 +1,15 @@
+namespace ElvaVio.OfficeConnect.Reporting.Operations
+{
+    public enum CanSwitchTimeElementRelativityResult
+    {
+        /// <summary>
+        /// Zero value, so an unset result reads as Unknown rather than Allowed.
+        /// </summary>
+        Unknown,
+        Allowed,
+        MustPromptForBreakOrKeep,
+        CannotReplaceGroupPrimaryMember,
+        MustPromptForHierarchyRuleViolation,
+        NotFound
+    }
+}

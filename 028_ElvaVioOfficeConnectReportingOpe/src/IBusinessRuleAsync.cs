@@ -1,0 +1,12 @@
+using System.Threading.Tasks;
+
+namespace ElvaVio.OfficeConnect.Reporting.Operations
+{
+    /// <summary>
+    /// Asynchronous form of IBusinessRule; the rule is checked by awaiting IsValidAsync.
+    /// </summary>
+    public interface IBusinessRuleAsync
+    {
+        Task<RuleResult> IsValidAsync();
+    }
+}

@@ -1,0 +1,11 @@
+namespace ElvaVio.OfficeConnect.Reporting.Operations
+{
+    public interface ICoordinatePivotService
+    {
+        /// <summary>
+        /// Returns nothing; CanPivotCoordinate is the only check offered beforehand.
+        /// </summary>
+        void PivotCoordinate();
+        bool CanPivotCoordinate();
+    }
+}

@@ -1,0 +1,21 @@
+namespace ElvaVio.OfficeConnect.Reporting.Operations
+{
+    using System.Collections.Generic;
+    using ElvaVio.OfficeConnect.Locations;
+
+    /// <summary>
+    /// Interface for Create Report Group service.
+    /// </summary>
+    public interface ICreateReportGroupService
+    {
+        /// <summary>
+        /// Runs business rules
+        /// </summary>
+        RuleResult Validate(IEnumerable<ILocationInfo> locationInfos);
+
+        /// <summary>
+        /// Creates the report group.
+        /// </summary>
+        void Execute();
+    }
+}

@@ -1,0 +1,9 @@
+using Jalvono.MAX.Common.Data.DocumentContent;
+
+namespace Briterel.Crossfire.Presenters.Events
+{
+    /// <summary>
+    /// Handler for content section changes.
+    /// </summary>
+    public delegate void ContentSectionChangeHandler(object sender, ContentSectionChangedArgs args);
+}

@@ -1,0 +1,8 @@
+using Jalvono.MAX.Common.Data.DocumentContent;
+
+namespace Briterel.Crossfire.Presenters.Events {
+    /// <summary>
+    /// Handler for content section removal.
+    /// </summary>
+    public delegate void ContentSectionRemovedHandler(object sender, ContentSectionRemovedArgs args);
+}

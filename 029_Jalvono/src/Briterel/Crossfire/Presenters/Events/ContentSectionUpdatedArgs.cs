@@ -1,0 +1,8 @@
+using Jalvono.MAX.Common.Data.DocumentContent;
+
+namespace Briterel.Crossfire.Presenters.Events {
+    /// <summary>
+    /// Handler for content section updates.
+    /// </summary>
+    public delegate void ContentSectionUpdatedHandler(object sender, ContentSectionUpdatedArgs args);
+}

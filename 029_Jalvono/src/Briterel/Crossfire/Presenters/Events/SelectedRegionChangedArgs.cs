@@ -1,0 +1,9 @@
+using Jalvono.MAX.Common.DataModel.ReviewersGuide;
+
+namespace Briterel.Crossfire.Presenters.Events
+{
+    /// <summary>
+    /// Handler for selected region changes.
+    /// </summary>
+    public delegate void SelectedRegionChangedHandler(object sender, SelectedRegionChangedArgs args);
+}

@@ -1,0 +1,9 @@
+using Jalvono.MAX.Common.DataModel.ReviewersGuide;
+
+namespace Briterel.Crossfire.Presenters.Events
+{
+    /// <summary>
+    /// Handler for document selection changes.
+    /// </summary>
+    public delegate void SelectionChangedHandler(object sender, SelectionChangedArgs args);
+}

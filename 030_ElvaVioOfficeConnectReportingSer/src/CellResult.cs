@@ -1,0 +1,57 @@
+namespace ElvaVio.OfficeConnect.Reporting.Services
+{
+    using System.Diagnostics;
+    using OfficeConnect.Common;
+
+    /// <summary>
+    /// Immutable result for one report cell. Each constructor sets either the decimal value or the
+    /// string value, never both.
+    /// </summary>
+    [DebuggerDisplay("Label:{IsLabel},{StringValue},{DecimalValue}")]
+    public class CellResult
+    {
+        public CellAddress CellAddress { get; }
+
+        /// <summary>
+        /// Depends only on StringValue, so a result built from a decimal always reports as empty,
+        /// even when it holds a number.
+        /// </summary>
+        public bool IsEmpty => string.IsNullOrWhiteSpace(StringValue);
+
+        public decimal? DecimalValue { get; }
+
+        /// <summary>
+        ///  For lookup results, this is the value of the lookup value.
+        /// </summary>
+        public string StringValue { get; }
+
+        /// <summary> True if invalid element name, etc. </summary>
+        public bool IsInvalid { get; }
+
+        public bool IsLabel { get; }
+
+        public CellResult(CellAddress cellAddress, decimal? value)
+        {
+            this.CellAddress = cellAddress;
+            this.DecimalValue = value;
+        }
+
+        public CellResult(CellAddress cellAddress, string value)
+        {
+            this.CellAddress = cellAddress;
+            this.StringValue = value;
+        }
+
+        public CellResult(CellAddress cellAddress, string value, bool isInvalid)
+            : this(cellAddress, value)
+        {
+            this.IsInvalid = isInvalid;
+        }
+
+        public CellResult(CellAddress cellAddress, string value, bool isInvalid, bool isLabel)
+            : this(cellAddress, value, isInvalid)
+        {
+            this.IsLabel = isLabel;
+        }
+    }
+}

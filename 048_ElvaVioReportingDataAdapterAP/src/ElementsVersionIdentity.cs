@@ -1,0 +1,28 @@
+using ElvaVio.Common;
+using System;
+
+namespace ElvaVio.Reporting.DataAdapter.AP
+{
+    /// <summary>
+    /// Identity for an elements version, compared by Id.
+    /// </summary>
+    public class ElementsVersionIdentity : Identity
+    {
+        public ElementsVersionIdentity(string elementVersionId)
+        {
+            Id = elementVersionId;
+        }
+
+        public string Id
+        {
+            get;
+        }
+
+        public override bool Equals(Identity other)
+        {
+            // Ordinal comparison, so ids that differ only by case are not equal. Two null ids
+            // count as equal.
+            return other is ElementsVersionIdentity norEquals && string.Equals(this.Id, norEquals.Id, StringComparison.Ordinal);
+        }
+    }
+}
