@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Configuration;
 using System.Collections.Specialized;
 
@@ -34,6 +35,27 @@ namespace ElvaVio.Common
             var appSetting = ConfigurationManager.AppSettings[valueName];
             // An empty application setting falls back to the default.
             return string.IsNullOrEmpty(appSetting) ? defaultValue : appSetting;
+        }
+
+        /// <summary>
+        /// Lists the values of the sections, in the order given, and then the application settings;
+        /// a name listed twice keeps its first value, as in <see cref="GetValueInternal"/>.
+        /// </summary>
+        public override KeyValuePairEnumerable<string, object> GetValuePairs()
+        {
+            var pairs = new Dictionary<string, object>();
+            foreach (var collection in sectionNames.Select(name => ConfigurationManager.GetSection(name) as NameValueCollection).Append(ConfigurationManager.AppSettings))
+            {
+                foreach (string key in collection?.AllKeys ?? new string[0])
+                {
+                    if (!pairs.ContainsKey(key) && collection[key] != null)
+                    {
+                        pairs.Add(key, collection[key]);
+                    }
+                }
+            }
+
+            return new KeyValuePairEnumerable<string, object>(pairs);
         }
     }
 }

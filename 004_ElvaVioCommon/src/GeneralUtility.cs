@@ -209,7 +209,7 @@ namespace ElvaVio.Common
         /// <param name="value">Input value to check for null.</param>
         /// <param name="parameterName">Name of the parameter which is to be checked for null.</param>
         /// <returns>Parameter of original argument type.</returns>
-        public static T CheckNotNull<T>([ValidatedNotNull] T value, string parameterName)
+        public static T CheckNotNull<T>([ValidatedNotNull] this T value, string parameterName)
         {
             if (value == null)
             {
@@ -280,6 +280,15 @@ namespace ElvaVio.Common
             }
 
             execute();
+        }
+
+        /// <summary>
+        /// Gets the file version of this assembly, as stamped by the build.
+        /// </summary>
+        /// <returns>The file version, e.g. "2025.209.1214.3837".</returns>
+        public static string GetExecutingAssemblyFileVersion()
+        {
+            return System.Diagnostics.FileVersionInfo.GetVersionInfo(System.Reflection.Assembly.GetExecutingAssembly().Location).FileVersion;
         }
 
         /// <summary>

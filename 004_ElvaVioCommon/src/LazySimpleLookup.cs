@@ -98,5 +98,10 @@ namespace ElvaVio.Common
         {
             this.cachedItem = null;
         }
+
+        private bool MatchesCachedItem(TKey key)
+        {
+            return this.cachedItem.HasValue && EqualityComparer<TKey>.Default.Equals(this.cachedItem.Value.Key, key);
+        }
     }
 }

@@ -10,6 +10,13 @@ namespace ElvaVio.Common
         Information = 1,
         Warning = 2,
         Error = 3,
-        Critical = 4
+        Critical = 4,
+        /// <summary>
+        /// Trace and Debug are below Verbose; Off is above every level, so as a minimum it lets
+        /// nothing through.
+        /// </summary>
+        Trace = -2,
+        Debug = -1,
+        Off = 5
     }
 }

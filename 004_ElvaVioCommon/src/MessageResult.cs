@@ -11,6 +11,7 @@ namespace ElvaVio.Common
         Cancel = 2,
         Close = 3,
         Yes = 6,
-        No = 7
+        No = 7,
+        Other = Custom
     }
 }

@@ -7,6 +7,8 @@ namespace ElvaVio.Common
         /// </summary>
         None = 0,
         InProgress = 1,
-        Completed = 2
+        Completed = 2,
+        Normal = 3,
+        Determinate = 4
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Runtime.InteropServices;
 using System.Security;
 
 namespace ElvaVio.Common
@@ -33,6 +34,24 @@ namespace ElvaVio.Common
                     secureString.AppendChar(c);
                 }
             });
+        }
+
+        /// <summary>
+        /// Converts secure string back to plain text.
+        /// </summary>
+        /// <param name="secureText">Secure text.</param>
+        public static string ConvertToUnsecureString(this SecureString secureText)
+        {
+            IntPtr pointer = IntPtr.Zero;
+            try
+            {
+                pointer = Marshal.SecureStringToGlobalAllocUnicode(secureText);
+                return Marshal.PtrToStringUni(pointer);
+            }
+            finally
+            {
+                Marshal.ZeroFreeGlobalAllocUnicode(pointer);
+            }
         }
 
         /// <summary>

@@ -30,6 +30,12 @@ namespace ElvaVio.Common
         /// appeared in a released log, even if it is no longer used.
         /// </summary>
         [Description("Get Elements From API")]
-        GetElementsFromApi = 3
+        GetElementsFromApi = 3,
+
+        [Description("Planning Instance Cached Report Elements Capture")]
+        PlanningInstanceCachedReportElementsCapture = 4,
+
+        [Description("Planning Instance Report Elements Refreshing")]
+        PlanningInstanceReportElementsRefreshing = 5
     }
 }

@@ -417,6 +417,25 @@ namespace ElvaVio.Common
         }
 
         /// <summary>
+        /// Creates an object with <paramref name="create"/> and lets it read itself from the element at
+        /// <paramref name="reader"/> current position; like the items of <see cref="GetCollection{T}(XmlReader, string, Func{T})"/>,
+        /// it must consume the element, including its end tag.
+        /// </summary>
+        /// <typeparam name="T">The type of the object.</typeparam>
+        /// <param name="reader">Xml reader which is positioned at the object's element.</param>
+        /// <param name="create">Creates the empty object.</param>
+        /// <returns>The object read.</returns>
+        public static T ToObject<T>([NotNull] this XmlReader reader, [NotNull] Func<T> create) where T : IXmlSerializable
+        {
+            if (reader == null) throw new ArgumentNullException("reader");
+            if (create == null) throw new ArgumentNullException("create");
+
+            var obj = create();
+            obj.ReadXml(reader);
+            return obj;
+        }
+
+        /// <summary>
         /// Writes <see cref="IXmlSerializable"/> collection (ignores element tags).
         /// </summary>
         /// <typeparam name="T">A type of elements of <paramref name="set"/>.</typeparam>

@@ -538,7 +538,7 @@ namespace ElvaVio.Common.Office.Excel
 
             // Cells[Count] is the last cell in range order. For a rectangular A1:C4 (12 cells)
             // that is C4, giving column 3.
-            return range.Cells[range.Count, Missing.Value].column;
+            return range.Cells[range.Count, Missing.Value].Column;
         }
 
         /// <summary>

@@ -173,7 +173,7 @@ namespace ElvaVio.Connection
 
 			// Attributes are read before ReadStartElement, which moves the reader off this
 			// element.
-			Id = reader.GetAttributeValue<Guid>(name: IdAttributeName);
+			Id = reader.GetAttributeValue<Guid>(attributeName: IdAttributeName);
 			Name = reader.GetAttribute(name: NameAttributeName);
 			LoginProviderId = reader.GetAttribute(name: LoginProviderIdAttributeName);
 
@@ -327,7 +327,7 @@ namespace ElvaVio.Connection
 			foreach (ConnectionProperty property in properties)
 
 			{
-				ConnectionProperty otherProperty = other.properties.GetProperty(key: property.Key);
+				ConnectionProperty otherProperty = other.properties.GetProperty(propertyName: property.Key);
 
 				if (otherProperty == null)
 				{
@@ -345,7 +345,7 @@ namespace ElvaVio.Connection
 
 		public string GetPropertyValue(string key)
 		{
-			return properties.GetProperty(key: key)?.Value;
+			return properties.GetProperty(propertyName: key)?.Value;
 		}
 
 		protected virtual void SyncProperties()
@@ -380,7 +380,7 @@ namespace ElvaVio.Connection
 
 		protected bool? IsPropertyDefault(string propertyKey)
 		{
-			return properties?.GetProperty(key: propertyKey)?.IsDefault;
+			return properties?.GetProperty(propertyName: propertyKey)?.IsDefault;
 		}
 
 		private void AssignProperties(ConnectionPropertyCollection properties)

@@ -28,7 +28,7 @@ namespace ElvaVio.Connection
         /// <param name="propertyKey">The property key.</param>
         /// <param name="displayLabel">The display name.</param>
         public ListConnectionPropertyMetaData(string propertyKey, string displayLabel) :
-            base(propertyKey, displayLabel, isDefault: false)
+            base(propertyKey, displayLabel, byPassValidation: false)
         {
         }
 
@@ -39,7 +39,7 @@ namespace ElvaVio.Connection
         /// <param name="displayLabel">The display name.</param>
         /// <param name="description">The description.</param>
         public ListConnectionPropertyMetaData(string propertyKey, string displayLabel, string description)
-            : base(propertyKey, displayLabel, description, isDefault: false)
+            : base(propertyKey, displayLabel, description, byPassValidation: false)
         {
             this.Description = description;
         }

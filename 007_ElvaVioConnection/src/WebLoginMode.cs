@@ -6,5 +6,7 @@ namespace ElvaVio.Connection;
 public enum WebLoginMode
 {
     WindowMessage,
-    RedirectUrl
+    RedirectUrl,
+    Default,
+    BodyOAuth
 }

@@ -33,7 +33,7 @@ namespace ElvaVio.OfficeConnect.Clients
             this.sizesChanged = true;
         }
 
-        public (double width, double height) GetSize(Uri url)
+        public (double Width, double Height) GetSize(Uri url)
         {
             url = GetReducedUrl(url);
 

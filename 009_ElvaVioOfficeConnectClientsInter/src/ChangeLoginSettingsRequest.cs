@@ -8,8 +8,11 @@ public enum ChangeLoginSettingsRequest
     /// </summary>
     None = 0,
     /// <summary>
-    /// This is the only change request defined; a login provider change is reported through
-    /// LoginResult.NewLoginProvider instead.
+    /// A login provider change is reported through LoginResult.NewLoginProvider instead.
     /// </summary>
-    ChangeConnection
+    ChangeConnection,
+    /// <summary>
+    /// The user asked to modify the connection definition.
+    /// </summary>
+    Modify
 }

@@ -7,6 +7,12 @@ namespace ElvaVio.OfficeConnect.Common
         /// </summary>
         Reporting, 
 
-        Planning
+        Planning,
+
+        OfficeConnect = Reporting,
+
+        Excel = Reporting,
+
+        PlanningForExcel = Planning
     }
 }

@@ -16,7 +16,7 @@ namespace ElvaVio.OfficeConnect.Locations
         Task RemoveLocationAsync(Location location);
         Task RemoveLocationsAsync(IEnumerable<Location> locations);
         Task<Location> GetLocationAsync(ILocationInfo locationInfo);
-        Task<Location> GetLocationAsync(ILocationInfo locationInfo, bool create);
+        Task<Location> GetLocationAsync(ILocationInfo locationInfo, bool shouldCreateLocation);
         Task<Location> GetLocationAsync(ILocationInfo locationInfo, ILocationCache locationCache);
         Task<Location> GetLocationAsync(ILocationInfo locationInfo, bool create, ILocationCache locationCache);
         Task<IEnumerable<Location>> GetLocationsAsync(IEnumerable<ILocationInfo> locationsInfo);

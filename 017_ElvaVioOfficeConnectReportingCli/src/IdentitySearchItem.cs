@@ -10,6 +10,20 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients
     public class IdentitySearchItem : ISearchItem
     {
         /// <summary>
+        /// Initializes a new instance of the <see cref="IdentitySearchItem"/> class. The item can be
+        /// chosen when its identity is a report element identity.
+        /// </summary>
+        public IdentitySearchItem(Identity identity, int id, string name, string description, ISearchItem parent)
+        {
+            this.Identity = identity;
+            this.Id = id;
+            this.Name = name;
+            this.Description = description;
+            this.Parent = parent;
+            this.IsSelectable = identity is ReportElementIdentity;
+        }
+
+        /// <summary>
         /// The unique identifier of the report element.
         /// </summary>
         public int Id { get; set; }

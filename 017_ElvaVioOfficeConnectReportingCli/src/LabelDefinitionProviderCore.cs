@@ -29,7 +29,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients
             this.applicationClient = applicationClient.IfNull("applicationClient");
             this.dataAccessClient = dataAccessClient.IfNull("dataAccessClient");
             this.criteriaAccessFactory = criteriaAccessFactory.IfNull("criteriaAccessFactory");
-            this.bookName = bookName.IfNullOrEmpty("bookName");
+            this.bookName = Throw.IfNullOrEmpty(bookName, "bookName");
         }
 
         #endregion

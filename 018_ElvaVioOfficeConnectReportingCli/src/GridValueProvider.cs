@@ -52,7 +52,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
         /// </returns>
         public async Task<IValuesArray> GetValuesAsync()
         {
-            // TryCreateValuesContainerAsync is not shown; the result is whatever it left in the
+            // TryCreateValuesContainerAsync reads the values once; the result is whatever it left in the
             // values field, which may still be null.
             await this.TryCreateValuesContainerAsync().ConfigureAwait(false);
             return this.values;

@@ -10,5 +10,16 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Interfaces
         Break,          // Indicates that the user choose to destroy the existing group
         Keep,           // Indicates that the user chose to keep the existing group and make no modificaitons
         Cancel,         // Indicate that the user chose to cancel the entire operation, including the replacement of the existing Thing
+
+        None = Unknown,
+        BreakGroup = Break,
+        Yes = Break,
+        OkToAll = Break,
+        AllBreakGroup = Break,
+        NoBreak = Keep,
+        ApplyToGroup = Keep,
+        ApplyToExisting = Keep,
+        OkToJustThis = Keep,
+        BreakGroupPartOnly = Keep,
     }
 }

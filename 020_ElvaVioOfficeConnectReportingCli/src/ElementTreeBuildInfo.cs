@@ -15,6 +15,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Interfaces
     {
         #region Public Properties
 
+        public ReportElementResult ElementResult { get; }
         public IEnumerable<IReportElementNode> Nodes { get; }
         public CalendarManager CalendarManager { get; }
         public ITreeItem Parent { get; }
@@ -34,7 +35,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Interfaces
         {
             // The element result is only checked here; its ElementTrees value is stored without a
             // null check.
-            Throw.IfNull(elementResult, nameof(elementResult));
+            ElementResult = Throw.IfNull(elementResult, nameof(elementResult));
 
             Nodes = elementResult.ElementTrees;
             CalendarManager =  Throw.IfNull(calendarManager, nameof(calendarManager));

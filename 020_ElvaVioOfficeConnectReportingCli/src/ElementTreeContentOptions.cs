@@ -30,6 +30,17 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Interfaces
         /// <summary>
         ///     Exclude element types that can only be applied to filter.
         /// </summary>
-        ExcludeFilterOnlyElementTypes = 8
+        ExcludeFilterOnlyElementTypes = 8,
+
+        ApplyLabelsGroup = 16,
+
+        TotalsOnly = 32,
+
+        AddDatePart = IncludeDateParts,
+        StandardTimeHierarchies = IncludeDateParts,
+        AddRelativeTime = IncludeRelativeTimeNode,
+        RelativeTimeOptions = IncludeRelativeTimeNode,
+        ExcludeFilterOnly = ExcludeFilterOnlyElementTypes,
+        AddableOnly = ExcludeFilterOnlyElementTypes
     }
 }

@@ -13,6 +13,12 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Interfaces
         /// <summary>
         ///     Has a checkbox, which is checked. Used for multi-select/search rule trees.
         /// </summary>
-        Checked
+        Checked,
+
+        Self = Selected,
+
+        Paint = Checked,
+
+        All = Checked
     }
 }

@@ -12,6 +12,9 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Interfaces
         /// <summary>
         /// Cell foreground color (as in font color)
         /// </summary>
-        FontColor
+        FontColor,
+        CellFill = BackgroundColor,
+        FillColor = BackgroundColor,
+        FontStyle = FontColor
     }
 }

@@ -1,4 +1,5 @@
 using ElvaVio.OfficeConnect.Common;
+using ElvaVio.OfficeConnect.Locations.Spreadsheet;
 using System.Collections.Generic;
 using System.Threading;
 

@@ -208,5 +208,15 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Interfaces
         /// </summary>
         RangeFormat GetFormat(Color color);
 
+        /// <summary>
+        /// Blocking form of <see cref="IWorkbookClientAsync.InitializeLocationMapAsync"/>.
+        /// </summary>
+        void InitializeLocationMap();
+
+        /// <summary>
+        /// Blocking form of <see cref="IWorkbookClientAsync.DeleteLocationMapAsync"/>.
+        /// </summary>
+        void DeleteLocationMap(LocationCategory category);
+
     }
 }

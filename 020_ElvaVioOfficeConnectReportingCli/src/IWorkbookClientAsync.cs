@@ -18,7 +18,17 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Interfaces
         None = 0,
         Append,
         Replace,
-        Cancel
+        Cancel,
+        ApplyToAll,
+        MultipleApplyIteration,
+        NoPrompting = ApplyToAll,
+        AcceptAll = ApplyToAll,
+        NotReplacing = Append,
+        AppendToExistingElement = Append,
+        ReplaceExistingElement = Replace,
+        YesReplace = Replace,
+        NoToAll = Replace,
+        DoNothing = Cancel
     }
 
     /// <summary>

@@ -12,6 +12,8 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Interfaces
         /// </summary>
         Visible = 0,
         UserHidden = 1,
-        SystemHidden = 2
+        SystemHidden = 2,
+        Hidden = UserHidden,
+        VeryHidden = SystemHidden
     }
 }

@@ -1,6 +1,7 @@
 namespace ElvaVio.OfficeConnect.Reporting.Clients.PowerPoint
 {
     using Common;
+    using ElvaVio.Common;
     using ViewModels;
     using Windows;
     using Strings = Common.Strings;

@@ -262,5 +262,320 @@ namespace ElvaVio.OfficeConnect.Reporting.Common
 
         [Description("Show Details")]
         ShowDetails = 84,
+
+        /// <summary>
+        /// The members below take the numbers after the last one in use above.
+        /// </summary>
+        [Description("Action execute")]
+        ActionExecute = 85,
+
+        [Description("Action groups apply")]
+        ActionGroupsApply = 86,
+
+        [Description("Activate sheet")]
+        ActivateSheet = 87,
+
+        [Description("Add parts to group")]
+        AddPartsToGroup = 88,
+
+        [Description("All business rules")]
+        AllBusinessRules = 89,
+
+        [Description("Apply apply to locations")]
+        ApplyApplyToLocations = 90,
+
+        [Description("Apply create locations")]
+        ApplyCreateLocations = 91,
+
+        [Description("Apply fire change event")]
+        ApplyFireChangeEvent = 92,
+
+        [Description("Apply get document")]
+        ApplyGetDocument = 93,
+
+        [Description("Apply get sheet")]
+        ApplyGetSheet = 94,
+
+        [Description("Apply group")]
+        ApplyGroup = 95,
+
+        [Description("Apply insert row")]
+        ApplyInsertRow = 96,
+
+        [Description("Apply report")]
+        ApplyReport = 97,
+
+        [Description("Apply report criteria")]
+        ApplyReportCriteria = 98,
+
+        [Description("Apply report label operation")]
+        ApplyReportLabelOperation = 99,
+
+        [Description("Apply report: Content generation")]
+        ApplyReport_ContentGeneration = 100,
+
+        [Description("Apply report: Document model")]
+        ApplyReport_DocumentModel = 101,
+
+        [Description("Apply report: Populate apply action input")]
+        ApplyReport_PopulateApplyActionInput = 102,
+
+        [Description("Apply report: Pre action validation")]
+        ApplyReport_PreActionValidation = 103,
+
+        [Description("Apply report: Validate apply")]
+        ApplyReport_ValidateApply = 104,
+
+        [Description("Apply rules")]
+        ApplyRules = 105,
+
+        [Description("Browse cells and part at locations for apply")]
+        BrowseCellsAndPartAtLocationsForApply = 106,
+
+        [Description("Calculate queries in camera")]
+        CalculateQueriesInCamera = 107,
+
+        [Description("Change sheet activation")]
+        ChangeSheetActivation = 108,
+
+        [Description("Clear content")]
+        ClearContent = 109,
+
+        [Description("Clear report definition")]
+        ClearReportDefinition = 110,
+
+        [Description("Create locations")]
+        CreateLocations = 111,
+
+        [Description("Create or update group")]
+        CreateOrUpdateGroup = 112,
+
+        [Description("Create report part")]
+        CreateReportPart = 113,
+
+        [Description("Create row locations")]
+        CreateRowLocations = 114,
+
+        [Description("Data collapse")]
+        DataCollapse = 115,
+
+        [Description("Data expand")]
+        DataExpand = 116,
+
+        [Description("Display apply action results")]
+        DisplayApplyActionResults = 117,
+
+        [Description("Document change")]
+        DocumentChange = 118,
+
+        [Description("Document manager get or create reporting sheet")]
+        DocumentManagerGetOrCreateReportingSheet = 119,
+
+        [Description("Document manager or create reporting document")]
+        DocumentManagerOrCreateReportingDocument = 120,
+
+        [Description("Edit report group")]
+        EditReportGroup = 121,
+
+        [Description("Execute logic")]
+        ExecuteLogic = 122,
+
+        [Description("Fetch location definition")]
+        FetchLocationDefinition = 123,
+
+        [Description("Find next")]
+        FindNext = 124,
+
+        [Description("Find replace show dialog")]
+        FindReplaceShowDialog = 125,
+
+        [Description("Get content")]
+        GetContent = 126,
+
+        [Description("Get elements")]
+        GetElements = 127,
+
+        [Description("Get elements async")]
+        GetElementsAsync = 128,
+
+        [Description("Get or create group")]
+        GetOrCreateGroup = 129,
+
+        [Description("Get properties")]
+        GetProperties = 130,
+
+        [Description("Grid surface")]
+        GridSurface = 131,
+
+        [Description("Insert multiple")]
+        InsertMultiple = 132,
+
+        [Description("Load document")]
+        LoadDocument = 133,
+
+        [Description("Location definition get tree")]
+        LocationDefinitionGetTree = 134,
+
+        [Description("Login progress")]
+        LoginProgress = 135,
+
+        [Description("Member apply")]
+        MemberApply = 136,
+
+        [Description("Paste")]
+        Paste = 137,
+
+        [Description("Perform apply action")]
+        PerformApplyAction = 138,
+
+        [Description("Perform task pane operation")]
+        PerformTaskPaneOperation = 139,
+
+        [Description("Populate report part content")]
+        PopulateReportPartContent = 140,
+
+        [Description("Refresh")]
+        Refresh = 141,
+
+        [Description("Refresh and present")]
+        RefreshAndPresent = 142,
+
+        [Description("Refresh sheet apply to worksheet")]
+        RefreshSheetApplyToWorksheet = 143,
+
+        [Description("Refresh sheet apply to worksheet changes")]
+        RefreshSheetApplyToWorksheetChanges = 144,
+
+        [Description("Remove definition")]
+        RemoveDefinition = 145,
+
+        [Description("Remove report element")]
+        RemoveReportElement = 146,
+
+        [Description("Repeating report copy")]
+        RepeatingReportCopy = 147,
+
+        [Description("Replace all service")]
+        ReplaceAllService = 148,
+
+        [Description("Replace command")]
+        ReplaceCommand = 149,
+
+        [Description("Replace report elements")]
+        ReplaceReportElements = 150,
+
+        [Description("Report definition copy")]
+        ReportDefinitionCopy = 151,
+
+        [Description("Report definition cut")]
+        ReportDefinitionCut = 152,
+
+        [Description("Report group apply")]
+        ReportGroupApply = 153,
+
+        [Description("Report guide")]
+        ReportGuide = 154,
+
+        [Description("Report highlight apply")]
+        ReportHighlightApply = 155,
+
+        [Description("Report rendering")]
+        ReportRendering = 156,
+
+        [Description("Retrieve description info")]
+        RetrieveDescriptionInfo = 157,
+
+        [Description("Retrieve report part apply account and time")]
+        RetrieveReportPartApplyAccountAndTime = 158,
+
+        [Description("Save folio local")]
+        SaveFolioLocal = 159,
+
+        [Description("Save report definition local")]
+        SaveReportDefinitionLocal = 160,
+
+        [Description("Set report suppression")]
+        SetReportSuppression = 161,
+
+        [Description("Set sheet state")]
+        SetSheetState = 162,
+
+        [Description("Sheet rename")]
+        SheetRename = 163,
+
+        [Description("Sheet selection change")]
+        SheetSelectionChange = 164,
+
+        [Description("Show detail")]
+        ShowDetail = 165,
+
+        [Description("Show element selection")]
+        ShowElementSelection = 166,
+
+        [Description("Spreadsheet application client get selected locations")]
+        SpreadsheetApplicationClientGetSelectedLocations = 167,
+
+        [Description("Store document")]
+        StoreDocument = 168,
+
+        [Description("Store document metadata")]
+        StoreDocumentMetadata = 169,
+
+        [Description("Store document sheet")]
+        StoreDocumentSheet = 170,
+
+        [Description("Store sheet")]
+        StoreSheet = 171,
+
+        [Description("Suppression toggle")]
+        SuppressionToggle = 172,
+
+        [Description("TT apply single location")]
+        TTApplySingleLocation = 173,
+
+        [Description("TTT apply single location conditional insert row")]
+        TTTApplySingleLocationConditionalInsertRow = 174,
+
+        [Description("TTT apply single location create location")]
+        TTTApplySingleLocationCreateLocation = 175,
+
+        [Description("TTT apply single location get or create reporting document")]
+        TTTApplySingleLocationGetOrCreateReportingDocument = 176,
+
+        [Description("TTT apply single location get or create reporting sheet")]
+        TTTApplySingleLocationGetOrCreateReportingSheet = 177,
+
+        [Description("TTT apply single location sheet changed")]
+        TTTApplySingleLocationSheetChanged = 178,
+
+        [Description("TTT apply single location update def")]
+        TTTApplySingleLocationUpdateDef = 179,
+
+        [Description("Update document manager")]
+        UpdateDocumentManager = 180,
+
+        [Description("Update groups")]
+        UpdateGroups = 181,
+
+        [Description("Update parts")]
+        UpdateParts = 182,
+
+        [Description("Upgrade")]
+        Upgrade = 183,
+
+        [Description("Upgrade document definition")]
+        UpgradeDocumentDefinition = 184,
+
+        [Description("Upgrade report definition manager")]
+        UpgradeReportDefinitionManager = 185,
+
+        [Description("Validate")]
+        Validate = 186,
+
+        [Description("Validate report label operation")]
+        ValidateReportLabelOperation = 187,
+
+        [Description("Validation")]
+        Validation = 188,
     }
 }

@@ -106,5 +106,44 @@ namespace ElvaVio.OfficeConnect.Reporting.Common
 
         [Description("ShowDetailsWithNoDetailDefinition")]
         ShowDetailsWithNoDetailDefinition,
+
+        [Description("CantFilterWithRowOverrides")]
+        CantFilterWithRowOverrides,
+
+        [Description("DocumentUpgraded")]
+        DocumentUpgraded,
+
+        [Description("DynamicExpansion")]
+        DynamicExpansion,
+
+        [Description("DynamicExpansionWithRowOverride")]
+        DynamicExpansionWithRowOverride,
+
+        [Description("EditPerformanceGroup")]
+        EditPerformanceGroup,
+
+        [Description("ExpandWithOverrideCanceled")]
+        ExpandWithOverrideCanceled,
+
+        [Description("ExpandWithOverrideConfirmed")]
+        ExpandWithOverrideConfirmed,
+
+        [Description("ExpansionLimitHit")]
+        ExpansionLimitHit,
+
+        [Description("HighlightPerformanceGroupElementsInWorkbook")]
+        HighlightPerformanceGroupElementsInWorkbook,
+
+        [Description("LegacyVersionNotSupported")]
+        LegacyVersionNotSupported,
+
+        [Description("MissingCoordinateAction")]
+        MissingCoordinateAction,
+
+        [Description("RemovePerformanceGroup")]
+        RemovePerformanceGroup,
+
+        [Description("StaticExpansion")]
+        StaticExpansion,
     }
 }

@@ -15,5 +15,18 @@ namespace ElvaVio.OfficeConnect.Reporting.Common
         TenMillions,
         HundredMillions,
         Billions,
+
+        /// <summary>
+        /// Names under which callers ask for no scaling; each is the same value as Ones.
+        /// </summary>
+        None = Ones,
+        NoRounding = Ones,
+        Exact = Ones,
+        LeafNode = Ones,
+
+        /// <summary>
+        /// The earlier name of Thousands.
+        /// </summary>
+        ThousandNoDecimal = Thousands,
     }
 }

@@ -34,5 +34,11 @@ namespace ElvaVio.OfficeConnect.Reporting.Common
 
         [Description("Test")]
         Test,
+
+        [Description("Macro")]
+        Macro,
+
+        [Description("ManageGroupsDialog")]
+        ManageGroupsDialog,
     }
 }

@@ -1048,7 +1048,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
             DateTime relativeDate)
         {
             Throw.IfNull(elements, nameof(elements));
-            var result = new IdentityKeyedResult<CalendarElementIdentity>();
+            var result = new KeyedResult<Identity, CalendarElementIdentity>();
 
             // Elements are deduplicated by Id because the result is keyed by element Id and a
             // second entry with the same key would collide.
@@ -1076,7 +1076,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
         public Task<IKeyedResult<Identity, string>> GetDisplayTextAsync(IEnumerable<ReportingCalendarElementIdentity> identities)
         {
             Throw.IfNull(identities, nameof(identities));
-            var result = new IdentityKeyedResult<string>();
+            var result = new KeyedResult<Identity, string>();
 
             foreach (var identity in identities.Distinct())
             {

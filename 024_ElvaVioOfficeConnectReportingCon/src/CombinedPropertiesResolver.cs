@@ -1,3 +1,4 @@
+using ElvaVio.OfficeConnect.Common;
 using ElvaVio.OfficeConnect.DocumentModel;
 using ElvaVio.OfficeConnect.Locations;
 using ElvaVio.OfficeConnect.Locations.Spreadsheet;

@@ -151,7 +151,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
         true, null, extendedInfo);
     }
 
-    internal static CoordinateProperties Create(ReportCriteria criteria, CriteriaHelper criteriaHelper)
+    internal static CoordinateProperties Create(ReportCriteria criteria, CriteriaHelper criteriaHelper = null)
     {
       // Properties built from criteria alone carry no address, label or suppressions, so
       // HasProperties is false; calendar identities are always resolved on demand.

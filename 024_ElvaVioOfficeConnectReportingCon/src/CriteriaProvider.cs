@@ -11,7 +11,6 @@ using ElvaVio.OfficeConnect.Locations.Spreadsheet;
 using ElvaVio.OfficeConnect.Reporting.DocumentModel;
 using ElvaVio.OfficeConnect.Reporting.Services.Common;
 using ElvaVio.Reporting.DataAdapter;
-using ElvaVio.Reporting.DataAdapter.Utility;
 
 namespace ElvaVio.OfficeConnect.Reporting.Controller
 {

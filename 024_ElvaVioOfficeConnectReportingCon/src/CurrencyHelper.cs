@@ -21,8 +21,8 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
 
 		public CurrencyHelper(DataInstance dataInstance, IHierarchyResult hierarchyResult, bool useCorporateCurrency)
 		{
-			CheckNotNull(dataInstance, nameof(dataInstance));
-			CheckNotNull(hierarchyResult, nameof(hierarchyResult));
+			dataInstance.CheckNotNull(nameof(dataInstance));
+			hierarchyResult.CheckNotNull(nameof(hierarchyResult));
 
 			this.dataInstance = dataInstance;
 			this.hierarchyResult = hierarchyResult;

@@ -8,7 +8,6 @@ using ElvaVio.Reporting.Common;
 using ElvaVio.OfficeConnect.Reporting.Services.Common;
 using ElvaVio.OfficeConnect.Common;
 using ElvaVio.OfficeConnect.Reporting.Common;
-using ElvaVio.Reporting.ExceptionHandling;
 
 namespace ElvaVio.OfficeConnect.Reporting.Controller
 {

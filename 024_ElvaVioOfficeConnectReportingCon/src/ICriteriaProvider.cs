@@ -1,6 +1,7 @@
 using ElvaVio.OfficeConnect.DocumentModel;
 using ElvaVio.OfficeConnect.Reporting.DocumentModel;
 using ElvaVio.OfficeConnect.Locations;
+using ElvaVio.Reporting.DataAdapter;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

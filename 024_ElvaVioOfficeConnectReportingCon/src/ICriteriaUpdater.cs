@@ -37,7 +37,22 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
         /// <summary>
         /// Do not automatically change the currency to the organization's or to the client's default.
         /// </summary>
-        SuppressCurrencyInjection = SuppressOrganizationHierarchyCurrencyInjection | SuppressDefaultCurrencyInjection
+        SuppressCurrencyInjection = SuppressOrganizationHierarchyCurrencyInjection | SuppressDefaultCurrencyInjection,
+
+        /// <summary>
+        /// Options that the callers set for their own operations (refresh, set values, show
+        /// details, cell exploring); none of them changes how the criteria are updated.
+        /// </summary>
+        ExplicitlyFetch = 0x10,
+        ExpandSelectedElements = 0x20,
+        UseElementCriteriaAsParameters = 0x40,
+        CacheAddressesForXlEvaluation = 0x80,
+        CacheAddresesForRender = 0x100,
+        PopulateDynamicCells = 0x200,
+        AssumeNestedAccountingCompanyTerritoryList = 0x400,
+        RaiseAmbiguousException = 0x800,
+        CollectMessages = 0x1000,
+        InsideCalcEngine = 0x2000
     }
 
     /// <summary>

@@ -26,8 +26,8 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
         {
             // Both dependencies are required; null arguments throw here instead of failing on
             // first lookup.
-            this.locationManager = Common.Throw.IfNull(locationManager, nameof(locationManager));
-            this.locationsCacheManager = Common.Throw.IfNull(locationCacheManager, nameof(locationCacheManager));
+            this.locationManager = ElvaVio.Common.Throw.IfNull(locationManager, nameof(locationManager));
+            this.locationsCacheManager = ElvaVio.Common.Throw.IfNull(locationCacheManager, nameof(locationCacheManager));
         }
 
         public async Task<ReportPart> GetPartAsync(string bookName, Sheet sheet, int row, int column)

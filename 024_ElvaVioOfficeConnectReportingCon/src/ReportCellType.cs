@@ -18,6 +18,18 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
         /// <summary>
         /// Label
         /// </summary>
-        Label        
+        Label,
+
+        /// <summary>
+        /// Other names of the criteria cell; a criteria cell is the one that holds an editable
+        /// value.
+        /// </summary>
+        CriteriaCell = Criteria,
+        Editable = Criteria,
+
+        /// <summary>
+        /// Other name of the label cell.
+        /// </summary>
+        LabelCell = Label
     }
 }

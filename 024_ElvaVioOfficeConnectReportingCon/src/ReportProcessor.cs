@@ -1,6 +1,5 @@
 using ElvaVio.Common;
 using ElvaVio.OfficeConnect.Common;
-using ElvaVio.OfficeConnect.Common.Exceptions;
 using ElvaVio.OfficeConnect.DocumentModel;
 using ElvaVio.OfficeConnect.Reporting.Common;
 using ElvaVio.OfficeConnect.Reporting.DocumentModel;

@@ -7,7 +7,7 @@ using System.Linq;
 using ElvaVio.Common;
 using ElvaVio.OfficeConnect.Common;
 using ElvaVio.OfficeConnect.Reporting.DocumentModel;
-using ElvaVio.OfficeConnect.Reporting.Locations;
+using ElvaVio.OfficeConnect.Locations;
 using ElvaVio.Reporting.DataAdapter;
 
 namespace ElvaVio.OfficeConnect.Reporting.Controller

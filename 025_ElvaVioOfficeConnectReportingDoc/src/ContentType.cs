@@ -10,6 +10,31 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel
         LabelSuppression,
         ZeroSuppression,
         NullSuppression,
-        RoundingSuppression
+        RoundingSuppression,
+
+        /// <summary>
+        /// Other names of the members above, each the same value.
+        /// </summary>
+        ReportElement = Element,
+        ReportLabel = Label,
+        SuppressedLabel = LabelSuppression,
+        SuppressZero = ZeroSuppression,
+        ReportSuppressZero = ZeroSuppression,
+        SuppressNull = NullSuppression,
+        ReportSuppressNull = NullSuppression,
+        SuppressRounding = RoundingSuppression,
+        ReportSuppressRounding = RoundingSuppression,
+        ReportRounding = RoundingSuppression,
+
+        Undefined = RoundingSuppression + 1,
+        ReportDefinition,
+        ReportSuppressions,
+        ReportMdxFormula,
+        Suppression,
+        LabelDefinition,
+        LabelCriteria,
+        LabelCriteriaElement,
+        LabelCriteriaGroup,
+        HierarchyPair
     }
 }

@@ -12,6 +12,11 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel
         IntermediateGenerations = 1,
         Uncategorized = 1 << 1,
         Elimination = 1 << 2,
-        RootInjectedOnDescendants = 1 << 3
+        RootInjectedOnDescendants = 1 << 3,
+
+        /// <summary>
+        /// Another name of RootInjectedOnDescendants.
+        /// </summary>
+        ExcludeRootInjected = RootInjectedOnDescendants
     }
 }

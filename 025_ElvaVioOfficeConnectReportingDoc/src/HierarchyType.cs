@@ -8,6 +8,18 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel
         None,
         ExpandToLevel,
         ExpandToLeafLevel,
-        ExpandAll
+        ExpandAll,
+        Descendants,
+        DescendantGenerations,
+        DescendantLeaf,
+        Relative,
+        LevelBased,
+        Hierarchy,
+        FullDrill,
+        Tree,
+        ChildrenOffset,
+        AllGenerations,
+        SiblingsOfAncestors,
+        SelfAndSiblingsOfAncestors
     }
 }

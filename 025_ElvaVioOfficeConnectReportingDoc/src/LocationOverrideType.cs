@@ -9,6 +9,10 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel
         None, // Should be zero value since it can also mean error if TryParse fails. ANYONE perferming a conversion to this enum type should be aware of that subtlety 
         Row,
         Cell,
-        RowAndCell
+        RowAndCell,
+        Page,
+        FixedLocation,
+        CellBlocked,
+        MemberElementRestricted
     }
 }

@@ -11,6 +11,13 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel
         Success,
         Canceled,
         NoReplacementMadeBecauseOfGroup,
-        NoReplacementMadeBecauseOfHierarchy
+        NoReplacementMadeBecauseOfHierarchy,
+        None,
+        Noop,
+        NotFound,
+        Removed,
+        HierarchyRemoved,
+        HierarchiesChanged,
+        ReplaceExistingTypeCollisionFailure
     }
 }

@@ -8,6 +8,19 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel
         Unspecified,
         Added,
         Removed,
-        Updated
+        Updated,
+        Add,
+        Any,
+        Apply,
+        CreateUpdatePart,
+        CriteriaDefinition,
+        Delete,
+        Edited,
+        Full,
+        Insert,
+        LocationAdded,
+        LocationMoved,
+        NewSheetAdded,
+        PartsRemoved
     }
 }

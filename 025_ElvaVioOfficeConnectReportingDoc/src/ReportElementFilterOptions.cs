@@ -17,6 +17,27 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel
         CalendarElements = 1 << 4,
         StandardElements = 1 << 5,
         AllEnabled = Enabled | EnabledInjected,
-        EnabledOrDisabled = Enabled | Disabled
+        EnabledOrDisabled = Enabled | Disabled,
+
+        /// <summary>
+        /// Options that narrow the identities no further here; with none of the enabled or disabled
+        /// bits beside them, they select the same identities as AllEnabled.
+        /// </summary>
+        Include = 1 << 6,
+        Dimensions = 1 << 7,
+        ExcludeLookups = 1 << 8,
+        ExcludeFilterOnly = 1 << 9,
+        DatesMappedInCriteria = 1 << 10,
+        DataOnly = 1 << 11,
+        IdentitiesOfInterest = 1 << 12,
+        NonCalendarIdentities = 1 << 13 | StandardElements,
+        NonCalendarIdentitiesOfInterest = 1 << 14 | StandardElements,
+        LeafOnly = 1 << 15,
+        Recursive = 1 << 16,
+        Name = 1 << 17,
+        Visible = 1 << 18,
+        IncludeAll = AllEnabled | Disabled | DisabledInjected,
+        IncludeDisabledElements = AllEnabled | Disabled | DisabledInjected,
+        IncludeDisabledOrUnknownElements = AllEnabled | Disabled | DisabledInjected,
     }
 }

@@ -7,6 +7,10 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel
     {
         None,
         Updated,
-        Edited
+        Edited,
+        Added,
+        Removed,
+        Modified,
+        AddRemoveElements
     }
 }

@@ -158,6 +158,16 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel
             }
         }
 
+        /// <summary>
+        /// Runs <see cref="UpdateGroupEntitiesAsync"/> and waits for it.
+        /// </summary>
+        internal static void UpdateGroupEntities(
+            this Document document,
+            IEnumerable<(GroupEntity OldGroupEntity, GroupEntity NewGroupEntity)> groupEntityPairs)
+        {
+            document.UpdateGroupEntitiesAsync(groupEntityPairs).GetAwaiter().GetResult();
+        }
+
         internal static async Task UpdateGroupEntitiesAsync(
             this Document document,
             IEnumerable<(GroupEntity OldGroupEntity, GroupEntity NewGroupEntity)> groupEntityPairs)

@@ -501,7 +501,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel {
         public IEnumerable<ReportPart> GetRoots(IEnumerable<Location> locations) {
             // This throws on a null or empty sequence. Because the method is an iterator, the
             // check runs only when enumeration starts, not at the call.
-            locations.CheckNotNullOrEmpty("locations");
+            GeneralUtility.CheckNotNullOrEmpty(locations, "locations");
             var roots = new HashSet<ReportPart>();
             foreach (var location in locations) {
                 var root = this.GetRoot(location);

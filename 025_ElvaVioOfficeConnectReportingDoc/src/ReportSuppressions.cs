@@ -12,6 +12,18 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel
         ZeroRows = 1 << 1,
         ZeroColumns = 1 << 2,
         BlankRows = 1 << 3,
-        BlankColumns = 1 << 4
+        BlankColumns = 1 << 4,
+
+        /// <summary>
+        /// Other names of the flags above, each the same value.
+        /// </summary>
+        HideRowsWithAllZeros = ZeroRows,
+        HideColumnsWithAllZeros = ZeroColumns,
+        HideRowsWithNoData = BlankRows,
+        HideColumnsWithNoData = BlankColumns,
+        RowZero = ZeroRows,
+        ColumnZero = ZeroColumns,
+        RowNull = BlankRows,
+        ColumnNull = BlankColumns
     }
 }

@@ -1,3 +1,4 @@
+using System.Xml.Linq;
 using ElvaVio.Common;
 using ElvaVio.Reporting.DataAdapter;
 
@@ -76,7 +77,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel
         /// <inheritdoc />
         public override bool Equals(Identity other)
         {
-            if (this == other)
+            if (ReferenceEquals(this, other))
             {
                 return true;
             }
@@ -89,6 +90,14 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel
         }
 
         #endregion Equality
+
+        /// <inheritdoc />
+        public override XElement ToXml()
+        {
+            return new XElement("calendarElementType",
+                new XAttribute("type", this.identityType.ToString()),
+                new XAttribute("durationTypeId", this.DurationTypeId ?? string.Empty));
+        }
 
 
         /// <summary>

@@ -11,5 +11,14 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel
         Canceled,
         NoReplacementMadeBecauseOfGroup,
         Success,
+        None,
+        Cancel,
+        Unchanged,
+        ErrorNotFound,
+        PartNotFound,
+        InformationNeeded,
+        CannotReplaceGroupPrimaryMember,
+        BreakSpreadLocationNotAllowed,
+        ActionFailed,
     }
 }

@@ -32,6 +32,9 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 
         private readonly string bookName;
 
+        // The sheet's report definition as it was before Execute, for Revert.
+        private ReportDefinitionSnapshot snapshot;
+
         public AddOrUpdateLabelAction(DocumentManager documentManager, IWorkbookClientAsync workbookClient,
             IWorksheetClientAsync worksheetClient, string bookName, DateTime reportDate, ReportInstanceInfo instanceInfo, ReportLabel label,
             IEnumerable<ILocationInfo> locations,
@@ -60,6 +63,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
             var sheet = await document.GetOrCreateReportingSheetAsync(worksheetClient, documentManager).ConfigureAwait(false);
 
             var sheetDefinition = sheet.GetDefinition<ReportSheetDefinition>();
+            this.snapshot = ReportDefinitionSnapshot.OfSheets(document, sheet);
 
             // Each cell is rebound to this reporting sheet's id and name before it is resolved.
             // The true flag is passed to the location manager along with the cells.
@@ -81,6 +85,12 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
                 new ReportDefinitionChangedEventArgs(sheet, document, ReportDefinitionChangeType.Add, locationsAdded));
 
             return new ActionResult(ActionEndState.Success);
+        }
+
+        protected override async Task<ActionResult> RevertInternalAsync()
+        {
+            this.snapshot.Restore(documentManager, this);
+            return ActionResult.Success;
         }
     }
 }

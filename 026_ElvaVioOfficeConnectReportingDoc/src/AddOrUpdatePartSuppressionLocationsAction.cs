@@ -26,6 +26,9 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
         private readonly ILocationInfo editLocation;
         private readonly IApplicationSettings applicationSettings;
 
+        // The sheet's report definition as it was before Execute, for Revert.
+        private ReportDefinitionSnapshot snapshot;
+
         public AddOrUpdatePartSuppressionLocationsAction(IWorkbookClient workbookClient,
             IWorksheetClient worksheetClient,
             DocumentManager documentManager, DateTime reportDate, ReportInstanceInfo instanceInfo,
@@ -51,6 +54,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
             var document =
                 documentManager.GetOrCreateReportingDocument(workbookClient, reportDate, instanceInfo, applicationSettings);
             var sheet = document.GetOrCreateReportingSheet(worksheetClient, documentManager);
+            this.snapshot = ReportDefinitionSnapshot.OfSheets(document, sheet);
 
             var bookName = workbookClient.FullName;
             var sheetId = sheet.Id;
@@ -104,6 +108,12 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
             
             locationCache.Clear();
 
+            return ActionResult.Success;
+        }
+
+        protected override ActionResult RevertInternal()
+        {
+            this.snapshot.Restore(documentManager, this);
             return ActionResult.Success;
         }
 

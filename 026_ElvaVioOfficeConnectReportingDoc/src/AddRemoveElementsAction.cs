@@ -17,6 +17,8 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
         private readonly ICriteriaDefinition definition;
         private readonly IEnumerable<ReportElementIdentity> addElements;
         private readonly IEnumerable<ReportElementIdentity> removeElements;
+        private ReportCriteria originalCriteria;
+        private bool originalIsCriteriaEnabled;
 
         public AddRemoveElementsAction(DataInstance dataInstance, ICriteriaDefinition definition,
             IEnumerable<ReportElementIdentity> addElements, IEnumerable<ReportElementIdentity> removeElements)
@@ -29,6 +31,11 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 
         protected override ActionResult ExecuteInternal()
         {
+            // The criteria are cloned before they change, so Revert can put back exactly what was
+            // there.
+            this.originalCriteria = definition.Criteria?.DeepClone() as ReportCriteria;
+            this.originalIsCriteriaEnabled = definition.IsCriteriaEnabled;
+
             // A missing criteria object is created, so criteria are enabled even when both lists
             // are empty.
             if (definition.Criteria == null)
@@ -58,6 +65,13 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
                 }
             }
 
+            return ActionResult.Success;
+        }
+
+        protected override ActionResult RevertInternal()
+        {
+            definition.Criteria = this.originalCriteria;
+            definition.IsCriteriaEnabled = this.originalIsCriteriaEnabled;
             return ActionResult.Success;
         }
     }

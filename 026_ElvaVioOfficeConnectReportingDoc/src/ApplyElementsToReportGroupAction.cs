@@ -23,6 +23,9 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
         private readonly DataInstance dataInstance;
         private readonly ReplacePromptResponse replaceResponse;
 
+        // The contents of the group's parts as they were before Execute, for Revert.
+        private readonly List<(ReportPart part, IReportPartContent content)> originalContents = new List<(ReportPart part, IReportPartContent content)>();
+
         /// <summary>
         /// Always empty: this action adds no new locations, it only changes the criteria of parts
         /// already placed.
@@ -52,7 +55,21 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 
         protected override ActionResult ExecuteInternal()
         {
+            this.originalContents.Clear();
+            this.originalContents.AddRange(this.reportGroup.Parts.OfType<ReportPart>().Select(p => (p, p.Content?.DeepClone())));
             this.UpdateGroupElements();
+
+            this.documentEventInvoker.OnSheetChanged(this, new SheetChangedEventArgs(this.sheet, this.document));
+
+            return ActionResult.Success;
+        }
+
+        protected override ActionResult RevertInternal()
+        {
+            foreach (var (part, content) in this.originalContents)
+            {
+                part.Content = content;
+            }
 
             this.documentEventInvoker.OnSheetChanged(this, new SheetChangedEventArgs(this.sheet, this.document));
 

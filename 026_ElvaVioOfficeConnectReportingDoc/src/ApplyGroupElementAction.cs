@@ -37,6 +37,11 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
         /// </summary>
         private ActionResult actionResult = new ActionResult(ActionEndState.Failure);
 
+        // The sheet's report definition before Execute, and the row locations Execute created,
+        // for Revert.
+        private ReportDefinitionSnapshot snapshot;
+        private List<Location> createdLocations = new List<Location>();
+
         public ApplyGroupElementAction(IWorkbookClient workbookClient,
             DocumentManager documentManager,
             ApplyActionInput input,
@@ -77,10 +82,12 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
             // Get the sheet that the action will apply to
             TimingEventSource.Log.SubEventStarted(EventType.ActionGroupsApply, EventType.DocumentManagerGetOrCreateReportingSheet, string.Empty);
             var sheet = document.GetOrCreateReportingSheet(this.worksheetClient, this.documentManager);
+            this.snapshot = ReportDefinitionSnapshot.OfSheets(document, sheet);
             TimingEventSource.Log.SubEventCompleted(EventType.ActionGroupsApply, EventType.DocumentManagerGetOrCreateReportingSheet, string.Empty);
 
             TimingEventSource.Log.SubEventStarted(EventType.ActionGroupsApply, EventType.CreateRowLocations, string.Empty);
             var locations = this.CreateRowLocations(sheet);
+            this.createdLocations = locations.Values.Select(l => l.Location).ToList();
             TimingEventSource.Log.SubEventCompleted(EventType.ActionGroupsApply, EventType.CreateRowLocations, string.Empty);
 
             // Creating the report part
@@ -135,6 +142,21 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
             TimingEventSource.Log.EventCompleted(EventType.ActionGroupsApply, string.Empty);
 
             return this.actionResult;
+        }
+
+        protected override ActionResult RevertInternal()
+        {
+            // The rows that Execute inserted are deleted with their locations, and the sheet's
+            // report definition is put back.
+            if (this.createdLocations.Count > 0)
+            {
+                this.worksheetClient.Delete(this.createdLocations.Select(l => l.LocationInfo));
+                this.workbookClient.LocationManager.RemoveLocations(this.createdLocations);
+            }
+
+            this.snapshot.Restore(this.documentManager, this);
+            this.result.Clear();
+            return ActionResult.Success;
         }
 
         /// <summary>

@@ -5,6 +5,7 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using ElvaVio.Reporting.DataAdapter;
 using ElvaVio.OfficeConnect.Common;
+using ElvaVio.OfficeConnect.DocumentModel;
 using ElvaVio.OfficeConnect.DocumentModel.Managers;
 using ElvaVio.OfficeConnect.Locations;
 using ElvaVio.OfficeConnect.Locations.Spreadsheet;
@@ -46,6 +47,9 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 
         private readonly bool fireSheetChangeEvent = true;
         private readonly IApplicationSettings applicationSettings;
+
+        // The sheet's report definition as it was before Execute, for Revert.
+        private ReportDefinitionSnapshot snapshot;
 
         /// <summary>
         /// Empty unless the last run reached Success, so callers never see partial results from a
@@ -100,6 +104,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
                 TimingEventSource.Log.SubEventCompleted(EventType.ApplyReport, EventType.ApplyGetSheet, string.Empty);
                 if (sheet != null)
                 {
+                    snapshot = ReportDefinitionSnapshot.OfSheets(document, sheet);
                     var bookName = await workbookClient.GetNameAsync().ConfigureAwait(false);
                     // Apply form changes
                     TimingEventSource.Log.SubEventStarted(EventType.ApplyReport, EventType.ApplyInsertRow, string.Empty);
@@ -149,6 +154,13 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 
             TimingEventSource.Log.EventCompleted(EventType.ApplyReport, string.Empty);
             return actionResult;
+        }
+
+        protected override Task<ActionResult> RevertInternalAsync()
+        {
+            snapshot?.Restore(documentManager, this);
+            result.Clear();
+            return Task.FromResult(ActionResult.Success);
         }
 
         /// <summary>

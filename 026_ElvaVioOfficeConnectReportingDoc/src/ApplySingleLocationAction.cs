@@ -41,6 +41,9 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 
         private ActionResult actionResult = new ActionResult(ActionEndState.None);
 
+        // The sheet's report definition as it was before Execute, for Revert.
+        private ReportDefinitionSnapshot snapshot;
+
         public ApplySingleLocationAction(
             IWorkbookClientAsync workbookClient,
             DocumentManager documentManager,
@@ -118,6 +121,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 
                 if (sheet != null)
                 {
+                    this.snapshot = ReportDefinitionSnapshot.OfSheets(document, sheet);
                     string bookName = await this.workbookClient.GetNameAsync().ConfigureAwait(false);
                     TimingEventSource.Log.SubEventStarted(
                         EventType.TTApplySingleLocation, EventType.TTTApplySingleLocationConditionalInsertRow, string.Empty);
@@ -202,6 +206,13 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 
             TimingEventSource.Log.EventCompleted(EventType.TTApplySingleLocation, string.Empty);
             return this.actionResult;
+        }
+
+        protected override async Task<ActionResult> RevertInternalAsync()
+        {
+            this.snapshot?.Restore(this.documentManager, this);
+            this.result.Clear();
+            return ActionResult.Success;
         }
     }
 }

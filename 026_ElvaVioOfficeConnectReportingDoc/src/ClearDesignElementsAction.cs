@@ -40,5 +40,18 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
             await this.removeReportPartsAction.ExecuteAsync().ConfigureAwait(false);
             return ActionResult.Success;
         }
+
+        protected override async Task<ActionResult> RevertInternalAsync()
+        {
+            // Undone in the opposite order: the parts come back before the groups that refer to
+            // them.
+            var result = await this.removeReportPartsAction.RevertAsync().ConfigureAwait(false);
+            if (result != ActionResult.Success)
+            {
+                return result;
+            }
+
+            return this.removeReportGroupAction.Revert();
+        }
     }
 }

@@ -26,6 +26,11 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
         private readonly ILocationManager locationManager;
         private readonly string bookName;
 
+        // The sheet's report definition and the locations of the collapsed parts as they were
+        // before Execute, for Revert.
+        private ReportDefinitionSnapshot snapshot;
+        private List<Location> collapsedLocations = new List<Location>();
+
         public CollapseReportPartAction(DocumentManager documentManager, ILocationManager locationManager, Document document, string bookName, IWorksheetClient worksheetClient, Sheet sheet, Location location)
         {
             if (documentManager == null)
@@ -108,7 +113,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 
             IEnumerable<ReportPart> descendantParts = sheetDefinition.GetDescendantParts(location);
             List<ILocationInfo> locationInfos =
-                descendantParts.Select(p => LocationHelper.GetLocationInfo(bookName, worksheetClient.GetSheetId(), p.Location.LocationInfo)).ToList();
+                descendantParts.Select(p => LocationHelper.GetLocationInfo(bookName, worksheetClient.GetSheetId(), p.Location.LocationInfo)).ToList<ILocationInfo>();
             // With nothing to delete, a dynamic hierarchy root still has its hierarchy removed,
             // but the call reports false so no sheet change is raised.
             if (locationInfos.Count == 0)
@@ -144,6 +149,8 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
         protected override ActionResult ExecuteInternal()
         {
             ReportSheetDefinition reportSheetDefinition = this.sheet.GetDefinition<ReportSheetDefinition>();
+            this.snapshot = ReportDefinitionSnapshot.OfSheets(this.document, this.sheet);
+            this.collapsedLocations = reportSheetDefinition.GetDescendantParts(this.location).Select(p => p.Location).OrderBy(l => l).ToList();
             // Uses the overload without the location-changed notification; only the sheet-changed
             // event below is raised.
             bool succeeded = Execute(this.locationManager, this.bookName, reportSheetDefinition, this.worksheetClient, this.location);
@@ -156,6 +163,20 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 
             return ActionResult.Failed;
 
+        }
+
+        protected override ActionResult RevertInternal()
+        {
+            // The rows or columns that Execute deleted are inserted again at the first of them,
+            // with their locations, before the hierarchy comes back.
+            if (this.collapsedLocations.Count > 0)
+            {
+                this.worksheetClient.InsertRowsOrColumns(this.collapsedLocations[0].LocationInfo, this.collapsedLocations.Count, false);
+                this.locationManager.CreateLocations(this.collapsedLocations.Select(l => l.LocationInfo));
+            }
+
+            this.snapshot.Restore(this.documentManager, this);
+            return ActionResult.Success;
         }
     }
 }

@@ -9,7 +9,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 
     /// <summary>
     /// Runs child actions in order, stopping at the first that does not succeed, and reverts only
-    /// the children that completed.
+    /// the children that completed, last first.
     /// </summary>
     public class CompositeAction : ReversibleAsyncAction
     {
@@ -62,8 +62,8 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 
         protected override async Task<ActionResult> RevertInternalAsync()
         {
-            // Reverts in the same forward order as execution, not in reverse.
-            foreach (ReversibleAction action in this.actions)
+            // Reverts in the reverse order of execution, so each action finds the state it left.
+            foreach (ReversibleAction action in this.actions.Reverse())
             {
                 if (action.Status == ReversibleActionStatus.Complete)
                 {
@@ -78,7 +78,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
                         result = action.Revert();
                     }
 
-                    // A failed revert stops the loop, leaving later completed actions still
+                    // A failed revert stops the loop, leaving earlier completed actions still
                     // applied.
                     if (result.EndState != ActionEndState.Success)
                     {

@@ -25,6 +25,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
         private Location newRowLocation;
         private readonly CoordinatePivotActionInput actionInput;
         private readonly bool hasFilters;
+        private Sheet addedSheet;
 
         public CoordinatePivotAction(CoordinatePivotActionInput actionInput)
         {
@@ -75,9 +76,27 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
             return new ActionResult(ActionEndState.Success);
         }
 
+        protected override ActionResult RevertInternal()
+        {
+            // The sheet that Execute added to the document is removed with the locations created
+            // for its parts.
+            this.actionInput.WorkbookClient.LocationManager.RemoveLocations(this.newLocations);
+            this.newLocations.Clear();
+            this.newRowLocation = null;
+            this.actionInput.Document.RemoveSheet(this.addedSheet);
+
+            this.actionInput.DocumentManager.OnDocumentChanged(this.actionInput.DocumentManager,
+                new DocumentChangedEventArgs(this.actionInput.Document,
+                    this.addedSheet,
+                    DocumentChangeType.SheetsRemoved));
+
+            return ActionResult.Success;
+        }
+
         private (Sheet, SheetInfo, ReportSheetDefinition) AddSheet()
         {
             var newSheet = this.actionInput.Document.AddSheet(this.actionInput.SheetName);
+            this.addedSheet = newSheet;
 
             var reportSheetDefinition = newSheet.GetOrCreateReportSheetDefinition();
             reportSheetDefinition.IsCriteriaEnabled = this.hasFilters;

@@ -40,6 +40,12 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 		private readonly Identity sourceInstance;
 		private readonly bool markSheetsAsDirty;
 
+		// What Execute changed, for Revert: the sheets it added to the target document, the
+		// locations it created, and the moved sheets' report definitions as they were before.
+		private List<Sheet> addedSheets = new List<Sheet>();
+		private readonly List<Location> createdLocations = new List<Location>();
+		private ReportDefinitionSnapshot sourceSnapshot;
+
 		public CopyMoveSheetAction(ISpreadsheetApplicationClient applicationClient,
 			DocumentManager documentManager,
 			ILocationManager locationManager,
@@ -99,6 +105,40 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 			return ActionResult.Success;
 		}
 
+		protected override ActionResult RevertInternal()
+		{
+			// The sheets that Execute added to the target document are removed with the locations
+			// created for them; a moved sheet goes back to the source document with its report
+			// definition as it was.
+			this.locationManager.RemoveLocations(this.createdLocations);
+			this.createdLocations.Clear();
+
+			foreach (Sheet sheet in this.addedSheets)
+			{
+				this.targetDocument.RemoveSheet(sheet);
+			}
+
+			if (this.addedSheets.Count > 0)
+			{
+				this.documentManager.OnDocumentChanged(this, new DocumentChangedEventArgs(this.targetDocument, this.addedSheets, DocumentChangeType.SheetRemoved));
+			}
+
+			if (!createCopy && this.sourceSnapshot != null)
+			{
+				var restoredSheets = this.copyMoveSheetInfo.Select(i => i.SourceSheet).ToList();
+				foreach (Sheet sheet in restoredSheets)
+				{
+					this.sourceDocument.AddSheet(sheet);
+				}
+
+				this.sourceSnapshot.Restore(this.documentManager, this);
+				this.documentManager.OnDocumentChanged(this, new DocumentChangedEventArgs(this.sourceDocument, restoredSheets, DocumentChangeType.SheetChange));
+			}
+
+			this.addedSheets = new List<Sheet>();
+			return ActionResult.Success;
+		}
+
 		/// <summary>
 		/// Creates deep copy of the source sheets and attaches the new
 		/// sheets to the target document.
@@ -110,6 +150,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 			string targetBookFullName = targetClient.FullName;
 
 			var newSheets = new List<Sheet>();
+			this.addedSheets = newSheets;
 			foreach (CopyMoveSheetInfo info in this.copyMoveSheetInfo)
 			{
 				// The single-argument CopyMoveSheetInfo constructor leaves the target name null,
@@ -163,6 +204,8 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 
 			var newSheets = new List<Sheet>();
 			var removedSheets = new List<Sheet>();
+			this.addedSheets = newSheets;
+			this.sourceSnapshot = ReportDefinitionSnapshot.OfSheets(this.sourceDocument, this.copyMoveSheetInfo.Select(i => i.SourceSheet).ToArray());
 			foreach (CopyMoveSheetInfo info in this.copyMoveSheetInfo)
 			{
 				// A shallow clone is enough here because the source sheet is removed below, so
@@ -261,6 +304,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 			// ToDictionary throws on a duplicate correlation id; the map keyed by cell address
 			// keeps each id unique.
 			var resultLookup = cloneResults.ToDictionary(r => r.CorrelationId, r => r.Location);
+			this.createdLocations.AddRange(resultLookup.Values);
 			// Parts are removed and re-added so the definition indexes them again under their new
 			// locations.
 			sheetDefinition.RemoveAllParts();

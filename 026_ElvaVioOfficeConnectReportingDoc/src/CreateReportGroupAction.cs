@@ -25,6 +25,9 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 
         private readonly ActionResult actionResult = new ActionResult(ActionEndState.Success);
 
+        // The sheet's report definition as it was before Execute, for Revert.
+        private ReportDefinitionSnapshot snapshot;
+
         public CreateReportGroupAction(
             IWorkbookClient workbookClient, 
             DocumentManager documentManager, 
@@ -57,6 +60,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 
             ReportDocumentDefinition ReportDocumentDef = document.GetDefinition<ReportDocumentDefinition>();
             ReportSheetDefinition ReportSheetDef = sheet.GetDefinition<ReportSheetDefinition>();
+            this.snapshot = ReportDefinitionSnapshot.OfSheets(document, sheet);
 
             // create the group, but don't insert the parts (because we don't have cell addresses to set for the parts, so there will be NullReferenceExceptions everywhere)
             var group = ReportSheetDef.AddGroup(ReportDocumentDef, sheet, dataInstance, parentEntity, enabledElements, disabledElements);
@@ -73,6 +77,12 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
             this.documentManager.OnSheetChanged(this, new ReportDefinitionChangedEventArgs(sheet, document, ReportDefinitionChangeType.Add));
 
             return this.actionResult;
+        }
+
+        protected override ActionResult RevertInternal()
+        {
+            this.snapshot.Restore(this.documentManager, this);
+            return ActionResult.Success;
         }
     }
 }

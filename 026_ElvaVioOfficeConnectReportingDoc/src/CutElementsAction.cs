@@ -38,5 +38,23 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 
 			return ActionResult.Success;
 		}
+
+		protected override ActionResult RevertInternal()
+		{
+			// Undone in the opposite order: part contents first, then the groups, if they were
+			// broken.
+			var result = removeReportPartContentAction.Revert();
+			if (result != ActionResult.Success)
+			{
+				return result;
+			}
+
+			if (breakGroups)
+			{
+				return removeReportGroupsAction.Revert();
+			}
+
+			return ActionResult.Success;
+		}
 	}
 }

@@ -16,6 +16,8 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
         private readonly IWorkbookClientAsync workbookClient;
         private readonly IDocumentManager documentManager;
         private readonly ReportDocumentDefinition definition;
+        private Document document;
+        private ReportDocumentDefinition previousDefinition;
 
         public EditDocumentDefinitionAction(IWorkbookClientAsync workbookClient,
                                             IDocumentManager documentManager,
@@ -34,6 +36,8 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
             // This action is also used when refreshing a document. In this scenario, the document would already have a report document definition
             // So remove the existing definition, and add the new one
             ReportDocumentDefinition existingDefinition = document.GetDefinition<ReportDocumentDefinition>();
+            this.document = document;
+            this.previousDefinition = existingDefinition;
             // The existing definition is removed first so the document never holds two report
             // document definitions.
             if(existingDefinition != null)
@@ -48,6 +52,22 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
             invoker.OnDocumentChanged(this, new DocumentChangedEventArgs(document, (existingDefinition == null ? DocumentChangeType.Open : DocumentChangeType.Refresh)));
 
             return ActionResult.Success;
+        }
+
+        protected override Task<ActionResult> RevertInternalAsync()
+        {
+            // The definition that Execute replaced is put back; when there was none, the document
+            // is left without one.
+            this.document.RemoveDefinition<ReportDocumentDefinition>();
+            if (this.previousDefinition != null)
+            {
+                this.document.AddDefinition(this.previousDefinition);
+            }
+
+            IDocumentEventInvoker invoker = this.documentManager;
+            invoker.OnDocumentChanged(this, new DocumentChangedEventArgs(this.document, DocumentChangeType.Refresh));
+
+            return Task.FromResult(ActionResult.Success);
         }
     }
 }

@@ -28,6 +28,9 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
         private readonly IWorksheetClient worksheetClient;
         private readonly IApplicationSettings applicationSettings;
 
+        // The sheet's report definition as it was before Execute, for Revert.
+        private ReportDefinitionSnapshot snapshot;
+
         public EditPartSuppressionsAction(IWorkbookClient workbookClient, IWorksheetClient worksheetClient, DocumentManager documentManager, ReportInstanceInfo instanceInfo, PartSuppressions partSuppressions,
             IEnumerable<ILocationInfo> locations, DateTime reportDate, ILocationManager locationManager, bool editSuppressionLocations, IApplicationSettings applicationSettings)
         {
@@ -52,6 +55,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
         {
             var document = this.GetOrCreateDocument(out bool documentAlreadyCreated);
             var reportSheet = document.GetOrCreateReportingSheet(this.worksheetClient, this.documentManager);
+            this.snapshot = ReportDefinitionSnapshot.OfSheets(document, reportSheet);
 
             //iterate over Locations and repeat for each: get adjusted location for current sheet, identifying the ReportPart, and then setting the suppressions!
             foreach (var relatedLocation in this.locationManager.GetLocations(this.locations.Select(l => LocationHelper.GetLocationInfo(this.workbookClient.FullName, reportSheet.Id, l)), true))
@@ -85,6 +89,12 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 
             this.Status = ReversibleActionStatus.Executed;
             return new ActionResult(ActionEndState.Success);
+        }
+
+        protected override ActionResult RevertInternal()
+        {
+            this.snapshot.Restore(this.documentManager, this);
+            return ActionResult.Success;
         }
 
         /// <summary>

@@ -10,6 +10,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
     {
         private readonly ICriteriaDefinition definition;
         private readonly bool enabled;
+        private bool previousEnabled;
 
         public EnableCriteriaAction(ICriteriaDefinition definition, bool enabled)
         {
@@ -19,7 +20,14 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 
         protected override ActionResult ExecuteInternal()
         {
+            this.previousEnabled = this.definition.IsCriteriaEnabled;
             this.definition.IsCriteriaEnabled = this.enabled;
+            return ActionResult.Success;
+        }
+
+        protected override ActionResult RevertInternal()
+        {
+            this.definition.IsCriteriaEnabled = this.previousEnabled;
             return ActionResult.Success;
         }
     }

@@ -23,6 +23,9 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
         private readonly bool enabled;
         private readonly bool enableUnknownElements;
 
+        // The identities whose enabled state this action changed, with the state each had before.
+        private readonly List<(ReportElementIdentity identity, bool wasEnabled)> previousStates = new List<(ReportElementIdentity identity, bool wasEnabled)>();
+
         public EnableElementsAction(IReportElementAccess elementAccess, DataInstance dataInstance, ReportCriteria criteria, IEnumerable<ReportElementIdentity> elements, bool enabled, bool enableUnknownElements)
         {
             this.elementAccess = Throw.IfNull(elementAccess, nameof(elementAccess));
@@ -53,6 +56,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 
         protected override async Task<ActionResult> ExecuteInternalAsync()
         {
+            this.previousStates.Clear();
             // Unknown elements are cleared before the requested elements are applied, so a
             // requested element that can't be resolved still ends up with the requested state.
             if (!this.enableUnknownElements)
@@ -70,6 +74,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 
             foreach (var element in this.elements)
             {
+                this.previousStates.Add((element, elementSet.IsElementEnabled(element)));
                 elementSet.EnableElementIdentity(element, this.enabled);
             }
 
@@ -87,9 +92,23 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
                 // is null. Only identities that are currently enabled get disabled.
                 foreach (var identity in identities.Where(i => (!nodes.TryGetResult(i, out var node) || node == null) && elementSet.IsElementEnabled(i)))
                 {
+                    this.previousStates.Add((identity, true));
                     elementSet.EnableElementIdentity(identity, false);
                 }
             }
+        }
+
+        protected override Task<ActionResult> RevertInternalAsync()
+        {
+            // The states are put back last change first, so an identity changed twice ends up as
+            // it was before the first change.
+            var elementSet = this.GetElementSet();
+            for (int i = this.previousStates.Count - 1; i >= 0; i--)
+            {
+                elementSet.EnableElementIdentity(this.previousStates[i].identity, this.previousStates[i].wasEnabled);
+            }
+
+            return Task.FromResult(ActionResult.Success);
         }
 
         private ReportElementSet GetElementSet()

@@ -29,6 +29,11 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions {
 		private readonly string bookName;
 		private ExpandReportPartResults results;
 
+		// The sheet's report definition and the locations of the part's descendants as they
+		// were before Execute, for Revert.
+		private ReportDefinitionSnapshot snapshot;
+		private List<Location> previousDescendantLocations = new List<Location>();
+
 		/// <summary>
 		/// Initializes a new instance of the <see cref="ExpandReportPartAction" /> class.
 		/// </summary>
@@ -94,6 +99,8 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions {
 		/// <returns>The result of the action.</returns>
 		protected override ActionResult ExecuteInternal() {
 			var sheetDefinition = this.sheet.GetDefinition<ReportSheetDefinition>();
+			this.snapshot = ReportDefinitionSnapshot.OfSheets(this.document, this.sheet);
+			this.previousDescendantLocations = sheetDefinition.GetDescendantParts(this.location).Select(p => p.Location).OrderBy(l => l).ToList();
 
 			this.results = Expand(
 				this.locationManager,
@@ -113,6 +120,26 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions {
 			}
 
 			return ActionResult.Failed;
+		}
+
+		protected override ActionResult RevertInternal() {
+			// The rows or columns that Execute inserted are deleted with their locations; those of
+			// the descendants that its collapse deleted are inserted again before the definition
+			// comes back.
+			var newLocations = this.CreatedLocations.ToList();
+			if (newLocations.Count > 0) {
+				this.worksheetClient.Delete(newLocations.Select(l => l.LocationInfo));
+				this.locationManager.RemoveLocations(newLocations);
+			}
+
+			if (this.previousDescendantLocations.Count > 0) {
+				this.worksheetClient.InsertRowsOrColumns(this.previousDescendantLocations[0].LocationInfo, this.previousDescendantLocations.Count, false);
+				this.locationManager.CreateLocations(this.previousDescendantLocations.Select(l => l.LocationInfo));
+			}
+
+			this.snapshot.Restore(this.documentManager, this);
+			this.results = null;
+			return ActionResult.Success;
 		}
 
 		/// <summary>

@@ -5,7 +5,6 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 	#region Headers
 
 	using System;
-	using Norlelix.OfficeConnect.Reporting.DocumentModel.Metadata;
 
 	#endregion
 

@@ -23,6 +23,9 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 		private readonly Sheet sheet;
 		private readonly IEnumerable<Location> locations;
 
+		// The sheet's report definition as it was before Execute, for Revert.
+		private ReportDefinitionSnapshot snapshot;
+
 		/// <summary>
 		/// Constructor for a Remove Hierarchy Action.
 		/// </summary>
@@ -91,6 +94,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 		/// <returns>A value indicating whether the action succeeded.</returns>
 		protected override ActionResult ExecuteInternal()
 		{
+			snapshot = ReportDefinitionSnapshot.OfSheets(document, sheet);
 			// The sheet-changed notification is raised only when Execute reports success, so a
 			// failed removal leaves listeners undisturbed.
 			if (Execute(sheet, locations))
@@ -99,6 +103,12 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 				return ActionResult.Success;
 			}
 			return ActionResult.Failed;
+		}
+
+		protected override ActionResult RevertInternal()
+		{
+			snapshot.Restore(documentManager, this);
+			return ActionResult.Success;
 		}
 	}
 }

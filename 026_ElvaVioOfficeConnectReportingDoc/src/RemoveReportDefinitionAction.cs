@@ -38,6 +38,11 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 		/// </summary>
 		private static readonly IEnumerable<Location> emptyLocations = Enumerable.Empty<Location>();
 
+		// The report definitions of the sheets as they were before Execute, and the locations of
+		// the parts it removed, for Revert.
+		private readonly List<ReportDefinitionSnapshot> snapshots = new List<ReportDefinitionSnapshot>();
+		private readonly List<Location> releasedLocations = new List<Location>();
+
 		/// <summary>
 		/// Gets all locations, across all sheets, where content was removed by this action.
 		/// </summary>
@@ -144,6 +149,8 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 					continue;
 				}
 
+				this.snapshots.Add(ReportDefinitionSnapshot.OfSheets(this.document, sheet));
+
 				foreach (var location in sheetGroup)
 				{
 					var reportPart = reportSheet.GetPart(location);
@@ -210,11 +217,35 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 				// Locations are released only after all sheets are processed, and only those of
 				// removed parts, so locations of parts that still exist stay registered.
 				await this.locationManager.RemoveLocationsAsync(removedLocations).ConfigureAwait(false);
+				this.releasedLocations.AddRange(removedLocations);
 			}
 
 			TimingEventSource.Log.EventCompleted(EventType.RemoveReportDefinition, string.Empty);
 			// Success is returned even when nothing was removed; callers can inspect the
 			// removed-location properties to find out what changed.
+			return ActionResult.Success;
+		}
+
+		/// <summary>
+		/// Puts back the report definitions of the sheets and the locations that Execute removed.
+		/// </summary>
+		/// <returns>A value indicating whether the action succeeded.</returns>
+		protected override async Task<ActionResult> RevertInternalAsync()
+		{
+			if (this.releasedLocations.Count > 0)
+			{
+				await this.locationManager.CreateLocationsAsync(this.releasedLocations.Select(l => l.LocationInfo)).ConfigureAwait(false);
+			}
+
+			foreach (var snapshot in this.snapshots)
+			{
+				snapshot.Restore(this.SheetChangedEventsAreSuppressed ? null : this.documentManager, this);
+			}
+
+			this.snapshots.Clear();
+			this.releasedLocations.Clear();
+			this.removedContentLocations.Clear();
+			this.elementRemovedLocations.Clear();
 			return ActionResult.Success;
 		}
 

@@ -26,6 +26,10 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
         private const int AdjustForSortingColumnValue = 1;
         private readonly DataInstance dataInstance;
 
+        // The report definitions as they were before Execute changed the groups, for Revert: the
+        // first one also holds the document's definition.
+        private readonly List<ReportDefinitionSnapshot> snapshots = new List<ReportDefinitionSnapshot>();
+
         protected abstract bool UpdateGroup(ReportDocumentDefinition documentDefinition, WorksheetClientInfo worksheetClientInfo, ReportGroupInfo groupInfo);
 
         public IEnumerable<Location> LocationsAdded => locationsAdded;
@@ -68,6 +72,36 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
             CopyCellPartsHelper = new CopyCellPartsHelper(WorkbookClient.LocationManager, this.BookName);
         }
 
+        protected override ActionResult RevertInternal() {
+            // The rows or columns that Execute added are deleted with their locations, those it
+            // deleted are inserted again with their locations, and the report definitions come
+            // back as they were.
+            foreach (var sheetLocations in locationsAdded.GroupBy(l => LocationHelper.GetSheetInfo(l).SheetKey)) {
+                GetWorksheetClientInfo(sheetLocations.Key).WorksheetClient?.Delete(sheetLocations.Select(l => l.LocationInfo));
+            }
+
+            WorkbookClient.LocationManager.RemoveLocations(locationsAdded);
+
+            foreach (var sheetLocations in locationsRemoved.GroupBy(l => LocationHelper.GetSheetInfo(l).SheetKey)) {
+                IWorksheetClient worksheetClient = GetWorksheetClientInfo(sheetLocations.Key).WorksheetClient;
+                foreach (Location location in sheetLocations.OrderBy(l => l)) {
+                    worksheetClient?.InsertRowsOrColumns(location.LocationInfo, 1, false);
+                }
+            }
+
+            WorkbookClient.LocationManager.CreateLocations(locationsRemoved.Select(l => l.LocationInfo));
+
+            foreach (ReportDefinitionSnapshot snapshot in snapshots) {
+                snapshot.Restore(null, this);
+            }
+
+            snapshots.Clear();
+            locationsAdded.Clear();
+            locationsRemoved.Clear();
+            updatedSheets.Clear();
+            return ActionResult.Success;
+        }
+
         protected void AddRemovedLocations(IEnumerable<Location> locations) {
             locationsRemoved.AddRange(locations);
         }
@@ -91,6 +125,9 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
             if (worksheetClientInfo == null) {
                 throw new ArgumentNullException(nameof(worksheetClientInfo));
             }
+
+            var sheets = groupInfos.Select(g => g.Sheet).ToArray();
+            snapshots.Add(snapshots.Count == 0 ? ReportDefinitionSnapshot.OfDocument(Document, sheets) : ReportDefinitionSnapshot.OfSheets(Document, sheets));
 
             bool updated = false;
             foreach(ReportGroupInfo groupInfo in groupInfos) {

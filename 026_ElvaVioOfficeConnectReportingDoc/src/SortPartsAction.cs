@@ -35,6 +35,9 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 
         public IEnumerable<T> SortedRanges => sortedRanges;
 
+        // The ranges that Execute sorted, for Revert.
+        private RowColumnRangeCollection<T> executedRanges;
+
         public SortPartsAction(
             IWorkbookClient workbookClient,
             IWorksheetClient worksheetClient,
@@ -74,6 +77,32 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
             }
 
             SortParts(sortedRanges);
+            executedRanges = sortedRanges;
+
+            return ActionResult.Success;
+        }
+
+        protected override ActionResult RevertInternal()
+        {
+            // Each range is sorted back: the content that Execute moved from the i-th position to
+            // another one is moved from there back to the i-th position, and the parts follow.
+            var inverseRanges = new RowColumnRangeCollection<T>();
+            foreach (var range in executedRanges)
+            {
+                var positions = range.Locations.OrderBy(l => l).ToList();
+                var sortOrderLookup = range.Locations.Select((Location, SortOrder) => (Location, SortOrder))
+                    .ToDictionary(p => p.Location, p => p.SortOrder);
+                inverseRanges.Add(new RowColumnRange<T>(range.Id, positions.Select(l => positions[sortOrderLookup[l]])));
+            }
+
+            var revertedRanges = worksheetClient.Sort(inverseRanges);
+            if (revertedRanges is null || !revertedRanges.Any())
+            {
+                return ActionResult.Failed;
+            }
+
+            SortParts(revertedRanges);
+            sortedRanges.Clear();
 
             return ActionResult.Success;
         }

@@ -46,6 +46,9 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
         private readonly HashSet<Sheet> sheetsNotUpdatedDueToExpansionDescendantsLimits = new HashSet<Sheet>();
         private readonly List<KeyValuePair<Guid, long>> updateHierarchyActionTimes = new List<KeyValuePair<Guid, long>>();
 
+        // The report definitions as they were before Execute, for Revert.
+        private ReportDefinitionSnapshot snapshot;
+
         public CellAddressOffsetResult CellAddressOffsetResult { get; } = new CellAddressOffsetResult();
 
         public IEnumerable<Sheet> UpdatedSheets
@@ -130,6 +133,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
             // GetUpdatedLocations.
             this.updatedLocationInfo.Clear();
             Document doc = this.documentManager.GetDocument(this.workbookClient.GetDocumentId());
+            this.snapshot = ReportDefinitionSnapshot.OfSheets(doc, this.rootParts.Select(p => doc.GetSheet(p.Location.GetSheetInfo().SheetKey)).ToArray());
             Stopwatch stopwatch = new Stopwatch();
 
             // Parts are grouped by sheet, and within each sheet row parts come before column
@@ -209,6 +213,13 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
             }
 
             return ActionResult.Failed;
+        }
+
+        protected override ActionResult RevertInternal()
+        {
+            this.snapshot.Restore(this.documentManager, this);
+            this.updatedSheets.Clear();
+            return ActionResult.Success;
         }
 
         /// <summary>

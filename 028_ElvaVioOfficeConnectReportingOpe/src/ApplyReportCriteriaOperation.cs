@@ -9,6 +9,7 @@ using ElvaVio.OfficeConnect.Reporting.Clients.Interfaces;
 using ElvaVio.OfficeConnect.Reporting.Common;
 using ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions;
 using ElvaVio.OfficeConnect.Reporting.Operations.Validations.Apply;
+using ElvaVio.OfficeConnect.Reporting.Services;
 using ElvaVio.OfficeConnect.Reporting.Services.Common;
 using ElvaVio.Reporting.DataAdapter;
 using System;
@@ -396,10 +397,10 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
                 new MultipleSheetSelectionRule(selectedSheetsCount),
                 new GroupElementRule(input),
                 new LocationTypeValidationRule(input.Locations),
-                new ApplyCompatibilityRule(applicationClient.LocationManagerAsync, input.Locations, document, checkDateValue: true),
+                new ApplyCompatibilityRule(applicationClient.LocationManagerAsync, input.Locations, document, elementsBeingApplied: true),
                 new CellSelectionRule(input),
                 new RowOrColumnLimitsExceededRule(input.Locations,
-                    isGroupApply:input.GroupElementCount >= 1,
+                    isGroupAction:input.GroupElementCount >= 1,
                     input.EntityIdentityInfoList.Count,
                     lastUsedRow,
                     lastUsedColumn,

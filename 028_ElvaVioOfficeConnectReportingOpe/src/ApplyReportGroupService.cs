@@ -11,6 +11,7 @@ using ElvaVio.OfficeConnect.Reporting.Common;
 using ElvaVio.OfficeConnect.Reporting.DocumentModel;
 using ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions;
 using ElvaVio.OfficeConnect.Reporting.Operations.Validations.Apply;
+using ElvaVio.OfficeConnect.Reporting.Services;
 using ElvaVio.OfficeConnect.Reporting.Services.Common;
 using ElvaVio.Reporting.DataAdapter;
 
@@ -206,8 +207,8 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
             // row or column and may push past the sheet's maximum.
             var rule = new RowOrColumnLimitsExceededRule(
                 this.locationsToApply,
-                isReportGroup: true,
-                totalCount: applyInputToAction.TotalCount,
+                isGroupAction: true,
+                entityCount: applyInputToAction.TotalCount,
                 activeSheetClient.LastUsedRow,
                 activeSheetClient.LastUsedColumn,
                 activeSheetClient.MaximumNumberOfRows,

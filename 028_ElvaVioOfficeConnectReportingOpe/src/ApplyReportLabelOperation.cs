@@ -12,8 +12,6 @@ using ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions;
 using ElvaVio.OfficeConnect.Reporting.Services.Common;
 using ElvaVio.OfficeConnect.DocumentModel;
 using ElvaVio.OfficeConnect.DocumentModel.Managers;
-using ElvaVio.OfficeConnect.Reporting.Rules;
-using ElvaVio.OfficeConnect.Reporting.Rules.Async;
 using ElvaVio.OfficeConnect.Reporting.Services;
 using ElvaVio.Reporting.DataAdapter;
 
@@ -310,7 +308,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
         {
             return new IBusinessRuleAsync[]
                  {
-                     new ApplyCompatibilityRule(this.workbookClient.LocationManagerAsync, locations, document, isApplyDataSelectionChanged: false),
+                     new ApplyCompatibilityRule(this.workbookClient.LocationManagerAsync, locations, document, elementsBeingApplied: false),
                  };
         }
 

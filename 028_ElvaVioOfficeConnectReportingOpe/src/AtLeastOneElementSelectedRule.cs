@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using ElvaVio.OfficeConnect.Reporting.Common;
 using ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions;
+using ElvaVio.OfficeConnect.Reporting.Services;
 
 namespace ElvaVio.OfficeConnect.Reporting.Operations
 {

@@ -3,6 +3,7 @@ using ElvaVio.OfficeConnect.Locations;
 using ElvaVio.OfficeConnect.Locations.Spreadsheet;
 using ElvaVio.OfficeConnect.Reporting.Clients.Interfaces;
 using ElvaVio.OfficeConnect.Reporting.Common;
+using ElvaVio.OfficeConnect.Reporting.Services;
 using System;
 using System.Collections.Generic;
 using System.Linq;

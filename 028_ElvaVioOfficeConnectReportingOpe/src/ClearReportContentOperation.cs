@@ -13,6 +13,7 @@ using ElvaVio.OfficeConnect.Reporting.DocumentModel;
 using ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions;
 using ElvaVio.OfficeConnect.DocumentModel;
 using ElvaVio.OfficeConnect.DocumentModel.Managers;
+using ElvaVio.OfficeConnect.Reporting.Services;
 
 namespace ElvaVio.OfficeConnect.Reporting.Operations
 {

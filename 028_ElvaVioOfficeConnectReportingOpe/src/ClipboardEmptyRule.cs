@@ -1,5 +1,6 @@
 using ElvaVio.OfficeConnect.Reporting.Clients.Interfaces;
 using ElvaVio.OfficeConnect.Reporting.Common;
+using ElvaVio.OfficeConnect.Reporting.Services;
 using System;
 
 namespace ElvaVio.OfficeConnect.Reporting.Operations

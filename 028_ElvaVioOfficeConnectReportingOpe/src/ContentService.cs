@@ -172,7 +172,7 @@ public class ContentService : IContentService, IContentServiceAsync
 
     private static CellValueItem GetCellValueItem(string description, Location location)
     {
-        var cellAddress = LocationHelper.GetCellAddress(location).GetCellAddress();
+        var cellAddress = LocationHelper.GetCellAddress(location);
         return new CellValueItem(cellAddress, new CellValue<string>(description));
     }
 

@@ -5,6 +5,7 @@ using System.Linq;
 using ElvaVio.OfficeConnect.Common;
 using ElvaVio.OfficeConnect.Locations;
 using ElvaVio.OfficeConnect.Locations.Spreadsheet;
+using ElvaVio.OfficeConnect.Reporting.Services;
 
 namespace ElvaVio.OfficeConnect.Reporting.Operations
 {
@@ -102,7 +103,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
                     // columns.
                     if (!anyGapsChecked)
                     {
-                        if (this.ColumnsContainGaps())
+                        if (ColumnsContainGaps())
                         {
                             // If we find any gaps, complete the check
                             return false;

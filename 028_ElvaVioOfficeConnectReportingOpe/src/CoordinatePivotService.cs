@@ -274,14 +274,14 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
                 this.dataSession,
                 reportElementResultProvider,
                 this.applicationSession.DocumentManager.GetValidReportDate(this.dataSession, this.applicationClient));
-            // Staged filters are kept and coordinates are left unresolved. No root context is
+            // All elements are included and no contra indicator is shown. No group element is
             // given.
             IEnumerable<ElementInfo> elements = elementInfoHelper.GetReportElementsInfo(
                 elementIdentities,
                 false,
-                rootContext: null,
-                retainStagedFilters: true,
-                resolveCoordinates: false);
+                groupElement: null,
+                includeAllElements: true,
+                shouldShowContraIndicator: false);
 
             return elements;
         }

@@ -10,6 +10,7 @@ using ElvaVio.OfficeConnect.Reporting.Common;
 using ElvaVio.OfficeConnect.Reporting.Controller;
 using ElvaVio.OfficeConnect.Reporting.DocumentModel;
 using ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions;
+using ElvaVio.OfficeConnect.Reporting.Services;
 using ElvaVio.Reporting.DataAdapter;
 
 namespace ElvaVio.OfficeConnect.Reporting.Operations

@@ -1,12 +1,9 @@
-using ElvaVio.Operations;
 using ElvaVio.OfficeConnect.DocumentModel;
 using ElvaVio.OfficeConnect.Locations;
-using ElvaVio.OfficeConnect.Locations.Grid;
 using ElvaVio.OfficeConnect.Locations.Spreadsheet;
 using ElvaVio.OfficeConnect.Reporting.Controller;
 using ElvaVio.OfficeConnect.Reporting.DocumentModel;
 using ElvaVio.Reporting.DataAdapter;
-using ElvaVio.Reporting.DataAdapter.ArrayModel;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using ElvaVio.Common;
 using ElvaVio.OfficeConnect.Reporting.Common;
+using ElvaVio.OfficeConnect.Reporting.Services;
 using ElvaVio.Reporting.DataAdapter;
 
 namespace ElvaVio.OfficeConnect.Reporting.Operations

@@ -1,4 +1,3 @@
-using ElvaVio.Extensions;
 using ElvaVio.OfficeConnect.DocumentModel;
 using ElvaVio.OfficeConnect.Reporting.Clients.Interfaces;
 using ElvaVio.OfficeConnect.Reporting.Common;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using ElvaVio.Common;
 using ElvaVio.OfficeConnect.Reporting.Common;
+using ElvaVio.OfficeConnect.Reporting.Services;
 using ElvaVio.Reporting.DataAdapter;
 
 namespace ElvaVio.OfficeConnect.Reporting.Operations

@@ -1,6 +1,7 @@
 namespace ElvaVio.OfficeConnect.Reporting.Operations
 {
     using ElvaVio.OfficeConnect.Locations;
+    using ElvaVio.OfficeConnect.Reporting.Services;
     using System.Collections.Generic;
 
     /// <summary>

@@ -3,6 +3,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
     using System.Collections.Generic;
     using System.Threading.Tasks;
     using ElvaVio.OfficeConnect.Locations;
+    using ElvaVio.OfficeConnect.Reporting.Services;
 
     /// <summary>
     /// Async counterpart of IApplyReportPartContent. T is constrained to a reference type, so

@@ -1,4 +1,5 @@
 using System.Threading.Tasks;
+using ElvaVio.OfficeConnect.Reporting.Services;
 
 namespace ElvaVio.OfficeConnect.Reporting.Operations
 {

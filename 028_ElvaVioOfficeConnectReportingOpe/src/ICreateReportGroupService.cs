@@ -2,6 +2,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
 {
     using System.Collections.Generic;
     using ElvaVio.OfficeConnect.Locations;
+    using ElvaVio.OfficeConnect.Reporting.Services;
 
     /// <summary>
     /// Interface for Create Report Group service.

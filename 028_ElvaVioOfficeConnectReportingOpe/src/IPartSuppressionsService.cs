@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using ElvaVio.OfficeConnect.Reporting.Services;
 
 namespace ElvaVio.OfficeConnect.Reporting.Operations
 {

@@ -4,6 +4,7 @@ using ElvaVio.OfficeConnect.Locations;
 using ElvaVio.OfficeConnect.Reporting.Clients.Interfaces;
 using ElvaVio.OfficeConnect.Reporting.Controller;
 using ElvaVio.OfficeConnect.Reporting.DocumentModel;
+using ElvaVio.OfficeConnect.Reporting.Services;
 using ElvaVio.Reporting.Common;
 using Document = ElvaVio.OfficeConnect.DocumentModel.Document;
 

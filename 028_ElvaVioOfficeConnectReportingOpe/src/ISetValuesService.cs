@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using ElvaVio.Common;
 using ElvaVio.OfficeConnect.Locations;
 using ElvaVio.OfficeConnect.Reporting.Clients.Interfaces;
+using ElvaVio.OfficeConnect.Reporting.Services;
 
 namespace ElvaVio.OfficeConnect.Reporting.Operations
 {

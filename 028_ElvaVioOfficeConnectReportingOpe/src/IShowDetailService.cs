@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using ElvaVio.OfficeConnect.Reporting.Clients.Interfaces;
+using ElvaVio.OfficeConnect.Reporting.Services;
 
 namespace ElvaVio.OfficeConnect.Reporting.Operations
 {

@@ -6,6 +6,7 @@ using ElvaVio.Common;
 using ElvaVio.OfficeConnect.Locations;
 using ElvaVio.OfficeConnect.Locations.Spreadsheet;
 using ElvaVio.OfficeConnect.Reporting.Common;
+using ElvaVio.OfficeConnect.Reporting.Services;
 
 namespace ElvaVio.OfficeConnect.Reporting.Operations
 {

@@ -384,5 +384,45 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
 			definition.LastRefreshTime = DateTime.MinValue;
 			definition.HasChanges = true;
 		}
+
+		private static void UpdateLabels(ReportSheetDefinition reportSheetDefinition, ReportElementType elementType)
+		{
+			// Only the first label supported by the element type replaces the repeater; a type
+			// without labels leaves every repeater unchanged and is only logged.
+			var label = elementType.SupportedLabels.FirstOrDefault();
+
+			if (label == null)
+			{
+				Logger.WriteError("A label wasn't found for element type {0}. The static repeating report label won't be replaced.", elementType.Name);
+				return;
+			}
+
+			foreach (var part in reportSheetDefinition.GetParts())
+			{
+				// having more than one static repeater on a sheet isn't legal, but we update all that we find
+				if (part.Content is ReportLabel reportLabel)
+				{
+					var containsRepeater = false;
+					List<LabelDefinition> labelDefinitions = new List<LabelDefinition>();
+
+					foreach (var definition in reportLabel.LabelDefinitions)
+					{
+						// when we update a repeating static label, the whole thing turns into a "StaticLabel",
+						// so we can't check that the type is specifically "RepeatingReportElementLabel"
+						if (definition.LabelType == LabelType.System && definition is SystemLabelDefinition sld && sld.Label == SystemLabel.RepeatingReportElementName)
+						{
+							labelDefinitions.Add(label);
+							containsRepeater = true;
+							continue;
+						}
+						labelDefinitions.Add(definition);
+					}
+					if (containsRepeater)   // only update the part, if a replacement actually took place
+					{
+						part.Content = new ReportLabel(reportLabel.TokenizedText, labelDefinitions);
+					}
+				}
+			}
+		}
 	}
 }

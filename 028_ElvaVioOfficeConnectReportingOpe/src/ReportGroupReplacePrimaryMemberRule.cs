@@ -2,6 +2,7 @@ using ElvaVio.Common;
 using ElvaVio.OfficeConnect.Reporting.Common;
 using ElvaVio.OfficeConnect.Reporting.DocumentModel;
 using ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions;
+using ElvaVio.OfficeConnect.Reporting.Services;
 using ElvaVio.Reporting.DataAdapter;
 using System;
 using System.Collections.Generic;

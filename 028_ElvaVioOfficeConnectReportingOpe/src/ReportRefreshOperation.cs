@@ -7,6 +7,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
     using System.Threading.Tasks;
     using ElvaVio.Common;
     using ElvaVio.OfficeConnect.Common;
+    using ElvaVio.OfficeConnect.Common.Configuration;
     using ElvaVio.OfficeConnect.DocumentModel;
     using ElvaVio.OfficeConnect.DocumentModel.Managers;
     using ElvaVio.OfficeConnect.Reporting.Clients.Interfaces;
@@ -98,7 +99,9 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
             // missing.
             var presentationService = new ReportPresentationService(
                 this.workbookClient,
-                documentDefinition?.Options?.AutoFitColumnsOnRefresh ?? false);
+                documentDefinition?.Options?.AutoFitColumnsOnRefresh ?? false,
+                ConfigurationInfo.Instance.IsPresentationBatchingEnabled,
+                ConfigurationInfo.Instance.PresentationBatchCellCount);
             var suppressionOperation = new ReportSuppressionOperation(
                 this.documentManager,
                 this.workbookClient,

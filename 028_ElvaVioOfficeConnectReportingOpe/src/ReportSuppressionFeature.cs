@@ -1,5 +1,4 @@
 using ElvaVio.Common;
-using ElvaVio.Extensions;
 using ElvaVio.OfficeConnect.DocumentModel.Managers;
 using ElvaVio.OfficeConnect.Reporting.Clients.Interfaces;
 using ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions;

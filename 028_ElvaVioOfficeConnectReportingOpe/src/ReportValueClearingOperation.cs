@@ -62,7 +62,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
         public async IAsyncEnumerable<ReportMessage> ClearAsync()
         {
             // Runs before any sheet is read so report cells are found at their current positions.
-            await updateLocationService.UpdateAsync(bookName).ConfigureAwait(false);
+            await updateLocationService.UpdateAsync(bookName, false).ConfigureAwait(false);
 
             await foreach (var sheet in document.GetSheetsAsync().ConfigureAwait(false))
             {
@@ -101,9 +101,9 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
             // below runs.
             var reportCells = reportCellProvider.GetReportCellAddresses(sheet, locations).ToArray(); // Materialize the collection to avoid multiple enumerations
 
-            // onlyIfNeeded limits the refresh to one sheet and skips it when the service deems it
-            // unnecessary, unlike the full refresh in the whole-book overload.
-            await updateLocationService.UpdateAsync(bookName, sheet: sheet, onlyIfNeeded: true).ConfigureAwait(false); // Update the Locations before doing changes
+            // Only this sheet's locations are refreshed, unlike the full refresh in the whole-book
+            // overload.
+            await updateLocationService.UpdateAsync(bookName, sheet, false).ConfigureAwait(false); // Update the Locations before doing changes
 
             if (reportCells.Any())
             {

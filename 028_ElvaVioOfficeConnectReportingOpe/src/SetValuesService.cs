@@ -709,7 +709,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
             Document document,
             string bookName,
             ReportDocumentDefinition report,
-            SheetScope sheetScope)
+            DocumentModel.SheetScope sheetScope)
         {
             var instanceDataAccess = instanceDataAccessProvider.GetClientInstanceDataAccess(workbookClient.Identity);
 

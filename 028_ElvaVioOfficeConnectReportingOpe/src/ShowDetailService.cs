@@ -20,8 +20,10 @@ using ElvaVio.OfficeConnect.Reporting.Controller;
 using ElvaVio.OfficeConnect.Reporting.DocumentModel;
 using ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions;
 using ElvaVio.OfficeConnect.Reporting.Operations.Properties;
+using ElvaVio.OfficeConnect.Reporting.Services;
 using ElvaVio.OfficeConnect.Reporting.Services.Common;
 using ElvaVio.Reporting.DataAdapter;
+using ElementResultCompletedEventArgs = ElvaVio.OfficeConnect.Reporting.Controller.ElementResultCompletedEventArgs;
 
 namespace ElvaVio.OfficeConnect.Reporting.Operations
 {
@@ -163,7 +165,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
                     // refreshed result. A version change means the cell criteria were checked
                     // against stale elements.
                     var cachedResults = await dataSession
-                        .GetElementsAsync(GetElementsOption.ResultFromCache)
+                        .GetElementsAsync(GetElementsOption.ResultFromCache, CancellationToken.None)
                         .ConfigureAwait(false);
 
                     // WhenAny returns whichever task finished first. When cancellation wins, the
@@ -171,7 +173,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
                     // Task<ReportElementResult>, so the revalidation below is skipped.
                     var refreshingTask = await
                         Task.WhenAny(
-                                dataSession.GetElementsAsync(GetElementsOption.ForceRefreshResult, true),
+                                dataSession.GetElementsAsync(GetElementsOption.ForceRefreshResult, true, CancellationToken.None),
                                 cancellationTaskSource.Task)
                             .ConfigureAwait(false);
 
@@ -224,7 +226,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
                 {
                     // The forced refresh is started without awaiting it, so the next attempt can
                     // use current elements. The error is reported to the user right away.
-                    _ = dataSession.GetElementsAsync(GetElementsOption.ForceRefreshResult);
+                    _ = dataSession.GetElementsAsync(GetElementsOption.ForceRefreshResult, CancellationToken.None);
                     return new RuleResult { IsValid = false, ErrorMessage = Strings.ElementsVersionError };
                 }
                 finally
@@ -331,7 +333,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
 
             var request = new CustomCoordinateActionRequest(
                 this.actionId,
-                viewReportElements: elements,
+                coordinateElements: elements,
                 actionPayload);
 
             var provider = await this.dataAccessClient.CreateCoordinateActionResultProviderAsync().ConfigureAwait(false);
@@ -519,7 +521,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
             var reportContext = new ReportContext(
                 session.DataInstance,
                 elementResult,
-                additionalIdentities: requiredElements,
+                defaults: requiredElements,
                 elementResult.HierarchyResult)
             {
                 CriteriaProviderOptions = CriteriaProviderOptions.UseElementCriteriaAsParameters

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ElvaVio.Common;
 using ElvaVio.OfficeConnect.Common;
+using ElvaVio.OfficeConnect.DocumentModel;
 using ElvaVio.OfficeConnect.DocumentModel.Managers;
 using ElvaVio.OfficeConnect.Locations;
 using ElvaVio.OfficeConnect.Locations.Spreadsheet;
@@ -11,6 +12,7 @@ using ElvaVio.OfficeConnect.Reporting.Common;
 using ElvaVio.OfficeConnect.Reporting.Controller;
 using ElvaVio.OfficeConnect.Reporting.DocumentModel;
 using ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions;
+using ElvaVio.OfficeConnect.Reporting.Services;
 using CalendarElementIdentity = ElvaVio.Reporting.DataAdapter.CalendarElementIdentity;
 using ReportElementIdentity = ElvaVio.Reporting.DataAdapter.ReportElementIdentity;
 using ElvaVio.Reporting.DataAdapter;
@@ -172,7 +174,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
 
             // A part that holds none of the requested time elements counts as not found, not as a
             // successful no-op.
-            if (!part.ContainsElements(dataSession.DataInstance, timeElementItentities))
+            if (!part.ContainsElements(dataSession.DataInstance, timeElementItentities, ReportElementFilterOptions.AllEnabled))
             {
                 return CanSwitchTimeElementRelativityResult.NotFound;
             }
@@ -229,7 +231,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
             }
 
             // Double check we're actually replacing something
-            if (!part.ContainsElements(dataSession.DataInstance, timeElementItentitiesToReplace))
+            if (!part.ContainsElements(dataSession.DataInstance, timeElementItentitiesToReplace, ReportElementFilterOptions.AllEnabled))
             {
                 return SwitchTimeElementRelativityResult.PartNotFound;
             }

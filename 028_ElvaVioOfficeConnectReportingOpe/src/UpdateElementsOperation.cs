@@ -55,7 +55,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
             {
                  // The returned access object is not used. This call only fetches and reloads the
                  // element file.
-                 var data = await dataAccessClient.CreateElementAccessAsync(enableLogging: true).ConfigureAwait(continueOnCapturedContext: false);
+                 var data = await dataAccessClient.CreateElementAccessAsync(ensureLatest: true).ConfigureAwait(continueOnCapturedContext: false);
             }
             finally
             {

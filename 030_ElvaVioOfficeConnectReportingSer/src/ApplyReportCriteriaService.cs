@@ -369,7 +369,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
             // Descriptions are written only after a complete document model update. The cast to
             // IApplyResult holds for every action built above except the group element apply,
             // which is excluded by elementApply.
-            if (result.EndState == ActionEndState.Complete && !elementApply)
+            if (result.EndState == ActionEndState.Completed && !elementApply)
             {
                 DisplayContentToGridSurface(input, input.ReportDate, ((IApplyResult)action).Result, workbookClient, dataSession);
             }

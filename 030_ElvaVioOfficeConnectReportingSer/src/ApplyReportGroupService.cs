@@ -199,7 +199,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                 this.DataToApply.DisplayName);
             // The description is written only when the action ends normally. The timing events
             // below are logged in either case.
-            if (result1.EndState == ActionEndState.normal)
+            if (result1.EndState == ActionEndState.Completed)
             {
                 this.DisplayContentToGridSurface(
                     this.documentManager.GetOrCreateReportingDocument(

@@ -10,7 +10,6 @@ using System.Linq;
 
 namespace ElvaVio.OfficeConnect.Reporting.Services
 {
-    using Common = ElvaVio.OfficeConnect.Common;
     using DocumentModel = ElvaVio.OfficeConnect.DocumentModel.Managers;
 
     /// <summary>
@@ -60,7 +59,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                 return false;
             }
 
-            var result = Common.ActionResult.Fail;
+            var result = OfficeConnect.Common.ActionResult.Failed;
             // A null label means remove: existing labels are taken out of the locations instead of
             // a new one being written.
             if (dataToApply == null)
@@ -74,7 +73,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                     return false;
                 }
 
-                var action = new RemoveReportLabelAction(this.documentManager, document, workbookClient.LocationManager, locations);
+                var action = new RemoveReportLabelAction(this.documentManager, document, workbookClient.LocationManager, workbookClient.LocationManager.GetLocations(locations));
                 result = action.Execute();
 
                 // Cell contents are cleared only for locations the action actually removed,
@@ -86,13 +85,13 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
             }
             else
             {
-                result = new AddOrUpdateLabelAction(documentManager, workbookClient, reportDate, new ReportInstanceInfo(dataInstance), dataToApply, locations, this.applicationSettings).Execute();
+                result = new AddOrUpdateLabelAction(documentManager, workbookClient, workbookClient.GetActiveWorksheetClient(), this.bookName, reportDate, new ReportInstanceInfo(dataInstance), dataToApply, locations, this.applicationSettings).Execute();
             }
 
             TimingEventSource.Log.EventCompleted(EventType.ApplyLabel, bookName);
 
-            // Any result other than Success, including the initial Fail, is reported as false.
-            return result == Common.ActionResult.Success;
+            // Any result other than Success, including the initial Failed, is reported as false.
+            return result == OfficeConnect.Common.ActionResult.Success;
         }
 
         /// <summary>

@@ -28,7 +28,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
         {
             bool? areDateRelativeByDefault = document?.GetDefinition<ReportDocumentDefinition>()?.Options?.AreDatesRelativeByDefault;
 
-            return areDateRelativeByDefault ?? ElvaVio.Reporting.DataAdapter.DataAdapter.GetReportSettings(dataAdapterId).AreDatesRelativeDefault;
+            return areDateRelativeByDefault ?? ElvaVio.Reporting.DataAdapter.DataAdapterDefinitionProvider.Instance.GetReportSettings(dataAdapterId).AreDatesRelativeDefault;
         }
 
         /// <summary>
@@ -117,7 +117,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                 throw new ArgumentNullException(nameof(worksheetClient));
             }
 
-            IGridPresenter gridPresenter = worksheetClient.GetExcelGridPresenter();
+            IGridPresenter gridPresenter = worksheetClient.GridPresenter;
 
             // The grid is updated before bolding so the group cells are formatted on the refreshed
             // layout.

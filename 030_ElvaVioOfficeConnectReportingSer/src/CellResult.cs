@@ -8,7 +8,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
     /// string value, never both.
     /// </summary>
     [DebuggerDisplay("Label:{IsLabel},{StringValue},{DecimalValue}")]
-    public class CellResult
+    public class CellResult : ICellResult
     {
         public CellAddress CellAddress { get; }
 

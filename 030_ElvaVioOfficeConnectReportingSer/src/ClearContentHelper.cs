@@ -55,7 +55,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                 return;
             }
 
-            var presentationService = new ReportPresentationService(workbookClient, false, FeatureFlags.Instance.IsPresentationBatchingEnabled, ConfigurationInfo.PresentationBatchCellCount);
+            var presentationService = new ReportPresentationService(workbookClient, false, ConfigurationInfo.Instance.IsPresentationBatchingEnabled, ConfigurationInfo.Instance.PresentationBatchCellCount);
             var updateLocationsService = new UpdateLocationsService(workbookClient.LocationManager, documentManager, document);
             var service = new ReportValueClearingService(workbookClient.FullName, presentationService, updateLocationsService, new ReportCellProvider(), document, queryResultReplacementText??string.Empty);
 
@@ -132,7 +132,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                 throw new ArgumentNullException(nameof(documentManager));
             }
 
-            IPresentationService presentationService = new ReportPresentationService(workbookClient, false, FeatureFlags.Instance.IsPresentationBatchingEnabled, ConfigurationInfo.PresentationBatchCellCount);
+            IReportPresentationService presentationService = new ReportPresentationService(workbookClient, false, ConfigurationInfo.Instance.IsPresentationBatchingEnabled, ConfigurationInfo.Instance.PresentationBatchCellCount);
             var updateLocationsService = new UpdateLocationsService(workbookClient.LocationManager, documentManager, document);
             var service = new ReportValueClearingService(workbookClient.FullName, presentationService, updateLocationsService, new ReportCellProvider(), document, string.Empty);
 

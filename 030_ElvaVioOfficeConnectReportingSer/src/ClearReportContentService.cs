@@ -119,7 +119,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
             // here.
             var reportSheetDefinition = sheet.GetDefinition<ReportSheetDefinition>();
 
-            var intersectingLocations = reportSheetDefinition.GetIntersectingLocations(locations, this.workbookClient.FullName, sheet.Id, ignoreTemplateParts: false);
+            var intersectingLocations = reportSheetDefinition.GetIntersectingLocations(locations, this.workbookClient.FullName, sheet.Id, false);
 
             if (intersectingLocations.IsNullOrEmpty())
             {

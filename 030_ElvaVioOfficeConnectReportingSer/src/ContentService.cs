@@ -24,9 +24,9 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
 		private readonly DataInstance dataInstance;
 		private readonly IReportElementResultProvider cache;
 		private readonly CalendarManager calendarManager;
-		private readonly DocumentModel.Document document;
+		private readonly OfficeConnect.DocumentModel.Document document;
 
-		public ContentService(DataSession dataSession, DocumentModel.Document document)
+		public ContentService(DataSession dataSession, OfficeConnect.DocumentModel.Document document)
 		{
 			if (dataSession == null)
 			{

@@ -70,7 +70,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
 				return;
 			}
 
-			var userSelection = applicationClient.CoordinatePivotClient.ShowDialog(elementsToPivotOn);
+			var userSelection = applicationClient.CoordinatePivotClient.ShowDialog(elementsToPivotOn, new ReportElementResultProvider(elementResult).ReportElementAccess);
 
 			if (userSelection == null)
 			{
@@ -203,8 +203,8 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
 			// has finished.
 			applicationClient.ExecuteWithoutScreenUpdates(() =>
 			{
-				IGridPresenter excelGridPresenter = newWorksheetClient.GetExcelGridPresenter();
-				excelGridPresenter.Update(descriptions, forceUpdate: false);
+				IGridPresenter excelGridPresenter = newWorksheetClient.GridPresenter;
+				excelGridPresenter.Update(descriptions, overwrite: false);
 				newWorksheetClient.Focus();
 			});
 
@@ -228,7 +228,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
 				return emptyResult;
 			}
 
-			DocumentModel.Document document = applicationSession.DocumentManager.GetDocument(workbookClient.GetDocumentId());
+			OfficeConnect.DocumentModel.Document document = applicationSession.DocumentManager.GetDocument(workbookClient.GetDocumentId());
 			if (document == null)
 			{
 				return emptyResult;

@@ -1,4 +1,5 @@
 using ElvaVio.Common;
+using ElvaVio.OfficeConnect.Reporting.Common;
 using ElvaVio.OfficeConnect.Reporting.Controller;
 using ElvaVio.Reporting.DataAdapter;
 using System;

@@ -7,6 +7,7 @@ using ElvaVio.Reporting.Common;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Threading.Tasks;
 
 namespace ElvaVio.OfficeConnect.Reporting.Services
 {
@@ -20,7 +21,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
 		/// </summary>
 		/// <param name="labelDefinitions">Current active label definition.</param>
 		/// <returns>Resolved label definition result.</returns>
-		ResolvedLabelDefinitionResult Resolve(IEnumerable<LabelDefinition> labelDefinitions);
+		Task<ResolvedLabelDefinitionResult> ResolveAsync(IEnumerable<LabelDefinition> labelDefinitions);
 	}
 
 	/// <summary>
@@ -50,7 +51,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
 		/// </summary>
 		/// <param name="session">Last session to retrieve dynamic provider information</param>		
 		/// <returns>Label definition for an instance label type</returns>
-		ILabelDefinitionResolver CreateInstanceLabelDefinitionResolver(DataSession session);
+		ILabelDefinitionResolver CreateInstanceLabelDefinitionResolver(IInstanceDataAccess session);
 
 		/// <summary>
 		/// Creates an ILabelDefinitionResolver to to resolve label definitions for element label types.
@@ -62,6 +63,6 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
 		/// <param name="sheet">The current sheet.</param>
 		/// <param name="parts">Parts to scan for element names the dynamic provider knows.</param>		
 		/// <returns> A label definition for an element label type</returns>
-		ILabelDefinitionResolver CreateElementLabelDefinitionResolver(ICriteriaProvider criteriaProvider, IReportElementResultProvider elementsProvider, DataSession session, DateTime reportDate, Sheet sheet, params ReportPart[] parts);
+		ILabelDefinitionResolver CreateElementLabelDefinitionResolver(ICriteriaProvider criteriaProvider, IReportElementResultProvider elementsProvider, IInstanceDataAccess session, DateTime reportDate, Sheet sheet, params ReportPart[] parts);
 	}
 }

@@ -2,6 +2,7 @@ using ElvaVio.OfficeConnect.DocumentModel;
 using ElvaVio.OfficeConnect.Reporting.Controller;
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 
 namespace ElvaVio.OfficeConnect.Reporting.Services
 {
@@ -20,7 +21,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
 		/// <param name="currentRefreshDate">Currnent refresh date</param>
 		/// <returns>Results of the refresh - a collection of cell coordinates and
 		/// the before/after values.</returns>
-		IEnumerable<CellResult> ResolveLabelDefinitions(Sheet sheet, ICriteriaProvider criteriaProvider, DateTime currentRefreshDate);
+		Task<IEnumerable<CellResult>> ResolveLabelDefinitionsAsync(Sheet sheet, ICriteriaProvider criteriaProvider, DateTime currentRefreshDate);
 
 		/// <summary>
 		/// Resolves dynamic infor at the specified coordinates and returns the results.
@@ -33,6 +34,6 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
 		/// <param name="currentRefreshDate">Currnent refresh date.</param>
 		/// <returns>Results of the refresh - a collection of cell coordinates and
 		/// the before/after values.</returns>
-		IEnumerable<CellResult> ResolveLabelDefinitions(Sheet sheet, ICriteriaProvider criteriaProvider, IEnumerable<int> rows, IEnumerable<int> columns, DateTime currentRefreshDate);
+		Task<IEnumerable<CellResult>> ResolveLabelDefinitionsAsync(Sheet sheet, ICriteriaProvider criteriaProvider, IEnumerable<int> rows, IEnumerable<int> columns, DateTime currentRefreshDate);
 	}
 }

@@ -4,6 +4,7 @@ using ElvaVio.OfficeConnect.Reporting.Common;
 using ElvaVio.OfficeConnect.Reporting.Controller;
 using ElvaVio.OfficeConnect.Reporting.DocumentModel;
 using ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions;
+using SheetScope = ElvaVio.OfficeConnect.Reporting.DocumentModel.SheetScope;
 using ElvaVio.OfficeConnect.DocumentModel;
 using ElvaVio.Reporting.Common;
 using System;

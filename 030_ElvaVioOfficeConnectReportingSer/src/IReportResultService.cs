@@ -1,6 +1,7 @@
 using ElvaVio.Common;
 using ElvaVio.OfficeConnect.Locations;
 using ElvaVio.OfficeConnect.Reporting.Controller;
+using ElvaVio.OfficeConnect.Reporting.DocumentModel;
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -29,7 +30,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
 		/// <returns>A collection of report results, each may be for a different period.</returns>
 		/// <remarks>Note that this method requires a document model to be passed to it. This is necessary because this method does not
 		/// just talk to the OfficeConnect workbook, but also to the individual cell controls.</remarks>
-		Task<IEnumerable<IReportResult>> GetReportResults(ReportScope reportScope, IProgress<ProgressStatus> progressReporter, CancellationToken cancellationToken);
+		IAsyncEnumerable<IReportResult> GetReportResults(ReportScope reportScope, IProgress<ProgressStatus> progressReporter, CancellationToken cancellationToken);
 
 		/// <summary>
 		/// Gets report results.
@@ -52,6 +53,6 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
 		/// <returns>A collection of report results, each may be for a different period.</returns>
 		/// <remarks>Note that this method requires a document model to be passed to it. This is necessary because this method does not
 		/// just talk to the OfficeConnect workbook, but also to the individual cell controls.</remarks>
-		Task<IEnumerable<IReportResult>> GetReportResults(ReportScope reportScope, IProgress<ProgressStatus> progressReporter, LocationCacheCollection locationCaches, IReportStructureUpdater reportStructureUpdater, CancellationToken cancellationToken);
+		IAsyncEnumerable<IReportResult> GetReportResults(ReportScope reportScope, IProgress<ProgressStatus> progressReporter, LocationCacheCollection locationCaches, IReportStructureUpdater reportStructureUpdater, CancellationToken cancellationToken);
 	}
 }

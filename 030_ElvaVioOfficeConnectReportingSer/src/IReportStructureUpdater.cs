@@ -1,5 +1,8 @@
 using ElvaVio.OfficeConnect.Reporting.Controller;
+using ElvaVio.OfficeConnect.Reporting.DocumentModel;
 using ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions;
+using IExpansionFilter = ElvaVio.OfficeConnect.Reporting.DocumentModel.IExpansionFilter;
+using SheetScope = ElvaVio.OfficeConnect.Reporting.DocumentModel.SheetScope;
 using System.Threading;
 using System.Threading.Tasks;
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using ElvaVio.OfficeConnect.Reporting.Clients.Interfaces;
 using ElvaVio.OfficeConnect.Reporting.Controller;
+using ElvaVio.OfficeConnect.Reporting.DocumentModel;
 using ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions;
 
 namespace ElvaVio.OfficeConnect.Reporting.Services

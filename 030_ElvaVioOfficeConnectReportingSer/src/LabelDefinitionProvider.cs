@@ -164,17 +164,17 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
             var elementTypes = new HashSet<ReportElementType>();
             if (sheet != null)
             {
-                foreach (var columnCoordinate in criteriaProvider.ColumnProperties(sheet))
+                foreach (var columnCoordinate in criteriaProvider.ColumnPropertiesAsync(sheet).GetAwaiter().GetResult())
                 {
                     elementTypes.UnionWith(GetElementTypesFromCriteria(dataSession, columnCoordinate.Criteria));
                 }
 
-                foreach (var rowCoordinate in criteriaProvider.RowProperties(sheet))
+                foreach (var rowCoordinate in criteriaProvider.RowPropertiesAsync(sheet).GetAwaiter().GetResult())
                 {
                     elementTypes.UnionWith(GetElementTypesFromCriteria(dataSession, rowCoordinate.Criteria));
                 }
 
-                foreach (var cellCoordinate in criteriaProvider.CellProperties(sheet))
+                foreach (var cellCoordinate in criteriaProvider.CellPropertiesAsync(sheet).GetAwaiter().GetResult())
                 {
                     elementTypes.UnionWith(GetElementTypesFromCriteria(dataSession, cellCoordinate.Criteria));
                 }

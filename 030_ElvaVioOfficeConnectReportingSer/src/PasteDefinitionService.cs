@@ -166,7 +166,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                     // descriptions.
                     this.applicationClient.ExecuteWithoutScreenUpdates(() =>
                     {
-                        IGridPresenter gridPresenter = locationMap.Key.GetExcelGridPresenter();
+                        IGridPresenter gridPresenter = locationMap.Key.GridPresenter;
                         gridPresenter.Update(cells, false);
                     });
                 }
@@ -198,7 +198,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                 locations = lm.GetLocations(
                     from r in result
                     select LocationHelper.GetLocationInfo(this.workbookClient.FullName, sheet.Id, r.Item2),
-                    forPaste: true)
+                    create: true)
                     .ToDictionary(l => l.GetCellAddress(), l => l);
 
                 foreach ((CellAddress sourceAddress, CellAddress desinationAddress) in result)

@@ -41,7 +41,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
         {
             // Only a successful action raises the change callback, so failed or no-op actions
             // leave derived services unnotified.
-            var action = new EnableElementsAction(this.session, this.Criteria, elements, enabled, enableUnknownElements);
+            var action = new EnableElementsAction(new ReportElementResultProvider(this.session).ReportElementAccess, this.session.DataInstance, this.Criteria, elements, enabled, enableUnknownElements);
             var result = action.Execute();
             if (result == ActionResult.Success)
             {

@@ -9,6 +9,8 @@ using ElvaVio.OfficeConnect.Reporting.Common;
 using ElvaVio.OfficeConnect.Reporting.Controller;
 using ElvaVio.OfficeConnect.Reporting.DocumentModel;
 using ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions;
+using IExpansionFilter = ElvaVio.OfficeConnect.Reporting.DocumentModel.IExpansionFilter;
+using SheetScope = ElvaVio.OfficeConnect.Reporting.DocumentModel.SheetScope;
 using ElvaVio.OfficeConnect.Reporting.Services.Properties;
 using ElvaVio.Reporting.Common;
 using ElvaVio.Reporting.DataAdapter;
@@ -525,7 +527,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                 PartExpansionInfo expansionInfo;
                 try
                 {
-                    expansionInfo = new PartExpansionInfoHelper(expansionLimit).GetExpansionInfo(part, selectedElementIds, selectedOptions, reportSheetDefinition, session, reportDate);
+                    expansionInfo = new PartExpansionInfoHelper(expansionLimit).GetExpansionInfo(part, selectedElementIds, selectedOptions, reportSheetDefinition, new ClientInstanceDataAccess(session), reportDate);
                 }
                 catch (ExpansionOutOfRangeException ex)
                 {
@@ -601,7 +603,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
             LocationOverrideInfo overrideInfo)
         {
             var elementInfoHelper = new ElementInfoHelper(session, new ReportElementResultProvider(session), GetReportDate(documentManager, workbookClient, session));
-            IEnumerable<ElementInfo> elementInfos = elementInfoHelper.GetReportElementsInfo(GetSelectionCriteria(session, expandElements, reportSheetDefinition.GetParentEntities(location)), false);
+            IEnumerable<ElementInfo> elementInfos = elementInfoHelper.GetReportElementsInfo(GetSelectionCriteria(session, expandElements, reportSheetDefinition.GetParentEntities(location)), false, null, false, false);
 
             ExpandToLevelClientInput input = null;
             if (options != null && options.Type == HierarchyType.FullDrill)
@@ -624,7 +626,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                     new ExpandToLevelClientInput(elementInfos, location.LocationInfo, options, isDescendant, overrideInfo);
             }
 
-            return workbookClient.GetExpandToLevelClient(supportedFeatures).GetExpandOptions(input, workbookClient.WindowHandle);
+            return workbookClient.GetExpandToLevelClient(supportedFeatures).GetExpandOptions(input, workbookClient.WindowHandle, new ReportElementResultProvider(session).ReportElementAccess);
         }
 
         /// <summary>
@@ -1453,7 +1455,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
 
         private ActionResult RemoveHierarchyInternal(Document document, Sheet sheet, IEnumerable<ILocationInfo> locations)
         {
-            return new RemoveHierarchyAction(documentManager, locationManager, document, sheet, locations).Execute();
+            return new RemoveHierarchyAction(documentManager, document, sheet, locationManager.GetLocations(locations)).Execute();
         }
 
         private void UpdateLocations(IDocumentContainerClient workbookClient, Guid sheetId)

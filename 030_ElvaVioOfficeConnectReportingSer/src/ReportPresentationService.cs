@@ -78,12 +78,12 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                 TimingEventSource.Log.SubEventStarted(eventTypeOuter, eventTypeInner, eventName);
 
                 var aggregator = GetCellValueItemAggregator(sheetRefreshResult, isPresentationBatchingEnabled, presentationBatchCellCount);
-                var excelGridPresenter = worksheetClient.GetExcelGridPresenter();
+                var excelGridPresenter = worksheetClient.GridPresenter;
                 // With batching, the presenter receives the aggregator itself and pulls the
                 // batches from it. Without batching, only the first collection is written.
                 if (isPresentationBatchingEnabled)
                 {
-                    excelGridPresenter.Update(aggregator, isApplyColors: true, autoFitColumns: autofitColumns);
+                    excelGridPresenter.Update(aggregator, overwrite: true, autoFitColumns: autofitColumns);
                 }
                 else
                 {
@@ -91,7 +91,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
 
                     if (!cellValueCollection.IsNullOrEmpty())
                     {
-                        excelGridPresenter.Update(cellValueCollection, isApplyColors: true, autoFitColumns: autofitColumns);
+                        excelGridPresenter.Update(cellValueCollection, overwrite: true, autoFitColumns: autofitColumns);
                     }
                 }
             }

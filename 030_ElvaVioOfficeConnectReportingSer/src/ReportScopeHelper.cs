@@ -4,6 +4,7 @@ using System.Linq;
 using ElvaVio.Common;
 using ElvaVio.OfficeConnect.Common;
 using ElvaVio.OfficeConnect.Reporting.Controller;
+using ElvaVio.OfficeConnect.Reporting.DocumentModel;
 
 namespace ElvaVio.OfficeConnect.Reporting.Services
 {

@@ -5,7 +5,6 @@ using ElvaVio.OfficeConnect.Reporting.DocumentModel;
 using ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions;
 using System;
 using System.Collections.Generic;
-using ElvaVio.OfficeConnect.DocumentModel.Extensions;
 
 namespace ElvaVio.OfficeConnect.Reporting.Services
 {

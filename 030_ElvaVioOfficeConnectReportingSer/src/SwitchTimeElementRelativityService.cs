@@ -308,7 +308,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                     return SwitchTimeElementRelativityResult.Success;
                 case ActionEndState.Failed:
                     return SwitchTimeElementRelativityResult.Failed;
-                case ActionEndState.Cancelled:
+                case ActionEndState.Canceled:
                     return SwitchTimeElementRelativityResult.Cancel;
                 default:
                     return SwitchTimeElementRelativityResult.None;

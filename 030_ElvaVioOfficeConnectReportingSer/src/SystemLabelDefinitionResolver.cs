@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Common = ElvaVio.OfficeConnect.Reporting.Common;
 
 namespace ElvaVio.OfficeConnect.Reporting.Services
@@ -38,6 +39,13 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
             this.rounding = rounding;
             this.lastRefreshDate = lastRefreshDate;
             this.dateTimeFormatInfo = dateTimeFormatInfo;
+        }
+
+        /// <inheritdoc />
+        public Task<ResolvedLabelDefinitionResult> ResolveAsync(IEnumerable<ElvaVio.Reporting.Common.LabelDefinition> labelDefinitions)
+        {
+            // The work is synchronous; the completed task only satisfies the async interface.
+            return Task.FromResult(this.Resolve(labelDefinitions));
         }
 
         /// <summary>
@@ -172,39 +180,39 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                     {
                         case Rounding.Exact:
                             // Exact rounding shows the ones label, meaning values are not scaled.
-                            result = Common.Strings.OnesLabel;
+                            result = Reporting.Common.Strings.OnesLabel;
                             break;
 
                         case Rounding.Hundreds:
-                            result = Common.Strings.HundredsLabel;
+                            result = Reporting.Common.Strings.HundredsLabel;
                             break;
 
                         case Rounding.Thousands:
-                            result = Common.Strings.ThousandsLabel;
+                            result = Reporting.Common.Strings.ThousandsLabel;
                             break;
 
                         case Rounding.TenThousands:
-                            result = Common.Strings.TenThousandsLabel;
+                            result = Reporting.Common.Strings.TenThousandsLabel;
                             break;
 
                         case Rounding.HundredThousands:
-                            result = Common.Strings.HundredThousandsLabel;
+                            result = Reporting.Common.Strings.HundredThousandsLabel;
                             break;
 
                         case Rounding.Millions:
-                            result = Common.Strings.MillionsLabel;
+                            result = Reporting.Common.Strings.MillionsLabel;
                             break;
 
                         case Rounding.TenMillions:
-                            result = Common.Strings.TenMillionsLabel;
+                            result = Reporting.Common.Strings.TenMillionsLabel;
                             break;
 
                         case Rounding.HundredMillions:
-                            result = Common.Strings.HundredMillionsLabel;
+                            result = Reporting.Common.Strings.HundredMillionsLabel;
                             break;
 
                         case Rounding.Billions:
-                            result = Common.Strings.BillionsLabel;
+                            result = Reporting.Common.Strings.BillionsLabel;
                             break;
 
                         default:

@@ -96,10 +96,9 @@ namespace ElvaVio.OfficeConnect.Reporting.Services.Bridge
             }
 
             // Location caches are refreshed before any report runs, because RefreshDocument reads
-            // locationCache; skipIfAlreadyUpdated avoids repeating that work for a scope already
-            // done.
+            // locationCache; parts whose location no longer exists are deleted on the way.
             var updateLocationService = new UpdateLocationsService(locationManager, documentEventInvoker, document);
-            LocationCacheCollection locationCache = await updateLocationService.UpdateAndGetLocationCachesAsync(workbookInfo.Name, scope, skipIfAlreadyUpdated: true).ConfigureAwait(false);
+            LocationCacheCollection locationCache = await updateLocationService.UpdateAndGetLocationCachesAsync(workbookInfo.Name, scope, deletePartsWithoutLocation: true).ConfigureAwait(false);
 
             // The cast makes progressClient also implement IProgress<ProgressStatus>, or an
             // InvalidCastException is thrown here after the cache update has run. The token goes

@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using ElvaVio.OfficeConnect.Common;
 using ElvaVio.OfficeConnect.DocumentModel;
 using ElvaVio.OfficeConnect.Locations;
+using ElvaVio.OfficeConnect.Locations.Spreadsheet;
 
 namespace ElvaVio.OfficeConnect.Reporting.Services
 {

@@ -18,6 +18,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
     using ElvaVio.Reporting.Common;
     using ElvaVio.Reporting.DataAdapter;
     using ElvaVio.Common;
+    using SheetScope = ElvaVio.OfficeConnect.Reporting.DocumentModel.SheetScope;
 
     /// <summary>
     /// Retrieves report results.

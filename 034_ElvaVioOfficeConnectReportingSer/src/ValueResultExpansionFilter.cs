@@ -121,7 +121,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
             if (valueProcessingData != null)
             {
                 // The filter axis is the opposite of axis that was processed, so need to flip them.
-                var isFilterRowAxis = root.Location.LocationInfo.TargetIdentity == Spreadsheet.LocationInfo.RowLocationInfoIdentity;
+                var isFilterRowAxis = root.Location.LocationInfo.TargetIdentity == Locations.Spreadsheet.LocationInfo.RowLocationInfoIdentity;
                 axisId = isFilterRowAxis ? valueProcessingData.RowAxisId : valueProcessingData.ColumnAxisId;
 
                 // Find any default types that are used for all element types.

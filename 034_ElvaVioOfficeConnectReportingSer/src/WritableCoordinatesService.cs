@@ -8,6 +8,7 @@ using ElvaVio.OfficeConnect.DocumentModel;
 using ElvaVio.OfficeConnect.Locations;
 using ElvaVio.OfficeConnect.Reporting.Controller;
 using ElvaVio.OfficeConnect.Reporting.DocumentModel;
+using SheetScope = ElvaVio.OfficeConnect.Reporting.DocumentModel.SheetScope;
 using ElvaVio.OfficeConnect.Reporting.Services.Common;
 using ElvaVio.Reporting.DataAdapter;
 using CoordinateInfo = ElvaVio.Reporting.DataAdapter.CoordinateInfo;

@@ -9,8 +9,8 @@ namespace ElvaVio.OfficeConnect.Reporting.Upgrade
     using DocumentModel;
     using Locations;
     using Locations.Spreadsheet;
-    using Reporting.DataAdapter;
-    using Reporting.DataAdapter.AP;
+    using ElvaVio.Reporting.DataAdapter;
+    using ElvaVio.Reporting.DataAdapter.AP;
     using ReportDefinitionManager;
 
     /// <summary>

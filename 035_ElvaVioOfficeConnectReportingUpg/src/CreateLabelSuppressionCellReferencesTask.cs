@@ -5,7 +5,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Upgrade
     using System.ComponentModel.Composition;
     using System.Linq;
     using Clients.Interfaces;
-    using Common;
+    using ElvaVio.Common;
     using DocumentModel;
     using Locations;
     using Locations.Spreadsheet;

@@ -4,7 +4,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Upgrade
     using System.Collections.Generic;
     using System.ComponentModel.Composition;
     using System.Linq;
-    using Common;
+    using ElvaVio.Common;
     using Controller;
     using Locations.Spreadsheet;
     using ReportDefinitionManager;

@@ -74,7 +74,29 @@ namespace ElvaVio.OfficeConnect.ViewModels
 
         public ObservableCollection<TreeItem> Instances { get; }
 
-        public TreeItem SelectedItem => this.selectedInstance;
+        public TreeItem SelectedItem
+        {
+            get
+            {
+                return this.selectedInstance;
+            }
+
+            set
+            {
+                if (this.selectedInstance != value)
+                {
+                    T oldInstance = this.SelectedInstance;
+                    this.selectedInstance = value;
+                    this.OnPropertyChanged(nameof(this.SelectedItem));
+                    this.OnInstanceChanged(oldInstance, this.SelectedInstance);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The instance that the selected item stands for, or null when nothing is selected.
+        /// </summary>
+        public T SelectedInstance => this.selectedInstance?.Value as T;
 
         public bool IsEnabled
         {

@@ -28,6 +28,16 @@ namespace ElvaVio.OfficeConnect.Windows
         /// An error more severe than Error, kept as a separate result so callers can handle it
         /// differently.
         /// </summary>
-        CriticalError
+        CriticalError,
+
+        /// <summary>
+        /// The update definition could not be used; the same as <see cref="CriticalError"/>.
+        /// </summary>
+        IncorrectManifest = CriticalError,
+
+        /// <summary>
+        /// Skipped; the same as <see cref="UpdateCheckSkipped"/>.
+        /// </summary>
+        ProductUpdateSkipped = UpdateCheckSkipped
     }
 }

@@ -33,6 +33,16 @@ namespace ElvaVio.OfficeConnect.Windows
         /// <summary>
         /// The update process had an error
         /// </summary>
-        Error
+        Error,
+
+        /// <summary>
+        /// The update installation was started; the same as <see cref="Updating"/>.
+        /// </summary>
+        Initiated = Updating,
+
+        /// <summary>
+        /// The user did not go on with the update; the same as <see cref="Canceled"/>.
+        /// </summary>
+        SkippedByUser = Canceled
     }
 }

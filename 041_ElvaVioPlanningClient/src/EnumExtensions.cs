@@ -200,6 +200,12 @@ namespace ElvaVio.Planning.Client
                 case "single":
                     return VersionOption.Single;
 
+                case "input":
+                    return VersionOption.Input;
+
+                case "current":
+                    return VersionOption.Current;
+
                 default:
                     return VersionOption.None;
             }
@@ -214,6 +220,12 @@ namespace ElvaVio.Planning.Client
 
                 case VersionOption.Single:
                     return "single";
+
+                case VersionOption.Input:
+                    return "input";
+
+                case VersionOption.Current:
+                    return "current";
 
                 default:
                     return string.Empty;
@@ -239,6 +251,24 @@ namespace ElvaVio.Planning.Client
                 case "SCENARIO":
                     return VersionType.Scenario;
 
+                case "DELTA":
+                    return VersionType.Delta;
+
+                case "ADJUSTMENTS":
+                    return VersionType.Adjustments;
+
+                case "FREEFORM":
+                    return VersionType.Freeform;
+
+                case "VIEW":
+                    return VersionType.View;
+
+                case "HEADER":
+                    return VersionType.Header;
+
+                case "WORKING_SANDBOX":
+                    return VersionType.WORKING_SANDBOX;
+
                 default:
                     return VersionType.None;
             }
@@ -262,6 +292,24 @@ namespace ElvaVio.Planning.Client
 
                 case VersionType.Scenario:
                     return "SCENARIO";
+
+                case VersionType.Delta:
+                    return "DELTA";
+
+                case VersionType.Adjustments:
+                    return "ADJUSTMENTS";
+
+                case VersionType.Freeform:
+                    return "FREEFORM";
+
+                case VersionType.View:
+                    return "VIEW";
+
+                case VersionType.Header:
+                    return "HEADER";
+
+                case VersionType.WORKING_SANDBOX:
+                    return "WORKING_SANDBOX";
 
                 default:
                     return string.Empty;

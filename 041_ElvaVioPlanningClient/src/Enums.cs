@@ -143,6 +143,121 @@ namespace ElvaVio.Planning.Client
         /// The account type is custom.
         /// </summary>
         [XmlEnum(Name = "Z")] Custom,
+
+        /// <summary>
+        /// The account is of type folder.
+        /// </summary>
+        Folder,
+
+        /// <summary>
+        /// The account is of type credit card.
+        /// </summary>
+        CreditCard,
+
+        /// <summary>
+        /// The account is of type debit.
+        /// </summary>
+        Debit,
+
+        /// <summary>
+        /// The account is of type inflow.
+        /// </summary>
+        Inflow,
+
+        /// <summary>
+        /// The account is of type intercompany customer.
+        /// </summary>
+        IntercompanyCustomer,
+
+        /// <summary>
+        /// The account is of type intercompany supplier.
+        /// </summary>
+        IntercompanySupplier,
+
+        /// <summary>
+        /// The account is of type outflow.
+        /// </summary>
+        Outflow,
+
+        /// <summary>
+        /// The account is of type payment in kind.
+        /// </summary>
+        PaymentInKind,
+
+        /// <summary>
+        /// The account is of type sales.
+        /// </summary>
+        Sales,
+
+        /// <summary>
+        /// The account is of type self-managed cost.
+        /// </summary>
+        SelfManagedCost,
+
+        /// <summary>
+        /// The account is of type non-self-managed cost.
+        /// </summary>
+        NonSelfManagedCost,
+
+        /// <summary>
+        /// The account is of type stock option.
+        /// </summary>
+        StockOption,
+
+        /// <summary>
+        /// The account is of type tax.
+        /// </summary>
+        Tax,
+
+        /// <summary>
+        /// The account is of type vendor prepayment.
+        /// </summary>
+        VendorPrePayment,
+
+        /// <summary>
+        /// The account is of type general.
+        /// </summary>
+        General,
+
+        /// <summary>
+        /// The account is of type vendor payment.
+        /// </summary>
+        VendorPayment,
+
+        /// <summary>
+        /// The account is of type statistical.
+        /// </summary>
+        Stat,
+
+        /// <summary>
+        /// The account is of type health.
+        /// </summary>
+        Health,
+
+        /// <summary>
+        /// The account is of type calculated.
+        /// </summary>
+        Calc,
+
+        /// <summary>
+        /// The account is of type share count.
+        /// </summary>
+        ShareCount,
+
+        /// <summary>
+        /// The account is of type connect.
+        /// </summary>
+        Connect,
+
+        /// <summary>
+        /// The account is of type time-phased.
+        /// </summary>
+        TimePhased,
+
+        /// <summary>
+        /// The account is of type accrual metric.
+        /// </summary>
+        AccrualMetric
     }
 
     /// <summary>
@@ -231,7 +346,12 @@ namespace ElvaVio.Planning.Client
         /// <summary>
         /// Period to date.
         /// </summary>
-        PeriodToDate
+        PeriodToDate,
+
+        /// <summary>
+        /// The period to date.
+        /// </summary>
+        [XmlIgnore] ToDate = PeriodToDate
     }
 
     /// <summary>
@@ -354,7 +474,37 @@ namespace ElvaVio.Planning.Client
         /// <summary>
         /// Version dimension element.
         /// </summary>
-        Version
+        Version,
+
+        /// <summary>
+        /// The element is of type to date.
+        /// </summary>
+        ToDate,
+
+        /// <summary>
+        /// The element is of type calendar.
+        /// </summary>
+        Calendar,
+
+        /// <summary>
+        /// The element is of type custom calculated calendar type.
+        /// </summary>
+        CustomCalculatedCalendarType,
+
+        /// <summary>
+        /// The element is of type list subsidiary.
+        /// </summary>
+        ListSubsidiary,
+
+        /// <summary>
+        /// The element is of type list elimination.
+        /// </summary>
+        ListElimination,
+
+        /// <summary>
+        /// The element is of type meta component.
+        /// </summary>
+        MetaComponent
     }
 
     /// <summary>
@@ -605,7 +755,47 @@ namespace ElvaVio.Planning.Client
         /// <summary>
         /// Display leaf elements with their elimination percentage.
         /// </summary>
-        Elimination
+        Elimination,
+
+        /// <summary>
+        /// The rollup mode is default.
+        /// </summary>
+        Default,
+
+        /// <summary>
+        /// The rollup mode is incremental.
+        /// </summary>
+        Incremental,
+
+        /// <summary>
+        /// The rollup mode is total.
+        /// </summary>
+        Total,
+
+        /// <summary>
+        /// The rollup mode is self.
+        /// </summary>
+        Self,
+
+        /// <summary>
+        /// The rollup mode is descendants.
+        /// </summary>
+        Descendants,
+
+        /// <summary>
+        /// The rollup mode is descendants and self.
+        /// </summary>
+        DescendantsAndSelf,
+
+        /// <summary>
+        /// The rollup mode is force rollup.
+        /// </summary>
+        ForceRollup,
+
+        /// <summary>
+        /// The rollup mode is force drilldown.
+        /// </summary>
+        ForceDrilldown
     }
 
     /// <summary>
@@ -641,7 +831,27 @@ namespace ElvaVio.Planning.Client
         /// <summary>
         /// Dimension attribute sheet.
         /// </summary>
-        [XmlEnum(Name = "CUSTOM_ATTRIBUTE")] CustomAttribute
+        [XmlEnum(Name = "CUSTOM_ATTRIBUTE")] CustomAttribute,
+
+        /// <summary>
+        /// The secured dimension is time.
+        /// </summary>
+        [XmlEnum(Name = "TIME")] Time,
+
+        /// <summary>
+        /// The secured dimension is the plan.
+        /// </summary>
+        [XmlEnum(Name = "PLAN")] Plan,
+
+        /// <summary>
+        /// The secured dimension is a custom attribute.
+        /// </summary>
+        [XmlIgnore] Attributes = CustomAttribute,
+
+        /// <summary>
+        /// The secured dimension is a custom dimension.
+        /// </summary>
+        [XmlIgnore] Dimension = CustomDimension
     }
 
     /// <summary>
@@ -662,7 +872,17 @@ namespace ElvaVio.Planning.Client
         /// <summary>
         /// Company.
         /// </summary>
-        [XmlEnum(Name = "company")] Company
+        [XmlEnum(Name = "company")] Company,
+
+        /// <summary>
+        /// Secured.
+        /// </summary>
+        [XmlEnum(Name = "secured")] Secured,
+
+        /// <summary>
+        /// Custom secured.
+        /// </summary>
+        [XmlEnum(Name = "customSecured")] CustomSecured
     }
 
 
@@ -679,7 +899,22 @@ namespace ElvaVio.Planning.Client
         /// <summary>
         /// The sheet is an assumption.
         /// </summary>
-        Assumptions
+        Assumptions,
+
+        /// <summary>
+        /// The sheet is a normal sheet.
+        /// </summary>
+        Normal = Sheets,
+
+        /// <summary>
+        /// The sheet is a standard sheet.
+        /// </summary>
+        Asap = Sheets,
+
+        /// <summary>
+        /// The sheet is an assumption.
+        /// </summary>
+        Assumption = Assumptions
     }
 
     /// <summary>
@@ -705,7 +940,12 @@ namespace ElvaVio.Planning.Client
         /// <summary>
         /// Suppress blank and zero cells.
         /// </summary>
-        [XmlEnum(Name = "2")] SuppressZeroBlank
+        [XmlEnum(Name = "2")] SuppressZeroBlank,
+
+        /// <summary>
+        /// Suppress the rows whose values are all zero or blank.
+        /// </summary>
+        [XmlIgnore] Rows = SuppressZeroBlank
     }
 
     /// <summary>
@@ -747,7 +987,17 @@ namespace ElvaVio.Planning.Client
         /// <summary>
         /// Display only the folder and versions passed in as a parameter.
         /// </summary>
-        Single
+        Single,
+
+        /// <summary>
+        /// The input (working) data of the version.
+        /// </summary>
+        Input,
+
+        /// <summary>
+        /// The current version.
+        /// </summary>
+        Current
     }
     
     /// <summary>
@@ -783,7 +1033,47 @@ namespace ElvaVio.Planning.Client
         /// <summary>
         /// The version is of type scenario.
         /// </summary>
-        [XmlEnum(Name = "SCENARIO")] Scenario
+        [XmlEnum(Name = "SCENARIO")] Scenario,
+
+        /// <summary>
+        /// The version holds changes relative to another version.
+        /// </summary>
+        [XmlEnum(Name = "DELTA")] Delta,
+
+        /// <summary>
+        /// The version holds adjustments to actuals.
+        /// </summary>
+        [XmlEnum(Name = "ADJUSTMENTS")] Adjustments,
+
+        /// <summary>
+        /// The version is of type freeform.
+        /// </summary>
+        [XmlEnum(Name = "FREEFORM")] Freeform,
+
+        /// <summary>
+        /// The version is a view of other versions.
+        /// </summary>
+        [XmlEnum(Name = "VIEW")] View,
+
+        /// <summary>
+        /// The version is a header that groups versions and can't be selected.
+        /// </summary>
+        [XmlEnum(Name = "HEADER")] Header,
+
+        /// <summary>
+        /// The version is a working sandbox.
+        /// </summary>
+        [XmlEnum(Name = "WORKING_SANDBOX")] WORKING_SANDBOX,
+
+        /// <summary>
+        /// The version is of type planning.
+        /// </summary>
+        [XmlIgnore] Plan = Planning,
+
+        /// <summary>
+        /// The version is of type scenario.
+        /// </summary>
+        [XmlIgnore] Scenarios = Scenario
     }
 
     /// <summary>
@@ -820,5 +1110,10 @@ namespace ElvaVio.Planning.Client
         /// Locked.
         /// </summary>
         [XmlEnum(Name = "L")] Locked,
+
+        /// <summary>
+        /// Rolled up from the levels below.
+        /// </summary>
+        [XmlEnum(Name = "ROLLUP")] Rollup,
     }
 }

@@ -176,7 +176,7 @@ namespace ElvaVio.Planning.Client
         }
     }
 
-    public class MessageCollection : Collection<Message>, IXmlSerializable
+    public class MessageCollection : Collection<Message>, IXmlSerializable, IEnumerable
     {
         private const string MessagesSetElementName = "messages";
         private const string MessageElementName = "message";
@@ -397,6 +397,19 @@ namespace ElvaVio.Planning.Client
         private readonly IRequestCustomization requestCustomization;
         private readonly InstanceInfo instanceInfo;
         private readonly int longRunningRequestTimeout;
+
+        /// <summary>
+        /// Initialize a new instance of the <see cref="PlanningClient"/> class using the supplied uri
+        /// and credentials, with the default long-running timeout and no instance info.
+        /// </summary>
+        /// <param name="uri">The uri of the planning server instance to connect to</param>
+        /// <param name="credential">The user's credentials</param>
+        /// <param name="requestCustomization">Optional request customizations for navigation overrides such as odata, swagger, etc.</param>
+        /// <param name="httpClientFactory">The <see cref="IHttpClientFactory"/> to use in requests.</param>
+        public PlanningClient(Uri uri, ICredential credential, IRequestCustomization requestCustomization, IHttpClientFactory httpClientFactory)
+            : this(uri, credential, requestCustomization, 0, null, httpClientFactory)
+        {
+        }
 
         /// <summary>
         /// Initialize a new instance of the <see cref="PlanningClient"/> class using the supplied uri

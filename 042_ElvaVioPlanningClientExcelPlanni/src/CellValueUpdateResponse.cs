@@ -58,5 +58,17 @@ namespace ElvaVio.Planning.Client.ExcelPlanning
         /// </summary>
         [JsonProperty("requiredColumnsBlankCheckFailedColumnIds")]
         public ReadOnlyCollection<string> RequiredColumnsBlankCheckFailedColumnIds { get; private set; }
+
+        /// <summary>
+        /// Gets the message the service returned with the update, if any.
+        /// </summary>
+        [JsonProperty("message")]
+        public string Message { get; private set; }
+
+        /// <summary>
+        /// Gets the rows whose column locks changed because of the update.
+        /// </summary>
+        [JsonProperty("dacLockInfo")]
+        public ReadOnlyCollection<DacLockInfo> DacLockInfo { get; private set; }
     }
 }

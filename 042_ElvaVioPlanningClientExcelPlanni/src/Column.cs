@@ -37,7 +37,7 @@ namespace ElvaVio.Planning.Client.ExcelPlanning
 
         public Column() { }
 
-        public Column(Period period, Stratum rootStratum, bool isRelativeRoot)
+        public Column(ElvaVio.Planning.Client.Period period, Stratum rootStratum, bool isRelativeRoot)
         {
             if (period == null)
             {

@@ -14,9 +14,9 @@ namespace ElvaVio.Planning.Common
     /// </summary>
     public class ApiClientDetailsProvider : IApiClientDetailsProvider
     {
-        private readonly WorkdayWebRequest<AuthClientApiData> authClientDetailsRequest;
+        private readonly NorlelixWebRequest<AuthClientApiData> authClientDetailsRequest;
 
-        public ApiClientDetailsProvider(WorkdayWebRequest<AuthClientApiData> authClientDetailsRequest)
+        public ApiClientDetailsProvider(NorlelixWebRequest<AuthClientApiData> authClientDetailsRequest)
         {
             this.authClientDetailsRequest = authClientDetailsRequest ?? throw new ArgumentNullException(nameof(authClientDetailsRequest));
         }
@@ -25,7 +25,7 @@ namespace ElvaVio.Planning.Common
         {
             List<ConnectionProperty> connectionProperties = new List<ConnectionProperty>();
 
-            WorkdayApiResponse<AuthClientApiData> result;
+            NorlelixApiResponse<AuthClientApiData> result;
             try
             {
                 result = await authClientDetailsRequest.GetDataAsync(tokenType, token).ConfigureAwait(false);
@@ -58,11 +58,11 @@ namespace ElvaVio.Planning.Common
             // logged, unlike the other failure paths.
             if (clientData.Validate())
             {
-                connectionProperties.Add(new ConnectionProperty("WorkdayAuthorizationUrl", clientData.AuthorizationUrl));
-                connectionProperties.Add(new ConnectionProperty("WorkdayClientId", clientData.ClientId));
-                connectionProperties.Add(new ConnectionProperty("WorkdayRestApiUrl", clientData.RestApiUrl));
+                connectionProperties.Add(new ConnectionProperty("NorlelixAuthorizationUrl", clientData.AuthorizationUrl));
+                connectionProperties.Add(new ConnectionProperty("NorlelixClientId", clientData.ClientId));
+                connectionProperties.Add(new ConnectionProperty("NorlelixRestApiUrl", clientData.RestApiUrl));
                 // Always "True" here, because only PKCE entries reach this point.
-                connectionProperties.Add(new ConnectionProperty("WorkdayUsePkce", clientData.IsPkceGrantType.ToString()));
+                connectionProperties.Add(new ConnectionProperty("NorlelixUsePkce", clientData.IsPkceGrantType.ToString()));
             }
 
             return connectionProperties;

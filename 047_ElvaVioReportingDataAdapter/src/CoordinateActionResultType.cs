@@ -7,6 +7,15 @@ namespace ElvaVio.Reporting.DataAdapter
         Uri = 0,
 
         /// <summary>The result is a table.</summary>
-        Table = 1
+        Table = 1,
+
+        /// <summary>The result is a URL; the same as <see cref="Uri"/>.</summary>
+        Url = Uri,
+
+        /// <summary>An action on the selected cells whose result is a URI.</summary>
+        Selection = Uri,
+
+        /// <summary>An action on one cell whose result is a table.</summary>
+        Cell = Table
     }
 }

@@ -90,11 +90,11 @@ namespace ElvaVio.Reporting.DataAdapter
         }
 
         /// <summary>
-        /// Creates an <see cref="Common.Identity"/>.
+        /// Creates an <see cref="Identity"/>.
         /// </summary>
         /// <param name="adapterId">The ID of the adapter to use.</param>
         /// <param name="element">The <see cref="XElement"/> from which to create the identity.</param>
-        public Common.Identity CreateIdentity(int adapterId, XElement element)
+        public Identity CreateIdentity(int adapterId, XElement element)
         {
             // The null check runs before Execute, so a null element surfaces as an unwrapped
             // ArgumentNullException and not as an IdentityCreationException.

@@ -125,7 +125,7 @@ namespace ElvaVio.Reporting.DataAdapter
         {
             Throw.IfNull(ids, nameof(ids));
 
-            static int GetTypeSortOrder(ReportElementResult result, EntityIdentity typeId)
+            static int GetTypeSortOrder(ReportElementResult result, ReportElementType typeId)
             {
                 return result.GetElementType(typeId.Id)?.SortOrder ?? int.MaxValue;
             }

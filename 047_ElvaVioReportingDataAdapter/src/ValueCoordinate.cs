@@ -11,7 +11,7 @@ namespace ElvaVio.Reporting.DataAdapter
 		{
 			// A coordinate needs at least one element; null or empty input is rejected before
 			// anything is stored. Value itself may be null.
-			Throw.IfNullOrEmpty<ReportElementIdentity>(elements, "elements");
+			Throw.IfNullOrEmpty(elements, "elements");
 			// The element sequence is kept as given, not copied.
 			this.Elements = elements;
 			this.Value = value;

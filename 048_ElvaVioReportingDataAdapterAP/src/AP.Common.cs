@@ -2,11 +2,11 @@ using System;
 using System.Net.Http;
 using System.Text.Json;
 using System.Runtime.CompilerServices;
-using Norlelix.Connection;
-using Norlelix.Reporting.Common;
-using Norlelix.Planning.Common;
-using Norlelix.Planning.Client;
-using Norlelix.Reporting.DataAdapter;
+using ElvaVio.Connection;
+using ElvaVio.Reporting.Common;
+using ElvaVio.Planning.Common;
+using ElvaVio.Planning.Client;
+using ElvaVio.Reporting.DataAdapter;
 
 namespace ElvaVio.Reporting.DataAdapter.AP
 {

@@ -65,5 +65,20 @@ namespace ElvaVio.Reporting.DataAdapter.AP
         /// Gets a value indicating whether element caching should be enabled.
         /// </summary>
         public bool EnableElementCaching => this.applicationSettingsProvider?.GetValue<bool>("EnableElementCaching", true) ?? true;
+
+        /// <summary>
+        /// Gets when the debug files of a request are kept.
+        /// </summary>
+        public LogMode LogMode => this.applicationSettingsProvider?.GetValue<LogMode>("LogMode") ?? LogMode.None;
+
+        /// <summary>
+        /// Gets a value indicating whether the debug files of requests that were fast enough are kept too.
+        /// </summary>
+        public bool LowLatencyContainerDebugFiles => this.applicationSettingsProvider?.GetValue<bool>("LowLatencyContainerDebugFiles") ?? false;
+
+        /// <summary>
+        /// Gets the duration (in milliseconds) from which a request counts as slow.
+        /// </summary>
+        public int LatencyThresholdInMilliseconds => this.applicationSettingsProvider?.GetValue<int>("LatencyThresholdInMilliseconds") ?? 0;
     }
 }

@@ -6,8 +6,6 @@ using System.Threading.Tasks;
 using ElvaVio.Common;
 using ElvaVio.Planning.Client;
 using ElvaVio.Planning.DataAccess;
-using ElvaVio.Planning.DataAccess.Extensions;
-using DataElement = ElvaVio.Planning.Client.Element;
 
 namespace ElvaVio.Reporting.DataAdapter.AP
 {

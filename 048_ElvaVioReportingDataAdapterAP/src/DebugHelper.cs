@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text.Json;
 
 using ElvaVio.Common;
@@ -14,6 +15,11 @@ namespace ElvaVio.Reporting.DataAdapter.AP
     {
         private const string XmlExtension = ".xml";
         private const string JsonExtension = ".json";
+
+        /// <summary>
+        /// Put before the prefix of an error file, so that <see cref="Erase"/> keeps it.
+        /// </summary>
+        private const string ErrorFilePrefix = "Error";
 
         /// <summary>
         /// Serializes response to xml.  This adds a guid prefix to the filename
@@ -106,6 +112,53 @@ namespace ElvaVio.Reporting.DataAdapter.AP
             {
                 JsonSerialization.SerializeDataToJson(outputPath, data, serializerOptions);
             }, adapterSettings, JsonExtension);
+        }
+
+        /// <summary>
+        /// Logs the errors of a failed response and serializes the response to an error file that <see cref="Erase"/> keeps.
+        /// </summary>
+        /// <param name="prefixId">the guid of the request the response belongs to</param>
+        /// <param name="data">the failed response</param>
+        /// <param name="subDirectory">Subdirectory to save this file at</param>
+        /// <param name="adapterSettings">Adapter settings instance</param>
+        public static void LogError(Guid prefixId, XmlResponse data, string subDirectory, AdapterSettings adapterSettings)
+        {
+            string prefix = prefixId.ToStringShort();
+            Logger.WriteError("Request {0} failed: {1}", prefix, string.Join(Environment.NewLine, data.Errors?.Select(e => e.Text) ?? Enumerable.Empty<string>()));
+            Serialize(ErrorFilePrefix + prefix, data, subDirectory, adapterSettings);
+        }
+
+        /// <summary>
+        /// Deletes the request and response files of a request; its error files stay.
+        /// </summary>
+        /// <param name="prefixId">the guid that was prepended to the file names of the request</param>
+        /// <param name="logId">the id under which the service logged the request, if any</param>
+        /// <param name="subDirectory">Subdirectory the files were saved at</param>
+        /// <param name="adapterSettings">Adapter settings instance</param>
+        public static void Erase(Guid prefixId, string logId, string subDirectory, AdapterSettings adapterSettings)
+        {
+            if (!adapterSettings.AreDebugFeaturesEnabled || string.IsNullOrEmpty(adapterSettings.RequestResponseOutputPath))
+            {
+                return;
+            }
+
+            string directoryPath = string.IsNullOrEmpty(subDirectory) ? adapterSettings.RequestResponseOutputPath : Path.Combine(adapterSettings.RequestResponseOutputPath, subDirectory);
+            if (!Directory.Exists(directoryPath))
+            {
+                return;
+            }
+
+            string prefix = prefixId.ToStringShort();
+            foreach (string filePath in Directory.GetFiles(directoryPath, prefix + "*"))
+            {
+                File.Delete(filePath);
+            }
+
+            // The service keeps its own log of the request, which can still be found by this id.
+            if (!string.IsNullOrEmpty(logId))
+            {
+                Logger.WriteVerbose("The debug files {0} of the request logged by the service as {1} were erased.", prefix, logId);
+            }
         }
 
         /// <summary>

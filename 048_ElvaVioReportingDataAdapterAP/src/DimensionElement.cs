@@ -62,7 +62,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
         /// ArgumentNullException rather than NullReferenceException.
         /// </summary>
         public DimensionElement(DimensionValue responseDimensionValue, PlanningElementType elementType)
-            : base(elementType, Common.GeneralUtility.CheckNotNull(responseDimensionValue, "responseDimensionValue").Id, responseDimensionValue.Name, responseDimensionValue.Description)
+            : base(elementType, ElvaVio.Common.GeneralUtility.CheckNotNull(responseDimensionValue, "responseDimensionValue").Id, responseDimensionValue.Name, responseDimensionValue.Description)
         {
             if (string.IsNullOrEmpty(responseDimensionValue.Name))
             {
@@ -92,7 +92,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
         /// the id "0", so the type in the identity is what tells them apart.
         /// </summary>
         public DimensionElement(DimensionResponse responseDimension, PlanningElementType elementType)
-            : base(new TypeElementIdentity(TypeElementId, elementType), Common.GeneralUtility.CheckNotNull(responseDimension, "responseDimension").Name, null)
+            : base(new TypeElementIdentity(TypeElementId, elementType), ElvaVio.Common.GeneralUtility.CheckNotNull(responseDimension, "responseDimension").Name, null)
         {
             ShortName = responseDimension.ShortName;
             OriginalName = responseDimension.Name;

@@ -1,5 +1,6 @@
 using ElvaVio.Common;
 using System;
+using System.Xml.Linq;
 
 namespace ElvaVio.Reporting.DataAdapter.AP
 {
@@ -23,6 +24,16 @@ namespace ElvaVio.Reporting.DataAdapter.AP
             // Ordinal comparison, so ids that differ only by case are not equal. Two null ids
             // count as equal.
             return other is ElementsVersionIdentity norEquals && string.Equals(this.Id, norEquals.Id, StringComparison.Ordinal);
+        }
+
+        protected override int GetHashCodeInternal()
+        {
+            return this.Id?.GetHashCode(StringComparison.Ordinal) ?? 0;
+        }
+
+        public override XElement ToXml()
+        {
+            return new XElement("elementsVersion", new XAttribute("id", this.Id));
         }
     }
 }

@@ -1,7 +1,6 @@
 using System;
 
 using ElementType = ElvaVio.Planning.Client.ElementType;
-using LiteEntityType = ElvaVio.Planning.Client.LiteEntityType;
 
 namespace ElvaVio.Reporting.DataAdapter.AP
 {

@@ -17,7 +17,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
         private const KnownElementType UnsupportedKnownElementType = (KnownElementType)2;
 
         public ExploreCellAction()
-            : base(new Common.StringIdentity("ExploreCell"), CoordinateActionResultType.Selection, Strings.ExploreCellActionDisplayName, Strings.ExploreCellProgressStatusText)
+            : base(new ElvaVio.Common.StringIdentity("ExploreCell"), CoordinateActionResultType.Selection, Strings.ExploreCellActionDisplayName, Strings.ExploreCellProgressStatusText)
         {
         }
 

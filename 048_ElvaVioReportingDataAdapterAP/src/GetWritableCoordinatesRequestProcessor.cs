@@ -8,7 +8,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
 	using ElvaVio.Common;
 	using ElvaVio.Planning.Client;
 	using ElvaVio.Planning.Client.Hypercube;
-	using ElvaVio.Planning.Client.Reporting;
+	using Dimension = ElvaVio.Planning.Client.Hypercube.Dimension;
 	using ElvaVio.Planning.DataAccess;
 
 	using Throw = ElvaVio.Common.Throw;
@@ -218,7 +218,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
 						for (int ji = 0; ji < grid.Columns.Count; ji++)
 						{
 							IEnumerable<ReportElementIdentity> columnElements = GetCoordinateElements(grid.Columns, ji, columnElementsCache, columnElementsMap);
-							var cellLockInfo = new CoordinateInfo(writable: true, gridLockDetails?.Description);
+							var cellLockInfo = new CoordinateInfo(isReadOnly: true, gridLockDetails?.Description);
 							resultBuilder.AddValue(cellLockInfo, filterElements.Concat(columnElements).Concat(rowElements));
 						}
 					}
@@ -232,7 +232,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
 						// An unknown lock code leaves details null, so the value is still added
 						// with no description.
 						lockDetails.TryGetValue(columnLockInfo.LockCode, out LockDetails details);
-						var lockInfo = new CoordinateInfo(writable: true, details?.Description);
+						var lockInfo = new CoordinateInfo(isReadOnly: true, details?.Description);
 						for (int i = 0; i < grid.Rows.Count; i++)
 						{
 							var rowElements = GetCoordinateElements(grid.Rows, i, rowElementsCache, rowElementsMap);
@@ -263,7 +263,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
 							foreach (var cellLockInfo in rowLockInfo.CellsLockInfo)
 							{
 								lockDetails.TryGetValue(cellLockInfo.LockCode, out LockDetails details);
-								var cellLock = new CoordinateInfo(writable: true, details?.Description);
+								var cellLock = new CoordinateInfo(isReadOnly: true, details?.Description);
 								resultBuilder.AddValue(cellLock, filterElements
 									.Concat(rowElements)
 									.Concat(GetElements(columnElementsMap, cellLockInfo.Coordinate)));

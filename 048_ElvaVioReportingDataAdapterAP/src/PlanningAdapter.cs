@@ -11,6 +11,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
     using ElvaVio.Common;
     using ElvaVio.Connection;
     using ElvaVio.Planning.Client;
+    using Instance = ElvaVio.Planning.Client.Instance;
     using ElvaVio.Planning.Common;
     using ElvaVio.Planning.DataAccess;
     using ElvaVio.Reporting.Common;

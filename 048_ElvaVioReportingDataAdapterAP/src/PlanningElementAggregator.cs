@@ -100,12 +100,12 @@ namespace ElvaVio.Reporting.DataAdapter.AP
             // The numbers 1 to 7 given to the providers are kept in this order and must stay
             // unique to each provider.
             var accountElementProvider = new AccountProvider(this.provider, this.elementFactory, 1);
-            var timeElementProvider = new CalendarProvider(this.provider, this.elementFactory, 2, inferTimeLevel: true, supportsNoTimeFilter: true, isAlternateTimeHierarchySupported: this.isAlternateTimeHierarchySupported);
+            var timeElementProvider = new CalendarProvider(this.provider, this.elementFactory, 2, includeContextTimeElements: true, includeBeginningBalanceContexts: true, isAlternateTimeHierarchySupported: this.isAlternateTimeHierarchySupported);
             var levelElementProvider = new LevelProvider(this.provider, this.elementFactory, 3);
             var versionElementProvider = new VersionProvider(this.provider, this.elementFactory, 4);
             var currencyElementProvider = new CurrencyProvider(this.provider, this.elementFactory, 5, this.defaultCurrencyCode);
             var attributeElementProvider = new AttributeProvider(this.provider, this.elementFactory, 6);
-            var dimElementProvider = new DimensionProvider(this.provider, this.elementFactory, 7, DimensionProvider.ReservedCalendarId);
+            var dimElementProvider = new DimensionProvider(this.provider, this.elementFactory, 7, PlanningAdapter.PlanningAdapterId);
             
             return new PlanningElementProvider[] { accountElementProvider, timeElementProvider, levelElementProvider, versionElementProvider, currencyElementProvider, attributeElementProvider, dimElementProvider };
         }

@@ -125,7 +125,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP {
             Throw.IfNull(elementType, nameof(elementType));
 
             // org hierarchies share an exact same object model except that they are identified further by rollup mode flags.
-            if (elementType.Id.EntityType == EntityType.Level) {
+            if (((PlanningElementTypeIdentity)elementType.Id).EntityType == EntityType.Level) {
                 return new OrganizationHierarchyIdentity(id, elementType, isUncategorized);
             }
 
@@ -140,7 +140,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP {
             GeneralUtility.CheckNotNullOrEmpty(id, IdAttributeName);
 
             // org hierarchies share an exact same object model except that they are identified further by rollup mode flags.
-            if (elementType.Id.EntityType == EntityType.Level) {
+            if (((PlanningElementTypeIdentity)elementType.Id).EntityType == EntityType.Level) {
                 return new OrganizationHierarchyIdentity(id, elementType, rollupMode);
             }
 

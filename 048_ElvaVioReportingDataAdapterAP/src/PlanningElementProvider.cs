@@ -95,7 +95,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP {
             }
 
             SecuredDimensionsRequest request = new SecuredDimensionsRequest();
-            var response = await this.PlanningDataProvider.SubmitAsync(request, cancellationToken, isAsyncCapable: true).ConfigureAwait(false);
+            var response = await this.PlanningDataProvider.SubmitAsync(request, cancellationToken, cacheResponse: true).ConfigureAwait(false);
 
             // A null response gives an empty collection, so callers never get null here.
             return response?.Output.SecuredDimensions ?? new Collection<SecuredDimension>();

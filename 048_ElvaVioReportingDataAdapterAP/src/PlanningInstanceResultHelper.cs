@@ -3,6 +3,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
     using ElvaVio.Common;
     using ElvaVio.Connection;
     using ElvaVio.Planning.Client;
+    using Instance = ElvaVio.Planning.Client.Instance;
     using ElvaVio.Planning.DataAccess;
     using System;
     using System.Collections.Concurrent;

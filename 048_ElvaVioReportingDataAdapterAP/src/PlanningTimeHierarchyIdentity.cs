@@ -2,6 +2,8 @@ namespace ElvaVio.Reporting.DataAdapter.AP
 {
     using ElvaVio.Common;
     using System;
+    using System.Globalization;
+    using System.Xml.Linq;
 
     /// <summary>
     /// Represents an Adaptive Planning time hierarchy.
@@ -58,6 +60,11 @@ namespace ElvaVio.Reporting.DataAdapter.AP
         protected override int GetHashCodeInternal()
         {
             return this.Id.GetHashCode();
+        }
+
+        public override XElement ToXml()
+        {
+            return new XElement("timeHierarchy", new XAttribute("id", this.Id.ToString(CultureInfo.InvariantCulture)));
         }
     }
 }

@@ -1,8 +1,8 @@
 using ElvaVio.Planning.Client.CustomReportValues;
-using Norlelix.Planning.Common;
-using Norlelix.Planning.DataAccess.Custom;
-using Norlelix.Planning.DataAccess.Entity;
-using Norlelix.Reporting.Common;
+using ElvaVio.Planning.Common;
+using ElvaVio.Planning.DataAccess;
+using ElvaVio.Planning.Client;
+using ElvaVio.Reporting.Common;
 
 namespace ElvaVio.Reporting.DataAdapter.AP
 {

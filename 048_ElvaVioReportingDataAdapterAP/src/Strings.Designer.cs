@@ -755,6 +755,24 @@ namespace ElvaVio.Reporting.DataAdapter.AP {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Detail fields are not defined for the selected intersection.
+        /// </summary>
+        internal static string UndefinedDetailFieldsText {
+            get {
+                return ResourceManager.GetString("UndefinedDetailFieldsText", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to An unexpected error occurred.
+        /// </summary>
+        internal static string UnexpectedErrorText {
+            get {
+                return ResourceManager.GetString("UnexpectedErrorText", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to An internal server error occurred..
         /// </summary>
         internal static string UnexpectedExceptionMessage {

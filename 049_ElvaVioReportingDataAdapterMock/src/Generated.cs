@@ -226,7 +226,7 @@ namespace ElvaVio.Reporting.DataAdapter.Mock
         }
 
         #region Adapter Methods
-        protected override ElvaVio.Reporting.DataAdapter.IReportSettings GetReportSettings()
+        public override ElvaVio.Reporting.DataAdapter.IReportSettings GetReportSettings()
         {
             return new MockReportSettings(AdapterId);
         }
@@ -714,6 +714,7 @@ namespace ElvaVio.Reporting.DataAdapter.Mock
         }
     }
 
+#if GENERATED_ACCOUNT_PROVIDER_FIXED_TREE // An older copy; GeneratedAccountProvider.cs is the one built.
     public class GeneratedAccountProvider : ReportElementProvider
     {
         public override int SortOrder
@@ -790,4 +791,5 @@ namespace ElvaVio.Reporting.DataAdapter.Mock
 
         private static readonly GeneratedMockReportElementType accountElementType = new GeneratedMockReportElementType(new MockReportElementTypeIdentity(EntityType.Account, 599), "Accounts");
     }
+#endif
 }

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Workday.Reporting.DataAdapter;
+using ElvaVio.Reporting.DataAdapter;
 
 namespace ElvaVio.Reporting.DataAdapter.Mock;
 
@@ -34,7 +34,7 @@ public class GeneratedMockReportElementType : ReportElementType
     /// <summary>
     /// Gets the information about the additional operations needed to use this element type.
     /// </summary>
-    public override RequiredElementTypeSetInfo RequiredTypeSetInfo { get; }
+    public override RequiredElementTypeSetInfo RequiredTypeSetInfo { get; protected set; }
 
     /// <summary>
     /// Gets the <see cref="IEnumerable{T}"/> of <see cref="ReportElementLabelDefinition"/> objects that represent the supported labels associated with provider instances.

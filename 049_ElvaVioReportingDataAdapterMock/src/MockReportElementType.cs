@@ -7,7 +7,7 @@ namespace ElvaVio.Reporting.DataAdapter.Mock
         /// <summary>
         /// Set only by the three-argument constructor; the other constructors leave it false.
         /// </summary>
-        public override bool IsRestricted { get; }
+        public override bool IsRestricted { get; protected set; }
 
         public MockReportElementType(MockReportElementTypeIdentity identity, string name) : base(identity, name)
         { }

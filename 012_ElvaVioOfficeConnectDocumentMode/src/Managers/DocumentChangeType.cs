@@ -33,5 +33,9 @@ public enum DocumentChangeType
     /// <summary>
     /// The sheet definition of a sheet is changed.
     /// </summary>
-    SheetDefinitionChanged
+    SheetDefinitionChanged,
+    /// <summary>
+    /// A change in the document definition, as <see cref="DefinitionChanged"/>.
+    /// </summary>
+    Definition = DefinitionChanged
 }

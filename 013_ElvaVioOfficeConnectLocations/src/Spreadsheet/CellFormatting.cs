@@ -7,6 +7,12 @@ namespace ElvaVio.OfficeConnect.Locations.Spreadsheet
   public enum CellFormatting
   {
     None = 0,
-    Text = 1
+    Text = 1,
+    Label = 2,
+
+    /// <summary>
+    /// Another name of None.
+    /// </summary>
+    Default = None
   }
 }

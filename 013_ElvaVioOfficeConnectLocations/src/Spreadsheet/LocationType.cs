@@ -12,6 +12,20 @@ namespace ElvaVio.OfficeConnect.Locations.Spreadsheet
         Column = 3,
         Row = 4,
         Cell = 5,
-        CellReference = 6
+        CellReference = 6,
+
+        /// <summary>
+        /// The names below are other names of the kinds above, under which callers ask the user
+        /// where to apply; None and SheetInvalid stand for no choice.
+        /// </summary>
+        None = Unknown,
+        EntireRow = Row,
+        EntireColumn = Column,
+        RowReference = Row,
+        ColumnReference = Column,
+        SheetRow = Row,
+        SheetColumn = Column,
+        SheetCell = CellReference,
+        SheetInvalid = Unknown
     }
 }

@@ -52,5 +52,20 @@ namespace ElvaVio.OfficeConnect.Locations.Spreadsheet
         {
             return location?.LocationInfo.Identity == LocationInfo.Identity;
         }
+
+        /// <summary>
+        /// Orders by the address pointed at, as CellAddress orders it; locations at the same
+        /// address order by SortOrder.
+        /// </summary>
+        public override int CompareTo(Location other)
+        {
+            if (other is null)
+            {
+                return 1;
+            }
+
+            int result = this.GetCellAddress().CompareTo(other.GetCellAddress());
+            return result != 0 ? result : SortOrder.CompareTo(other.SortOrder);
+        }
     }
 }

@@ -68,7 +68,23 @@ namespace SheetBeans
             initialBalance,
             timeRollup,
             initialValue,
-            unknown
+            unknown,
+            desc,
+            plan,
+            staticLabel,
+            measure,
+            dimLeaf,
+            dimRollup,
+            input,
+            allocation,
+            number,
+            ACCOUNT,
+            BLOCK,
+            STAT_BLOCK,
+            CUBE,
+            TIMESPAN,
+            INPUT,
+            CHECKBOX
         }
 
         public void setIsEditable(bool isEditable)

@@ -12,6 +12,8 @@ namespace SheetBeans
     using ElvaVio.Planning.Client.ExcelPlanning;
     using Newtonsoft.Json;
     using Version = ElvaVio.Planning.Client.Version;
+    using Dimension = ElvaVio.Planning.Client.ExcelPlanning.Dimension;
+    using DimensionValue = ElvaVio.Planning.Client.ExcelPlanning.DimensionValue;
 
     public class SheetBean
     {
@@ -442,7 +444,7 @@ namespace SheetBeans
                             excelIndex = this.getExcelColumnNumberFromColName(dataIndex);
                             break;
 
-                        case NumberColumn driver:
+                        case Driver driver:
                             dataIndex = DriverIdPrefix + driver.Id.ToString(CultureInfo.InvariantCulture);
                             this.dimsAndDrivers.Add(dataIndex, column);
                             excelIndex = this.getExcelColumnNumberFromColName(dataIndex);

@@ -46,12 +46,11 @@ namespace ElvaVio.OfficeConnect.Reporting.Services.Hosted
 						// book name "book", keeping only its key and cell address from the stored
 						// definition.
 						this.cellReferenceLocationInfo.Add(new CellReferenceLocationInfo(locationInfo.Key, LocationHelper.GetTargetLocationInfo("book", new SheetInfo(sheet.Id), locationInfo.CellLocationInfo.CellAddress)));
-						// The counter rises by only one per loaded key that is at or above it, not
-						// to the key plus one. With keys 1, 2 and 5 loaded from a fresh counter it
-						// ends at 4, so a later add can hand out 4 and then 5 again.
+						// The counter moves past every loaded key, so a later add never hands out a
+						// key that is already in use.
 						if (DocumentCellReferenceDataSource.nextLocationId <= locationInfo.Key)
 						{
-							DocumentCellReferenceDataSource.nextLocationId++;
+							DocumentCellReferenceDataSource.nextLocationId = locationInfo.Key + 1;
 						}
 					}
 				}
@@ -136,6 +135,49 @@ namespace ElvaVio.OfficeConnect.Reporting.Services.Hosted
 			{
 				this.cellReferenceLocationInfo.Remove(location);
 			}
+		}
+
+		/// <summary>
+		/// Adds a location; the work is synchronous and the returned task is already complete.
+		/// </summary>
+		/// <param name="locationInfo">The location info for the sheet</param>
+		public Task<CellReferenceLocationInfo> AddLocationAsync(CellReferenceLocationInfo locationInfo)
+		{
+			return Task.FromResult(this.AddLocation(locationInfo));
+		}
+
+		/// <summary>
+		/// Adds a set of locations; the returned task is already complete.
+		/// </summary>
+		/// <param name="locationInfo">The list of rows to add to the database</param>
+		public Task<IEnumerable<CellReferenceLocationInfo>> AddLocationsAsync(IEnumerable<CellReferenceLocationInfo> locationInfo)
+		{
+			return Task.FromResult(this.AddLocations(locationInfo));
+		}
+
+		public Task<IEnumerable<CreateCellReferenceArguments<T>>> AddLocationsAsync<T>(IEnumerable<CreateCellReferenceArguments<T>> locationInfo)
+		{
+			return Task.FromResult(this.AddLocations(locationInfo));
+		}
+
+		/// <summary>
+		/// Deletes a location; the returned task is already complete.
+		/// </summary>
+		/// <param name="locationInfo">The location to delete</param>
+		public Task DeleteLocationAsync(CellReferenceLocationInfo locationInfo)
+		{
+			this.DeleteLocation(locationInfo);
+			return Task.CompletedTask;
+		}
+
+		/// <summary>
+		/// Deletes a set of locations; the returned task is already complete.
+		/// </summary>
+		/// <param name="locationInfo">The locations to delete</param>
+		public Task DeleteLocationsAsync(IEnumerable<CellReferenceLocationInfo> locationInfo)
+		{
+			this.DeleteLocations(locationInfo);
+			return Task.CompletedTask;
 		}
 
 		/// <summary>

@@ -127,6 +127,30 @@ namespace ElvaVio.OfficeConnect.Reporting.Services.Hosted
 		}
 
 		/// <summary>
+		/// This data access only reads values for a refresh; writing values is not supported.
+		/// </summary>
+		public Task<SetValuesResult> SetValuesAsync(SetValuesRequest request, CancellationToken cancellationToken)
+		{
+			throw new NotSupportedException("Values can't be written through a refresh data access.");
+		}
+
+		/// <summary>
+		/// This data access only reads values for a refresh; writable coordinates are not supported.
+		/// </summary>
+		public ReportCoordinateResult GetWritableCoordinates(ReportRequest request, DataAdapterOperationToken operationToken, CancellationToken cancellationToken)
+		{
+			throw new NotSupportedException("Writable coordinates can't be read through a refresh data access.");
+		}
+
+		/// <summary>
+		/// The hosted data adapter services offer no telemetry channel.
+		/// </summary>
+		public void TrackTelemetry(TelemetryData telemetryData)
+		{
+			throw new NotSupportedException("Telemetry can't be tracked through a refresh data access.");
+		}
+
+		/// <summary>
 		/// Initializes the calendars from the data instance if they have not been initialized yet
 		/// </summary>
 		private async Task InitCalendars()

@@ -5,7 +5,7 @@ using System.Xml.Serialization;
 
 using ElvaVio.Common;
 
-using Constants = ElvaVio.Planning.Client.CustomReportValues.Constants;
+using Constants = ElvaVio.Planning.Client.Constants;
 
 namespace ElvaVio.Planning.Client.CustomReportValues;
 

@@ -1,7 +1,6 @@
 using System.Diagnostics;
 using System.Xml.Serialization;
 
-using ElvaVio.Planning.Client.ExportPlanningSheets.Validation;
 
 namespace ElvaVio.Planning.Client.ExportPlanningSheets;
 

@@ -9,6 +9,7 @@ using ElvaVio.Planning.Client;
 using ElvaVio.Planning.Common;
 using ElvaVio.Planning.DataAccess;
 using ElvaVio.Reporting.Common;
+using Instance = ElvaVio.Planning.Client.Instance;
 
 namespace ElvaVio.Reporting.DataAdapter.AP.Financial
 {
@@ -173,7 +174,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP.Financial
 			{
 				var hasMessages = await ExecutePlanningClientActionAsync(async () =>
 				{
-					var response = await liveDataProvider.SubmitAsync(new ModelVersionRequest()).ConfigureAwait(false);
+					var response = await liveDataProvider.SubmitAsync(new ModelVersionRequest(), CancellationToken.None).ConfigureAwait(false);
 					// A missing elements version compares as an empty string, which reports the
 					// model as not current.
 					areCurrent = response.Output.ModelVersion.CurrentVersion.Equals(elementsVersion?.Id ?? "", StringComparison.Ordinal);
@@ -198,7 +199,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP.Financial
 			{
 				var result = await ExecutePlanningClientActionAsync(async () =>
 				{
-					var response = await liveDataProvider.SubmitAsync(new ModelMessagesRequest()).ConfigureAwait(false);
+					var response = await liveDataProvider.SubmitAsync(new ModelMessagesRequest(), CancellationToken.None).ConfigureAwait(false);
 
 					var resultMessages = new List<ResultMessage>(response.Messages.Count);
 

@@ -51,7 +51,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP.Financial
 
                 // CreateRequest returns null when detailFields is empty, so an empty collection
                 // still reaches SubmitAsync with a null request.
-                request = CreateRequest(requestData, detailFields, dataInstance, calendarResult?.Converter);
+                request = CreateRequest(requestData, detailFields, dataInstance, calendarResult == null ? null : new CalendarConverter(calendarResult));
 
                 // Only log the request if we detect some problematic behavior
                 if (this.adapterSettings.LogMode == LogMode.ErrorAndHighLatency)

@@ -85,8 +85,8 @@ namespace ElvaVio.Reporting.DataAdapter.AP.Financial
                 return new ShowDetailsResult(Strings.DetailFieldsNotDefinedErrorText, $"Type={detailFieldId.VersionType};Id={(detailFieldId.Id as PlanningElementIdentity).Id}");
             }
 
-            var showDetailHelper = new ShowDetailHelper(dataProviderFactory.Create(credential, requestCustomization, portalResponseExpected:false, 
-                                                                                   cloudFactsEnabled:false, instanceInfo:PlanningInstance.CreateInstanceInfo(dataInstance, requestData.ElementsVersion)),
+            var showDetailHelper = new ShowDetailHelper(dataProviderFactory.Create(credential, requestCustomization, cacheResponse:false, 
+                                                                                   useVersionedProvider:false, instanceInfo:PlanningInstance.CreateInstanceInfo(dataInstance, requestData.ElementsVersion)),
                                                         this.showDetailsLimit.Value, this.adapterSettings);
 
             Collection<DetailField> detailFields = null;

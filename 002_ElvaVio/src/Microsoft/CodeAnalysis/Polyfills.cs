@@ -22,5 +22,7 @@ namespace System.Runtime.CompilerServices
         /// Version holds the ref safety rules version the module was compiled under.
         /// </summary>
         public RefSafetyRulesAttribute(int version) => Version = version;
+
+        public readonly int Version;
     }
 }

@@ -23,6 +23,9 @@ using System.Runtime.CompilerServices;
 namespace ElvaVio.Planning.ExcelAddIn
 {
     using SheetBean = SheetBeans.SheetBean;
+    using Dimension = ElvaVio.Planning.Client.ExcelPlanning.Dimension;
+    using DimensionValue = ElvaVio.Planning.Client.ExcelPlanning.DimensionValue;
+    using PlanningClientException = ElvaVio.OfficeConnect.Planning.Sheets.PlanningClientException;
     using GridCell = SheetBeans.GridCell;
     using CubeMetaDataModel = CubeSheetBeans.CubeMetaDataModel;
     using CubeVal = CubeSheetBeans.CubeVal;
@@ -1838,7 +1841,7 @@ namespace ElvaVio.Planning.ExcelAddIn
             {
                 Header header = GetGridCellHeader(gridCellIndex + 1);
                 accountTreeNode.dataRow[gridCellIndex] = new GridCell(gridCellIndex,
-                    GetCellStyleClass(header), styleAttr: null, valAttr: null, attrAttr: null, canSplit: canSplit) { isLocked = isLocked };
+                    GetCellStyleClass(header), value: null, fmlaIndx: null, nteNdx: null, splitable: canSplit) { isLocked = isLocked };
             }
         }
 

@@ -5,7 +5,6 @@ using System.Runtime.InteropServices;
 using ElvaVio.Common;
 using ElvaVio.OfficeConnect.Clients;
 using ElvaVio.OfficeConnect.Planning.Sheets;
-using ElvaVio.OfficeConnect.Utilities;
 using ElvaVio.OfficeConnect.Windows;
 using Microsoft.Office.Interop.Excel;
 

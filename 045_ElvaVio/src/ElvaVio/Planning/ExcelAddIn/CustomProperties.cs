@@ -2,8 +2,6 @@ namespace ElvaVio.Planning.ExcelAddIn
 {
     using COM;
 
-    using global::ExcelAddIn;
-
     using Microsoft.Office.Interop.Excel;
 
     using ExcelApplication = Microsoft.Office.Interop.Excel._Application;

@@ -2,6 +2,7 @@ using ElvaVio.OfficeConnect.Planning.Sheets;
 using ElvaVio.Planning.Client;
 using ElvaVio.Planning.Client.ExcelPlanning;
 using System.Collections.Generic;
+using Period = ElvaVio.Planning.Client.Period;
 
 namespace ElvaVio.Planning.ExcelAddIn
 {

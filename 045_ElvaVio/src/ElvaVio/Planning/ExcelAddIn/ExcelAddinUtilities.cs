@@ -13,9 +13,7 @@ using System.Xml.Serialization;
 using ElvaVio.Common;
 using ElvaVio.Planning.Client;
 using ElvaVio.Planning.Client.ExcelPlanning;
-using PlanningSheetException = ElvaVio.OfficeConnect.Planning.Sheets.Exceptions.SheetException;
 using SheetBeans;
-using SheetsException = ElvaVio.OfficeConnect.Planning.Sheets.Exceptions.SheetException;
 using CubeSheetBeans;
 
 namespace ElvaVio.Planning.ExcelAddIn
@@ -35,7 +33,7 @@ namespace ElvaVio.Planning.ExcelAddIn
         }
 
         // Range may not be present, in which case null is returned
-        public static Range GetAdaptiveDataRangeWithAccounts(Worksheet sheet)
+        public static Range GetAdaptiveDataRangeWithAccounts(this Worksheet sheet)
         {
             return RangeFor(sheet, ExcelAddinUtilities.AdaptiveDataWithAccountsRangeName);
         }
@@ -356,7 +354,7 @@ namespace ElvaVio.Planning.ExcelAddIn
             }
             return nameExists;
         }
-        public static bool nameExists(Worksheet sheet, String name)
+        public static bool nameExists(this Worksheet sheet, String name)
         {
             bool res = false;
             ExcelAddinUtilities.nameAction(sheet, name, n => { res = true; });
@@ -398,7 +396,7 @@ namespace ElvaVio.Planning.ExcelAddIn
             return result;
         }
 
-        public static bool deleteNamedRange(Worksheet sheet, String name)
+        public static bool deleteNamedRange(this Worksheet sheet, String name)
         {
             bool result = false;
             ExcelAddinUtilities.nameAction(sheet, name, n => { result = true; n.Delete(); });
@@ -948,7 +946,7 @@ namespace ElvaVio.Planning.ExcelAddIn
         }
 
         /*Worksheet iterator terminates with first matching sheet*/
-        public static Worksheet getSheetByName(Workbook wb, string name)
+        public static Worksheet getSheetByName(this Workbook wb, string name)
         {
             // Names are compared exactly, which is case-sensitive.
             Worksheet ws = null;

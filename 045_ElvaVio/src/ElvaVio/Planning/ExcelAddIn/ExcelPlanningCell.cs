@@ -1,5 +1,4 @@
 using System;
-using ElvaVio.OfficeConnect.Clients.Excel;
 using ElvaVio.OfficeConnect.Common;
 using ElvaVio.OfficeConnect.Planning.Sheets;
 using ElvaVio.Common;

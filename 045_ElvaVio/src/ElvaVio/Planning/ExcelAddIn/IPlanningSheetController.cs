@@ -2,6 +2,7 @@ using System;
 using ElvaVio.OfficeConnect.Planning.Sheets;
 using ElvaVio.Common;
 using ElvaVio.Planning.Client;
+using Instance = ElvaVio.Common.Instance;
 using Version = ElvaVio.Planning.Client.Version;
 using CubeDimension = ElvaVio.Planning.Client.ExcelPlanning.CubeDimension;
 using CubeDimensionValue = ElvaVio.Planning.Client.ExcelPlanning.CubeDimensionValue;

@@ -9,7 +9,7 @@ using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;
-using Strings = ElvaVio.OfficeConnect.Planning.Sheets.Resources;
+using Strings = ElvaVio.Planning.ExcelAddIn.Strings;
 using Logger = ElvaVio.Common.Logger;
 using Excel = Microsoft.Office.Interop.Excel;
 using Office = Microsoft.Office.Core;

@@ -15,6 +15,8 @@ namespace ElvaVio.Planning.ExcelAddIn
     using ElvaVio.OfficeConnect.Planning.Sheets.Interfaces;
     using ElvaVio.Planning.Client;
     using ElvaVio.Planning.Client.ExcelPlanning;
+    using Instance = ElvaVio.Common.Instance;
+    using PlanningClientException = ElvaVio.OfficeConnect.Planning.Sheets.PlanningClientException;
 
     /// <summary>
     /// Validates sheet updates before sending.

@@ -7,6 +7,8 @@ namespace ElvaVio.Planning.ExcelAddIn
     {
         Unavailable,
         Locked,
-        Available
+        Available,
+        Invisible = Unavailable,
+        Selectable = Available
     }
 }

@@ -159,7 +159,7 @@ namespace ElvaVio.Planning.ExcelAddIn
                 taskPane.Visible = false;
 
                 var viewModel = new APTreeViewModel(
-                    ExcelPlanningClient.Instance.Planning,
+                    thisAddin,
                     new PlanningCubeSheetHelper(thisAddin),
                     thisAddin.ActivePlanningViewInfo);
 

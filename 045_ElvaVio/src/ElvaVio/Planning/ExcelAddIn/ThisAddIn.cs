@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Microsoft.Office.Tools.Ribbon;
 using ElvaVio.Connection;
 using ElvaVio.Common;
 using Microsoft.Win32;
@@ -12,7 +11,6 @@ using System.Windows;
 using System.Windows.Forms;
 using System.Text.RegularExpressions;
 using ElvaVio.OfficeConnect.Clients;
-using ElvaVio.OfficeConnect.Clients.Excel;
 using ElvaVio.OfficeConnect.Planning.Sheets;
 using ElvaVio.OfficeConnect.Planning.Sheets.Interfaces;
 using ElvaVio.OfficeConnect.Planning.Windows;
@@ -27,18 +25,12 @@ using ElvaVio.OfficeConnect.Clients.Interfaces;
 using ElvaVio.Planning.ExcelAddIn.AccountSplit;
 using ElvaVio.OfficeConnect.Common;
 using ElvaVio.OfficeConnect.ViewModels;
-using ElvaVio.Planning.ExcelAddIn.AssortmentPlanner;
-using ElvaVio.Planning.ExcelAddIn.MerchantPlanner;
-using ElvaVio.Adaptive.Utilities;
-using ElvaVio.OfficeConnect.Planning.Sheets.Change;
-using ElvaVio.OfficeConnect.Planning.Windows.Login;
+using static ElvaVio.OfficeConnect.Planning.Sheets.Change;
 using ElvaVio.Planning.Client;
 using Version = ElvaVio.Planning.Client.Version;
 using REG = Microsoft.Win32;
 
 using ElvaVio.Planning.ExcelAddIn.Properties;
-using ElvaVio.OfficeConnect.Office;
-using ElvaVio.OfficeConnect.Office.TaskPane;
 
 namespace ElvaVio.Planning.ExcelAddIn {
     [Microsoft.VisualStudio.Tools.Applications.Runtime.StartupObjectAttribute(0)]
@@ -54,7 +46,7 @@ namespace ElvaVio.Planning.ExcelAddIn {
         internal TaskPaneManager TaskPaneManager { get; private set; }
 
         private SharedSettingsClient sharedSettingsClient = new SharedSettingsClient();
-        private IConnectionInfoClient connectionInfoClient = new PlanningConnectionInfoClient();
+        private IConnectionInfoClient connectionInfoClient;
 
         private TaskPaneVisibilityHelper taskPaneVisibilityHelper;
 

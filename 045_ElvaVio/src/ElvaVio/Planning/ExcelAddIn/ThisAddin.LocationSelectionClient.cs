@@ -56,6 +56,16 @@ namespace ElvaVio.Planning.ExcelAddIn
             }
         }
 
+        // Select the cell location on the planning sheet with the key
+        public void SelectLocation(Guid sheetKey, CellAddress address)
+        {
+            AdaptiveSheet sheet = Globals.ThisAddIn?.WorksheetController?.GetAdaptiveSheet(sheetKey.ToString());
+            if (sheet?.m_Sheet != null)
+            {
+                SelectLocation(sheet.m_Sheet.Name, address);
+            }
+        }
+
         private static Range GetRange(Microsoft.Office.Interop.Excel.Worksheet sheet, CellAddress address)
         {
             try

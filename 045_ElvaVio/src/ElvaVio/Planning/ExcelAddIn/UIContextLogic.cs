@@ -4,7 +4,7 @@ using Microsoft.Office.Interop.Excel;
 using System;
 using System.Linq;
 using System.Windows.Controls;
-using Norlelix.Common.ExtensionMethods;
+using ElvaVio.Common;
 using ExcelRange = Microsoft.Office.Interop.Excel.Range;
 
 namespace ElvaVio.Planning.ExcelAddIn

@@ -142,7 +142,7 @@ namespace ElvaVio.Planning.ExcelAddIn
             // Name exists, so clear contents.
             if (sheet.nameExists(key))
             {
-                Excel.Range internalCell = sheet[key];
+                Excel.Range internalCell = sheet.Range[key];
                 if (internalCell != null)
                 {
                     internalCell.Clear();

@@ -717,7 +717,8 @@ namespace ElvaVio.Planning.ExcelAddIn
                                       cell.Value.StringValue,
                                       node,
                                       pRowInfo,
-                                      colId
+                                      colId,
+                                      false
                                       );
                         }
                     }

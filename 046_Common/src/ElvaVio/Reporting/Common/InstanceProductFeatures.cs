@@ -10,6 +10,10 @@ namespace ElvaVio.Reporting.Common
         /// </summary>
         None = 0,
         SetValues = (1 << 0),
-        RestrictedTypeRollup = (1 << 1)
+        RestrictedTypeRollup = (1 << 1),
+        RestrictedTypeRollups = RestrictedTypeRollup,
+        CalendarDimension = (1 << 2),
+        PerformantRollups = (1 << 3),
+        PlanningHierarchiesFromArtifacts = (1 << 4)
     }
 }

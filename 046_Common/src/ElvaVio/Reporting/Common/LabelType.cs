@@ -7,6 +7,14 @@ namespace ElvaVio.Reporting.Common
     {
         Element,
         System,
-        Instance
+        Instance,
+        // Other names the label types go by; each shares the value of the type it names.
+        ReportElement = Element,
+        ElementLabel = Element,
+        Report = Element,
+        SystemDefined = System,
+        SystemVariable = System,
+        InstanceLabel = Instance,
+        SingleInstance = Instance
     }
 }

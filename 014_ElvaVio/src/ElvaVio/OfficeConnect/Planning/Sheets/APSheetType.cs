@@ -31,6 +31,12 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets
         /// Standard assumption plan sheet type.
         /// </summary>
         [Description("StandardAssumption")]
-        StandardAssumption
+        StandardAssumption,
+        None = Unknown,
+        MODELED = Modeled,
+        Assumption, AverageBalance, Balance, CollectionSheet, CUBE_RES, CUBE_VIEW_SHEET, CUBESHEET, EditView,
+        LinearModel, MANAGEMENT_SHEET, ManualInput, MemberSheet, ModelBuilderSheet, MODELED_VIEW_SHEET, OfflineSheet,
+        Planning, PlanningGrid, PlanView, PUBLIC_DATASOURCE, RelationalSheet, SourceView, SPAggregateFinanceSheet,
+        SPGridSheet, STANDARD_VIEW_SHEET
     }
 }

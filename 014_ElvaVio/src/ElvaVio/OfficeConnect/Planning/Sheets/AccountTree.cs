@@ -5,8 +5,8 @@ using System.Globalization;
 using System.Linq;
 using System.Web;
 using ElvaVio.OfficeConnect.Planning.Sheets;
-using Norlelix.Connection;
-using static ElvaVio.OfficeConnect.Planning.Sheets.SheetBeans;
+using ElvaVio.Connection;
+using SheetBeans;
 using System.Text;
 using ElvaVio.Common;
 
@@ -105,7 +105,7 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets
         }
 
         public AccountTreeNode InsertTreeNodeLastChild(AccountTreeNode parent, string name, SheetBeans.GridCell[] dataRow, string acctId,
-            bool canAddSplitOnStandardSheet, bool beforeTotalRow, bool canSplitRowOnModeledSheet, bool? canDeleteSplitRowOnModeledSheet)
+            bool canAddSplitOnStandardSheet, bool beforeTotalRow, bool canSplitRowOnModeledSheet, bool? canDeleteSplitRowOnModeledSheet = null)
         {
             if (parent == null) // cannot insert, if parent can't be found
             {

@@ -1,7 +1,4 @@
 using ElvaVio.Common;
-using ElvaVio.OfficeConnect.Planning.Sheets.BusinessModels.Attributes;
-using ElvaVio.OfficeConnect.Planning.Sheets.EventArgs;
-using ElvaVio.OfficeConnect.Planning.Sheets.Helpers;
 using ElvaVio.OfficeConnect.Planning.Sheets.Interfaces;
 using ElvaVio.Planning.Client;
 using ElvaVio.Planning.Client.ExcelPlanning;
@@ -21,6 +18,7 @@ using System.Web;
 using System.Xml;
 using System.Xml.Serialization;
 using Instance = ElvaVio.Common.Instance;
+using Period = ElvaVio.Planning.Client.Period;
 
 namespace ElvaVio.OfficeConnect.Planning.Sheets
 {

@@ -14,8 +14,9 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using static ElvaVio.OfficeConnect.Planning.Sheets.SheetBeans.Header;
+using static SheetBeans.Header;
 using DimensionValue = ElvaVio.Planning.Client.ExcelPlanning.DimensionValue;
+using Dimension = ElvaVio.Planning.Client.ExcelPlanning.Dimension;
 using ClientDimensionValue = ElvaVio.Planning.Client.DimensionValue;
 
 namespace ElvaVio.OfficeConnect.Planning.Sheets
@@ -361,7 +362,7 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets
             // identical filter reuses an existing validation list.
             string validationKey = assigner.GenerateValidationKey(validationKeyIds);
 
-            if (assigner.AssignExistingValidation(dimensionCellAddress, validationKey, addExtraColumn: true))
+            if (assigner.AssignExistingValidation(dimensionCellAddress, validationKey, allowPreviousValidationUse: true))
             {
                 return;
             }
@@ -400,8 +401,8 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets
                 {
                     filteredValues = SessionInformation.AdaptiveClient.ExportDimensions(InstanceCode,
                                                                                                 SessionInformation,
-                                                                                                Planning.Sheets.Sheet.ParsingHelper.Parse<int>(SheetId),
-                                                                                                Planning.Sheets.Sheet.ParsingHelper.Parse<int>(VersionId),
+                                                                                                Planning.Sheets.ParsingHelper.Parse<int>(SheetId),
+                                                                                                Planning.Sheets.ParsingHelper.Parse<int>(VersionId),
                                                                                                 dimension.Id,
                                                                                                 linkedAttributeIds);
                 }
@@ -796,7 +797,7 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets
 
                 if (isPBD)
                 {
-                    double currentValue = Planning.Sheets.Sheet.ParsingHelper.Parse<double>(value, 0d);
+                    double currentValue = Planning.Sheets.ParsingHelper.Parse<double>(value, 0d);
                     if (previousValue != null)
                     {
                         var delta = currentValue - previousValue.Value;
@@ -1075,7 +1076,7 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets
             }
 
             string idStr = colId.Replace("dim", "");
-            var id = Planning.Sheets.Sheet.ParsingHelper.Parse<int>(idStr);
+            var id = Planning.Sheets.ParsingHelper.Parse<int>(idStr);
             Dimension dimension;
             SheetModel.dimensions.TryGetValue(id, out dimension);
 

@@ -17,7 +17,9 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets
 
         public enum ChangeType
         {
-            gridCell, modeledCell, addSplit, deleteSplit, splitRow, addCellNote, deleteCellNote, parentRowUpdate, renameSplit
+            gridCell, modeledCell, addSplit, deleteSplit, splitRow, addCellNote, deleteCellNote, parentRowUpdate, renameSplit,
+            multiCell, ValueChange, InputChange, UPD_INPUT, UPD_STYLE,
+            CELL = gridCell, CELLNOTE = addCellNote, CELLNOTE_DELETE = deleteCellNote, DeleteSplit = deleteSplit, RenameSplit = renameSplit
         };
 
         /// <summary>

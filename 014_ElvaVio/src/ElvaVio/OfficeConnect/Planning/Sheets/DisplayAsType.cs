@@ -11,6 +11,10 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets
         UseAccount,
         Date,
         Text,
-        Invalid
+        Invalid,
+        percent = Percentage,
+        text = Text,
+        @decimal = Numeric,
+        @string = Text
     }
 }

@@ -121,6 +121,10 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets
         /// <summary>
         /// norlelixAccessIsReadOnly
         /// </summary>
-        UserAccessPermissionsReadOnly //Needs to be non-existent on DEV
+        UserAccessPermissionsReadOnly, //Needs to be non-existent on DEV
+        /// <summary>
+        /// Same as <see cref="NotLocked"/>.
+        /// </summary>
+        Unlocked = NotLocked
     }
 }

@@ -3,17 +3,16 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using ElvaVio.OfficeConnect.Common;
-using ElvaVio.OfficeConnect.Planning.Sheets.SheetBeans;
+using SheetBeans;
 using ElvaVio.OfficeConnect.Planning.Sheets.Interfaces;
-using ElvaVio.OfficeConnect.Planning.TelemetryManagers;
 using ElvaVio.OfficeConnect.Planning.Windows;
-using ElvaVio.OfficeConnect.Planning.PlanningViewModel;
-using ElvaVio.OfficeConnect.Planning.Sheets.Feeders;
 using ElvaVio.OfficeConnect.Planning.Sheets.AccountSplit;
 using ElvaVio.OfficeConnect.Windows;
 using ElvaVio.Planning.Client;
 using ElvaVio.Planning.Client.ExcelPlanning;
 using ElvaVio.Common;
+using Dimension = ElvaVio.Planning.Client.ExcelPlanning.Dimension;
+using DimensionValue = ElvaVio.Planning.Client.ExcelPlanning.DimensionValue;
 
 namespace ElvaVio.OfficeConnect.Planning.Sheets
 {
@@ -1086,7 +1085,7 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets
                                                 if (!(id <= 0 &&
                                                     (dim.CanSplit ||
                                                      this.ActiveSheet.PlanningSheetType !=
-                                                     ElvaVio.OfficeConnect.Common.
+                                                     ElvaVio.OfficeConnect.Planning.Sheets.
                                                          APSheetType.Modeled) || value == null))
                                                 {
                                                     if (excelCell != null)

@@ -6,9 +6,9 @@ using ElvaVio.Common;
 using ElvaVio.OfficeConnect.Planning.Sheets.Interfaces;
 using ElvaVio.Planning.Client;
 using ElvaVio.Planning.Client.ExportPlanningSheets;
-using ElvaVio.Planning.Client.FindPath;
 using ClientAccount = ElvaVio.Planning.Client.Account;
 using Version = ElvaVio.Planning.Client.Version;
+using Instance = ElvaVio.Common.Instance;
 
 namespace ElvaVio.OfficeConnect.Planning.Sheets
 {
@@ -136,6 +136,7 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets
             if (sheetContext.Instance!=null && !sheetContext.Instance.Equals(CurrentInstance))
             {
                 CurrentInstance = sheetContext.Instance;
+                PlanningSessionData.Instance.SessionTimeout = CurrentInstance.SessionTimeout;
                 isEmpty = true;
             }
 
@@ -360,6 +361,7 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets
         public void SetInstance(Instance instance)
         {
             CurrentInstance = instance ?? throw new ArgumentNullException(nameof(instance));
+            PlanningSessionData.Instance.SessionTimeout = instance.SessionTimeout;
             // Keeps the instance list and the new current instance, but drops everything loaded
             // for the previous instance.
             ClearInternal(false);

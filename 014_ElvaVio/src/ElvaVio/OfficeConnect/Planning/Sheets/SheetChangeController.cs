@@ -189,7 +189,7 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets
 		private CellValueSelectionResult<string> FindPlanId(PlanningCell apcell, AssignablePlan assignablePlan)
 		{
 			var helper = new PlanValueSelectionHelper(this.Environment, this.ActiveSheet);
-			var selectValueResult = helper.GetSelectedValue(assignablePlan, apcell, apcell.Value);
+			var selectValueResult = helper.GetSelectedValue(assignablePlan, apcell, apcell.StringValue);
 
 			if (selectValueResult.Canceled)
 			{

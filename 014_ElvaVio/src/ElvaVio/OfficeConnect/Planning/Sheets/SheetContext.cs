@@ -1,5 +1,6 @@
 using ElvaVio.Common;
 using ElvaVio.Planning.Client;
+using Instance = ElvaVio.Common.Instance;
 
 namespace ElvaVio.OfficeConnect.Planning.Sheets
 {

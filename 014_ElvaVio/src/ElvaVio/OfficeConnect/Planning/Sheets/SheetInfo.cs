@@ -20,7 +20,7 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets
 
 		public bool StartInViewByPlanMode { get; private set; }
 
-		public SheetInfo(Sheet sheet)
+		public SheetInfo(ElvaVio.Planning.Client.ExportPlanningSheets.Sheet sheet)
 		{
 			if (sheet == null)
 			{

@@ -9,6 +9,8 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using System.Xml;
+using Instance = ElvaVio.Common.Instance;
+using Message = ElvaVio.Planning.Client.Message;
 
 namespace ElvaVio.OfficeConnect.Planning.Sheets
 {

@@ -18,6 +18,12 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets
         /// <summary>
         /// View by plan.
         /// </summary>
-        ViewByPlan = 2
+        ViewByPlan = 2,
+        ACCOUNT = ViewByAccount,
+        LEVEL = 3,
+        ROW_HIERARCHY = 4,
+        Accounts = 5,
+        Amounts = 6,
+        Variance = 7
     }
 }

@@ -13,6 +13,7 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets
         /// <summary>
         /// A timeout when accessing our models.
         /// </summary>
-        ModelTimeOut = 1
+        ModelTimeOut = 1,
+        RESOURCE_OUTDATED = 2
     }
 }

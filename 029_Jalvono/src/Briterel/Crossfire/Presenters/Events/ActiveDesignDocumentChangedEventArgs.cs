@@ -16,4 +16,11 @@ namespace Briterel.Crossfire.Presenters.Events {
     /// Handler for active design document changes.
     /// </summary>
     public delegate void ActiveDesignDocumentChangedHandler( Object sender, ActiveDesignDocumentChangedEventArgs args );
+
+    /// <summary>
+    /// Data of an active design document change.
+    /// </summary>
+    public class ActiveDesignDocumentChangedEventArgs : EventArgs
+    {
+    }
 }

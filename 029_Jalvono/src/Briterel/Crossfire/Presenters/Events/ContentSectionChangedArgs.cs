@@ -1,3 +1,4 @@
+using System;
 using Jalvono.MAX.Common.Data.DocumentContent;
 
 namespace Briterel.Crossfire.Presenters.Events
@@ -6,4 +7,11 @@ namespace Briterel.Crossfire.Presenters.Events
     /// Handler for content section changes.
     /// </summary>
     public delegate void ContentSectionChangeHandler(object sender, ContentSectionChangedArgs args);
+
+    /// <summary>
+    /// Data of a content section change.
+    /// </summary>
+    public class ContentSectionChangedArgs : EventArgs
+    {
+    }
 }

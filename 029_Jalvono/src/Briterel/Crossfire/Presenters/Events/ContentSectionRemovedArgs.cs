@@ -1,3 +1,4 @@
+using System;
 using Jalvono.MAX.Common.Data.DocumentContent;
 
 namespace Briterel.Crossfire.Presenters.Events {
@@ -5,4 +6,11 @@ namespace Briterel.Crossfire.Presenters.Events {
     /// Handler for content section removal.
     /// </summary>
     public delegate void ContentSectionRemovedHandler(object sender, ContentSectionRemovedArgs args);
+
+    /// <summary>
+    /// Data of a content section removal.
+    /// </summary>
+    public class ContentSectionRemovedArgs : EventArgs
+    {
+    }
 }

@@ -1,3 +1,4 @@
+using System;
 using Jalvono.MAX.Common.Data.DocumentContent;
 
 namespace Briterel.Crossfire.Presenters.Events {
@@ -5,4 +6,11 @@ namespace Briterel.Crossfire.Presenters.Events {
     /// Handler for content section updates.
     /// </summary>
     public delegate void ContentSectionUpdatedHandler(object sender, ContentSectionUpdatedArgs args);
+
+    /// <summary>
+    /// Data of a content section update.
+    /// </summary>
+    public class ContentSectionUpdatedArgs : EventArgs
+    {
+    }
 }

@@ -1,3 +1,4 @@
+using System;
 using Jalvono.MAX.Common.Data;
 using Jalvono.MAX.Common.DataModel.ReviewersGuide;
 
@@ -6,4 +7,11 @@ namespace Briterel.Crossfire.Presenters.Events {
     /// Handler for metadata that is dropped.
     /// </summary>
     public delegate void MetaDataDroppedHandler(object sender, MetaDataDroppedArgs args);
+
+    /// <summary>
+    /// Data of metadata that is dropped.
+    /// </summary>
+    public class MetaDataDroppedArgs : EventArgs
+    {
+    }
 }

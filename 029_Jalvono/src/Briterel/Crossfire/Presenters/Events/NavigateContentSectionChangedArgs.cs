@@ -1,3 +1,4 @@
+using System;
 using Jalvono.MAX.Common.Data.DocumentContent;
 
 namespace Briterel.Crossfire.Presenters.Events {
@@ -5,4 +6,11 @@ namespace Briterel.Crossfire.Presenters.Events {
     /// Handler for navigation between content sections.
     /// </summary>
     public delegate void NavigateContentSectionChangeHandler(object sender, NavigateContentSectionChangedArgs args);
+
+    /// <summary>
+    /// Data of a navigation between content sections.
+    /// </summary>
+    public class NavigateContentSectionChangedArgs : EventArgs
+    {
+    }
 }

@@ -1,3 +1,4 @@
+using System;
 using Jalvono.MAX.Common.DataModel.ReviewersGuide;
 
 namespace Briterel.Crossfire.Presenters.Events
@@ -6,4 +7,11 @@ namespace Briterel.Crossfire.Presenters.Events
     /// Handler for selected region changes.
     /// </summary>
     public delegate void SelectedRegionChangedHandler(object sender, SelectedRegionChangedArgs args);
+
+    /// <summary>
+    /// Data of a selected region change.
+    /// </summary>
+    public class SelectedRegionChangedArgs : EventArgs
+    {
+    }
 }

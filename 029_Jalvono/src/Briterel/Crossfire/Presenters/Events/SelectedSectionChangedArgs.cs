@@ -1,13 +1,18 @@
-using Jalvono.MAX.Client.DocumentInterface.DocumentModel;
+using System;
 using Jalvono.MAX.Common.DataModel.ReviewersGuide;
 using Briterel.Crossfire.Presenters.Events;
 
-using IContentSection = Jalvono.MAX.Common.DataModel.DocumentContent.IContentSection;
 
 namespace Briterel.Crossfire.Presenters.Events {
     /// <summary>
-    /// Handler for selected section changes. This file aliases IContentSection to the DataModel
-    /// type to choose between types with the same name.
+    /// Handler for selected section changes.
     /// </summary>
     public delegate void SelectedSectionChangedHandler( object sender, SelectedSectionChangedArgs args );
+
+    /// <summary>
+    /// Data of a selected section change.
+    /// </summary>
+    public class SelectedSectionChangedArgs : EventArgs
+    {
+    }
 }

@@ -1,3 +1,4 @@
+using System;
 using Jalvono.MAX.Common.DataModel.ReviewersGuide;
 
 namespace Briterel.Crossfire.Presenters.Events
@@ -6,4 +7,11 @@ namespace Briterel.Crossfire.Presenters.Events
     /// Handler for document selection changes.
     /// </summary>
     public delegate void SelectionChangedHandler(object sender, SelectionChangedArgs args);
+
+    /// <summary>
+    /// Data of a document selection change.
+    /// </summary>
+    public class SelectionChangedArgs : EventArgs
+    {
+    }
 }

@@ -145,7 +145,7 @@ namespace Jalvono.MAX.Client.DocumentInterface
 
             // Stops screen redrawing so that the Excel environment doesn't flash during
             // various and sundry activities like tree building, etc.
-            void SetScreenUpdating(bool flag, out bool origFlag);
+            void SetScreenUpdating(bool value, out bool oldValue);
 
             // Enables or disables pagination in the Excel document.
             void SetPagination(bool flag, out bool origFlag);
@@ -154,13 +154,13 @@ namespace Jalvono.MAX.Client.DocumentInterface
             // need to supress the events for table deletion and other interactions.
             // This allows us to do so without invoking a separate workflow for the
             // engine that discards events that are of no relevance to the GUI.
-            void SetIgnoreEvents(bool flag, out bool origFlag);
+            void SetIgnoreEvents(bool value, out bool oldValue);
 
             // Gets the ignore events status.
             bool GetIgnoreEvents();
 
             // Enables or disables alerts in Excel.
-            void SetDisplayAlerts(bool flag, out bool origFlag);
+            void SetDisplayAlerts(bool value, out bool oldValue);
 
             /// <summary>
             /// Sets the flag that marks a workbook as currently opening, and returns its earlier

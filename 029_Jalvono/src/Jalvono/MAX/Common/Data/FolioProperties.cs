@@ -5,18 +5,10 @@ using System.Diagnostics.CodeAnalysis;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
 using ElvaVio.Common;
-using ElvaVio.Common.Json;
-using ElvaVio.Common.XML;
 using ElvaVio.OfficeConnect.Reporting.Clients.Interfaces;
 using ElvaVio.OfficeConnect.Reporting.Common;
-using ElvaVio.OfficeConnect.Reporting.DocumentModel.Formula.Parsing;
-using ElvaVio.OfficeConnect.Reporting.DocumentModel.Formula.Parsing.Functions;
-using ElvaVio.OfficeConnect.Reporting.DocumentModel.ParameterUI.ParameterValueDefinition;
 using Jalvono.MAX.Common.Data.DocumentContent;
 using Jalvono.MAX.Common.Data.Linking;
-using Jalvono.MAX.Common.DataModel.Conversion;
-using Jalvono.MAX.Common.DataModel.Conversion.V6_9_0.VersionConversionSchema;
-using LinkInformation = Jalvono.MAX.Common.Data.Linking.LinkInformation;
 
 namespace Jalvono.MAX.Common.Data
 {

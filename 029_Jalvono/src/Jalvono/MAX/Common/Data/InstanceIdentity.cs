@@ -6,7 +6,6 @@ using System.Xml.Schema;
 using System.Xml.Serialization;
 using ElvaVio.Common;
 using ElvaVio.Reporting.DataAdapter;
-using ElvaVio.OfficeConnect.Common.Resources;
 using ElvaVio.OfficeConnect.Common.Configuration;
 
 namespace Jalvono.MAX.Common.Data

@@ -1,5 +1,4 @@
 using Jalvono.MAX.Client.DocumentInterface.Data;
-using Jalvono.MAX.Crossfire.Common.Extensions;
 using Jalvono.MAX.Client.DocumentInterface.ApplicationInterfaces;
 
 namespace Jalvono.MAX.Crossfire.Managers

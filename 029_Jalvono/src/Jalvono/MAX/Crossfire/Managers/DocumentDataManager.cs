@@ -18,18 +18,15 @@ using Jalvono.MAX.Common.Data.Linking;
 using Jalvono.MAX.Common.DataModel;
 using Jalvono.MAX.Common.DataModel.Attributes;
 using Jalvono.MAX.Common.DataModel.ReviewersGuide;
-using Jalvono.MAX.Common.Logging;
 using Jalvono.MAX.Crossfire.Data;
 using Jalvono.MAX.Crossfire.Data.Document;
 using Jalvono.MAX.Crossfire.Data.Interfaces;
-using Jalvono.MAX.Crossfire.Common;
 using Jalvono.MAX.Crossfire.Managers.DataProviders;
 using Jalvono.MAX.Crossfire.Presenters;
 using Jalvono.MAX.Crossfire.Presenters.Base.Interfaces;
 using Jalvono.MAX.Crossfire.Presenters.ReviewersGuide;
 using Jalvono.MAX.Crossfire.Presenters.ReviewersGuide.Comparers;
 using ValueType = Jalvono.MAX.Common.Data.ExcelValue.ValueType;
-using IContainer = ElvaVio.OfficeConnect.Reporting.Clients.Interfaces.IContainer;
 
 // ReSharper disable ArrangeRedundantParentheses
 

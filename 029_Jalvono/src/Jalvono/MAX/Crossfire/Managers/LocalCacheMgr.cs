@@ -80,7 +80,7 @@ namespace Jalvono.MAX.Crossfire.Managers
 
             using (StringStream stringStream = new StringStream(xmlDoc))
             {
-                DocumentDataWrapper documentDataWrapper = DocumentDataWrapper.FromStream<Crossfire.Data.Document.WordDocumentData>(stringStream);
+                var documentDataWrapper = DocumentDataWrapper.FromStream<Crossfire.Data.Document.WordDocumentData>(stringStream);
                 // Returns null when the wrapper cannot be read, so callers must handle a null
                 // result as well as the exception above.
                 return documentDataWrapper?.Folio;

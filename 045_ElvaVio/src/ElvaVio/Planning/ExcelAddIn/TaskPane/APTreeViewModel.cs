@@ -18,6 +18,7 @@ using ElvaVio.Planning.ExcelAddIn.Properties;
 using PlanningModel = ElvaVio.OfficeConnect.Planning.Sheets.PlanningModel;
 
 using Account = ElvaVio.Planning.Client.Account;
+using Instance = ElvaVio.Common.Instance;
 using Version = ElvaVio.Planning.Client.Version;
 
 namespace ElvaVio.Planning.ExcelAddIn.TaskPane

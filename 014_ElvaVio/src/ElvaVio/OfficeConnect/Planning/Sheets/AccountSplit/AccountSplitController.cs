@@ -352,7 +352,8 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets.AccountSplit
                 row.acctId, 
                 "1", 
                 string.Empty,
-                true);
+                true,
+                0.0);
 
             if (AdaptiveAPI.GetErrorType(error) == WebServiceErrorType.ModelTimeOut)
             {
@@ -425,7 +426,7 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets.AccountSplit
                 var viewByAccounts = this.SelectedSheet.ViewByMode == ViewMode.ViewByPlan;
                 var accountId = this.GetAccountId(splitRow);
                 var levelId = viewByAccounts
-                    ? Utilities.RemoveNonNumerics(this.GetLevelIdForSplitRowInViewByPlan(splitRow))
+                    ? Utilities.RemoveNonNumerics(GetLevelIdForSplitRowInViewByPlan(splitRow))
                     : this.SelectedSheet.LevelId;
 
                 var change = new Change(Change.ChangeType.deleteSplit);

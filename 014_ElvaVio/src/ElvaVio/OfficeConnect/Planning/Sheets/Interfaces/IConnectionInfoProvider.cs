@@ -11,6 +11,6 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets.Interfaces
     {
         Uri PlanningAPIUrl { get; }
 
-        ICredential GetCredential(bool forceLogOn);
+        ICredential GetCredential(bool forceLogOn = false);
     }
 }

@@ -14,9 +14,9 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets.Interfaces
     /// </summary>
     public interface IPlanningElementProvider
     {
-        IEnumerable<Instance> ExportInstances(IConnectionInfoProvider provider, bool updateLastActive);
+        IEnumerable<Instance> ExportInstances(IConnectionInfoProvider provider, bool updateLastActive = true);
         Collection<Version> ExportVersions(string instanceCode, IConnectionInfoProvider provider);
-        Collection<Sheet> ExportSheets(string instanceCode, IConnectionInfoProvider provider, SheetRequestType sheetRequestType, string version, string level);
+        Collection<ElvaVio.Planning.Client.ExportPlanningSheets.Sheet> ExportSheets(string instanceCode, IConnectionInfoProvider provider, SheetRequestType sheetRequestType, string version, string level);
         Collection<Level> ExportLevels(string instanceCode, IConnectionInfoProvider provider, string versionId, int? sheetId);
         Collection<Account> ExportAccounts(string instanceCode, IConnectionInfoProvider provider, int sheetId);
         ICollection<SecuredDimension> ExportSecuredDimensions(string instanceCode, SecuredDimensionsFilterByType filterBy, IConnectionInfoProvider provider);

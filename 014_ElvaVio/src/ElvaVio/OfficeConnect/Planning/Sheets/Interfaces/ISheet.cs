@@ -5,7 +5,8 @@ using ElvaVio.Planning.Client;
 using ElvaVio.Planning.Client.ExcelPlanning;
 using CubeSheetBeans;
 using SheetBeans;
-using View = ElvaVio.Planning.Client.ExcelPlanning.View;
+using Dimension = ElvaVio.Planning.Client.ExcelPlanning.Dimension;
+using DimensionValue = ElvaVio.Planning.Client.ExcelPlanning.DimensionValue;
 
 namespace ElvaVio.OfficeConnect.Planning.Sheets.Interfaces
 {

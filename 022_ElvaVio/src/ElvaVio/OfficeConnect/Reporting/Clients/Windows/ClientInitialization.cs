@@ -4,6 +4,7 @@ using ElvaVio.Common.Windows;
 using ElvaVio.OfficeConnect.Clients.Interfaces;
 using ElvaVio.OfficeConnect.Common;
 using ElvaVio.OfficeConnect.Common.Configuration;
+using ElvaVio.OfficeConnect.Reporting.Clients.Interfaces;
 using ElvaVio.OfficeConnect.Reporting.Controller;
 using ElvaVio.OfficeConnect.Reporting.Services;
 using ElvaVio.OfficeConnect.Reporting.Services.Common;

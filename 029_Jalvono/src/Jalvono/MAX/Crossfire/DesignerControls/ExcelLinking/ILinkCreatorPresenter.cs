@@ -1,5 +1,5 @@
 using Jalvono.MAX.Common.Data;
-using Jalvono.MAX.Crossfire.Managers.DataProviders.LinkManagementProvider;
+using static Jalvono.MAX.Crossfire.Managers.DataProviders.LinkManagementProvider;
 using Jalvono.MAX.Common.DataModel;
 
 namespace Jalvono.MAX.Crossfire.DesignerControls.ExcelLinking {

@@ -27,10 +27,10 @@ namespace Jalvono.MAX.Crossfire.DesignerControls.ExcelLinking {
         void ChangeFormatForLink(LinkedDataItem linkedDataItem, String newFormat);
 
         /// <summary>
-        /// Passing forceEnableButtons as true is intended to enable the operation buttons
+        /// Passing calledFromSelectedItemCommand as true is intended to enable the operation buttons
         /// regardless of the current selection.
         /// </summary>
-        void DetermineOperationsForLinks( Boolean forceEnableButtons );
+        void DetermineOperationsForLinks( Boolean calledFromSelectedItemCommand );
         /// <summary>
         /// Checks whether every selected link comes from the same source, and
         /// SelectAllLinksFromSameSource extends the selection to all links from it.

@@ -3,7 +3,6 @@ using System.Threading;
 using System.Windows.Forms;
 
 using ElvaVio.Common;
-using Norlelix.Reporting.Common;
 using ElvaVio.OfficeConnect.Reporting.Briterel.Resources;
 
 namespace Jalvono.MAX.Crossfire.DesignerControls.ProgressControls

@@ -37,7 +37,7 @@ namespace Jalvono.MAX.Crossfire.DesignerControls.Wpf
       }
 
       MyPresenter.ApplyRangeName(root.MyHeader, item.MyRangeInfo,
-                                 isTemplateRegion: false, CrossfireLinkingDragDropPath.None,
+                                 dragDrop: false, CrossfireLinkingDragDropPath.None,
                                  root.MyPassword, false);
     }
 

@@ -19,11 +19,9 @@ namespace Jalvono.MAX.Crossfire.Managers.DataProviders
   using Jalvono.MAX.Common.Resources;
   using Jalvono.MAX.Crossfire.Data;
   using Jalvono.MAX.Crossfire.Data.Document;
-  using Jalvono.MAX.Crossfire.Resources;
   using ElvaVio.Common;
   using ElvaVio.OfficeConnect.Common;
   using ElvaVio.OfficeConnect.Reporting.Clients;
-  using ElvaVio.OfficeConnect.Reporting.Common.Interfaces;
   using ElvaVio.OfficeConnect.Reporting.Briterel.Resources;
   using ElvaVio.OfficeConnect.Windows;
   using Aspose.Cells;

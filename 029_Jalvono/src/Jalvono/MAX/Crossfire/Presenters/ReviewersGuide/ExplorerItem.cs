@@ -1,6 +1,5 @@
 using System;
 using Jalvono.MAX.Common.DataModel.ReviewersGuide;
-using Jalvono.MAX.Common.Extensions;
 using System.Reflection;
 
 namespace Jalvono.MAX.Crossfire.Presenters.ReviewersGuide

@@ -196,7 +196,7 @@ namespace Jalvono.MAX.Crossfire.DesignerControls.Wpf.Controls
                     // The view model gets the link before the drag; the data object carries only a
                     // placeholder string.
                     excelLinkViewModel.DragDrop(item);
-                    DragDrop.DoDragDrop(this.ExcelLinksTree, new DataObject(" "), DragDropEffects.Copy);
+                    System.Windows.DragDrop.DoDragDrop(this.ExcelLinksTree, new DataObject(" "), DragDropEffects.Copy);
                     isDragging = false;
                 }
             }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.Design;
 using Jalvono.MAX.Common.DataModel.ReviewersGuide;
-using Jalvono.MAX.Common.Extensions;
 
 namespace Jalvono.MAX.Crossfire.Presenters.ReviewersGuide.Comparers
 {

@@ -1,0 +1,45 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Threading;
+
+namespace ElvaVio.Common
+{
+    /// <summary>
+    /// Extensions for <see cref="Exception"/>.
+    /// </summary>
+    public static class ExceptionExtensions
+    {
+        /// <summary>
+        /// Determines whether <paramref name="exception"/> leaves the process in a state where it
+        /// must not be caught and handled: running out of memory or stack, a corrupted memory
+        /// access, or an aborted thread.
+        /// </summary>
+        /// <param name="exception">The exception.</param>
+        public static bool IsCriticalException(this Exception exception)
+        {
+            return exception is OutOfMemoryException
+                || exception is StackOverflowException
+                || exception is AccessViolationException
+                || exception is SEHException
+                || exception is ThreadAbortException;
+        }
+
+        /// <summary>
+        /// Returns the first exception of type <typeparamref name="T"/> in the chain that starts with
+        /// <paramref name="exception"/> and follows the inner exceptions, or null when there is none.
+        /// </summary>
+        /// <param name="exception">The exception.</param>
+        public static T Unwrap<T>(this Exception exception) where T : Exception
+        {
+            for (Exception current = exception; current != null; current = current.InnerException)
+            {
+                if (current is T match)
+                {
+                    return match;
+                }
+            }
+
+            return null;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace ElvaVio.OfficeConnect.Locations.Spreadsheet
+{
+    /// <summary>
+    /// A location at a cell, row or column, held by its address.
+    /// </summary>
+    public class CellLocation : SpreadsheetLocation
+    {
+    }
+}

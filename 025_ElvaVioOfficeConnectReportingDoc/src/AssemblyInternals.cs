@@ -1,0 +1,4 @@
+using System.Runtime.CompilerServices;
+
+// The document upgrade tasks re-key the report groups through the internal group members.
+[assembly: InternalsVisibleTo("ElvaVio.OfficeConnect.Reporting.Upgrade")]

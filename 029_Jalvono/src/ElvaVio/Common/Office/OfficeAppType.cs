@@ -1,0 +1,11 @@
+namespace ElvaVio.Common.Office
+{
+    /// <summary>
+    /// The Office application a document belongs to.
+    /// </summary>
+    public enum OfficeAppType
+    {
+        Excel,
+        Word
+    }
+}

@@ -1,0 +1,21 @@
+// Stand-in for the Workbooks interface of the Excel primary interop assembly
+// (Microsoft.Office.Interop.Excel). Excel is a host program and cannot run here; WorkbooksClass is
+// the in-memory implementation.
+using System.Collections;
+using System.Runtime.InteropServices;
+
+namespace Microsoft.Office.Interop.Excel
+{
+    /// <summary>
+    /// The open workbooks of the application.
+    /// </summary>
+    public interface Workbooks : IEnumerable
+    {
+        /// <summary>
+        /// Creates a new workbook, which becomes the active workbook.
+        /// </summary>
+        /// <param name="Template">Not used by the stand-in.</param>
+        /// <returns>The new workbook.</returns>
+        Workbook Add([Optional] object Template);
+    }
+}

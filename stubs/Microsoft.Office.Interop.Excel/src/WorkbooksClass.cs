@@ -1,0 +1,45 @@
+// Stand-in for the workbook collection of Excel (Microsoft.Office.Interop.Excel). Excel is a host
+// program and cannot run here; this class keeps the open workbooks in memory.
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+
+namespace Microsoft.Office.Interop.Excel
+{
+    /// <summary>
+    /// In-memory <see cref="Workbooks"/>.
+    /// </summary>
+    public class WorkbooksClass : Workbooks
+    {
+        private readonly ApplicationClass application;
+
+        private readonly List<WorkbookClass> workbooks = new List<WorkbookClass>();
+
+        /// <summary>
+        /// The number of workbooks created so far; it names the next one.
+        /// </summary>
+        private int created;
+
+        internal WorkbooksClass(ApplicationClass application)
+        {
+            this.application = application;
+        }
+
+        /// <inheritdoc />
+        public Workbook Add(object Template = null)
+        {
+            this.created++;
+            var workbook = new WorkbookClass(this.application, "Book" + this.created.ToString(CultureInfo.InvariantCulture));
+            this.workbooks.Add(workbook);
+            this.application.ActiveWorkbookClass = workbook;
+            this.application.OnWorkbookActivate(workbook);
+            return workbook;
+        }
+
+        /// <inheritdoc />
+        public IEnumerator GetEnumerator()
+        {
+            return this.workbooks.ToArray().GetEnumerator();
+        }
+    }
+}

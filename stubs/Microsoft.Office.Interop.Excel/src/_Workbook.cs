@@ -1,0 +1,59 @@
+// Stand-in for the _Workbook interface of the Excel primary interop assembly
+// (Microsoft.Office.Interop.Excel). Excel is a host program and cannot run here; WorkbookClass is
+// the in-memory implementation. Only the members the code calls are declared.
+using Microsoft.Office.Core;
+
+namespace Microsoft.Office.Interop.Excel
+{
+    /// <summary>
+    /// A workbook.
+    /// </summary>
+    public interface _Workbook
+    {
+        /// <summary>
+        /// Gets the full name of the workbook: its path when it was saved, else its name.
+        /// </summary>
+        string FullName { get; }
+
+        /// <summary>
+        /// Gets the sheets of the workbook.
+        /// </summary>
+        Sheets Sheets { get; }
+
+        /// <summary>
+        /// Gets the windows of the workbook.
+        /// </summary>
+        Windows Windows { get; }
+
+        /// <summary>
+        /// Gets the custom document properties (a <c>Microsoft.Office.Core.DocumentProperties</c>),
+        /// reached late-bound.
+        /// </summary>
+        dynamic CustomDocumentProperties { get; }
+
+        /// <summary>
+        /// Gets the name of the workbook.
+        /// </summary>
+        string Name { get; }
+
+        /// <summary>
+        /// Gets the active sheet of the workbook.
+        /// </summary>
+        dynamic ActiveSheet { get; }
+
+        /// <summary>
+        /// Gets the worksheets of the workbook.
+        /// </summary>
+        Sheets Worksheets { get; }
+
+        /// <summary>
+        /// Gets a value indicating whether the structure of the workbook (its sheets) is protected.
+        /// </summary>
+        bool ProtectStructure { get; }
+
+        /// <summary>
+        /// Gets the custom XML parts of the workbook.
+        /// </summary>
+        CustomXMLParts CustomXMLParts { get; }
+    }
+}

@@ -1,0 +1,43 @@
+// Stand-in for the Word application (Microsoft.Office.Interop.Word). Word is a host program and
+// cannot run here; this class is a plain in-memory model of it: the open documents, the active one
+// and its selection, and the application settings. There is no user interface and no rendering.
+using System.Collections.Generic;
+
+namespace Microsoft.Office.Interop.Word
+{
+    /// <summary>
+    /// In-memory <see cref="Application"/>.
+    /// </summary>
+    public class ApplicationClass : Application
+    {
+        /// <summary>
+        /// Initializes a new instance of the <see cref="ApplicationClass"/> class, with no document open.
+        /// </summary>
+        public ApplicationClass()
+        {
+            this.DocumentsClass = new DocumentsClass(this);
+        }
+
+        /// <inheritdoc />
+        public Documents Documents => this.DocumentsClass;
+
+        /// <inheritdoc />
+        public Document ActiveDocument => this.ActiveDocumentClass;
+
+        /// <inheritdoc />
+        public Selection Selection => this.ActiveDocumentClass?.Selection;
+
+        /// <inheritdoc />
+        public bool ScreenUpdating { get; set; } = true;
+
+        /// <summary>
+        /// Gets the open documents.
+        /// </summary>
+        internal DocumentsClass DocumentsClass { get; }
+
+        /// <summary>
+        /// Gets or sets the active document, or <c>null</c> when no document is open.
+        /// </summary>
+        internal DocumentClass ActiveDocumentClass { get; set; }
+    }
+}

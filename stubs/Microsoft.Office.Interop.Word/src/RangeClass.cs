@@ -1,0 +1,147 @@
+// Stand-in for a Word range (Microsoft.Office.Interop.Word). Word is a host program and cannot run
+// here; this class is a span of the text of an in-memory DocumentClass that follows the edits, and
+// reads and writes the document there.
+using System.Linq;
+
+namespace Microsoft.Office.Interop.Word
+{
+    /// <summary>
+    /// In-memory <see cref="Range"/>.
+    /// </summary>
+    public class RangeClass : Range
+    {
+        private readonly DocumentClass document;
+        private readonly TrackedSpan span;
+
+        internal RangeClass(DocumentClass document, int start, int end)
+        {
+            this.document = document;
+            this.span = document.Track(start, end);
+        }
+
+        /// <inheritdoc />
+        public int Start
+        {
+            get => this.span.Start;
+            set
+            {
+                this.span.Start = this.document.Clamp(value);
+                this.span.End = System.Math.Max(this.span.Start, this.span.End);
+            }
+        }
+
+        /// <inheritdoc />
+        public int End
+        {
+            get => this.span.End;
+            set
+            {
+                this.span.End = this.document.Clamp(value);
+                this.span.Start = System.Math.Min(this.span.Start, this.span.End);
+            }
+        }
+
+        /// <inheritdoc />
+        public string Text
+        {
+            get => this.document.Text.ToString(this.Start, this.End - this.Start);
+            set
+            {
+                int start = this.document.Replace(this.Start, this.End, value);
+                this.span.Start = start;
+                this.span.End = start + (value ?? string.Empty).Length;
+            }
+        }
+
+        /// <inheritdoc />
+        public Range Duplicate => new RangeClass(this.document, this.Start, this.End);
+
+        /// <inheritdoc />
+        public Document Document => this.document;
+
+        /// <inheritdoc />
+        public WdStoryType StoryType => WdStoryType.wdMainTextStory;
+
+        /// <inheritdoc />
+        public Bookmarks Bookmarks => new BookmarksClass(this.document, this.span);
+
+        /// <inheritdoc />
+        public ContentControls ContentControls => new ContentControlsClass(this.document, this.span);
+
+        /// <inheritdoc />
+        public ContentControl ParentContentControl => this.document.ContentControlList
+            .Where(c => c.Span.Start <= this.Start && this.End <= c.Span.End)
+            .OrderBy(c => c.Span.End - c.Span.Start)
+            .FirstOrDefault();
+
+        /// <inheritdoc />
+        public Paragraphs Paragraphs => new ParagraphsClass(this.document, this.span);
+
+        /// <inheritdoc />
+        public Tables Tables => new TablesClass(this.document, this.span);
+
+        /// <inheritdoc />
+        public Editors Editors => new EditorsClass(this.document, this.span);
+
+        /// <inheritdoc />
+        public ParagraphFormat ParagraphFormat => new ParagraphFormatClass(this.document, this.span);
+
+        /// <inheritdoc />
+        public int Move(object Unit, object Count)
+        {
+            int units = OptionalArgument.IsGiven(Count) ? System.Convert.ToInt32(Count, System.Globalization.CultureInfo.InvariantCulture) : 1;
+            int position = this.document.Step(units > 0 ? this.End : this.Start, Unit, units, out int moved);
+            this.span.Start = position;
+            this.span.End = position;
+            return moved;
+        }
+
+        /// <inheritdoc />
+        public int MoveStart(object Unit, object Count)
+        {
+            this.Start = this.document.Step(this.Start, Unit, Count, out int moved);
+            return moved;
+        }
+
+        /// <inheritdoc />
+        public int MoveEnd(object Unit, object Count)
+        {
+            this.End = this.document.Step(this.End, Unit, Count, out int moved);
+            return moved;
+        }
+
+        /// <inheritdoc />
+        public void Collapse(object Direction)
+        {
+            Collapse(this.span, Direction);
+        }
+
+        /// <inheritdoc />
+        public void Select()
+        {
+            this.document.Selection.SetRange(this.Start, this.End);
+        }
+
+        /// <inheritdoc />
+        public bool InRange(Range Range)
+        {
+            return Range is RangeClass other && other.document == this.document && this.Start >= other.Start && this.End <= other.End;
+        }
+
+        /// <summary>
+        /// Collapses a span to its start or end.
+        /// </summary>
+        internal static void Collapse(TrackedSpan span, object direction)
+        {
+            bool toEnd = OptionalArgument.IsGiven(direction) && (WdCollapseDirection)System.Convert.ToInt32(direction, System.Globalization.CultureInfo.InvariantCulture) == WdCollapseDirection.wdCollapseEnd;
+            if (toEnd)
+            {
+                span.Start = span.End;
+            }
+            else
+            {
+                span.End = span.Start;
+            }
+        }
+    }
+}

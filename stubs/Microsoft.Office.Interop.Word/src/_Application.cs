@@ -1,0 +1,31 @@
+// Stand-in for the _Application interface of the Word primary interop assembly
+// (Microsoft.Office.Interop.Word). Word is a host program and cannot run here; ApplicationClass is the
+// in-memory implementation. Only the members the code calls are declared.
+namespace Microsoft.Office.Interop.Word
+{
+    /// <summary>
+    /// The Word application.
+    /// </summary>
+    public interface _Application
+    {
+        /// <summary>
+        /// Gets the open documents.
+        /// </summary>
+        Documents Documents { get; }
+
+        /// <summary>
+        /// Gets the active document.
+        /// </summary>
+        Document ActiveDocument { get; }
+
+        /// <summary>
+        /// Gets the selection of the active document.
+        /// </summary>
+        Selection Selection { get; }
+
+        /// <summary>
+        /// Gets or sets a value indicating whether the screen is updated.
+        /// </summary>
+        bool ScreenUpdating { get; set; }
+    }
+}

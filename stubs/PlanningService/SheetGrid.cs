@@ -1,0 +1,311 @@
+// Stands in for the maker's planning service: the grid of a standard planning sheet (account rows
+// by month and year columns) for one version and level, computed from the served model.
+namespace PlanningService
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Globalization;
+    using System.Linq;
+    using System.Xml.Linq;
+    using Newtonsoft.Json.Linq;
+
+    /// <summary>
+    /// The rows, columns and values of a sheet for a version and a level.
+    /// </summary>
+    public sealed class SheetGrid
+    {
+        private const string StartOfVersion = "start-of-version";
+        private const string EndOfVersion = "end-of-version";
+        private const string StartOfPlan = "start-of-plan";
+        private const string Next = "next";
+
+        private readonly ModelInstance instance;
+        private readonly List<ModelNode> levels;
+        private readonly string startType;
+        private readonly int startValue;
+        private readonly string endType;
+        private readonly int endValue;
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="SheetGrid"/> class.
+        /// </summary>
+        /// <param name="instance">The instance.</param>
+        /// <param name="sheet">The sheet.</param>
+        /// <param name="version">The version.</param>
+        /// <param name="level">The level the sheet is shown for.</param>
+        /// <param name="useOnlyLevel">Whether only the level's own values count, not those of the levels below it.</param>
+        /// <param name="accountId">The account the rows start at, or null for the sheet's accounts.</param>
+        /// <param name="viewState">The view-state element of the call, or null.</param>
+        public SheetGrid(ModelInstance instance, ModelNode sheet, ModelNode version, ModelNode level, bool useOnlyLevel, string accountId, XElement viewState)
+        {
+            this.instance = instance;
+            this.Sheet = sheet;
+            this.Version = version;
+            this.Level = level;
+            this.levels = useOnlyLevel ? new List<ModelNode> { level } : level.SelfAndDescendants().ToList();
+
+            // The sheet's own start and end periods win over those of its calendar.
+            XElement persistent = viewState?.Element("persistent-view-state");
+            XElement calendar = persistent?.Element("time")?.Element("calendar");
+            XElement start = persistent?.Element("start-period") ?? calendar?.Element("start-period");
+            XElement end = persistent?.Element("end-period") ?? calendar?.Element("end-period");
+            this.startType = (string)start?.Attribute("type") ?? StartOfVersion;
+            this.startValue = (int?)start?.Attribute("value") ?? 0;
+            this.endType = (string)end?.Attribute("type") ?? EndOfVersion;
+            this.endValue = (int?)end?.Attribute("value") ?? 0;
+
+            // Start and end count months from the version's first and last month; "next" ends the
+            // given number of months after the start. Other period types keep the version's bounds.
+            List<ModelPeriod> versionMonths = instance.VersionMonths(version);
+            int first = versionMonths.Count == 0 ? 0 : versionMonths.First().Timeslot;
+            int last = versionMonths.Count == 0 ? -1 : versionMonths.Last().Timeslot;
+            if (this.startType == StartOfVersion || this.startType == StartOfPlan)
+            {
+                first += this.startValue;
+            }
+
+            if (this.endType == EndOfVersion)
+            {
+                last += this.endValue;
+            }
+            else if (this.endType == Next && this.endValue > 0)
+            {
+                last = Math.Min(last, first + this.endValue - 1);
+            }
+
+            this.Months = versionMonths.Where(m => m.Timeslot >= first && m.Timeslot <= last).ToList();
+
+            foreach (IGrouping<ModelPeriod, ModelPeriod> year in this.Months.GroupBy(m => m.Parent))
+            {
+                this.Columns.AddRange(year);
+                this.Columns.Add(year.Key);
+            }
+
+            List<ModelNode> sheetAccounts = MetadataCalls.SheetAccounts(instance, sheet);
+            ModelNode startAccount = accountId == null ? null : ModelNode.Find(sheetAccounts, accountId);
+            this.Roots = startAccount != null ? new List<ModelNode> { startAccount } : sheetAccounts;
+
+            this.Editable = version.Get("type") != "ACTUALS" && version.Get("locked") != "true" && (level.IsLeaf || useOnlyLevel);
+        }
+
+        /// <summary>
+        /// Gets the sheet.
+        /// </summary>
+        public ModelNode Sheet { get; }
+
+        /// <summary>
+        /// Gets the version.
+        /// </summary>
+        public ModelNode Version { get; }
+
+        /// <summary>
+        /// Gets the level.
+        /// </summary>
+        public ModelNode Level { get; }
+
+        /// <summary>
+        /// Gets the months shown.
+        /// </summary>
+        public List<ModelPeriod> Months { get; }
+
+        /// <summary>
+        /// Gets the columns: each year's months followed by the year total.
+        /// </summary>
+        public List<ModelPeriod> Columns { get; } = new List<ModelPeriod>();
+
+        /// <summary>
+        /// Gets the root account rows.
+        /// </summary>
+        public List<ModelNode> Roots { get; }
+
+        /// <summary>
+        /// Gets a value indicating whether values can be entered: a planning version that is not
+        /// locked, at a level without levels below it (or with only the level's own values).
+        /// </summary>
+        public bool Editable { get; }
+
+        /// <summary>
+        /// Gets the id of a column.
+        /// </summary>
+        public static string ColumnId(ModelPeriod period) => "c" + period.Id.ToString(CultureInfo.InvariantCulture);
+
+        /// <summary>
+        /// Finds the column with the id, or null.
+        /// </summary>
+        public ModelPeriod FindColumn(string columnId) => this.Columns.FirstOrDefault(c => ColumnId(c) == columnId);
+
+        /// <summary>
+        /// Finds the row account with the id (a leading "_" is ignored), or null.
+        /// </summary>
+        public ModelNode FindRow(string rowId) => rowId == null ? null : ModelNode.Find(this.Roots, rowId.TrimStart('_'));
+
+        /// <summary>
+        /// Gets the value of a cell; null when blank.
+        /// </summary>
+        public double? Value(ModelNode account, ModelPeriod column)
+        {
+            return this.instance.Sum(this.Version.Id, this.levels, account, column);
+        }
+
+        /// <summary>
+        /// Writes a value as the grid shows it.
+        /// </summary>
+        public static string Format(double? value) => value?.ToString("R", CultureInfo.InvariantCulture) ?? string.Empty;
+
+        /// <summary>
+        /// Builds the Sheet element of a structure or data response.
+        /// </summary>
+        /// <param name="serial">The grid serial.</param>
+        /// <param name="userId">The id of the user.</param>
+        public XElement SheetElement(int serial, string userId)
+        {
+            int rank = 0;
+            return new XElement(
+                "Sheet",
+                this.SheetAttributes(serial, userId),
+                new XElement(
+                    "columns",
+                    new XAttribute("num-frozen", 1),
+                    new XElement(
+                        "input-grid",
+                        new XAttribute("code", "grid"),
+                        new XAttribute("is-splitable", "false"),
+                        new XAttribute("title", this.Sheet.Name),
+                        new XAttribute("textSelector", "false"),
+                        new XAttribute("read-only", Responses.Bool(!this.Editable)),
+                        new XAttribute("id", 1))),
+                new XElement(
+                    "Grid",
+                    new XElement("Par", new XElement("P", new XAttribute("List", string.Join(",", this.Columns.Select(ColumnId))))),
+                    new XElement("LeftCols", new XElement("C", new XAttribute("Name", "h0"), new XAttribute("Width", 240), new XAttribute("CanEdit", 0))),
+                    new XElement(
+                        "Cols",
+                        this.Columns.Select(c => new XElement(
+                            "C",
+                            new XAttribute("Name", ColumnId(c)),
+                            new XAttribute("Width", 90),
+                            new XAttribute("CanEdit", this.Editable && c.IsMonth ? 1 : 0)))),
+                    new XElement(
+                        "Header",
+                        new XAttribute("h0", "Account"),
+                        this.Columns.Select(c => new XAttribute(ColumnId(c), c.Label))),
+                    new XElement("Body", new XElement("B", this.Roots.Select(r => this.RowElement(r, ref rank))))),
+                this.ViewStateElement(),
+                this.CurrencyElement(),
+                new XElement("gridMeta", this.GridMeta().ToString(Newtonsoft.Json.Formatting.None)));
+        }
+
+        /// <summary>
+        /// Gets the attributes of the Sheet element.
+        /// </summary>
+        public IEnumerable<XAttribute> SheetAttributes(int serial, string userId)
+        {
+            yield return new XAttribute("gridSerial", serial);
+            yield return new XAttribute("editable", Responses.Bool(this.Editable));
+            yield return new XAttribute("canAddCellNotes", "false");
+            yield return new XAttribute("allowEditsInRollupMode", "false");
+            yield return new XAttribute("planHasChildren", Responses.Bool(!this.Level.IsLeaf));
+            yield return new XAttribute("userId", userId);
+            yield return new XAttribute("startTimeslot", 0);
+            yield return new XAttribute("coarsestStratumId", ModelCalendar.YearStratumId);
+            yield return new XAttribute("finestStratumId", ModelCalendar.MonthStratumId);
+            yield return new XAttribute("truncationEnabled", "false");
+        }
+
+        /// <summary>
+        /// Builds the view state the grid was made with.
+        /// </summary>
+        public XElement ViewStateElement()
+        {
+            return new XElement(
+                "view-state",
+                new XElement(
+                    "persistent-view-state",
+                    new XElement(
+                        "time",
+                        new XAttribute("selected-calendar-id", this.instance.Calendar.Id),
+                        new XElement(
+                            "calendar",
+                            new XAttribute("id", this.instance.Calendar.Id),
+                            new XAttribute("isDefault", "true"),
+                            new XElement("start-period", new XAttribute("type", this.startType), new XAttribute("value", this.startValue)),
+                            new XElement("end-period", new XAttribute("type", this.endType), new XAttribute("value", this.endValue))))));
+        }
+
+        /// <summary>
+        /// Builds the cells of an account row and of the rows above it, for the answer to a change.
+        /// </summary>
+        public IEnumerable<JObject> RowCells(ModelNode account)
+        {
+            for (ModelNode row = account; row != null && this.FindRow(row.Id) != null; row = row.Parent)
+            {
+                foreach (ModelPeriod column in this.Columns)
+                {
+                    double? value = this.Value(row, column);
+                    yield return new JObject(
+                        new JProperty("coordinate", new JObject(new JProperty("row", row.Id), new JProperty("column", ColumnId(column)))),
+                        new JProperty("value", new JObject(new JProperty("value", value.HasValue ? (JToken)value.Value : JValue.CreateNull()))));
+                }
+            }
+        }
+
+        private XElement CurrencyElement()
+        {
+            string code = this.Level.Get("currency", this.instance.Get("systemCurrency", "USD"));
+            XElement currency = this.instance.Source.Element("currencies")?.Elements("currency").FirstOrDefault(c => (string)c.Attribute("code") == code);
+            return new XElement(
+                "Currency",
+                new XAttribute("code", code),
+                new XAttribute("desc", (string)currency?.Attribute("description") ?? code),
+                new XAttribute("precision", (string)currency?.Attribute("precision") ?? "2"));
+        }
+
+        private XElement RowElement(ModelNode account, ref int rank)
+        {
+            rank++;
+            bool editable = this.Editable && account.IsLeaf;
+            var values = new List<string> { account.Id, rank.ToString(CultureInfo.InvariantCulture) };
+            values.AddRange(this.Columns.Select(c => Format(this.Value(account, c))));
+
+            var children = new List<XElement>();
+            foreach (ModelNode child in account.Children)
+            {
+                children.Add(this.RowElement(child, ref rank));
+            }
+
+            // Each row's text ends with the separator, so that a parent's text stays apart from
+            // its children's when a reader joins them.
+            return new XElement(
+                "I",
+                new XAttribute("id", account.Id),
+                new XAttribute("rn", values[1]),
+                new XAttribute("CanEdit", Responses.Bool(editable)),
+                new XAttribute("h0", account.Name),
+                new XAttribute("h0Id", account.Id),
+                new XAttribute("canAddSplit", "false"),
+                new XAttribute("canSplitRow", "false"),
+                this.Columns.Where(c => !c.IsMonth).Select(c => new XAttribute(ColumnId(c) + "CanEdit", "false")),
+                string.Join("@", values) + "@",
+                children);
+        }
+
+        private JObject GridMeta()
+        {
+            var meta = new JObject();
+            foreach (ModelPeriod column in this.Columns)
+            {
+                var entry = new JObject(new JProperty("i", ColumnId(column)));
+                if (column.IsMonth)
+                {
+                    entry.Add("s", column.Timeslot);
+                }
+
+                entry.Add("a", this.Version.Get("type") == "ACTUALS" ? 1 : 0);
+                entry.Add("sl", column.IsMonth ? 0 : 1);
+                meta.Add(ColumnId(column), entry);
+            }
+
+            return meta;
+        }
+    }
+}

@@ -1,0 +1,41 @@
+// Stand-in for the custom XML part collection of an Office document (office.dll, namespace
+// Microsoft.Office.Core). The Office host programs cannot run here; this class keeps a document's
+// parts in memory.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Microsoft.Office.Core
+{
+    /// <summary>
+    /// In-memory <see cref="CustomXMLParts"/>.
+    /// </summary>
+    public class CustomXMLPartsClass : CustomXMLParts
+    {
+        private readonly List<CustomXMLPartClass> parts = new List<CustomXMLPartClass>();
+
+        /// <inheritdoc />
+        public int Count => this.parts.Count;
+
+        /// <inheritdoc />
+        public CustomXMLPart Add(string XML = null, object SchemaCollection = null)
+        {
+            var part = new CustomXMLPartClass("{" + Guid.NewGuid().ToString().ToUpperInvariant() + "}", XML ?? string.Empty, p => this.parts.Remove(p));
+            this.parts.Add(part);
+            return part;
+        }
+
+        /// <inheritdoc />
+        public CustomXMLPart SelectByID(string Id)
+        {
+            return this.parts.FirstOrDefault(p => string.Equals(p.Id, Id, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <inheritdoc />
+        public IEnumerator GetEnumerator()
+        {
+            return this.parts.ToArray().GetEnumerator();
+        }
+    }
+}
