@@ -112,5 +112,37 @@ namespace ElvaVio.Common
 
             return result;
         }
+
+        /// <summary>
+        /// A sequence holding <paramref name="item"/> alone.
+        /// </summary>
+        public static IEnumerable<T> SingleItemAsEnumerable<T>(this T item)
+        {
+            yield return item;
+        }
+
+        /// <summary>
+        /// True when the keys of the items of <paramref name="source"/> never decrease from one
+        /// item to the next, by the default comparer of <typeparamref name="TKey"/>.
+        /// </summary>
+        public static bool IsInAscendingOrder<T, TKey>(this IEnumerable<T> source, Func<T, TKey> keySelector)
+        {
+            Comparer<TKey> comparer = Comparer<TKey>.Default;
+            bool first = true;
+            TKey previous = default(TKey);
+            foreach (T item in source)
+            {
+                TKey key = keySelector(item);
+                if (!first && comparer.Compare(previous, key) > 0)
+                {
+                    return false;
+                }
+
+                previous = key;
+                first = false;
+            }
+
+            return true;
+        }
     }
 }

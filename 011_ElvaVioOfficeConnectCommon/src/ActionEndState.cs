@@ -8,6 +8,13 @@ namespace ElvaVio.OfficeConnect.Common
         None,
         Success,
         Failed,
-        Canceled
+        Canceled,
+        InvalidEndState,
+        InformationNeeded,
+        NotStarted = None,
+        Failure = Failed,
+        Completed = Success,
+        Complete = Success,
+        UserAbort = Canceled
     }
 }

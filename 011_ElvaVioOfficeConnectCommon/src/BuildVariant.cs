@@ -7,6 +7,7 @@ namespace ElvaVio.OfficeConnect.Common
     {
         None,
         Beta,
-        Preview
+        Preview,
+        Production
     }
 }

@@ -11,6 +11,7 @@ namespace ElvaVio.OfficeConnect.Common
         None,
         Folder,
         GroupMember,
-        HierarchyMember        
+        HierarchyMember,
+        Hierarchy
     }
 }

@@ -12,6 +12,12 @@ namespace ElvaVio.OfficeConnect.Common
 
         Executed,
 
-        Reverted
+        Reverted,
+
+        NotExecuted = Unexecuted,
+
+        Complete = Executed,
+
+        Completed = Executed
     }
 }

@@ -7,6 +7,9 @@ namespace ElvaVio.OfficeConnect.Common
         /// </summary>
         None,
         Reporting,
-        Planning
+        Planning,
+        HelperSheet,
+        Reviewer,
+        ReportingReport = Reporting
     }
 }

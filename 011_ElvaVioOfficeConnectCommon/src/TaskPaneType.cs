@@ -12,6 +12,14 @@ namespace ElvaVio.OfficeConnect.Common
 
         Reporting,
 
-        Planning
+        Planning,
+
+        Filters,
+
+        Apps,
+
+        Login,
+
+        ReportDesign = Reporting
     }
 }

@@ -12,6 +12,10 @@ namespace ElvaVio.OfficeConnect.Common
 
         Hide,
 
-        Restore
+        Restore,
+
+        DoNothing = None,
+
+        Show = Restore
     }
 }

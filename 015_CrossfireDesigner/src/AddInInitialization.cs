@@ -1,7 +1,6 @@
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Office.Core;
 using Microsoft.Office.Tools;
-using Microsoft.Office.Tools.Excel.Controls;
 using System;
 using System.Windows;
 using System.Windows.Forms;

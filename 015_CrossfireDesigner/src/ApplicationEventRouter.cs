@@ -7,13 +7,9 @@ using ElvaVio.OfficeConnect.Reporting.Clients;
 using ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto;
 using ElvaVio.OfficeConnect.Reporting.Clients.Interfaces;
 using ElvaVio.OfficeConnect.Reporting.Clients.Windows;
-using ElvaVio.OfficeConnect.Reporting.Clients.Windows.TaskPane.ManageGroups;
-using ElvaVio.OfficeConnect.Reporting.Clients.Windows.TaskPane.MessageList;
 using ElvaVio.OfficeConnect.Reporting.Common;
 using ElvaVio.OfficeConnect.Reporting.Operations;
 using ElvaVio.OfficeConnect.Reporting.ViewModels;
-using ElvaVio.OfficeConnect.Reporting.ViewModels.DataSession;
-using ElvaVio.OfficeConnect.Reporting.ViewModels.Export;
 using ElvaVio.OfficeConnect.Windows;
 using Microsoft.Office.Interop.Excel;
 
@@ -44,6 +40,48 @@ namespace CrossfireDesigner
             this.workbookProtectionStateMonitor = new WorkbookProtectionStateMonitor(
                 application,
                 this.applicationViewModel.ApplicationClient);
+        }
+
+        /// <summary>
+        /// Subscribes the handlers to Excel's application events and to the monitors' events.
+        /// </summary>
+        public void Subscribe()
+        {
+            var events = (AppEvents_Event)this.application;
+            events.NewWorkbook += this.OnNewWorkbook;
+            events.WorkbookBeforeClose += this.OnWorkbookBeforeClose;
+            events.WorkbookActivate += this.OnWorkbookActivate;
+            events.SheetActivate += this.OnSheetActivate;
+            events.SheetSelectionChange += this.OnSheetSelectionChange;
+            events.WindowActivate += this.OnWindowActivate;
+            events.WorkbookBeforeSave += this.OnWorkbookBeforeSave;
+            events.WorkbookAfterSave += this.OnWorkbookAfterSave;
+            events.WorkbookOpen += this.OnWorkbookOpen;
+            this.workbookClosedMonitor.WorkbookAfterClose += this.WorkbookAfterClose;
+            this.workbookProtectionStateMonitor.WorkbookEditableStateChanged += this.WorkbookEditableStateChanged;
+            this.workbookProtectionStateMonitor.WorkbookProtectStructureChanged += this.WorkbookProtectStructureChanged;
+        }
+
+        /// <summary>
+        /// Undoes <see cref="Subscribe"/> and stops the monitors.
+        /// </summary>
+        public void Unsubscribe()
+        {
+            var events = (AppEvents_Event)this.application;
+            events.NewWorkbook -= this.OnNewWorkbook;
+            events.WorkbookBeforeClose -= this.OnWorkbookBeforeClose;
+            events.WorkbookActivate -= this.OnWorkbookActivate;
+            events.SheetActivate -= this.OnSheetActivate;
+            events.SheetSelectionChange -= this.OnSheetSelectionChange;
+            events.WindowActivate -= this.OnWindowActivate;
+            events.WorkbookBeforeSave -= this.OnWorkbookBeforeSave;
+            events.WorkbookAfterSave -= this.OnWorkbookAfterSave;
+            events.WorkbookOpen -= this.OnWorkbookOpen;
+            this.workbookClosedMonitor.WorkbookAfterClose -= this.WorkbookAfterClose;
+            this.workbookProtectionStateMonitor.WorkbookEditableStateChanged -= this.WorkbookEditableStateChanged;
+            this.workbookProtectionStateMonitor.WorkbookProtectStructureChanged -= this.WorkbookProtectStructureChanged;
+            this.workbookClosedMonitor.Dispose();
+            this.workbookProtectionStateMonitor.Dispose();
         }
 
         private void OnNewWorkbook(Workbook Wb)

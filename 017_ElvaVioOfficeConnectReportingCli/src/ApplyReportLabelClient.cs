@@ -11,6 +11,7 @@ using ElvaVio.OfficeConnect.Reporting.Clients.Properties;
 using ElvaVio.OfficeConnect.Reporting.Common;
 using ElvaVio.OfficeConnect.Reporting.DocumentModel;
 using ElvaVio.OfficeConnect.Reporting.Operations;
+using ElvaVio.OfficeConnect.Reporting.Services;
 using ElvaVio.Reporting.Common;
 
 namespace ElvaVio.OfficeConnect.Reporting.Clients

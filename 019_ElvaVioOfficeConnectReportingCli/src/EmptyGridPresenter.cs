@@ -1,6 +1,7 @@
 using ElvaVio.Common;
 using ElvaVio.Common.Office.Excel;
 using ElvaVio.OfficeConnect.Common;
+using ElvaVio.OfficeConnect.Locations.Spreadsheet;
 using ElvaVio.OfficeConnect.Reporting.Clients.Interfaces;
 using System;
 using System.Collections.Generic;

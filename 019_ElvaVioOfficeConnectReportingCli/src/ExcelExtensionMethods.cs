@@ -19,7 +19,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto
             }
             var customProperty = worksheet.GetCustomProperty("AdaptiveReportingSheetKey");
 
-            Guid sheetKey;
+            Guid sheetKey = Guid.Empty;
             if (customProperty?.Value != null && Guid.TryParse(customProperty.Value, out sheetKey))
             {
                 return sheetKey;

@@ -38,7 +38,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto
         /// <summary>
         /// Unlike the selection path, this one reads cell values and formula-error flags.
         /// </summary>
-        public static IEnumerable<RangeValue> GetChanges(Range range)
+        public static IEnumerable<RangeValue> GetChanges(this Range range)
         {
             ElvaVio.Common.Throw.IfNull(range, nameof(range));
 

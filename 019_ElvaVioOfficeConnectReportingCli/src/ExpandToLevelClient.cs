@@ -77,7 +77,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto
             // then no options are read.
             if (!dialogResult.GetValueOrDefault())
             {
-                return new ExpandToLevelDialogResult(wasClosedNormally: false);
+                return new ExpandToLevelDialogResult(cancel: true);
             }
 
             // Options are read from the view model after the dialog closes, so they reflect the
@@ -85,16 +85,16 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto
             // SelectedLevel and SelectedElement are dereferenced.
             var selectedElementOptions = new ExpandToLevelDialogOptions(
                 expandAfter: viewModel.ExpandOptionsViewModel.ExpandAfter,
-                excludeNoDataRows: viewModel.ExpandOptionsViewModel.ExcludeNoDataDescendants,
+                excludeNoDataDescendants: viewModel.ExpandOptionsViewModel.ExcludeNoDataDescendants,
                 includeRootInjectedOnDescendants: viewModel.ExpandOptionsViewModel.IncludeRootInjectedOnDescendants,
                 excludeUncategorized: viewModel.ExpandOptionsViewModel.ExcludeUncategorized,
                 excludeElimination: viewModel.ExpandOptionsViewModel.ExcludeElimination,
                 excludeIntermediateGenerations: viewModel.ExpandLevelViewModel.ExcludeIntermediateGenerations,
-                level: viewModel.ExpandLevelViewModel.SelectedLevel.Level);
+                depth: viewModel.ExpandLevelViewModel.SelectedLevel.Level);
 
             var result = new ExpandToLevelDialogResult(
-                elementId: viewModel.ExpandLevelViewModel.SelectedElement.Id,
-                dialogOptions: selectedElementOptions);
+                element: viewModel.ExpandLevelViewModel.SelectedElement.Id,
+                expandToLevelOptions: selectedElementOptions);
 
             return result;
         }

@@ -17,10 +17,8 @@ using ElvaVio.OfficeConnect.Reporting.Controller;
 using ElvaVio.OfficeConnect.Reporting.Operations;
 using ElvaVio.OfficeConnect.Reporting.ViewModels;
 using ElvaVio.OfficeConnect.Reporting.Clients.Excel;
-using ElvaVio.OfficeConnect.Reporting.Clients.Interfaces.Windows;
 using ElvaVio.OfficeConnect.Locations;
 using ElvaVio.OfficeConnect.Common;
-using ElvaVio.OfficeConnect.Common.Extensions;
 using ElvaVio.Reporting.DataAdapter;
 using ElvaVio.Common;
 

@@ -29,7 +29,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto {
 			if (viewModel.HasReportGroups) {
 				TaskPaneContainerClient.Show(workbookClient.Identity);
 			} else {
-				workbookClient.DialogClient.ShowError(Resources.Localize.Strings.ManageGroupsNoGroupsErrorMessage);
+				workbookClient.DialogClient.ShowError(Strings.ManageGroupsNoGroupsErrorMessage);
 			}
 		}
 	}

@@ -131,13 +131,13 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto
             // SelectableItems may be null; the validator is given it as is, and the view model
             // treats null as not having more than one item.
             var result = this.treeItemHelper.GetTreeItems(reportCriteria);
-            // failSilently and autoScrollToFirstMatch are forwarded unchanged to the validator.
+            // verifyIsSelected and showError are forwarded unchanged to the validator.
             var validator = new AtLeastOneTreeItemChosenValidator(
                 result.SelectableItems,
                 this.dialogClient,
                 ElvaVio.OfficeConnect.Reporting.Windows.Strings.ExpandElementSelectionErrorMessage,
-                failSilently: true,
-                autoScrollToFirstMatch: true);
+                verifyIsSelected: true,
+                showError: true);
 
             // The first argument is true only when the expand location targets rows.
             var expandOptionsViewModel = new ExpandOptionsViewModel(

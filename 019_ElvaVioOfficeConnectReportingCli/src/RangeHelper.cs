@@ -106,7 +106,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto
                 }
 
                 // represents the cell like R1C1 in the excel's language
-                var cellAddress = address.GetAddress() + excelListSeperator.Value;
+                var cellAddress = ExcelAddressHelper.GetAddress(address) + excelListSeperator.Value;
 
                 // Chunks the address list so each range string stays within 255 characters. The
                 // address that would overflow starts the next chunk, so no address is dropped. An
@@ -310,7 +310,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto
 
         public Excel.Range GetRange(CellAddress cellAddress)
         {
-            return sheet.Range[cellAddress.GetAddress()];
+            return sheet.Range[ExcelAddressHelper.GetAddress(cellAddress)];
         }
 
         private static CellValueItemCollection ToCellValueCollection(RangeInfo rangeInfo, object[,] cellValues)

@@ -10,6 +10,7 @@ using ElvaVio.OfficeConnect.Reporting.Clients.Interfaces;
 using ElvaVio.OfficeConnect.Reporting.Common;
 using ElvaVio.OfficeConnect.Reporting.ViewModels;
 using ElvaVio.OfficeConnect.ViewModels;
+using ReportSection = ElvaVio.OfficeConnect.Reporting.Common.ReportSection;
 
 namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto
 {

@@ -2,7 +2,6 @@ using System.Windows.Forms;
 
 using ElvaVio.OfficeConnect.Reporting.Clients.Interfaces;
 using ElvaVio.OfficeConnect.Reporting.Clients.Windows;
-using ElvaVio.OfficeConnect.Reporting.Common.Internal;
 
 namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto
 {

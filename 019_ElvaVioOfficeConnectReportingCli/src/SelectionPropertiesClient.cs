@@ -3,6 +3,7 @@ using System.Windows;
 using ElvaVio.Common.Windows;
 using ElvaVio.OfficeConnect.Locations.Spreadsheet;
 using ElvaVio.OfficeConnect.Reporting.Clients.Interfaces;
+using ElvaVio.OfficeConnect.Reporting.ViewModels;
 using ElvaVio.OfficeConnect.Reporting.Windows.Wpf;
 using ElvaVio.OfficeConnect.Windows.Wpf;
 

@@ -343,5 +343,50 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto {
                 return ResourceManager.GetString("WorksheetFilters", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Element.
+        /// </summary>
+        internal static string ElementDropdownLabel {
+            get {
+                return ResourceManager.GetString("ElementDropdownLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Level.
+        /// </summary>
+        internal static string LevelDropdownLabel {
+            get {
+                return ResourceManager.GetString("LevelDropdownLabel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to {1} - ({0}).
+        /// </summary>
+        internal static string ReportElementLabelTextFormat {
+            get {
+                return ResourceManager.GetString("ReportElementLabelTextFormat", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Column.
+        /// </summary>
+        internal static string ReviewColumnNodeName {
+            get {
+                return ResourceManager.GetString("ReviewColumnNodeName", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Row.
+        /// </summary>
+        internal static string ReviewRowNodeName {
+            get {
+                return ResourceManager.GetString("ReviewRowNodeName", resourceCulture);
+            }
+        }
     }
 }

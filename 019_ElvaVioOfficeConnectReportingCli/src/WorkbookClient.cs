@@ -20,7 +20,10 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto
     using ElvaVio.OfficeConnect.Reporting.Clients.Interfaces;
     using ElvaVio.OfficeConnect.Reporting.Clients.Windows;
     using ElvaVio.OfficeConnect.Reporting.Common;
+    using ElvaVio.OfficeConnect.Reporting.Controller;
     using ElvaVio.OfficeConnect.Reporting.Windows.Legacy;
+    using ElvaVio.Reporting.Common;
+    using ElvaVio.Reporting.DataAdapter;
     using Microsoft.Office.Core;
     using Microsoft.Office.Interop.Excel;
 
@@ -101,6 +104,12 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto
         public IExpandToLevelClient GetExpandToLevelClient(ProductFeatures supportedFeatures)
         {
             return new ExpandToLevelClient(supportedFeatures);
+        }
+
+        /// <inheritdoc />
+        public IExpandClient GetPartElementSelectionClient(DataSession dataSession, ProductFeatures supportedFeatures, string viewTitle, DateTime reportDate, ExpandClientInput expandInput, IEnumerable<EntityIdentity> orderedSelectedEntities)
+        {
+            return new PartElementSelectionClient(dataSession, supportedFeatures, viewTitle, new WorkbookClientWindowInfoProvider(this), this.DialogClient, reportDate, expandInput, orderedSelectedEntities);
         }
 
         /// <inheritdoc />
@@ -275,6 +284,12 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto
         public async Task DeleteLocationMapAsync(LocationCategory category)
         {
             await this.hiddenSheetClient.DeleteHiddenSheetAsync(this.FullName, category);
+        }
+
+        /// <inheritdoc />
+        public void DeleteLocationMap(LocationCategory category)
+        {
+            this.DeleteLocationMapAsync(category).GetAwaiter().GetResult();
         }
 
         /// <inheritdoc />
@@ -935,7 +950,8 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto
             return sheetWorksheetClient;
         }
 
-        private void InitializeLocationMap()
+        /// <inheritdoc />
+        public void InitializeLocationMap()
         {
             // Only the default category is queried, so Single() always succeeds. The sheet may
             // still be null when the map does not exist.

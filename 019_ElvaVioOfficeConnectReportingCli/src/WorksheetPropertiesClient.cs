@@ -3,10 +3,11 @@ using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
 using ElvaVio.Common;
-using Excel = Microsoft.Office.Interop.Excel;
 
 namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto
 {
+    using Excel = Microsoft.Office.Interop.Excel;
+
     /// <summary>
     /// Stores typed settings as strings in a worksheet's custom properties, written and read
     /// through each type's TypeConverter in the invariant culture so values read the same under any

@@ -32,7 +32,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel
         /// <summary>
         /// Gets the locations the suppressions apply to.
         /// </summary>
-        public IEnumerable<Location> SuppressionLocations => this.suppressionLocations;
+        public IReadOnlyCollection<Location> SuppressionLocations => this.suppressionLocations;
 
         /// <summary>
         /// Gets whether any of the zero, null or rounding settings is set.

@@ -47,7 +47,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel
         /// <summary>
         /// Gets the identity of the data instance the identities come from.
         /// </summary>
-        public Identity InstanceIdentity { get; private set; }
+        public Identity InstanceIdentity { get; set; }
 
         /// <summary>
         /// Gets the number of identities, enabled or disabled.

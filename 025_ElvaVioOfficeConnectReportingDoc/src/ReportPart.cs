@@ -146,7 +146,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel
         public bool ContainsElements(
             DataInstance dataInstance,
             IEnumerable<ReportElementIdentity> identities,
-            ReportElementFilterOptions elementFilterOptions)
+            ReportElementFilterOptions elementFilterOptions = ReportElementFilterOptions.AllEnabled)
         {
             var criteria = this.Content as ReportCriteria;
             // Only criteria parts can contain elements; every requested identity must be among the

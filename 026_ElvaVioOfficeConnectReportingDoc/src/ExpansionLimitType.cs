@@ -8,6 +8,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
     {
         None,
         Report,
-        ExpansionDescendants
+        ExpansionDescendants,
+        UserDefined = ExpansionDescendants
     }
 }

@@ -41,9 +41,9 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
                         continue;
                     }
 
-                    // Events are left enabled per removal; the document-level event below is
-                    // raised in addition.
-                    groupInfo.SheetDefinition.RemoveGroup(documentDefinition, groupInfo.Sheet, groupInfo.Group, suspendEvents: false);
+                    // The group's parts stay on the sheet; the document-level event below is
+                    // raised once all removals are done.
+                    groupInfo.SheetDefinition.RemoveGroup(documentDefinition, groupInfo.Sheet, groupInfo.Group, false);
                     sheetsChanged.Add(groupInfo.Sheet);
                 }
 

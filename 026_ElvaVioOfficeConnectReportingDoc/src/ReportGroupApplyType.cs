@@ -7,6 +7,9 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
     public enum ReportGroupApplyType
     {
         ImmediateChildren,
-        Siblings
+        Siblings,
+        Before,
+        AddSelectionAsChildren = ImmediateChildren,
+        AddSelectionAsSiblings = Siblings
     }
 }

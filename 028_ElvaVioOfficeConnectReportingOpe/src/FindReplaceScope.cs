@@ -13,6 +13,16 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
         /// <summary>
         /// Selected book.
         /// </summary>
-        Book
+        Book,
+
+        /// <summary>
+        /// The selected sheets, as <see cref="SelectedSheets"/>.
+        /// </summary>
+        FindInSheet = SelectedSheets,
+
+        /// <summary>
+        /// The selected book, as <see cref="Book"/>.
+        /// </summary>
+        FindInBook = Book
     }
 }

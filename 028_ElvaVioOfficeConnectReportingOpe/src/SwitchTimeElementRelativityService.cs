@@ -262,7 +262,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
                     new[] { part },
                     timeElementItentitiesToReplace,
                     GetNewTimeElementIdentities(timeElementItentitiesToReplace),
-                    groupInfo: null,
+                    reportGroupToRemove: null,
                     locationManager: workbookClient.LocationManager);
 
                 var actionResult = replaceReportElementsRemoveGroupAction.Execute();

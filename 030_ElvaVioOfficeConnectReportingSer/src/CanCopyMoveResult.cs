@@ -19,6 +19,12 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
         MovingAllSheetsNotAllowed,
 
         /// <summary>The user is attempting to move a Reporting Sheet from one instance to another.</summary>
-        InstanceConvert
+        InstanceConvert,
+
+        /// <summary>A worksheet location must be removed before the plan sheet is copied.</summary>
+        WorksheetLocationMustBeRemovedBeforePlanCopy,
+
+        /// <summary>The user is attempting to move all Reporting Sheets, as <see cref="MovingAllSheetsNotAllowed"/>.</summary>
+        MoveAllSheets = MovingAllSheetsNotAllowed
     }
 }

@@ -1,3 +1,4 @@
+using ElvaVio.OfficeConnect.Common;
 using ElvaVio.OfficeConnect.Locations;
 using ElvaVio.OfficeConnect.Reporting.Common;
 using ElvaVio.OfficeConnect.Reporting.Controller;
@@ -34,7 +35,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
         /// This can be empty if we are converting a hierarchy for the first time and only have the output of an UpdateHierarchiesResult available, or if the
         /// underlying hierarchy has been removed for the sake of leaving the report definitions as they are now.
         /// </remarks>
-        ReportCellAddressOffsetResult ReportOffsetResult { get; }
+        CellAddressOffsetResult ReportOffsetResult { get; }
 
         /// <summary>
         /// Gets if there were any report messages during the structure update process.

@@ -9,7 +9,7 @@ using ElvaVio.OfficeConnect.Reporting.Common;
 using ElvaVio.OfficeConnect.Reporting.Controller;
 using ElvaVio.OfficeConnect.Reporting.DocumentModel;
 using ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions;
-using IExpansionFilter = ElvaVio.OfficeConnect.Reporting.DocumentModel.IExpansionFilter;
+using IExpansionFilter = ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions.IExpansionFilter;
 using SheetScope = ElvaVio.OfficeConnect.Reporting.DocumentModel.SheetScope;
 using ElvaVio.OfficeConnect.Reporting.Services.Properties;
 using ElvaVio.Reporting.Common;
@@ -912,7 +912,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
             // no offsets, rather than null.
             if (reportSheetDefinition?.HasHierarchies != true)
             {
-                return new UpdateHierarchiesResult(reportScope, Enumerable.Empty<ReportMessage>(), new ReportCellAddressOffsetResult(), Enumerable.Empty<KeyValuePair<Guid, long>>());
+                return new UpdateHierarchiesResult(reportScope, Enumerable.Empty<ReportMessage>(), new CellAddressOffsetResult(), Enumerable.Empty<KeyValuePair<Guid, long>>());
             }
 
             // A hierarchy scope passed in by the caller is used as given and skips the
@@ -922,11 +922,11 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
             hierarchyScope = hierarchyScope ?? CreateHierarchyScope(session, document, bookName, sheet, sheetScope, hierarchyType);
             if (hierarchyScope.HierarchyRoots.Count == 0)
             {
-                return new UpdateHierarchiesResult(reportScope, Enumerable.Empty<ReportMessage>(), new ReportCellAddressOffsetResult(), Enumerable.Empty<KeyValuePair<Guid, long>>());
+                return new UpdateHierarchiesResult(reportScope, Enumerable.Empty<ReportMessage>(), new CellAddressOffsetResult(), Enumerable.Empty<KeyValuePair<Guid, long>>());
             }
 
             IEnumerable<ReportPart> hierarchyRootParts = hierarchyScope.HierarchyRoots.Select(p => GetPartWithFullLocation(p, bookName, sheet.Id));
-            (bool success, IEnumerable<ReportMessage> messages, ReportCellAddressOffsetResult cellAddressOffsetResult, IEnumerable<KeyValuePair<Guid, long>> updatedSheetTimesInMs) updateHierarchiesResult = UpdateHierarchies(session, workbookClient, document, hierarchyRootParts, hierarchyScope.IsUserInvokedDynamicExpansion, cancellationToken);
+            (bool success, IEnumerable<ReportMessage> messages, CellAddressOffsetResult cellAddressOffsetResult, IEnumerable<KeyValuePair<Guid, long>> updatedSheetTimesInMs) updateHierarchiesResult = UpdateHierarchies(session, workbookClient, document, hierarchyRootParts, hierarchyScope.IsUserInvokedDynamicExpansion, cancellationToken);
 
             IEnumerable<Location> hierarchyRootLocations;
             HashSet<CellAddress> cellAddressesModifiedOutsideHierarchy;
@@ -1182,7 +1182,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                 .Select(p => GetPartWithFullLocation(p, bookName, sheetId));
         }
 
-        private (bool success, IEnumerable<ReportMessage> messages, ReportCellAddressOffsetResult cellAddressOffsetResult, IEnumerable<KeyValuePair<Guid, long>> updatedSheetTimesInMs) UpdateHierarchies(DataSession session, IWorkbookClient workbookClient, Document document, IEnumerable<ReportPart> roots, bool onlyUpdateRoot, CancellationToken cancellationToken)
+        private (bool success, IEnumerable<ReportMessage> messages, CellAddressOffsetResult cellAddressOffsetResult, IEnumerable<KeyValuePair<Guid, long>> updatedSheetTimesInMs) UpdateHierarchies(DataSession session, IWorkbookClient workbookClient, Document document, IEnumerable<ReportPart> roots, bool onlyUpdateRoot, CancellationToken cancellationToken)
         {
             var reportDate = GetReportDate(documentManager, workbookClient, session);
             UpdateReportPartHierarchiesAction updateHierarchiesAction = new UpdateReportPartHierarchiesAction(documentManager, locationManager, workbookClient, session, reportDate, roots, expansionFilter, onlyUpdateRoot, settingsProvider, cancellationToken);

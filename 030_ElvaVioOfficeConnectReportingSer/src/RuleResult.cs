@@ -14,5 +14,10 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
         /// Gets or sets the error message for this rule when it is invalid.
         /// </summary>
         public string ErrorMessage { get; set; }
+
+        /// <summary>
+        /// Gets a result for input that is valid according to the rule.
+        /// </summary>
+        public static RuleResult Valid { get; } = new RuleResult { IsValid = true };
     }
 }

@@ -1,3 +1,4 @@
+using ElvaVio.OfficeConnect.Common;
 using ElvaVio.OfficeConnect.Reporting.Common;
 using ElvaVio.OfficeConnect.Reporting.Controller;
 using ElvaVio.OfficeConnect.Reporting.DocumentModel;
@@ -31,7 +32,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
         /// <value>
         /// The report cell address offset result.
         /// </value>
-        public ReportCellAddressOffsetResult ReportOffsetResult { get; }
+        public CellAddressOffsetResult ReportOffsetResult { get; }
 
         /// <summary>
         /// Gets the update hierarchy process times.
@@ -56,7 +57,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
         /// </summary>
         internal UpdateHierarchiesResult(ReportScope reportScope,
             IEnumerable<ReportMessage> reportMessages,
-            ReportCellAddressOffsetResult reportOffsetResult,
+            CellAddressOffsetResult reportOffsetResult,
             IEnumerable<KeyValuePair<Guid, long>> updateHierarchyProcessTimes)
             : this(reportScope, reportMessages)
         {
@@ -69,7 +70,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
         /// Only the messages are required.
         /// </summary>
         internal UpdateHierarchiesResult(IEnumerable<ReportMessage> reportMessages,
-            ReportCellAddressOffsetResult reportOffsetResult,
+            CellAddressOffsetResult reportOffsetResult,
             IEnumerable<KeyValuePair<Guid, long>> updateHierarchyProcessTimes)
         {
             ReportMessages = reportMessages ?? throw new ArgumentNullException(nameof(reportMessages));

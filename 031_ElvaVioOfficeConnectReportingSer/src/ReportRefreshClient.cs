@@ -97,7 +97,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services.Bridge
 
             // Location caches are refreshed before any report runs, because RefreshDocument reads
             // locationCache; parts whose location no longer exists are deleted on the way.
-            var updateLocationService = new UpdateLocationsService(locationManager, documentEventInvoker, document);
+            var updateLocationService = new Operations.UpdateLocationsService(locationManager, documentEventInvoker, document);
             LocationCacheCollection locationCache = await updateLocationService.UpdateAndGetLocationCachesAsync(workbookInfo.Name, scope, deletePartsWithoutLocation: true).ConfigureAwait(false);
 
             // The cast makes progressClient also implement IProgress<ProgressStatus>, or an

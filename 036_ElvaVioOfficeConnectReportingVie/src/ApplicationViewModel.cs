@@ -22,7 +22,11 @@ using ElvaVio.OfficeConnect.Reporting.ViewModels.Properties;
 using ElvaVio.OfficeConnect.Windows;
 using ElvaVio.Reporting.Common;
 using ElvaVio.Reporting.DataAdapter;
-using ElvaVio.Reporting.DataAdapter.Extensions;
+using CoordinatePivotService = ElvaVio.OfficeConnect.Reporting.Operations.CoordinatePivotService;
+using ElementResultCompletedEventArgs = ElvaVio.OfficeConnect.Reporting.Controller.ElementResultCompletedEventArgs;
+using ICoordinatePivotService = ElvaVio.OfficeConnect.Reporting.Operations.ICoordinatePivotService;
+using IShowDetailService = ElvaVio.OfficeConnect.Reporting.Operations.IShowDetailService;
+using UpdateLocationsService = ElvaVio.OfficeConnect.Reporting.Services.UpdateLocationsService;
 
 namespace ElvaVio.OfficeConnect.Reporting.ViewModels
 {

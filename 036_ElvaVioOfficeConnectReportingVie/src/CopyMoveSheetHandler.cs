@@ -4,6 +4,8 @@ using ElvaVio.OfficeConnect.Clients.Interfaces;
 using ElvaVio.OfficeConnect.Common;
 using ElvaVio.OfficeConnect.Reporting.Clients.Interfaces;
 using ElvaVio.OfficeConnect.Reporting.Operations;
+using ElvaVio.OfficeConnect.Reporting.Services;
+using CanCopyMoveResult = ElvaVio.OfficeConnect.Reporting.Services.CanCopyMoveResult;
 using ElvaVio.OfficeConnect.Reporting.ViewModels.Properties;
 
 namespace ElvaVio.OfficeConnect.Reporting.ViewModels

@@ -9,6 +9,10 @@ using ElvaVio.OfficeConnect.Reporting.Clients.Interfaces;
 using ElvaVio.OfficeConnect.Reporting.DocumentModel;
 using ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions;
 using ElvaVio.OfficeConnect.Reporting.Operations;
+using ElvaVio.OfficeConnect.Reporting.Services;
+using EnableDisableGroupElementsInput = ElvaVio.OfficeConnect.Reporting.Services.EnableDisableGroupElementsInput;
+using IUpdateReportGroupsService = ElvaVio.OfficeConnect.Reporting.Services.IUpdateReportGroupsService;
+using EditReportGroupResult = ElvaVio.OfficeConnect.Reporting.Services.EditReportGroupResult;
 using ElvaVio.OfficeConnect.Reporting.Common;
 using ElvaVio.Reporting.DataAdapter;
 

@@ -13,6 +13,7 @@ using ElvaVio.OfficeConnect.Reporting.Common;
 using ElvaVio.OfficeConnect.Reporting.Controller;
 using ElvaVio.OfficeConnect.Reporting.DocumentModel;
 using ElvaVio.OfficeConnect.Reporting.Operations;
+using ElvaVio.OfficeConnect.Reporting.Services;
 using Wpf = ElvaVio.OfficeConnect.Windows.Wpf;
 
 namespace ElvaVio.OfficeConnect.Reporting.ViewModels

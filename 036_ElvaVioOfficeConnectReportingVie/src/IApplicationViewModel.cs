@@ -5,6 +5,8 @@ using ElvaVio.OfficeConnect.Reporting.Common;
 using ElvaVio.OfficeConnect.Reporting.Controller;
 using ElvaVio.OfficeConnect.Reporting.DocumentModel;
 using ElvaVio.OfficeConnect.Reporting.Operations;
+using ICopyMoveSheetService = ElvaVio.OfficeConnect.Reporting.Services.ICopyMoveSheetService;
+using IReportHierarchyService = ElvaVio.OfficeConnect.Reporting.Services.IReportHierarchyService;
 using ElvaVio.Reporting.Common;
 
 namespace ElvaVio.OfficeConnect.Reporting.ViewModels

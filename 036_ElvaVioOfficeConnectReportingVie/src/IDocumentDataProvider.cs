@@ -8,7 +8,7 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
     /// </summary>
     public interface IDocumentDataProvider
     {
-        DocumentDataOpenResult Open(IWorkbookClient workbookClient, DataSession dataSession);
+        LoadDocumentResult Open(IWorkbookClient workbookClient, DataSession dataSession);
 
         bool ContainsDocumentData(IWorkbookClient workbookClient);
     }

@@ -9,7 +9,7 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
     /// <summary>
     /// Provides management (e.g. filtering, append) operations for element trees.
     /// </summary>
-    public interface ITreeManager<T>
+    public partial interface ITreeManager<T>
     {
         /// <summary>
         /// Raised when a property of an item in the tracked tree changes, passing the standard

@@ -10,21 +10,10 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
     /// <summary>
     /// Adds and removes are measured against the selection the manager started with.
     /// </summary>
-    public interface ITreeManager<T>
+    public partial interface ITreeManager<T>
     {
-        /// <summary>
-        /// True while AddedItems or RemovedItems contains anything.
-        /// </summary>
-        bool HasSelectedItemsChanged();
-
         IEnumerable<ReportElementIdentity> AddedItems { get; }
 
         IEnumerable<ReportElementIdentity> RemovedItems { get; }
-
-        bool AddSelectedItem(T treeItem);
-
-        bool RemoveSelectedItem(T treeItem);
-
-        TreeResultInfo<T> GetTree(ElementTreeBuildInfo treeBuildInfo, ElementTreeOptions<T> treeCreationOptions);
     }
 }

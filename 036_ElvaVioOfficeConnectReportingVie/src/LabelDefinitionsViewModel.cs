@@ -9,8 +9,6 @@ using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Input;
 using ElvaVio.Common;
-using ElvaVio.OfficeConnect.Common.Utilities;
-using ElvaVio.OfficeConnect.Common.ViewModels;
 using ElvaVio.OfficeConnect.DocumentModel;
 using ElvaVio.OfficeConnect.DocumentModel.Managers;
 using ElvaVio.OfficeConnect.Reporting.Clients;
@@ -52,7 +50,7 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels {
             get {
                 // DropLabelTypeValueCommand uses the same command type, built with the extra flag
                 // set to true.
-                return addTokenCommand ?? (addTokenCommand = new AddLabelTokenCommand(this));
+                return addTokenCommand ?? (addTokenCommand = new AddLabelTokenCommand(this, false));
             }
             set { addTokenCommand = value; }
         }

@@ -178,7 +178,7 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
 
                     // A missing part, a null suppression list, or an empty one loads nothing and
                     // falls through to the blank row.
-                    if (reportPart?.Suppressions?.SuppressionLocations?.Count > 0)
+                    if (reportPart?.Suppressions?.SuppressionLocations?.Count() > 0)
                     {
                         IEnumerable<Location> suppressionLocations = locationManager
                             .GetLocations(reportPart.Suppressions.SuppressionLocations

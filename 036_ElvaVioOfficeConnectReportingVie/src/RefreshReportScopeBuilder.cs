@@ -4,6 +4,7 @@ using ElvaVio.Common;
 using ElvaVio.OfficeConnect.Locations;
 using ElvaVio.OfficeConnect.Locations.Spreadsheet;
 using ElvaVio.OfficeConnect.Reporting.Controller;
+using ElvaVio.OfficeConnect.Reporting.DocumentModel;
 
 namespace ElvaVio.OfficeConnect.Reporting.ViewModels
 {

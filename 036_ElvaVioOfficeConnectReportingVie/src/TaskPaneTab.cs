@@ -10,6 +10,11 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
         /// </summary>
         Elements,
         Filters,
-        SelectionDefinition
+        SelectionDefinition,
+
+        /// <summary>
+        /// The review pane is the selection definition tab.
+        /// </summary>
+        Review = SelectionDefinition
     }
 }

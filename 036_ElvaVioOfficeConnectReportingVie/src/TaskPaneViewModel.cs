@@ -2,16 +2,11 @@ using System;
 using System.ComponentModel;
 using System.Windows.Input;
 using ElvaVio.Common;
-using ElvaVio.OfficeConnect.Clients.Interfaces.Exploration;
 using ElvaVio.OfficeConnect.Common;
 using ElvaVio.OfficeConnect.DocumentModel;
-using ElvaVio.OfficeConnect.DocumentModel.Actions;
 using ElvaVio.OfficeConnect.DocumentModel.Managers;
-using ElvaVio.OfficeConnect.DocumentModel.Providers;
 using ElvaVio.OfficeConnect.Reporting.Clients;
 using ElvaVio.OfficeConnect.Reporting.Clients.Interfaces;
-using ElvaVio.OfficeConnect.Reporting.Clients.Interfaces.ExcelTree;
-using ElvaVio.OfficeConnect.Reporting.Clients.Interfaces.SelectionDefinition;
 using ElvaVio.OfficeConnect.Reporting.Common;
 using ElvaVio.OfficeConnect.Reporting.Controller;
 using ElvaVio.OfficeConnect.Reporting.DocumentModel;
@@ -20,7 +15,7 @@ using ElvaVio.OfficeConnect.Reporting.Operations;
 using ElvaVio.OfficeConnect.ViewModels;
 using ElvaVio.Reporting.Common;
 using ElvaVio.Reporting.DataAdapter;
-using Microsoft.AdaptiveInsights.OfficeConnect.Client.TaskPane;
+using ElementResultCompletedEventArgs = ElvaVio.OfficeConnect.Reporting.Controller.ElementResultCompletedEventArgs;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace ElvaVio.OfficeConnect.Reporting.ViewModels

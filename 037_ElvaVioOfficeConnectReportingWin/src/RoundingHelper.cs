@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using ElvaVio.OfficeConnect.Reporting.Common;
-using Norlelix.Reporting.DataAdapter;
+using ElvaVio.Reporting.DataAdapter;
 
 namespace ElvaVio.OfficeConnect.Reporting.Windows
 {

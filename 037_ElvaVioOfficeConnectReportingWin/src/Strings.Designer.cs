@@ -1000,5 +1000,95 @@ namespace ElvaVio.OfficeConnect.Reporting.Windows {
                 return ResourceManager.GetString("ZeroSuppressionSectionLabel", resourceCulture);
             }
         }
+        
+        public static string Ones {
+            get {
+                return ResourceManager.GetString("Ones", resourceCulture);
+            }
+        }
+        
+        public static string Hundreds {
+            get {
+                return ResourceManager.GetString("Hundreds", resourceCulture);
+            }
+        }
+        
+        public static string Thousands {
+            get {
+                return ResourceManager.GetString("Thousands", resourceCulture);
+            }
+        }
+        
+        public static string TenThousands {
+            get {
+                return ResourceManager.GetString("TenThousands", resourceCulture);
+            }
+        }
+        
+        public static string HundredThousands {
+            get {
+                return ResourceManager.GetString("HundredThousands", resourceCulture);
+            }
+        }
+        
+        public static string Millions {
+            get {
+                return ResourceManager.GetString("Millions", resourceCulture);
+            }
+        }
+        
+        public static string TenMillions {
+            get {
+                return ResourceManager.GetString("TenMillions", resourceCulture);
+            }
+        }
+        
+        public static string HundredMillions {
+            get {
+                return ResourceManager.GetString("HundredMillions", resourceCulture);
+            }
+        }
+        
+        public static string Billions {
+            get {
+                return ResourceManager.GetString("Billions", resourceCulture);
+            }
+        }
+        
+        public static string RepeatingReportsWindowTitle {
+            get {
+                return ResourceManager.GetString("RepeatingReportsWindowTitle", resourceCulture);
+            }
+        }
+        
+        public static string RepeatingElementTypeLabel {
+            get {
+                return ResourceManager.GetString("RepeatingElementTypeLabel", resourceCulture);
+            }
+        }
+        
+        public static string RepeatingReportNameLabel {
+            get {
+                return ResourceManager.GetString("RepeatingReportNameLabel", resourceCulture);
+            }
+        }
+        
+        public static string RefreshRepeatedReportsLabel {
+            get {
+                return ResourceManager.GetString("RefreshRepeatedReportsLabel", resourceCulture);
+            }
+        }
+        
+        public static string UserSettingsWindowTitle {
+            get {
+                return ResourceManager.GetString("UserSettingsWindowTitle", resourceCulture);
+            }
+        }
+        
+        public static string CellColumnHeader {
+            get {
+                return ResourceManager.GetString("CellColumnHeader", resourceCulture);
+            }
+        }
     }
 }

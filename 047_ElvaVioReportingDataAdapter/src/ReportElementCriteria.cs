@@ -34,7 +34,7 @@ namespace ElvaVio.Reporting.DataAdapter
         /// <summary>
         /// Gets the element identities.
         /// </summary>
-        public IEnumerable<ReportElementIdentity> ElementIdentities => this.identities;
+        public ReportElementIdentityCollection ElementIdentities => this.identities;
 
         /// <summary>
         /// Gets the types of the element identities.
@@ -50,6 +50,16 @@ namespace ElvaVio.Reporting.DataAdapter
         /// Gets or sets an object the caller keeps with the criteria.
         /// </summary>
         public object Tag { get; set; }
+
+        /// <summary>
+        /// Returns a value indicating whether the criteria hold the given identity.
+        /// </summary>
+        /// <param name="identity">The identity.</param>
+        /// <returns><see langword="true"/> if the identity is held.</returns>
+        public bool Contains(ReportElementIdentity identity)
+        {
+            return this.identities.Contains(identity);
+        }
 
         /// <summary>
         /// Returns a value indicating whether the criteria hold an identity of the given type.

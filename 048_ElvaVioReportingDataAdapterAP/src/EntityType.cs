@@ -58,6 +58,26 @@ namespace ElvaVio.Reporting.DataAdapter.AP
         Version,
 
         /// <summary>
+        /// Business unit element entity.
+        /// </summary>
+        BusinessUnitElement,
+
+        /// <summary>
+        /// Financial statement element entity.
+        /// </summary>
+        FinancialStatementElement,
+
+        /// <summary>
+        /// Version element entity.
+        /// </summary>
+        VersionElement,
+
+        /// <summary>
+        /// Planning element entity.
+        /// </summary>
+        PlanningElement,
+
+        /// <summary>
         /// Context entity.
         /// </summary>
         Context = 100

@@ -26,12 +26,16 @@ namespace ElvaVio.OfficeConnect.DocumentModel.Managers
         {
             get
             {
-                // Null Sheets means every sheet is affected only for the three definition-level
-                // change types.
+                // Null Sheets means every sheet is affected only for the definition-level change
+                // types.
                 return this.Sheets == null &&
                        (this.ChangeType == DocumentChangeType.DefinitionAdded
                         || this.ChangeType == DocumentChangeType.DefinitionChanged
-                        || this.ChangeType == DocumentChangeType.SheetDefinitionChanged);
+                        || this.ChangeType == DocumentChangeType.SheetDefinitionChanged
+                        || this.ChangeType == DocumentChangeType.Created
+                        || this.ChangeType == DocumentChangeType.Open
+                        || this.ChangeType == DocumentChangeType.Refresh
+                        || this.ChangeType == DocumentChangeType.ReportDefinitionEdited);
             }
         }
 

@@ -6,11 +6,7 @@ using DataGrid = System.Windows.Controls.DataGrid;
 using System.Windows;
 using System.Windows.Media;
 using Jalvono.MAX.Crossfire.DesignerControls;
-using Jalvono.MAX.Crossfire.DesignerControls.Common;
-using Jalvono.MAX.Crossfire.DesignerControls.Common.Interfaces;
 using Jalvono.MAX.Crossfire.DesignerControls.ExcelLinking;
-using Jalvono.MAX.Crossfire.DesignerControls.Interaction;
-using Jalvono.MAX.Crossfire.DesignerControls.ProcessingControls;
 using System.Windows.Controls.Primitives;
 
 

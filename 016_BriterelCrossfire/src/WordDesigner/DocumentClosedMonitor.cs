@@ -46,6 +46,41 @@ namespace Briterel.Crossfire.WordDesigner
         private event EventHandler<DocumentAfterCloseEventArgs> DocumentAfterCloseInternal;
 
         /// <summary>
+        /// Occurs after a document has been closed. Word's closing and the application window are
+        /// watched only while this event has handlers.
+        /// </summary>
+        public event EventHandler<DocumentAfterCloseEventArgs> DocumentAfterClose
+        {
+            add
+            {
+                lock (this.objectLock)
+                {
+                    if (this.eventSubscriptionCount++ == 0)
+                    {
+                        ((ApplicationEvents4_Event)this.application).DocumentBeforeClose += this.OnDocumentBeforeClose;
+                        this.applicationWindow.Value.Closed += this.ApplicationWindowClosed;
+                    }
+
+                    this.DocumentAfterCloseInternal += value;
+                }
+            }
+
+            remove
+            {
+                lock (this.objectLock)
+                {
+                    this.DocumentAfterCloseInternal -= value;
+                    if (--this.eventSubscriptionCount == 0)
+                    {
+                        ((ApplicationEvents4_Event)this.application).DocumentBeforeClose -= this.OnDocumentBeforeClose;
+                        this.applicationWindow.Value.Closed -= this.ApplicationWindowClosed;
+                        this.StopMonitoringDocument();
+                    }
+                }
+            }
+        }
+
+        /// <summary>
         /// Performs application-defined tasks associated with freeing, releasing, or resetting unmanaged resources.
         /// </summary>
         public void Dispose()

@@ -7,27 +7,15 @@ using System.Windows;
 using System.Windows.Forms;
 using System.Windows.Forms.Integration;
 using System.Windows.Media;
-using Jalvono.MAX.Client.Commands;
 using Jalvono.MAX.Client.DocumentInterface.ApplicationInterfaces;
-using Jalvono.MAX.Client.DocumentInterface.Controllers;
 using Jalvono.MAX.Client.DocumentInterface.Data;
 using Jalvono.MAX.Common.Data;
-using Jalvono.MAX.Common.Data.Display;
 using Jalvono.MAX.Common.Data.DocumentContent;
-using Jalvono.MAX.Common.Data.Extensions;
 using Jalvono.MAX.Common.Data.Folio;
-using Jalvono.MAX.Common.Data.Identity;
 using Jalvono.MAX.Common.Data.Interfaces;
-using Jalvono.MAX.Common.Data.Interfaces.Command;
-using Jalvono.MAX.Common.Data.KeyedEvents;
-using Jalvono.MAX.Common.Data.Service.Contract;
-using Jalvono.MAX.Common.Data.NorleLixLocationService;
 using Jalvono.MAX.Common.Resources;
 using Jalvono.MAX.Common.Utilities;
-using Jalvono.MAX.Crossfire.Commands;
 using Jalvono.MAX.Crossfire.Managers;
-using Jalvono.MAX.Crossfire.Mediation;
-using Jalvono.MAX.Crossfire.Utility;
 using ElvaVio.Common;
 using ElvaVio.OfficeConnect.Common;
 using ElvaVio.OfficeConnect.Windows;
@@ -35,10 +23,8 @@ using Microsoft.Office.Interop.Word;
 using Microsoft.Office.Tools.Word;
 using Word = Microsoft.Office.Interop.Word;
 using ContentControl = Microsoft.Office.Interop.Word.ContentControl;
-using Jalvono.MAX.Client.ObservedCommands.EditorBinaryObserved;
-using Jalvono.MAX.Client.ObservedCommands.EditorStringObserved;
-using Jalvono.MAX.Client.ObservedCommands.EditorTagObserved;
 using Briterel.Crossfire.VSTOCommon.Interfaces;
+using TraceUtility = Jalvono.MAX.Common.Utilities.TraceUtility;
 
 namespace Briterel.Crossfire.WordDesigner
 {
@@ -78,7 +64,7 @@ namespace Briterel.Crossfire.WordDesigner
                 // paint while the method is still running.
                 ScreenUpdating = true;
 
-                this.paragraphDialogClient.TaggingParagraph = new DetailTaggingParagraphsViewModel(this.GetDocumentContainerIdentity(), this.GetTaggingParagraphManager());
+                this.paragraphDialogClient.TaggingParagraph = new DetailTaggingParagraphsViewModel(this.GetDocumentContainerIdentity(), GetTaggingParagraphManager());
                 this.paragraphDialogClient.TaggingParagraph.LoadNumberValues(paraNumbers);
 
                 DetailTaggingParagraphControl taggingControl = new DetailTaggingParagraphControl(this.paragraphDialogClient.TaggingParagraph);
@@ -941,7 +927,7 @@ namespace Briterel.Crossfire.WordDesigner
 
         public bool IsValidWordLocation(System.Guid id)
         {
-            string bookmarkId = this.ConvertGuidToBookmarkId(id);
+            string bookmarkId = ConvertGuidToBookmarkId(id);
             Word.Bookmark bookmark = this.GetBookmark(bookmarkId);
             return bookmark != null;
         }
@@ -954,7 +940,7 @@ namespace Briterel.Crossfire.WordDesigner
         /// <returns>Empty, if the passed in guid corresponds to the document itself or is not valid.</returns>
         public string GetParentSectionId(Guid blockId)
         {
-            string bookmarkId = this.ConvertGuidToBookmarkId(blockId);
+            string bookmarkId = ConvertGuidToBookmarkId(blockId);
             Word.Bookmark bookmark = this.GetBookmark(bookmarkId);
             if (bookmark != null)
             {
@@ -982,7 +968,7 @@ namespace Briterel.Crossfire.WordDesigner
             {
                 // Returns the section Guid as a string, taken from the Tag of the enclosing
                 // section control.
-                sectionId = this.ConvertContentControlIdToGuid(myControl.Tag).ToString();
+                sectionId = ConvertContentControlIdToGuid(myControl.Tag).ToString();
             }
             else if (selectedRange.ContentControls == null || selectedRange.ContentControls.Count == 0)
             {

@@ -77,7 +77,7 @@ namespace Briterel.Crossfire.WordDesigner
 			}
 			//----------------------------------------------
 
-			Application.DoEvents();
+			System.Windows.Forms.Application.DoEvents();
 
 			// Positions in this string line up with the range only while the final view hides
 			// deleted revision text, so it is read after the view switch.

@@ -111,6 +111,15 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to The report date {0} is not valid and was replaced by {1}..
+        /// </summary>
+        internal static string InvalidReportDateReplaced {
+            get {
+                return ResourceManager.GetString("InvalidReportDateReplaced", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Invalid label suppression on row &lt;val1&gt; column &lt;val2&gt;. Referenced label dimension &lt;val3&gt; is missing..
         /// </summary>
         internal static string InvalidLabelSuppressionReference {

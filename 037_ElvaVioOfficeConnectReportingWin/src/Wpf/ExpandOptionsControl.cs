@@ -17,9 +17,23 @@ namespace ElvaVio.OfficeConnect.Reporting.Windows.Wpf
         /// </summary>
         public ExpandOptionsControl()
         {
-            // The two radio buttons share one GroupName, so exactly one direction stays checked
-            // after the user picks one. Neither is checked at start.
+            // The two radio buttons share one GroupName and are bound to ExpandAfter, so exactly
+            // one direction is checked.
             this.InitializeComponent();            
+
+            this.DataContextChanged += this.OnDataContextChanged;
+        }
+
+        private void OnDataContextChanged(object sender, System.Windows.DependencyPropertyChangedEventArgs e)
+        {
+            // Columns are expanded to the left or right; rows above or below.
+            if (e.NewValue is ExpandOptionsViewModel viewModel && !viewModel.IsRow)
+            {
+                this.expandBefore.Content = Strings.ExpandLeftRadioButtonText;
+                this.expandAfter.Content = Strings.ExpandRightRadioButtonText;
+                this.excludeNoData.Content = Strings.ExcludeNoDataColumnsCheckBoxText;
+                this.includeRootInjected.Content = Strings.ApplyRootColumnInjectedCheckBoxText;
+            }
         }
     }
 #pragma warning restore 1591

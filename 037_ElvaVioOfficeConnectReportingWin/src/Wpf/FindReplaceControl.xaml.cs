@@ -7,6 +7,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Windows.Wpf
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Input;
+    using ElvaVio.Common;
     using OfficeConnect.Reporting.ViewModels;
     using OfficeConnect.ViewModels;
     using OfficeConnect.Windows.Wpf;
@@ -17,6 +18,12 @@ namespace ElvaVio.OfficeConnect.Reporting.Windows.Wpf
     public partial class FindReplaceControl
     {
         private FindReplaceViewModel viewModel;
+
+        /// <summary>
+        /// Guards against the loop where a tree selection change writes to the view model and the
+        /// resulting PropertyChanged selects the items in the tree again.
+        /// </summary>
+        private readonly Suppression updateSelectedItemsSuppression = new Suppression();
 
         /// <summary>
         /// Create a FindReplace control which provides most operations available for search and replace.
@@ -66,7 +73,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Windows.Wpf
         {
             // Ordinal comparison against nameof keeps the match exact; any other property name is
             // ignored.
-            if (e.PropertyName.Equals(nameof(viewModel.SelectedFindItems), StringComparison.Ordinal))
+            if (e.PropertyName.Equals(nameof(viewModel.SelectedFindItems), StringComparison.Ordinal) && !updateSelectedItemsSuppression.IsSuppressed)
             {
                 // When user resets the find text box, we should select/highlight results again.
                 SelectTreeItems(findTree, viewModel.SelectedFindItems);
@@ -207,6 +214,56 @@ namespace ElvaVio.OfficeConnect.Reporting.Windows.Wpf
             if (viewModel.SelectLocationCommand.CanExecute(locationParameter))
             {
                 viewModel.SelectLocationCommand.Execute(locationParameter);
+            }
+        }
+
+        private void FindTree_SelectedItemsChanged(object sender, SelectedItemsChangedEventArgs e)
+        {
+            updateSelectedItemsSuppression.Suppress();
+            try
+            {
+                viewModel.SelectedFindItems = findTree.SelectedItems.ToList();
+            }
+            finally
+            {
+                updateSelectedItemsSuppression.Resume();
+            }
+        }
+
+        private void ReplaceTree_SelectedItemsChanged(object sender, SelectedItemsChangedEventArgs e)
+        {
+            viewModel.SelectedReplaceItems = replaceTree.SelectedItems.ToList();
+        }
+
+        private void FindButton_Click(object sender, RoutedEventArgs e)
+        {
+            Execute(viewModel.FindNextCommand, viewModel.FindParameter);
+        }
+
+        private void FindAllButton_Click(object sender, RoutedEventArgs e)
+        {
+            Execute(viewModel.FindAllCommand, viewModel.FindParameter);
+        }
+
+        private void ReplaceButton_Click(object sender, RoutedEventArgs e)
+        {
+            Execute(viewModel.ReplaceCommand, viewModel.ReplaceParameter);
+        }
+
+        private void ReplaceAllButton_Click(object sender, RoutedEventArgs e)
+        {
+            Execute(viewModel.ReplaceAllCommand, viewModel.ReplaceParameter);
+        }
+
+        /// <summary>
+        /// The parameters are read when the button is pressed, so they hold the current scope and
+        /// selections.
+        /// </summary>
+        private static void Execute(ICommand command, object parameter)
+        {
+            if (command.CanExecute(parameter))
+            {
+                command.Execute(parameter);
             }
         }
     }

@@ -32,6 +32,12 @@ namespace Microsoft.Office.Interop.Excel
     public delegate void AppEvents_SheetBeforeRightClickEventHandler(object Sh, Range Target, ref bool Cancel);
 
     /// <summary>
+    /// Occurs after a sheet is calculated.
+    /// </summary>
+    /// <param name="Sh">The sheet.</param>
+    public delegate void AppEvents_SheetCalculateEventHandler(object Sh);
+
+    /// <summary>
     /// Occurs when a workbook is activated.
     /// </summary>
     /// <param name="Wb">The workbook.</param>
@@ -61,6 +67,11 @@ namespace Microsoft.Office.Interop.Excel
         /// Occurs when a sheet is right-clicked.
         /// </summary>
         event AppEvents_SheetBeforeRightClickEventHandler SheetBeforeRightClick;
+
+        /// <summary>
+        /// Occurs after a sheet is calculated.
+        /// </summary>
+        event AppEvents_SheetCalculateEventHandler SheetCalculate;
 
         /// <summary>
         /// Occurs when a workbook is activated.

@@ -14,7 +14,7 @@ namespace Microsoft.Office.Interop.Excel
     /// <summary>
     /// In-memory <see cref="Application"/>.
     /// </summary>
-    public class ApplicationClass : Application
+    public partial class ApplicationClass : Application
     {
         /// <summary>
         /// The built-in id of the Lock Cells button of the Worksheet Menu Bar; Excel disables it while
@@ -78,6 +78,9 @@ namespace Microsoft.Office.Interop.Excel
 
         /// <inheritdoc />
         public event AppEvents_WorkbookActivateEventHandler WorkbookActivate;
+
+        /// <inheritdoc />
+        public event AppEvents_SheetCalculateEventHandler SheetCalculate;
 
         /// <inheritdoc />
         public Workbooks Workbooks { get; }
@@ -259,9 +262,19 @@ namespace Microsoft.Office.Interop.Excel
         /// </summary>
         internal void OnSheetChange(WorksheetClass sheet, RangeClass target)
         {
+            ((WorkbookClass)sheet.Parent).Saved = false;
             if (this.EnableEvents)
             {
+                sheet.OnChange(target);
                 this.SheetChange?.Invoke(sheet, target);
+
+                // With automatic calculation Excel recalculates after a change: a sheet that holds
+                // formulas is then calculated.
+                if (this.Calculation == XlCalculation.xlCalculationAutomatic && sheet.CellStore.Values.Any(c => c.Formula != null))
+                {
+                    sheet.OnCalculate();
+                    this.SheetCalculate?.Invoke(sheet);
+                }
             }
         }
 
@@ -272,6 +285,7 @@ namespace Microsoft.Office.Interop.Excel
         {
             if (this.EnableEvents)
             {
+                sheet.OnSelectionChange(target);
                 this.SheetSelectionChange?.Invoke(sheet, target);
             }
         }

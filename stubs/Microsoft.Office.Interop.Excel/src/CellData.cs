@@ -19,11 +19,16 @@ namespace Microsoft.Office.Interop.Excel
         public string Formula { get; set; }
 
         /// <summary>
+        /// Gets or sets a value indicating whether the formula is (part of) an array formula.
+        /// </summary>
+        public bool IsArray { get; set; }
+
+        /// <summary>
         /// Gets a copy of the content.
         /// </summary>
         public CellData Copy()
         {
-            return new CellData { Value = this.Value, Formula = this.Formula };
+            return new CellData { Value = this.Value, Formula = this.Formula, IsArray = this.IsArray };
         }
     }
 }

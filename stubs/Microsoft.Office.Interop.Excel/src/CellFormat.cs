@@ -25,6 +25,21 @@ namespace Microsoft.Office.Interop.Excel
         /// <summary>
         /// Gets or sets the text of the cell's note, or <c>null</c> when it has none.
         /// </summary>
+        /// <summary>
+        /// Gets or sets the palette index of the fill color.
+        /// </summary>
+        public object InteriorColorIndex { get; set; } = (int)XlColorIndex.xlColorIndexNone;
+
+        /// <summary>
+        /// Gets or sets the palette index of the font color.
+        /// </summary>
+        public object FontColorIndex { get; set; } = (int)XlColorIndex.xlColorIndexAutomatic;
+
+        /// <summary>
+        /// Gets or sets the indent level.
+        /// </summary>
+        public object IndentLevel { get; set; } = 0;
+
         public string Comment { get; set; }
 
         public bool HasValidation { get; set; }
@@ -43,6 +58,9 @@ namespace Microsoft.Office.Interop.Excel
                 FontColor = this.FontColor,
                 FontSize = this.FontSize,
                 InteriorColor = this.InteriorColor,
+                InteriorColorIndex = this.InteriorColorIndex,
+                FontColorIndex = this.FontColorIndex,
+                IndentLevel = this.IndentLevel,
             };
         }
     }

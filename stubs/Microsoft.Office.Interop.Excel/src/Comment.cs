@@ -21,5 +21,11 @@ namespace Microsoft.Office.Interop.Excel
         /// Deletes the note.
         /// </summary>
         void Delete();
+    
+
+        /// <summary>
+        /// Gets the shape of the note.
+        /// </summary>
+        Shape Shape { get; }
     }
 }

@@ -27,5 +27,11 @@ namespace Microsoft.Office.Interop.Excel
         /// Gets or sets the size of the font, in points.
         /// </summary>
         dynamic Size { get; set; }
+    
+
+        /// <summary>
+        /// Gets or sets the color of the font as an index into the palette.
+        /// </summary>
+        dynamic ColorIndex { get; set; }
     }
 }

@@ -42,5 +42,13 @@ namespace Microsoft.Office.Interop.Excel
             get => this.range.ReadFormat(f => f.FontSize);
             set => this.range.WriteFormat(f => f.FontSize = value);
         }
+    
+
+        /// <inheritdoc />
+        public dynamic ColorIndex
+        {
+            get => this.range.ReadFormat(f => f.FontColorIndex);
+            set => this.range.WriteFormat(f => f.FontColorIndex = value);
+        }
     }
 }

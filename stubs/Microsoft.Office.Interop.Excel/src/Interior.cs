@@ -12,5 +12,11 @@ namespace Microsoft.Office.Interop.Excel
         /// Gets or sets the fill colour, as an OLE colour.
         /// </summary>
         dynamic Color { get; set; }
+    
+
+        /// <summary>
+        /// Gets or sets the color of the fill as an index into the palette.
+        /// </summary>
+        dynamic ColorIndex { get; set; }
     }
 }

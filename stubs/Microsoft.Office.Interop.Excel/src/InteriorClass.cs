@@ -21,5 +21,13 @@ namespace Microsoft.Office.Interop.Excel
             get => this.range.ReadFormat(f => f.InteriorColor);
             set => this.range.WriteFormat(f => f.InteriorColor = value);
         }
+    
+
+        /// <inheritdoc />
+        public dynamic ColorIndex
+        {
+            get => this.range.ReadFormat(f => f.InteriorColorIndex);
+            set => this.range.WriteFormat(f => f.InteriorColorIndex = value);
+        }
     }
 }

@@ -304,5 +304,66 @@ namespace Microsoft.Office.Interop.Excel
         /// <param name="Shift">Only <see cref="XlDirection.xlUp"/> (the default) is supported.</param>
         /// <returns><c>true</c>.</returns>
         dynamic Delete([Optional] object Shift);
+    
+
+        /// <summary>
+        /// Gets or sets the width of the columns (the first column's when read).
+        /// </summary>
+        dynamic ColumnWidth { get; set; }
+
+        /// <summary>
+        /// Gets or sets a value indicating whether the rows (or columns) of the range are hidden.
+        /// </summary>
+        dynamic Hidden { get; set; }
+
+        /// <summary>
+        /// Gets the whole columns of the range.
+        /// </summary>
+        Range EntireColumn { get; }
+
+        /// <summary>
+        /// Gets <c>true</c> when every cell is part of an array formula, <c>false</c> when none is, and DBNull for a mix.
+        /// </summary>
+        dynamic HasArray { get; }
+
+        /// <summary>
+        /// Gets or sets the array formula of the cells.
+        /// </summary>
+        dynamic FormulaArray { get; set; }
+
+        /// <summary>
+        /// Gets the reference of the range in the language of the user.
+        /// </summary>
+        string get_AddressLocal(object RowAbsolute = null, object ColumnAbsolute = null, XlReferenceStyle ReferenceStyle = XlReferenceStyle.xlA1, object External = null, object RelativeTo = null);
+
+        /// <summary>
+        /// Turns the autofilter of the range on or off, or filters one of its columns.
+        /// </summary>
+        dynamic AutoFilter(object Field = null, object Criteria1 = null, XlAutoFilterOperator Operator = XlAutoFilterOperator.xlAnd, object Criteria2 = null, object VisibleDropDown = null);
+
+        /// <summary>
+        /// Gets the outline level of the rows (or columns): 1 when not grouped, DBNull for a mix.
+        /// </summary>
+        dynamic OutlineLevel { get; }
+
+        /// <summary>
+        /// Sorts the rows (or, oriented by rows, the columns) of the range by the values of the key cells.
+        /// </summary>
+        dynamic Sort(object Key1 = null, XlSortOrder Order1 = XlSortOrder.xlAscending, object Key2 = null, object Type = null, XlSortOrder Order2 = XlSortOrder.xlAscending, object Key3 = null, XlSortOrder Order3 = XlSortOrder.xlAscending, XlYesNoGuess Header = XlYesNoGuess.xlNo, object OrderCustom = null, object MatchCase = null, XlSortOrientation Orientation = XlSortOrientation.xlSortRows, XlSortMethod SortMethod = XlSortMethod.xlPinYin, XlSortDataOption DataOption1 = XlSortDataOption.xlSortNormal, XlSortDataOption DataOption2 = XlSortDataOption.xlSortNormal, XlSortDataOption DataOption3 = XlSortDataOption.xlSortNormal);
+
+        /// <summary>
+        /// Gets or sets the indent level of the cells (the first cell's when read).
+        /// </summary>
+        dynamic IndentLevel { get; set; }
+
+        /// <summary>
+        /// Fills the cells of the range from its top row; relative row references of formulas move along.
+        /// </summary>
+        dynamic FillDown();
+
+        /// <summary>
+        /// Fills the cells of the range from its left column; relative column references of formulas move along.
+        /// </summary>
+        dynamic FillRight();
     }
 }

@@ -13,7 +13,7 @@ namespace Microsoft.Office.Interop.Excel
     /// <summary>
     /// In-memory <see cref="Range"/>.
     /// </summary>
-    public class RangeClass : Range
+    public partial class RangeClass : Range
     {
         /// <summary>
         /// The height of a row whose height was not set, in points.
@@ -412,8 +412,23 @@ namespace Microsoft.Office.Interop.Excel
         /// <inheritdoc />
         public Range SpecialCells(XlCellType Type, object Value = null)
         {
+            int values = OptionalArgument.IsGiven(Value) ? Convert.ToInt32(Value, CultureInfo.InvariantCulture) : 0;
+            bool Matches(CellData cell)
+            {
+                switch (Type)
+                {
+                    case XlCellType.xlCellTypeConstants:
+                        return cell.Formula == null && (values == 0 || (values & (int)(cell.Value is string ? XlSpecialCellsValue.xlTextValues : cell.Value is bool ? XlSpecialCellsValue.xlLogical : XlSpecialCellsValue.xlNumbers)) != 0);
+                    case XlCellType.xlCellTypeVisible:
+                        return true;
+                    default:
+                        return cell.Formula != null;
+                }
+            }
+
             List<RangeArea> cells = this.StoredCells()
-                .Where(c => c.Value.Formula != null)
+                .Where(c => Matches(c.Value))
+                .Where(c => Type != XlCellType.xlCellTypeVisible || (!this.Worksheet.HiddenRows.Contains(c.Key.Row) && !this.Worksheet.HiddenColumns.Contains(c.Key.Column)))
                 .OrderBy(c => c.Key.Row)
                 .ThenBy(c => c.Key.Column)
                 .Select(c => new RangeArea(c.Key.Row, c.Key.Column, c.Key.Row, c.Key.Column))
@@ -491,6 +506,18 @@ namespace Microsoft.Office.Interop.Excel
         /// <inheritdoc />
         public dynamic AutoFit()
         {
+            if (this.kind == RangeKind.Columns)
+            {
+                // A column fits its longest text; there is no rendering, so a character is a unit.
+                foreach (int column in this.Areas.SelectMany(a => Enumerable.Range(a.Column1, a.ColumnCount)).Distinct().ToList())
+                {
+                    int longest = this.Worksheet.CellStore.Where(c => c.Key.Column == column).Select(c => ValueText(c.Value.Value).Length).DefaultIfEmpty(0).Max();
+                    this.Worksheet.ColumnWidths[column] = Math.Max(WorksheetClass.StandardColumnWidth, longest + 1d);
+                }
+
+                return true;
+            }
+
             foreach (int row in this.Areas.SelectMany(a => Enumerable.Range(a.Row1, a.RowCount)))
             {
                 this.Worksheet.RowHeights.Remove(row);
@@ -503,6 +530,12 @@ namespace Microsoft.Office.Interop.Excel
         public dynamic Insert(object Shift = null, object CopyOrigin = null)
         {
             RangeArea first = this.Areas[0];
+            if (this.kind == RangeKind.Columns || (OptionalArgument.IsGiven(Shift) && Convert.ToInt32(Shift, CultureInfo.InvariantCulture) == (int)XlInsertShiftDirection.xlShiftToRight))
+            {
+                this.Worksheet.ShiftColumns(first.Column1, first.ColumnCount, first.Row1, first.Row2);
+                return true;
+            }
+
             this.Worksheet.ShiftRows(first.Row1, first.RowCount, first.Column1, first.Column2);
             return true;
         }
@@ -515,6 +548,12 @@ namespace Microsoft.Office.Interop.Excel
             {
                 this.Worksheet.CellStore.Remove(key);
                 this.Worksheet.Formats.Remove(key);
+            }
+
+            if (this.kind == RangeKind.Columns || (OptionalArgument.IsGiven(Shift) && Convert.ToInt32(Shift, CultureInfo.InvariantCulture) == (int)XlDeleteShiftDirection.xlShiftToLeft))
+            {
+                this.Worksheet.ShiftColumns(first.Column2 + 1, -first.ColumnCount, first.Row1, first.Row2);
+                return true;
             }
 
             this.Worksheet.ShiftRows(first.Row2 + 1, -first.RowCount, first.Column1, first.Column2);

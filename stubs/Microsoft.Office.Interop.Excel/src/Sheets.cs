@@ -32,5 +32,16 @@ namespace Microsoft.Office.Interop.Excel
         /// <param name="Type">Not used by the stand-in: a worksheet is added.</param>
         /// <returns>The new worksheet.</returns>
         dynamic Add([Optional] object Before, [Optional] object After, [Optional] object Count, [Optional] object Type);
+    
+
+        /// <summary>
+        /// Copies the sheets before or after a sheet, or into a new workbook when neither is given.
+        /// </summary>
+        void Copy([Optional] object Before, [Optional] object After);
+
+        /// <summary>
+        /// Moves the sheets before or after a sheet, or into a new workbook when neither is given.
+        /// </summary>
+        void Move([Optional] object Before, [Optional] object After);
     }
 }

@@ -12,7 +12,7 @@ namespace Microsoft.Office.Interop.Excel
     /// <summary>
     /// In-memory <see cref="Sheets"/>.
     /// </summary>
-    public class SheetsClass : Sheets
+    public partial class SheetsClass : Sheets
     {
         private readonly WorkbookClass workbook;
         private readonly List<WorksheetClass> worksheets;
@@ -31,6 +31,12 @@ namespace Microsoft.Office.Interop.Excel
         {
             get
             {
+                if (Index is System.Array names && !(Index is string))
+                {
+                    // An array of names or numbers gives the group of those sheets.
+                    return new SheetsClass(this.workbook, names.Cast<object>().Select(n => (WorksheetClass)this[n]).ToList(), true);
+                }
+
                 WorksheetClass sheet = Index is string name
                     ? this.worksheets.FirstOrDefault(w => string.Equals(w.Name, name, StringComparison.OrdinalIgnoreCase))
                     : this.worksheets.ElementAtOrDefault(Convert.ToInt32(Index, CultureInfo.InvariantCulture) - 1);

@@ -23,5 +23,16 @@ namespace Microsoft.Office.Interop.Excel
         /// </summary>
         /// <returns><c>true</c>.</returns>
         dynamic Activate();
+    
+
+        /// <summary>
+        /// Gets the selected cells of the window.
+        /// </summary>
+        Range RangeSelection { get; }
+
+        /// <summary>
+        /// Gets the selected sheets of the window.
+        /// </summary>
+        Sheets SelectedSheets { get; }
     }
 }

@@ -5,8 +5,13 @@ namespace Microsoft.Office.Interop.Excel
     /// <summary>
     /// In-memory <see cref="Window"/>.
     /// </summary>
-    public class WindowClass : Window
+    public partial class WindowClass : Window
     {
+        /// <summary>
+        /// The last number given to a window as its handle.
+        /// </summary>
+        private static int lastHandle = 0x10000;
+
         private readonly WorkbookClass workbook;
 
         internal WindowClass(WorkbookClass workbook)
@@ -15,8 +20,11 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         /// <inheritdoc />
-        /// <remarks>No native window exists, so the handle is 0 (no window).</remarks>
-        public int Hwnd => 0;
+        /// <remarks>
+        /// No native window exists: the handle is a number that tells the windows apart (as the
+        /// handles of Excel's workbook windows do), not a handle the operating system knows.
+        /// </remarks>
+        public int Hwnd { get; } = System.Threading.Interlocked.Increment(ref lastHandle);
 
         /// <inheritdoc />
         public dynamic Selection => this.workbook.ActiveSheet.Selection;

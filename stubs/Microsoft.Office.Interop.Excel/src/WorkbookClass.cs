@@ -9,7 +9,7 @@ namespace Microsoft.Office.Interop.Excel
     /// <summary>
     /// In-memory <see cref="Workbook"/>.
     /// </summary>
-    public class WorkbookClass : Workbook
+    public partial class WorkbookClass : Workbook
     {
         private readonly List<WorksheetClass> worksheets = new List<WorksheetClass>();
 
@@ -23,7 +23,7 @@ namespace Microsoft.Office.Interop.Excel
             this.Sheets = new SheetsClass(this, this.worksheets);
             this.Windows = new WindowsClass(new[] { new WindowClass(this) });
             this.CustomDocumentProperties = new DocumentPropertiesClass();
-            this.CustomXMLParts = new CustomXMLPartsClass();
+            this.CustomXMLParts = new CustomXMLPartsClass(application);
         }
 
         /// <inheritdoc />

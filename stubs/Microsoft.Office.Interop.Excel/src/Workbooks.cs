@@ -17,5 +17,16 @@ namespace Microsoft.Office.Interop.Excel
         /// <param name="Template">Not used by the stand-in.</param>
         /// <returns>The new workbook.</returns>
         Workbook Add([Optional] object Template);
+    
+
+        /// <summary>
+        /// Gets the number of open workbooks.
+        /// </summary>
+        int Count { get; }
+
+        /// <summary>
+        /// Gets an open workbook by its one-based number or its name.
+        /// </summary>
+        Workbook this[object Index] { get; }
     }
 }

@@ -9,7 +9,7 @@ namespace Microsoft.Office.Interop.Excel
     /// <summary>
     /// In-memory <see cref="Workbooks"/>.
     /// </summary>
-    public class WorkbooksClass : Workbooks
+    public partial class WorkbooksClass : Workbooks
     {
         private readonly ApplicationClass application;
 

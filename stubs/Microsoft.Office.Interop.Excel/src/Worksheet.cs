@@ -6,7 +6,7 @@ namespace Microsoft.Office.Interop.Excel
     /// <summary>
     /// A worksheet.
     /// </summary>
-    public interface Worksheet : _Worksheet
+    public interface Worksheet : _Worksheet, DocEvents_Event
     {
     }
 }

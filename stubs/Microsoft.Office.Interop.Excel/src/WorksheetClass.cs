@@ -12,7 +12,7 @@ namespace Microsoft.Office.Interop.Excel
     /// <summary>
     /// In-memory <see cref="Worksheet"/>.
     /// </summary>
-    public class WorksheetClass : Worksheet
+    public partial class WorksheetClass : Worksheet
     {
         /// <summary>
         /// The area of every cell of the sheet.
@@ -21,20 +21,46 @@ namespace Microsoft.Office.Interop.Excel
 
         private readonly WorkbookClass workbook;
 
+        private XlSheetVisibility visibility;
+
+        private string name;
+
         internal WorksheetClass(WorkbookClass workbook, string name)
         {
             this.workbook = workbook;
             this.Name = name;
             this.CustomProperties = new CustomPropertiesClass();
             this.Names = new NamesClass(this);
-            this.Visible = XlSheetVisibility.xlSheetVisible;
+            this.visibility = XlSheetVisibility.xlSheetVisible;
             this.Selection = this.Cell(1, 1);
             this.Range = new IndexedProperty<Range>(
                 arguments => this.get_Range(IndexedProperty<Range>.Argument(arguments, 0), IndexedProperty<Range>.Argument(arguments, 1)));
         }
 
         /// <inheritdoc />
-        public string Name { get; set; }
+        public event DocEvents_ChangeEventHandler Change;
+
+        /// <inheritdoc />
+        public event DocEvents_SelectionChangeEventHandler SelectionChange;
+
+        /// <inheritdoc />
+        public event DocEvents_CalculateEventHandler Calculate;
+
+        /// <inheritdoc />
+        /// <remarks>As in Excel, the formulas of the workbook that refer to the sheet take its new name.</remarks>
+        public string Name
+        {
+            get => this.name;
+            set
+            {
+                string oldName = this.name;
+                this.name = value;
+                if (oldName != null && this.workbook.WorksheetList.Contains(this))
+                {
+                    this.RenameReferences(oldName, value);
+                }
+            }
+        }
 
         /// <inheritdoc />
         public Application Application => this.workbook.ApplicationClass;
@@ -64,7 +90,21 @@ namespace Microsoft.Office.Interop.Excel
         public Range Cells => new RangeClass(this, new[] { WholeSheet }, RangeKind.Cells);
 
         /// <inheritdoc />
-        public XlSheetVisibility Visible { get; set; }
+        XlSheetVisibility _Worksheet.Visible
+        {
+            get => this.visibility;
+            set => this.visibility = value;
+        }
+
+        /// <summary>
+        /// Gets or sets whether the worksheet is shown; read late-bound, as Excel gives it then,
+        /// it is the number of the <see cref="XlSheetVisibility"/> value.
+        /// </summary>
+        public dynamic Visible
+        {
+            get => (int)this.visibility;
+            set => this.visibility = (XlSheetVisibility)Convert.ToInt32(value, CultureInfo.InvariantCulture);
+        }
 
         /// <inheritdoc />
         public bool EnableOutlining { get; set; }
@@ -164,6 +204,30 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         /// <summary>
+        /// Raises Change.
+        /// </summary>
+        internal void OnChange(RangeClass target)
+        {
+            this.Change?.Invoke(target);
+        }
+
+        /// <summary>
+        /// Raises SelectionChange.
+        /// </summary>
+        internal void OnSelectionChange(RangeClass target)
+        {
+            this.SelectionChange?.Invoke(target);
+        }
+
+        /// <summary>
+        /// Raises Calculate.
+        /// </summary>
+        internal void OnCalculate()
+        {
+            this.Calculate?.Invoke();
+        }
+
+        /// <summary>
         /// Gets the format of a cell, or <c>null</c> when it has the defaults.
         /// </summary>
         internal CellFormat GetFormat(int row, int column)
@@ -195,6 +259,7 @@ namespace Microsoft.Office.Interop.Excel
         {
             Shift(this.CellStore, firstRow, count, column1, column2);
             Shift(this.Formats, firstRow, count, column1, column2);
+            this.MoveReferences(true, firstRow, count, column1, column2);
             if (column1 == 1 && column2 == A1Reference.MaxColumns)
             {
                 // Only whole rows take their heights and outline levels along.
@@ -266,6 +331,11 @@ namespace Microsoft.Office.Interop.Excel
                 {
                     cell.Value = text;
                 }
+            }
+            else if (input is int || input is long || input is short || input is byte || input is float || input is decimal || input is uint || input is ulong || input is ushort || input is sbyte)
+            {
+                // Excel keeps every number as a double.
+                cell.Value = Convert.ToDouble(input, CultureInfo.InvariantCulture);
             }
             else
             {

@@ -11,5 +11,15 @@ namespace Microsoft.Office.Interop.Excel
         /// Formula cells.
         /// </summary>
         xlCellTypeFormulas = -4123,
+
+        /// <summary>
+        /// Cells that hold a constant.
+        /// </summary>
+        xlCellTypeConstants = 2,
+
+        /// <summary>
+        /// Cells in rows and columns that are not hidden.
+        /// </summary>
+        xlCellTypeVisible = 12,
     }
 }

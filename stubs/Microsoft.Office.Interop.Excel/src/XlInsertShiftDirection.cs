@@ -11,5 +11,10 @@ namespace Microsoft.Office.Interop.Excel
         /// Down.
         /// </summary>
         xlShiftDown = -4121,
+
+        /// <summary>
+        /// The cells move to the right.
+        /// </summary>
+        xlShiftToRight = -4161,
     }
 }

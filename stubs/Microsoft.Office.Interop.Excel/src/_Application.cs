@@ -131,5 +131,16 @@ namespace Microsoft.Office.Interop.Excel
         /// Closes Excel.
         /// </summary>
         void Quit();
+    
+
+        /// <summary>
+        /// Gets or sets the mouse pointer.
+        /// </summary>
+        XlMousePointer Cursor { get; set; }
+
+        /// <summary>
+        /// Sets the text and the procedure of Edit > Undo; an empty procedure clears the undo list.
+        /// </summary>
+        void OnUndo(string Text, string Procedure);
     }
 }

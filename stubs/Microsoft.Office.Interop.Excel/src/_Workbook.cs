@@ -55,5 +55,31 @@ namespace Microsoft.Office.Interop.Excel
         /// Gets the custom XML parts of the workbook.
         /// </summary>
         CustomXMLParts CustomXMLParts { get; }
+    
+
+        /// <summary>
+        /// Gets the application.
+        /// </summary>
+        Application Application { get; }
+
+        /// <summary>
+        /// Gets or sets a value indicating whether the workbook is marked as final.
+        /// </summary>
+        bool Final { get; set; }
+
+        /// <summary>
+        /// Gets or sets a value indicating whether the workbook has no unsaved changes.
+        /// </summary>
+        bool Saved { get; set; }
+
+        /// <summary>
+        /// Gets the built-in document properties.
+        /// </summary>
+        dynamic BuiltinDocumentProperties { get; }
+
+        /// <summary>
+        /// Makes the workbook the active workbook.
+        /// </summary>
+        void Activate();
     }
 }

@@ -104,5 +104,31 @@ namespace Microsoft.Office.Interop.Excel
         /// Deletes the worksheet from its workbook.
         /// </summary>
         void Delete();
+    
+
+        /// <summary>
+        /// Gets the number of the sheet in its workbook, from 1.
+        /// </summary>
+        int Index { get; }
+
+        /// <summary>
+        /// Gets the block from the first to the last cell that holds something.
+        /// </summary>
+        Range UsedRange { get; }
+
+        /// <summary>
+        /// Gets a value indicating whether the contents are protected.
+        /// </summary>
+        bool ProtectContents { get; }
+
+        /// <summary>
+        /// Gets the autofilter of the worksheet, or <c>null</c> when it has none.
+        /// </summary>
+        AutoFilter AutoFilter { get; }
+
+        /// <summary>
+        /// Evaluates a formula on the worksheet; an error gives its error code (an <see cref="int"/>).
+        /// </summary>
+        dynamic Evaluate(object Name);
     }
 }

@@ -6,7 +6,7 @@ namespace Microsoft.Office.Interop.Word
     /// <summary>
     /// The Word application.
     /// </summary>
-    public interface Application : _Application
+    public interface Application : _Application, ApplicationEvents4_Event
     {
     }
 }

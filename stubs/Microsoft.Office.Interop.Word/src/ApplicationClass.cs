@@ -30,10 +30,32 @@ namespace Microsoft.Office.Interop.Word
         /// <inheritdoc />
         public bool ScreenUpdating { get; set; } = true;
 
+        /// <inheritdoc />
+        public event ApplicationEvents4_DocumentBeforeCloseEventHandler DocumentBeforeClose;
+
+        /// <inheritdoc />
+        public Window ActiveWindow => this.ActiveDocumentClass?.ActiveWindow;
+
+        /// <summary>
+        /// Gets the version the stand-in presents itself as: that of the current Word.
+        /// </summary>
+        public string Version => "16.0";
+
         /// <summary>
         /// Gets the open documents.
         /// </summary>
         internal DocumentsClass DocumentsClass { get; }
+
+        /// <summary>
+        /// Raises <see cref="DocumentBeforeClose"/>.
+        /// </summary>
+        /// <returns><c>true</c> when a handler cancelled the closing.</returns>
+        internal bool OnDocumentBeforeClose(DocumentClass document)
+        {
+            bool cancel = false;
+            this.DocumentBeforeClose?.Invoke(document, ref cancel);
+            return cancel;
+        }
 
         /// <summary>
         /// Gets or sets the active document, or <c>null</c> when no document is open.

@@ -17,5 +17,15 @@ namespace Microsoft.Office.Interop.Word
         /// Gets the one-based index of the cell in its row.
         /// </summary>
         int ColumnIndex { get; }
+
+        /// <summary>
+        /// Gets the width of the cell, in points.
+        /// </summary>
+        float Width { get; }
+
+        /// <summary>
+        /// Gets the row of the cell.
+        /// </summary>
+        Row Row { get; }
     }
 }

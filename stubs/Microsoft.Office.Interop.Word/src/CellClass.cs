@@ -10,12 +10,26 @@ namespace Microsoft.Office.Interop.Word
         private readonly DocumentClass document;
         private readonly TrackedSpan span;
 
-        internal CellClass(DocumentClass document, TrackedSpan span, int columnIndex)
+        private readonly TableClass table;
+        private readonly int row;
+
+        internal CellClass(TableClass table, int row, TrackedSpan span, int columnIndex)
         {
-            this.document = document;
+            this.table = table;
+            this.row = row;
+            this.document = table.Document;
             this.span = span;
             this.ColumnIndex = columnIndex;
         }
+
+        /// <summary>
+        /// Gets the width of the cell: the cells of the stand-in are never merged, so each is one
+        /// column of the table wide.
+        /// </summary>
+        public float Width => this.table.ColumnWidth;
+
+        /// <inheritdoc />
+        public Row Row => new RowClass(this.table, this.row);
 
         /// <inheritdoc />
         public Range Range => new RangeClass(this.document, this.span.Start, this.span.End);

@@ -23,7 +23,7 @@ namespace Microsoft.Office.Interop.Word
         public int Count => this.table.RowList[this.row].Cells.Count;
 
         /// <inheritdoc />
-        public Cell this[int Index] => new CellClass(this.table.Document, this.table.RowList[this.row].Cells[Index - 1], Index);
+        public Cell this[int Index] => new CellClass(this.table, this.row, this.table.RowList[this.row].Cells[Index - 1], Index);
 
         /// <inheritdoc />
         public IEnumerator GetEnumerator()

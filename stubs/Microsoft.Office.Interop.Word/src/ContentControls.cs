@@ -14,5 +14,13 @@ namespace Microsoft.Office.Interop.Word
         /// Gets the number of content controls.
         /// </summary>
         int Count { get; }
+
+        /// <summary>
+        /// Adds a content control over a range.
+        /// </summary>
+        /// <param name="Type">The kind of control.</param>
+        /// <param name="Range">The range the control holds.</param>
+        /// <returns>The new control.</returns>
+        ContentControl Add(WdContentControlType Type, ref object Range);
     }
 }

@@ -26,6 +26,13 @@ namespace Microsoft.Office.Interop.Word
         public int Count => this.Items().Count;
 
         /// <inheritdoc />
+        public ContentControl Add(WdContentControlType Type, ref object Range)
+        {
+            var range = (Range)Range;
+            return this.document.AddContentControl(range.Start, range.End);
+        }
+
+        /// <inheritdoc />
         public IEnumerator GetEnumerator()
         {
             return this.Items().GetEnumerator();

@@ -6,7 +6,7 @@ namespace Microsoft.Office.Interop.Word
     /// <summary>
     /// A document.
     /// </summary>
-    public interface Document : _Document
+    public interface Document : _Document, DocumentEvents2_Event
     {
     }
 }

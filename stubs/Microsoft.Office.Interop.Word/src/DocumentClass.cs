@@ -1,9 +1,9 @@
 // Stand-in for a Word document (Microsoft.Office.Interop.Word). Word is a host program and cannot
 // run here; this class keeps a document in memory: its text (paragraphs end with '\r', table cells
 // and rows with "\r\a"), the spans that follow the edits (ranges, the selection, bookmarks, content
-// controls, editors, table cells), tables and paragraph settings. There is no rendering and no undo.
-// Tables and content controls are added with AddTable and AddContentControl, for the Word calls that
-// insert them (the code calls none yet).
+// controls, editors, table cells, hidden text), tables, paragraph settings and custom XML parts.
+// There is no rendering and no undo. Tables and content controls are added with AddTable and
+// AddContentControl, for the Word calls that insert them (Range.InsertFile, ContentControls.Add).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -90,6 +90,28 @@ namespace Microsoft.Office.Interop.Word
         /// </summary>
         internal List<ParagraphSettings> ParagraphSettingsList { get; } = new List<ParagraphSettings>();
 
+        /// <summary>
+        /// Gets the spans of hidden text.
+        /// </summary>
+        internal List<TrackedSpan> HiddenSpans { get; } = new List<TrackedSpan>();
+
+        /// <inheritdoc />
+        public event DocumentEvents2_ContentControlAfterAddEventHandler ContentControlAfterAdd;
+
+        /// <summary>
+        /// Occurs after the document has closed.
+        /// </summary>
+        internal event EventHandler Closed;
+
+        /// <inheritdoc />
+        public void Protect(WdProtectionType Type, ref object NoReset, ref object Password, ref object UseIRM, ref object EnforceStyleLock)
+        {
+            this.ProtectionType = Type;
+        }
+
+        /// <inheritdoc />
+        public Microsoft.Office.Core.CustomXMLParts CustomXMLParts { get; } = new Microsoft.Office.Core.CustomXMLPartsClass();
+
         /// <inheritdoc />
         public void Unprotect(ref object Password)
         {
@@ -106,6 +128,18 @@ namespace Microsoft.Office.Interop.Word
         public void Save()
         {
             this.Saved = true;
+        }
+
+        /// <inheritdoc />
+        public void Close(ref object SaveChanges, ref object OriginalFormat, ref object RouteDocument)
+        {
+            if (this.ApplicationClass.OnDocumentBeforeClose(this))
+            {
+                return;
+            }
+
+            this.ApplicationClass.DocumentsClass.Remove(this);
+            this.Closed?.Invoke(this, EventArgs.Empty);
         }
 
         /// <inheritdoc />
@@ -149,6 +183,7 @@ namespace Microsoft.Office.Interop.Word
                 this.BookmarkList.RemoveAll(b => Deleted(b.Span));
                 this.ContentControlList.RemoveAll(c => Deleted(c.Span));
                 this.EditorList.RemoveAll(e => Deleted(e.Span));
+                this.HiddenSpans.RemoveAll(Deleted);
                 this.TableList.RemoveAll(t => t.Start < t.End && start <= t.Start && t.End <= end);
             }
 
@@ -271,6 +306,7 @@ namespace Microsoft.Office.Interop.Word
             var control = new ContentControlClass(this, (++this.lastContentControlId).ToString(System.Globalization.CultureInfo.InvariantCulture), this.Track(start, end));
             this.ContentControlList.Add(control);
             this.Saved = false;
+            this.ContentControlAfterAdd?.Invoke(control, false);
             return control;
         }
 

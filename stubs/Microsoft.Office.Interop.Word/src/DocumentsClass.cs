@@ -30,6 +30,18 @@ namespace Microsoft.Office.Interop.Word
             return document;
         }
 
+        /// <summary>
+        /// Takes a closed document out of the open ones; the last one opened becomes the active one.
+        /// </summary>
+        internal void Remove(DocumentClass document)
+        {
+            this.documents.Remove(document);
+            if (this.application.ActiveDocumentClass == document)
+            {
+                this.application.ActiveDocumentClass = this.documents.Count == 0 ? null : this.documents[this.documents.Count - 1];
+            }
+        }
+
         /// <inheritdoc />
         public IEnumerator GetEnumerator()
         {

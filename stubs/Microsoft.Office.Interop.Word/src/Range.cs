@@ -74,6 +74,23 @@ namespace Microsoft.Office.Interop.Word
         ParagraphFormat ParagraphFormat { get; }
 
         /// <summary>
+        /// Gets the character formatting of the range.
+        /// </summary>
+        Font Font { get; }
+
+        /// <summary>
+        /// Inserts a paragraph mark before the range, and extends the range over it.
+        /// </summary>
+        void InsertParagraphBefore();
+
+        /// <summary>
+        /// Puts the paragraphs and tables of a Word (.docx) file in place of the range, and extends
+        /// the range over them.
+        /// </summary>
+        /// <param name="FileName">The path of the file.</param>
+        void InsertFile(string FileName);
+
+        /// <summary>
         /// Collapses the range (to its end for a positive count, its start otherwise) and moves it.
         /// </summary>
         /// <param name="Unit">The <see cref="WdUnits"/>; characters when left out.</param>

@@ -87,6 +87,49 @@ namespace Microsoft.Office.Interop.Word
         public ParagraphFormat ParagraphFormat => new ParagraphFormatClass(this.document, this.span);
 
         /// <inheritdoc />
+        public Font Font => new FontClass(this.document, this.span);
+
+        /// <inheritdoc />
+        public void InsertFile(string FileName)
+        {
+            int start = this.document.Replace(this.Start, this.End, string.Empty);
+            int position = start;
+            using (var package = DocumentFormat.OpenXml.Packaging.WordprocessingDocument.Open(FileName, false))
+            {
+                foreach (DocumentFormat.OpenXml.OpenXmlElement element in package.MainDocumentPart.Document.Body.Elements())
+                {
+                    if (element is DocumentFormat.OpenXml.Wordprocessing.Paragraph paragraph)
+                    {
+                        string text = paragraph.InnerText + "\r";
+                        this.document.Replace(position, position, text);
+                        position += text.Length;
+                    }
+                    else if (element is DocumentFormat.OpenXml.Wordprocessing.Table table)
+                    {
+                        var cells = table.Elements<DocumentFormat.OpenXml.Wordprocessing.TableRow>()
+                            .Select(row => (System.Collections.Generic.IList<string>)row.Elements<DocumentFormat.OpenXml.Wordprocessing.TableCell>()
+                                .Select(cell => string.Join("\r", cell.Elements<DocumentFormat.OpenXml.Wordprocessing.Paragraph>().Select(p => p.InnerText)))
+                                .ToList())
+                            .ToList();
+                        position = this.document.AddTable(position, cells).End;
+                    }
+                }
+            }
+
+            this.span.Start = start;
+            this.span.End = position;
+        }
+
+        /// <inheritdoc />
+        public void InsertParagraphBefore()
+        {
+            int start = this.Start, end = this.End;
+            this.document.Replace(start, start, "\r");
+            this.span.Start = start;
+            this.span.End = end + 1;
+        }
+
+        /// <inheritdoc />
         public int Move(object Unit, object Count)
         {
             int units = OptionalArgument.IsGiven(Count) ? System.Convert.ToInt32(Count, System.Globalization.CultureInfo.InvariantCulture) : 1;

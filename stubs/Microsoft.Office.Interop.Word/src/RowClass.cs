@@ -31,5 +31,10 @@ namespace Microsoft.Office.Interop.Word
 
         /// <inheritdoc />
         public Cells Cells => new CellsClass(this.table, this.index);
+
+        /// <summary>
+        /// Gets the 0-based index of the row in its table.
+        /// </summary>
+        internal int Index => this.index;
     }
 }

@@ -26,5 +26,12 @@ namespace Microsoft.Office.Interop.Word
         /// <param name="Index">The one-based index.</param>
         /// <returns>The row.</returns>
         Row this[int Index] { get; }
+
+        /// <summary>
+        /// Adds an empty row, with as many cells as the row it goes before (or the last row).
+        /// </summary>
+        /// <param name="BeforeRow">The row the new row goes before; the new row goes last when left out.</param>
+        /// <returns>The new row.</returns>
+        Row Add(object BeforeRow);
     }
 }

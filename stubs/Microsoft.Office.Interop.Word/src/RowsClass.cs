@@ -35,6 +35,28 @@ namespace Microsoft.Office.Interop.Word
         public Row this[int Index] => new RowClass(this.table, Index - 1);
 
         /// <inheritdoc />
+        public Row Add(object BeforeRow)
+        {
+            var rows = this.table.RowList;
+            int index = BeforeRow is RowClass before ? before.Index : rows.Count;
+            int cellCount = rows.Count == 0 ? 1 : rows[System.Math.Min(index, rows.Count - 1)].Cells.Count;
+            int position = index < rows.Count ? (rows[index].Cells.FirstOrDefault() ?? rows[index].Mark).Start : this.table.End;
+
+            string text = string.Concat(Enumerable.Repeat("\r\a", cellCount + 1));
+            this.table.Document.Replace(position, position, text);
+            if (index < rows.Count)
+            {
+                // The row the new one goes before begins after the inserted text.
+                TrackedSpan first = rows[index].Cells.FirstOrDefault() ?? rows[index].Mark;
+                first.Start = position + text.Length;
+            }
+
+            var cells = Enumerable.Range(0, cellCount).Select(i => this.table.Document.Track(position + (2 * i), position + (2 * i) + 2)).ToList();
+            rows.Insert(index, (cells, this.table.Document.Track(position + (2 * cellCount), position + (2 * cellCount) + 2)));
+            return new RowClass(this.table, index);
+        }
+
+        /// <inheritdoc />
         public IEnumerator GetEnumerator()
         {
             return Enumerable.Range(1, this.Count).Select(i => this[i]).GetEnumerator();

@@ -11,6 +11,8 @@ namespace Microsoft.Office.Interop.Word
     /// </summary>
     public class TableClass : Table
     {
+        private const float TextWidth = 468f;
+
         internal TableClass(DocumentClass document)
         {
             this.Document = document;
@@ -36,6 +38,12 @@ namespace Microsoft.Office.Interop.Word
         /// Gets or sets the alignment of the rows.
         /// </summary>
         internal WdRowAlignment Alignment { get; set; }
+
+        /// <summary>
+        /// Gets the width of a column, in points: as in a table Word inserts, the columns share the
+        /// width of the text of a page (6.5 inches).
+        /// </summary>
+        internal float ColumnWidth => TextWidth / System.Math.Max(1, new ColumnsClass(this).Count);
 
         /// <summary>
         /// Gets the way the table fits its content.

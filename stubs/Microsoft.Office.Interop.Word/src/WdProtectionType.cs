@@ -12,5 +12,10 @@ namespace Microsoft.Office.Interop.Word
         /// The document is not protected.
         /// </summary>
         wdNoProtection = -1,
+
+        /// <summary>
+        /// Only the editable ranges (those with an editor) can be changed.
+        /// </summary>
+        wdAllowOnlyReading = 3,
     }
 }

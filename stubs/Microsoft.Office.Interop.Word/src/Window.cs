@@ -14,6 +14,11 @@ namespace Microsoft.Office.Interop.Word
         View View { get; }
 
         /// <summary>
+        /// Gets the handle of the window.
+        /// </summary>
+        int Hwnd { get; }
+
+        /// <summary>
         /// Gives the window the keyboard focus.
         /// </summary>
         void SetFocus();

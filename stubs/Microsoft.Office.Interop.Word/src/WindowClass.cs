@@ -10,10 +10,18 @@ namespace Microsoft.Office.Interop.Word
     {
         private readonly DocumentClass document;
 
+        private static int lastHandle;
+
         internal WindowClass(DocumentClass document)
         {
             this.document = document;
+            this.Hwnd = System.Threading.Interlocked.Increment(ref lastHandle);
         }
+
+        /// <summary>
+        /// Gets the handle of the window: a number of its own for each window, as there is no real window.
+        /// </summary>
+        public int Hwnd { get; }
 
         /// <inheritdoc />
         public View View { get; } = new ViewClass();

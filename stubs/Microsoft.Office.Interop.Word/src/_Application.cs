@@ -27,5 +27,15 @@ namespace Microsoft.Office.Interop.Word
         /// Gets or sets a value indicating whether the screen is updated.
         /// </summary>
         bool ScreenUpdating { get; set; }
+
+        /// <summary>
+        /// Gets the window of the active document.
+        /// </summary>
+        Window ActiveWindow { get; }
+
+        /// <summary>
+        /// Gets the version number of Word, e.g. "16.0".
+        /// </summary>
+        string Version { get; }
     }
 }

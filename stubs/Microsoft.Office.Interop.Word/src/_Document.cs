@@ -76,6 +76,21 @@ namespace Microsoft.Office.Interop.Word
         void Unprotect(ref object Password);
 
         /// <summary>
+        /// Protects the document.
+        /// </summary>
+        /// <param name="Type">The kind of protection.</param>
+        /// <param name="NoReset">Not used by the stand-in (it has no form fields to reset).</param>
+        /// <param name="Password">Not used by the stand-in.</param>
+        /// <param name="UseIRM">Not used by the stand-in.</param>
+        /// <param name="EnforceStyleLock">Not used by the stand-in.</param>
+        void Protect(WdProtectionType Type, ref object NoReset, ref object Password, ref object UseIRM, ref object EnforceStyleLock);
+
+        /// <summary>
+        /// Gets the custom XML parts of the document.
+        /// </summary>
+        Microsoft.Office.Core.CustomXMLParts CustomXMLParts { get; }
+
+        /// <summary>
         /// Clears the list of actions that can be undone.
         /// </summary>
         void UndoClear();
@@ -84,6 +99,14 @@ namespace Microsoft.Office.Interop.Word
         /// Saves the document.
         /// </summary>
         void Save();
+
+        /// <summary>
+        /// Closes the document, unless a handler of the application's DocumentBeforeClose cancels it.
+        /// </summary>
+        /// <param name="SaveChanges">Not used by the stand-in (it keeps no files).</param>
+        /// <param name="OriginalFormat">Not used by the stand-in.</param>
+        /// <param name="RouteDocument">Not used by the stand-in.</param>
+        void Close(ref object SaveChanges, ref object OriginalFormat, ref object RouteDocument);
 
         /// <summary>
         /// Makes the document the active document.

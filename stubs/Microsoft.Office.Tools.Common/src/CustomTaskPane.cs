@@ -11,22 +11,29 @@ namespace Microsoft.Office.Tools
     /// <summary>
     /// A task pane that shows a user control beside (or over) a document window.
     /// </summary>
-    public class CustomTaskPane
+    public class CustomTaskPane : IDisposable
     {
         private bool visible;
+
+        private MsoCTPDockPosition dockPosition;
 
         internal CustomTaskPane(UserControl control, string title, object window)
         {
             this.Control = control ?? throw new ArgumentNullException(nameof(control));
             this.Title = title;
             this.Window = window;
-            this.DockPosition = MsoCTPDockPosition.msoCTPDockPositionLeft;
+            this.dockPosition = MsoCTPDockPosition.msoCTPDockPositionLeft;
         }
 
         /// <summary>
         /// Occurs when <see cref="Visible"/> changes.
         /// </summary>
         public event EventHandler VisibleChanged;
+
+        /// <summary>
+        /// Occurs when the pane is docked somewhere else.
+        /// </summary>
+        public event EventHandler DockPositionChanged;
 
         /// <summary>
         /// Gets the user control the pane shows.
@@ -46,7 +53,18 @@ namespace Microsoft.Office.Tools
         /// <summary>
         /// Gets or sets where the pane is docked.
         /// </summary>
-        public MsoCTPDockPosition DockPosition { get; set; }
+        public MsoCTPDockPosition DockPosition
+        {
+            get => this.dockPosition;
+            set
+            {
+                if (this.dockPosition != value)
+                {
+                    this.dockPosition = value;
+                    this.DockPositionChanged?.Invoke(this, EventArgs.Empty);
+                }
+            }
+        }
 
         /// <summary>
         /// Gets or sets the width of the pane, in points.
@@ -72,6 +90,15 @@ namespace Microsoft.Office.Tools
                     this.VisibleChanged?.Invoke(this, EventArgs.Empty);
                 }
             }
+        }
+    
+
+        /// <summary>
+        /// Releases the pane and its control.
+        /// </summary>
+        public void Dispose()
+        {
+            this.Control.Dispose();
         }
     }
 }

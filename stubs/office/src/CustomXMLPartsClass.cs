@@ -15,13 +15,35 @@ namespace Microsoft.Office.Core
     {
         private readonly List<CustomXMLPartClass> parts = new List<CustomXMLPartClass>();
 
+        /// <summary>
+        /// The host application of the document, handed to its parts.
+        /// </summary>
+        private readonly object application;
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="CustomXMLPartsClass"/> class.
+        /// </summary>
+        public CustomXMLPartsClass()
+        {
+        }
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="CustomXMLPartsClass"/> class for a document
+        /// of the given host application.
+        /// </summary>
+        /// <param name="application">The host application.</param>
+        public CustomXMLPartsClass(object application)
+        {
+            this.application = application;
+        }
+
         /// <inheritdoc />
         public int Count => this.parts.Count;
 
         /// <inheritdoc />
         public CustomXMLPart Add(string XML = null, object SchemaCollection = null)
         {
-            var part = new CustomXMLPartClass("{" + Guid.NewGuid().ToString().ToUpperInvariant() + "}", XML ?? string.Empty, p => this.parts.Remove(p));
+            var part = new CustomXMLPartClass("{" + Guid.NewGuid().ToString().ToUpperInvariant() + "}", XML ?? string.Empty, p => this.parts.Remove(p), this.application);
             this.parts.Add(part);
             return part;
         }

@@ -21,5 +21,12 @@ namespace Microsoft.Office.Core
         /// <param name="LinkSource">The source of a linked property.</param>
         /// <returns>The new property.</returns>
         DocumentProperty Add(string Name, bool LinkToContent, [Optional] object Type, [Optional] object Value, [Optional] object LinkSource);
+
+        /// <summary>
+        /// Gets a property by its name or its one-based number; a property the document does not
+        /// have fails as it does in Office.
+        /// </summary>
+        /// <param name="Index">The name or number.</param>
+        DocumentProperty this[object Index] { get; }
     }
 }

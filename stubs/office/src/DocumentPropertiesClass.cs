@@ -33,6 +33,21 @@ namespace Microsoft.Office.Core
         }
 
         /// <inheritdoc />
+        /// <inheritdoc />
+        public DocumentProperty this[object Index]
+        {
+            get
+            {
+                DocumentProperty property = Index is string name
+                    ? this.properties.Find(p => string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase))
+                    : Convert.ToInt32(Index, CultureInfo.InvariantCulture) is int number && number >= 1 && number <= this.properties.Count ? this.properties[number - 1] : null;
+
+                // Office fails with E_FAIL for a property that has no value (such as the save time
+                // of a workbook never saved).
+                return property ?? throw new System.Runtime.InteropServices.COMException("Unspecified error", unchecked((int)0x80004005));
+            }
+        }
+
         public IEnumerator GetEnumerator()
         {
             // A copy is enumerated, so that a property can be deleted while the collection is read.

@@ -14,6 +14,21 @@ namespace Microsoft.Office.Core
         msoCTPDockPositionLeft = 0,
 
         /// <summary>
+        /// Docked at the top of the window.
+        /// </summary>
+        msoCTPDockPositionTop = 1,
+
+        /// <summary>
+        /// Docked at the right of the window.
+        /// </summary>
+        msoCTPDockPositionRight = 2,
+
+        /// <summary>
+        /// Docked at the bottom of the window.
+        /// </summary>
+        msoCTPDockPositionBottom = 3,
+
+        /// <summary>
         /// Floating over the window.
         /// </summary>
         msoCTPDockPositionFloating = 4,

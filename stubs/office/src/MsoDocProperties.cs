@@ -12,5 +12,10 @@ namespace Microsoft.Office.Core
         /// A string value.
         /// </summary>
         msoPropertyTypeString = 4,
+
+        /// <summary>
+        /// A date.
+        /// </summary>
+        msoPropertyTypeDate = 3,
     }
 }

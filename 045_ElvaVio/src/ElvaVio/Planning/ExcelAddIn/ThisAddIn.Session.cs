@@ -205,7 +205,16 @@ namespace ElvaVio.Planning.ExcelAddIn {
                 }
 
                 userHasLoggedInDuringExcelSession = true;
-                if (!PlanningModel.LoadInstances()) {
+                bool instancesLoaded;
+                try {
+                    instancesLoaded = PlanningModel.LoadInstances();
+                } catch (CredentialValidationException) {
+                    // The service refused the user name and password: the user stays logged out.
+                    Credential = null;
+                    throw;
+                }
+
+                if (!instancesLoaded) {
                     return;
                 }
 
@@ -619,7 +628,7 @@ namespace ElvaVio.Planning.ExcelAddIn {
         #region Dimensions, display options and filters
 
         public bool ShouldSelectDimensionBeEnabled() {
-            if (!loggedIn() || activeSheet == null || editMode) {
+            if (!loggedIn() || activeSheet?.grid == null || editMode) {
                 return false;
             }
 

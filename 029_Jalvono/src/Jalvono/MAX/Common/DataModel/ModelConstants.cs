@@ -145,6 +145,7 @@ namespace Jalvono.MAX.Common.DataModel
         TaggingParagraph,    // Drag and drop to <see Noteblock>, instead of cell.
         TaggingTable,        // Normal case, drag and drop to cell, supporting cell level linking.
         None,
+        Ctrl_Alt,
     }
 
     /// <summary>

@@ -6,6 +6,7 @@ namespace ElvaVio.Common.Office
     public enum OfficeAppType
     {
         Excel,
-        Word
+        Word,
+        PowerPoint
     }
 }

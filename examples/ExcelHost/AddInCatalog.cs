@@ -1,0 +1,93 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Microsoft.Win32;
+
+namespace ExcelHost
+{
+    /// <summary>
+    /// The add-ins the host can load, as Office finds them through their registration: the
+    /// add-in's assembly, whose start class carries the VSTO start-up attribute, and the registry
+    /// key its settings are kept in.
+    /// </summary>
+    public sealed class AddInCatalog
+    {
+        private static readonly Dictionary<string, AddInCatalog> Entries = new Dictionary<string, AddInCatalog>(StringComparer.OrdinalIgnoreCase)
+        {
+            ["planning"] = new AddInCatalog("ElvaVio.Planning.ExcelAddIn.dll", @"SOFTWARE\ElvaVio", null),
+            ["reporting"] = new AddInCatalog("CrossfireDesigner.dll", @"SOFTWARE\ElvaVio", "CrossfireDesigner.dll.config"),
+        };
+
+        private AddInCatalog(string assemblyFile, string settingsKey, string configurationFile)
+        {
+            this.AssemblyFile = assemblyFile;
+            this.SettingsKey = settingsKey;
+            this.ConfigurationFile = configurationFile;
+        }
+
+        public static IEnumerable<string> Names => Entries.Keys;
+
+        /// <summary>
+        /// Gets the file of the add-in's assembly, beside the host.
+        /// </summary>
+        public string AssemblyFile { get; }
+
+        /// <summary>
+        /// Gets the current user's registry key that holds the add-in's settings.
+        /// </summary>
+        public string SettingsKey { get; }
+
+        /// <summary>
+        /// Gets the add-in's configuration file beside the host, or <c>null</c> when the add-in has
+        /// none. Office runs such an add-in in an application domain of its own that reads this file
+        /// as its configuration.
+        /// </summary>
+        public string ConfigurationFile { get; }
+
+        public static bool Contains(string name) => name != null && Entries.ContainsKey(name);
+
+        public static AddInCatalog Get(string name) => Entries[name];
+
+        /// <summary>
+        /// Finds the add-in's start class: the class marked with the start-up attribute.
+        /// </summary>
+        public Type FindStartClass()
+        {
+            var assembly = Assembly.LoadFrom(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, this.AssemblyFile));
+            Type[] types;
+            try
+            {
+                types = assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException exception)
+            {
+                // Types that need an assembly this runtime lacks (WPF under Mono) stay unloaded.
+                types = exception.Types.Where(t => t != null).ToArray();
+            }
+
+            return types.Single(t => t.GetCustomAttributes(typeof(Microsoft.VisualStudio.Tools.Applications.Runtime.StartupObjectAttribute), false).Any());
+        }
+
+        /// <summary>
+        /// Writes settings into the add-in's registry key, as its installer or an administrator
+        /// would.
+        /// </summary>
+        public void WriteSettings(IEnumerable<KeyValuePair<string, string>> settings)
+        {
+            if (!settings.Any())
+            {
+                return;
+            }
+
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(this.SettingsKey))
+            {
+                foreach (var setting in settings)
+                {
+                    key.SetValue(setting.Key, setting.Value);
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,88 @@
+using System;
+using System.Linq;
+using Xunit;
+
+namespace ElvaVio.Planning.ExcelAddIn.Tests
+{
+    /// <summary>
+    /// The Planning add-in in the Excel host over the planning service stand-in: start-up, the
+    /// licence agreement, logging in through the add-in's dialog, and refreshing a planning sheet.
+    /// Under Mono each step that reaches the WPF task pane ends in the add-in's error message,
+    /// which the user dismisses with its OK button ("autoclick OK").
+    /// </summary>
+    public sealed class PlanningAddInHostTests : IDisposable
+    {
+        private static readonly string[] LogIn =
+        {
+            "press LogInButton",
+            "click Accept",
+            "fill \"User name\" planner@example.test",
+            "fill Password plan-2025",
+            "click OK",
+        };
+
+        private readonly PlanningServiceProcess service = new PlanningServiceProcess();
+        private readonly HostProcess host = new HostProcess();
+
+        public void Dispose()
+        {
+            this.host.Dispose();
+            this.service.Dispose();
+        }
+
+        [Fact]
+        public void Refreshing_the_planning_sheet_writes_the_model_rows_into_the_cells()
+        {
+            string output = this.host.Run(
+                this.service,
+                new[] { "autoclick OK", "open planning/expense-plan.xml", "activate \"Expense Plan\"" }
+                    .Concat(LogIn)
+                    .Concat(new[] { "press RefreshSheetButton", "print" })
+                    .ToArray());
+
+            Assert.Equal(new[] { "Account", "Jan 2026", "Feb 2026", "Mar 2026" }, Row(output, "Account").Skip(1).Take(4));
+            Assert.Equal(new[] { "103000", "54000", "2500" }, Row(output, "Operating Expenses").Skip(2).Take(3));
+            Assert.Equal(new[] { "Salaries", "103000", "54000", string.Empty }, Row(output, "Salaries").Skip(1).Take(4));
+            Assert.Equal("157000", Row(output, "Salaries").Last());
+            Assert.Equal("2500", Row(output, "Travel").Last());
+        }
+
+        [Fact]
+        public void Logging_in_with_a_wrong_password_leaves_the_user_logged_out()
+        {
+            string output = this.host.Run(
+                this.service,
+                "autoclick OK",
+                "press LogInButton",
+                "click Accept",
+                "fill \"User name\" planner@example.test",
+                "fill Password wrong",
+                "click OK",
+                "ribbon");
+
+            Assert.Contains("CredentialValidationException", output);
+            Assert.Contains("button LogInButton \"Log in\"" + Environment.NewLine, output);
+            Assert.Contains("button LogOutButton \"Log out\" hidden", output);
+        }
+
+        [Fact]
+        public void Declining_the_licence_agreement_shows_no_log_in()
+        {
+            string output = this.host.Run(this.service, "autoclick OK", "press LogInButton", "click Decline", "ribbon");
+
+            Assert.Contains("dialog \"License Agreement\":", output);
+            Assert.DoesNotContain("dialog \"Log In\":", output);
+            Assert.Contains("button LogOutButton \"Log out\" hidden", output);
+        }
+
+        /// <summary>
+        /// The cells of the printed grid's row whose first column holds the text.
+        /// </summary>
+        private static string[] Row(string output, string firstColumn)
+        {
+            string line = output.Split('\n').LastOrDefault(l => l.Contains("|") && l.Split('|').Length > 1 && l.Split('|')[1].Trim() == firstColumn);
+            Assert.True(line != null, "No row " + firstColumn + " in:" + Environment.NewLine + output);
+            return line.Split('|').Select(c => c.Trim()).ToArray();
+        }
+    }
+}
