@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
 
@@ -22,6 +23,17 @@ namespace ElvaVio.Common
                 || exception is AccessViolationException
                 || exception is SEHException
                 || exception is ThreadAbortException;
+        }
+
+        /// <summary>
+        /// Determines whether <paramref name="exception"/> is of type <typeparamref name="T"/>, or is an
+        /// <see cref="AggregateException"/> that holds one.
+        /// </summary>
+        /// <param name="exception">The exception.</param>
+        public static bool IsTypeOrAggregateOfType<T>(this Exception exception) where T : Exception
+        {
+            return exception is T
+                || (exception is AggregateException aggregate && aggregate.Flatten().InnerExceptions.Any(e => e is T));
         }
 
         /// <summary>

@@ -15,5 +15,15 @@ namespace ElvaVio.Common
         {
             return Throw.IfNull(value, parameterName);
         }
+
+        /// <summary>
+        /// Throws when <paramref name="value"/> is null or holds no items; otherwise returns it, like
+        /// <see cref="Throw.IfNullOrEmpty{T}"/>.
+        /// </summary>
+        public static T IfNullOrEmpty<T>([ValidatedNotNull] this T value, string parameterName)
+            where T : System.Collections.IEnumerable
+        {
+            return Throw.IfNullOrEmpty(value, parameterName);
+        }
     }
 }

@@ -733,6 +733,16 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
         /// <param name="locations">The locations.</param>
         public bool ContainsHierarchy(ReportSheetDefinition reportSheet, IEnumerable<Location> locations)
         {
+            return ContainsSheetHierarchy(reportSheet, locations);
+        }
+
+        /// <summary>
+        /// Determines if the specified worksheet contains hierarchy at any of the locations.
+        /// </summary>
+        /// <param name="reportSheet">The report sheet definition.</param>
+        /// <param name="locations">The locations.</param>
+        public static bool ContainsSheetHierarchy(ReportSheetDefinition reportSheet, IEnumerable<Location> locations)
+        {
             if (reportSheet == null)
             {
                 throw new ArgumentNullException("reportSheet");

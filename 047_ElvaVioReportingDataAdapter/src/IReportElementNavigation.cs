@@ -14,6 +14,10 @@ namespace ElvaVio.Reporting.DataAdapter
 		/// elements.</summary>
 		Task<IEnumerable<ElementAccessResult>> GetElementsAsync(ElementNavigationOptions navigationOptions, IEnumerable<Identity> ids);
 
+		/// <summary>Gets the proximity element(s) that came before(left of) and after(right of) the given
+		/// elements.</summary>
+		Task<IEnumerable<ElementAccessResult>> GetElementsAsync(ElementNavigationOptions navigationOptions, params Identity[] ids);
+
 		/// <summary>Gets a proximity set of elements above(and to the left of) and below(and to the right of)
 		/// the specified listed elements.</summary>
 		Task<IEnumerable<ElementAccessResult>> GetElementsAsync(ElementNavigationOptions navigationOptions, int offset, int limit, IEnumerable<Identity> ids);
