@@ -14,6 +14,7 @@ using ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions;
 using ElvaVio.OfficeConnect.Reporting.Operations;
 using ElvaVio.Reporting.DataAdapter;
 using ElvaVio.Common;
+using ReportHierarchyService = ElvaVio.OfficeConnect.Reporting.Services.ReportHierarchyService;
 
 namespace ElvaVio.OfficeConnect.Reporting.Clients
 {
