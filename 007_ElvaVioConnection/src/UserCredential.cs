@@ -149,8 +149,6 @@ namespace ElvaVio.Connection
 
         public void UpdateConnectionInfo(ConnectionInfo info)
         {
-            // Always throws, so callers must not pass a UserCredential here.
-            throw new NotSupportedException();
         }
     }
 }

@@ -26,6 +26,7 @@ using ElvaVio.Reporting.DataAdapter;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Office.Tools;
 using ExcelApplication = Microsoft.Office.Interop.Excel.Application;
+using IGetElementsService = ElvaVio.OfficeConnect.Reporting.Operations.IGetElementsService;
 
 namespace CrossfireDesigner
 {
@@ -93,7 +94,10 @@ namespace CrossfireDesigner
             services.AddSingleton<ISpreadsheetApplicationClientAsync>(_ => this.ApplicationClient);
             services.AddSingleton<ILocationProviderAsync>(_ => this.ExcelServiceProvider.GetService<LocationProvider>());
             services.AddSingleton<IDocumentUpgrader>(p => new DocumentUpgrader(new DirectoryCatalog(AppDomain.CurrentDomain.BaseDirectory, UpgradeAssemblies), p.GetService<IInstanceDataProvider>()));
-            services.AddSingleton<IReportMessageClient>(p => new ReportMessageListClient(this.ApplicationClient.Dispatcher, this.MessageListTaskPaneContainerClient, p.GetService<IApplicationSettings>().MessageSettings));
+            services.AddSingleton<IReportMessageClient>(p => new ReportMessageListClient(new MainThreadDispatcher(System.Windows.Threading.Dispatcher.CurrentDispatcher), this.MessageListTaskPaneContainerClient, p.GetService<IApplicationSettings>().MessageSettings));
+            services.AddSingleton<IFeatureAvailabilityClient>(p => new FeatureAvailabilityClient(p.GetService<ISpreadsheetRibbonClient>()));
+            services.AddSingleton(p => new ReportRefreshClientFactory(p.GetService<IDataAccessClient>(), p.GetService<ICredentialProvider>(), p.GetService<IGetConnectionInfoClient>(), p.GetService<IDataAdapterAccessor>(), p.GetService<IDataAdapterActionExecuter>(), p.GetService<IDocumentManager>()));
+            services.AddSingleton<IRefreshRunner>(p => new RefreshRunner(p.GetService<ApplicationSession>(), this.ApplicationClient, p.GetService<IReportMessageClient>(), p.GetService<IFeatureAvailabilityClient>(), p.GetService<ReportRefreshClientFactory>()));
             services.AddSingleton<IApplicationDataStorage>(p => new ApplicationDataStorage(p.GetService<IDocumentManager>(), p.GetService<IDataAccessClient>(), p.GetService<IDocumentUpgrader>(), this.ApplicationClient, p.GetService<IReportMessageClient>(), p.GetService<IApplicationSettings>()));
 
             // The task panes and the dialogs shown in them.
@@ -109,12 +113,8 @@ namespace CrossfireDesigner
                 p.GetService<ILogOnViewModel>(),
                 p.GetService<IGetElementsService>(),
                 p.GetService<IDataAccessClient>(),
-                p.GetService<ICriteriaAccessFactory>(),
                 p.GetService<IDataAdapterDefinitionProvider>(),
-                p.GetService<ISharedSettingsClient>(),
-                p.GetService<IFindReplaceClient>(),
-                p.GetService<IManageGroupsClient>(),
-                p.GetService<IReportMessageClient>()));
+                p.GetService<ISharedSettingsClient>()));
             services.AddSingleton(p => new ContextMenuViewModel(p.GetService<ILogOnViewModel>()));
             services.AddSingleton<ISpreadsheetRibbonClient>(p => new Ribbon.RibbonView(p.GetService<RibbonViewModel>(), p.GetService<ContextMenuViewModel>()));
 
@@ -148,6 +148,7 @@ namespace CrossfireDesigner
                 this.CoordinateActionClientFactory);
 
             var applicationUpdater = new ExcelApplicationUpdater(application, this.ConfigurationManagerSettingsProvider);
+            this.RibbonViewModel.SetApplicationClients(this.CriteriaAccessFactory, this.GeneralServiceProvider.GetService<IFindReplaceClient>(), this.GeneralServiceProvider.GetService<IManageGroupsClient>(), this.ReportMessageClient);
             this.RibbonViewModel.SetApplicationViewModel(applicationViewModel);
             this.RibbonViewModel.SetApplicationUpdater(applicationUpdater);
             this.LogOnViewModel.SetApplicationUpdater(applicationUpdater);

@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.Threading;
 using Dispatcher = System.Windows.Threading.Dispatcher;
 using ExcelApplication = Microsoft.Office.Interop.Excel.Application;
+using ICellReferenceInfoDataSource = ElvaVio.OfficeConnect.Locations.Spreadsheet.ICellReferenceInfoDataSource;
 using ILocationManager = ElvaVio.OfficeConnect.Locations.ILocationManager;
 using LocationManager = ElvaVio.OfficeConnect.Locations.Spreadsheet.LocationManager;
 using Win32Window = ElvaVio.Common.Windows.Win32Window;
@@ -55,11 +56,17 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto
             // The hidden sheets hold the location maps; the location manager reads them through
             // the cell reference data source.
             HiddenSheetClient = new HiddenSheetClient(this, Constants.ReportingLocationMapSheetName);
-            LocationManager = locationManager ?? new LocationManager(new CellReferenceDataSource(this));
+            CellReferenceDataSource = new CellReferenceDataSource(this);
+            LocationManager = locationManager ?? new LocationManager(CellReferenceDataSource);
 
             application.SheetCalculate += FireSheetCalculate;
             application.SheetActivate += FireSheetActivate;
         }
+
+        /// <summary>
+        /// Gets the data source of the cell references that keeps the locations of the workbooks.
+        /// </summary>
+        public ICellReferenceInfoDataSource CellReferenceDataSource { get; }
 
         /// <inheritdoc />
         public ICopyMoveSheetClient CopyMoveSheetClient => new CopyMoveSheetClient(this, applicationWindow);

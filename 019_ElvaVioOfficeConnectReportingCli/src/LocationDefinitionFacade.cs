@@ -60,7 +60,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto
         public ObservableCollection<TreeItem> GetReportDefinitionTree()
         {
             // On either early null return the started timing event is never completed.
-            TimingEventSource.Log.EventStarted(EventType.LocationDefinitionGetTree);
+            TimingEventSource.Log.EventStarted(EventType.LocationDefinitionGetTree, string.Empty);
 
             var reportContentSections = reportContentProvider.GetReportContentSections().GetAwaiter().GetResult();
             if (reportContentSections == null )
@@ -78,7 +78,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto
 
             var tree = reportContentTreeHelper.CreateTreeItems(reportContentSections, selectedLocations.First().TargetIdentity);
 
-            TimingEventSource.Log.EventCompleted(EventType.LocationDefinitionGetTree);
+            TimingEventSource.Log.EventCompleted(EventType.LocationDefinitionGetTree, string.Empty);
             return tree;
         }
 

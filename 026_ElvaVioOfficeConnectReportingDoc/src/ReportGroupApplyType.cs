@@ -10,6 +10,8 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
         Siblings,
         Before,
         AddSelectionAsChildren = ImmediateChildren,
-        AddSelectionAsSiblings = Siblings
+        AddSelectionAsSiblings = Siblings,
+        SiblingsAsGroup = Siblings,
+        ImmediateDescendantsInSeparateGroups = ImmediateChildren
     }
 }

@@ -10,6 +10,10 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
         MustPromptForBreakOrKeep,
         CannotReplaceGroupPrimaryMember,
         MustPromptForHierarchyRuleViolation,
-        NotFound
+        NotFound,
+        LocationTypesDontMatch,
+        Ok = Allowed,
+        OutOfContext = MustPromptForBreakOrKeep,
+        PrimaryElementsNotSelected = CannotReplaceGroupPrimaryMember
     }
 }

@@ -51,6 +51,9 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
 
         public event PropertyChangedEventHandler PropertyChanged;
 
+        /// <summary>Raised when the selection of the element tree changes.</summary>
+        public event EventHandler TreeSelectionChangedEvent;
+
         /// <summary>Gets the element tree; the collection stays the same, its items are replaced when elements are loaded.</summary>
         public ObservableCollection<TreeItem> ElementTree { get; } = new ObservableCollection<TreeItem>();
 
@@ -118,6 +121,7 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
         {
             this.selectedItems = e?.SelectedItems?.ToList() ?? new List<TreeItem>();
             this.OnPropertyChanged(nameof(this.SelectedItems));
+            this.TreeSelectionChangedEvent?.Invoke(this, EventArgs.Empty);
         }
 
         /// <summary>Applies the selected elements to the selected cells.</summary>

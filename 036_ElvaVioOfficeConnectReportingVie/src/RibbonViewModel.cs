@@ -49,12 +49,12 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
         private readonly ILogOnViewModel logOnViewModel;
         private readonly IGetElementsService getElementsService;
         private readonly IDataAccessClient dataAccessClient;
-        private readonly ICriteriaAccessFactory criteriaAccessFactory;
         private readonly IDataAdapterDefinitionProvider dataAdapterDefinitionProvider;
         private readonly ISharedSettingsClient sharedSettingsClient;
-        private readonly IFindReplaceClient findReplaceClient;
-        private readonly IManageGroupsClient manageGroupsClient;
-        private readonly IReportMessageClient reportMessageClient;
+        private ICriteriaAccessFactory criteriaAccessFactory;
+        private IFindReplaceClient findReplaceClient;
+        private IManageGroupsClient manageGroupsClient;
+        private IReportMessageClient reportMessageClient;
         private IApplicationViewModel applicationViewModel;
         private ApplicationUpdater applicationUpdater;
         private IClipboardClient<CopyDefinitionInfo> clipboardClient;
@@ -63,22 +63,14 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
             ILogOnViewModel logOnViewModel,
             IGetElementsService getElementsService,
             IDataAccessClient dataAccessClient,
-            ICriteriaAccessFactory criteriaAccessFactory,
             IDataAdapterDefinitionProvider dataAdapterDefinitionProvider,
-            ISharedSettingsClient sharedSettingsClient,
-            IFindReplaceClient findReplaceClient,
-            IManageGroupsClient manageGroupsClient,
-            IReportMessageClient reportMessageClient)
+            ISharedSettingsClient sharedSettingsClient)
         {
             this.logOnViewModel = Throw.IfNull(logOnViewModel, nameof(logOnViewModel));
             this.getElementsService = Throw.IfNull(getElementsService, nameof(getElementsService));
             this.dataAccessClient = Throw.IfNull(dataAccessClient, nameof(dataAccessClient));
-            this.criteriaAccessFactory = Throw.IfNull(criteriaAccessFactory, nameof(criteriaAccessFactory));
             this.dataAdapterDefinitionProvider = Throw.IfNull(dataAdapterDefinitionProvider, nameof(dataAdapterDefinitionProvider));
             this.sharedSettingsClient = Throw.IfNull(sharedSettingsClient, nameof(sharedSettingsClient));
-            this.findReplaceClient = Throw.IfNull(findReplaceClient, nameof(findReplaceClient));
-            this.manageGroupsClient = Throw.IfNull(manageGroupsClient, nameof(manageGroupsClient));
-            this.reportMessageClient = Throw.IfNull(reportMessageClient, nameof(reportMessageClient));
         }
 
         /// <summary>Gets the log on view model that the log on button runs.</summary>
@@ -136,6 +128,19 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
         public void SetApplicationUpdater(ApplicationUpdater applicationUpdater)
         {
             this.applicationUpdater = Throw.IfNull(applicationUpdater, nameof(applicationUpdater));
+        }
+
+        /// <summary>
+        /// Sets the clients that work through the application client. They are handed in after
+        /// this view model is built, since the application client is built with the ribbon view
+        /// over this view model.
+        /// </summary>
+        public void SetApplicationClients(ICriteriaAccessFactory criteriaAccessFactory, IFindReplaceClient findReplaceClient, IManageGroupsClient manageGroupsClient, IReportMessageClient reportMessageClient)
+        {
+            this.criteriaAccessFactory = Throw.IfNull(criteriaAccessFactory, nameof(criteriaAccessFactory));
+            this.findReplaceClient = Throw.IfNull(findReplaceClient, nameof(findReplaceClient));
+            this.manageGroupsClient = Throw.IfNull(manageGroupsClient, nameof(manageGroupsClient));
+            this.reportMessageClient = Throw.IfNull(reportMessageClient, nameof(reportMessageClient));
         }
 
         #region Connection
@@ -219,17 +224,7 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
         #region Design
 
         /// <summary>Shows the report label definitions of the active workbook.</summary>
-        public void ShowLabelDefinitions()
-        {
-            IWorkbookClient workbookClient = this.ActiveWorkbookClient;
-            Document document = workbookClient == null ? null : this.DocumentManager.GetDocument(workbookClient);
-            if (document == null)
-            {
-                return;
-            }
-
-            this.ApplicationClient.GetLabelDefinitionsClient().ShowDialog(document, this.DocumentManager, null, this.ApplicationClient, this.dataAccessClient, this.criteriaAccessFactory);
-        }
+        public void ShowLabelDefinitions() => this.CreateReportContentHelper().ShowLabelDefinitions();
 
         public bool IsLabelSuppressionSupported() => this.applicationViewModel?.AreFeaturesSupported(ProductFeatures.LabelSuppression) ?? false;
 
@@ -243,44 +238,13 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
         }
 
         /// <summary>Shows the report label suppressions of the selected row.</summary>
-        public void ShowLabelSuppressions()
-        {
-            IWorkbookClient workbookClient = this.ActiveWorkbookClient;
-            IWorksheetClient worksheetClient = workbookClient?.GetActiveWorksheetClient();
-            if (worksheetClient == null)
-            {
-                return;
-            }
-
-            DataSession dataSession = this.applicationViewModel.ApplicationSession.GetDataSession(workbookClient.Identity);
-            this.ApplicationClient.GetSuppressionLocationClient(workbookClient.Identity)
-                .Show(workbookClient, worksheetClient, this.DocumentManager, dataSession, this.applicationViewModel.ApplicationSettings);
-        }
+        public void ShowLabelSuppressions() => this.CreateReportContentHelper().ShowLabelSuppressions();
 
         /// <summary>Shows and applies the suppression properties of the selected rows, columns or cells.</summary>
-        public void ShowSelectionProperties()
-        {
-            IWorkbookClient workbookClient = this.ActiveWorkbookClient;
-            List<ILocationInfo> locationInfos = this.ApplicationClient.LocationProvider.GetSelectedLocations()?.ToList();
-            Document document = workbookClient == null ? null : this.DocumentManager.GetDocument(workbookClient);
-            if (document == null || locationInfos.IsNullOrEmpty())
-            {
-                return;
-            }
+        public void ShowSelectionProperties() => this.CreateReportContentHelper().ShowSelectionProperties();
 
-            IWorksheetClient worksheetClient = workbookClient.GetActiveWorksheetClient();
-            var service = new Services.PartSuppressionsService(this.applicationViewModel.ApplicationSession, workbookClient, worksheetClient, workbookClient.LocationManager, this.applicationViewModel.ApplicationSettings);
-            PartSuppressions suppressions = service.GetPartSuppressions(locationInfos) ?? new PartSuppressions();
-            SelectionPropertiesDialogResponse response = this.ApplicationClient.GetSelectionPropertiesClient()
-                .ShowDialog(suppressions.SuppressRounding, suppressions.SuppressNull, suppressions.SuppressZero, locationInfos.First().GetCellType());
-            if (response != null)
-            {
-                suppressions.SuppressRounding = response.SuppressRounding;
-                suppressions.SuppressNull = response.SuppressNull;
-                suppressions.SuppressZero = response.SuppressZero;
-                service.ApplyToSelectedLocations(suppressions, locationInfos, false);
-            }
-        }
+        private ReportContentHelper CreateReportContentHelper() =>
+            new ReportContentHelper(this.applicationViewModel.ApplicationSession, this.ApplicationClient, this.dataAccessClient, this.criteriaAccessFactory);
 
         /// <summary>Clears the data of the reports of the active workbook, leaving their design.</summary>
         public void ClearData()

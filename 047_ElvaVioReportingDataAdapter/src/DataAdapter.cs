@@ -329,12 +329,12 @@ namespace ElvaVio.Reporting.DataAdapter
         }
 
         /// <summary>
-        /// Gets the login providers of the adapter.
+        /// Gets the login providers of the adapter: by default, logging in with a user name and password.
         /// </summary>
         /// <returns>The login providers.</returns>
         public virtual IEnumerable<LoginProvider> GetLoginProviders()
         {
-            return Enumerable.Empty<LoginProvider>();
+            return new LoginProvider[] { new UserLoginProvider() };
         }
 
         /// <summary>

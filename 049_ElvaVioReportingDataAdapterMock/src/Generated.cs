@@ -237,12 +237,13 @@ namespace ElvaVio.Reporting.DataAdapter.Mock
 
         public override string GetDataSourceName()
         {
-            throw new NotImplementedException();
+            // The generated data has no data source of its own.
+            return null;
         }
 
         public override string GetAdapterTitle()
         {
-            throw new NotImplementedException();
+            return "Generated Data";
         }
 
         public override ElvaVio.Reporting.Common.ProductFeatures SupportedFeatures =>  ProductFeatures.CustomCalendar | ProductFeatures.UniqueOutsideParentName | ProductFeatures.AliasSearchType | ProductFeatures.ContextSearchType | ProductFeatures.IndependentDataInstanceSearch | ProductFeatures.DataSourceComments | ProductFeatures.InstanceId;

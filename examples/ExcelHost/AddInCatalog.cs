@@ -17,14 +17,16 @@ namespace ExcelHost
         private static readonly Dictionary<string, AddInCatalog> Entries = new Dictionary<string, AddInCatalog>(StringComparer.OrdinalIgnoreCase)
         {
             ["planning"] = new AddInCatalog("ElvaVio.Planning.ExcelAddIn.dll", @"SOFTWARE\ElvaVio", null),
-            ["reporting"] = new AddInCatalog("CrossfireDesigner.dll", @"SOFTWARE\ElvaVio", "CrossfireDesigner.dll.config"),
+            ["reporting"] = new AddInCatalog("CrossfireDesigner.dll", @"Software\ElvaVio\OfficeConnect", "CrossfireDesigner.dll.config", "UpdateUrl", @"reporting\updates"),
         };
 
-        private AddInCatalog(string assemblyFile, string settingsKey, string configurationFile)
+        private AddInCatalog(string assemblyFile, string settingsKey, string configurationFile, string updateUrlSetting = null, string updateFolder = null)
         {
             this.AssemblyFile = assemblyFile;
             this.SettingsKey = settingsKey;
             this.ConfigurationFile = configurationFile;
+            this.UpdateUrlSetting = updateUrlSetting;
+            this.UpdateFolder = updateFolder;
         }
 
         public static IEnumerable<string> Names => Entries.Keys;
@@ -45,6 +47,18 @@ namespace ExcelHost
         /// as its configuration.
         /// </summary>
         public string ConfigurationFile { get; }
+
+        /// <summary>
+        /// Gets the setting in which the add-in's installer writes where the add-in looks for its
+        /// updates, or <c>null</c>.
+        /// </summary>
+        public string UpdateUrlSetting { get; }
+
+        /// <summary>
+        /// Gets the folder beside the host that stands in for the add-in's update location: it
+        /// holds the update definition of the installed version.
+        /// </summary>
+        public string UpdateFolder { get; }
 
         public static bool Contains(string name) => name != null && Entries.ContainsKey(name);
 
@@ -76,6 +90,13 @@ namespace ExcelHost
         /// </summary>
         public void WriteSettings(IEnumerable<KeyValuePair<string, string>> settings)
         {
+            if (this.UpdateUrlSetting != null && !settings.Any(s => s.Key == this.UpdateUrlSetting))
+            {
+                // As the installer does, the update location is set: here the folder beside the host.
+                string folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, this.UpdateFolder.Replace('\\', Path.DirectorySeparatorChar));
+                settings = settings.Concat(new[] { new KeyValuePair<string, string>(this.UpdateUrlSetting, new Uri(folder + Path.DirectorySeparatorChar).AbsoluteUri) });
+            }
+
             if (!settings.Any())
             {
                 return;

@@ -16,11 +16,11 @@ namespace ExcelHost
         private readonly object ribbon;
         private readonly Func<object> context;
 
-        public HostRibbon(IRibbonExtensibility ribbon, Func<object> context)
+        public HostRibbon(IRibbonExtensibility ribbon, string ribbonId, Func<object> context)
         {
             this.ribbon = ribbon ?? throw new ArgumentNullException(nameof(ribbon));
             this.context = context;
-            string xml = ribbon.GetCustomUI("Microsoft.Excel.Workbook");
+            string xml = ribbon.GetCustomUI(ribbonId);
             if (string.IsNullOrEmpty(xml))
             {
                 this.Controls = new List<HostRibbonControl>();

@@ -46,7 +46,7 @@ namespace ExcelHost
             IRibbonExtensibility ribbon = this.AddIn.GetRibbonExtensibility();
             if (ribbon != null)
             {
-                this.Ribbon = new HostRibbon(ribbon, () => this.Application.ActiveWindow);
+                this.Ribbon = new HostRibbon(ribbon, "Microsoft.Excel.Workbook", () => this.Application.ActiveWindow);
             }
 
             this.output.WriteLine("{0} started in Excel {1} ({2}).", startClass.FullName, this.Application.Version, this.Application.ActiveWorkbook.Name);

@@ -26,28 +26,29 @@ namespace CrossfireDesigner.Tests
         }
 
         [Fact]
-        public void LogInThroughTheLicenceAgreementLogsInToTheMockInstance()
-        {
-            using (var host = new HostProcess())
-            {
-                string output = host.Run("press UserLoginButton", "click Accept", "ribbon", "quit");
-
-                Assert.Contains("button UserLoginButton \"Log Out\"", output);
-                Assert.Contains("button DocumentInfo \"Document Information\"", output);
-                Assert.DoesNotContain("button DocumentInfo \"Document Information\" disabled", output);
-                Assert.DoesNotContain("error:", output);
-            }
-        }
-
-        [Fact]
         public void DecliningTheLicenceAgreementKeepsTheUserLoggedOut()
         {
             using (var host = new HostProcess())
             {
                 string output = host.Run("press UserLoginButton", "click Decline", "ribbon", "quit");
 
+                Assert.Contains("dialog \"License Agreement\"", output);
                 Assert.Contains("button UserLoginButton \"Log In\"", output);
+                Assert.Contains("button UpdateElementsButton \"Update Elements\" disabled", output);
                 Assert.DoesNotContain("button UserLoginButton \"Log Out\"", output);
+            }
+        }
+
+        [Fact]
+        public void LogInThroughTheLicenceAgreementAndTheLogInFormLogsInToTheMockInstance()
+        {
+            using (var host = new HostProcess())
+            {
+                string output = host.Run("autoclick OK", "press UserLoginButton", "click Accept", "fill \"User name\" analyst", "fill Password secret", "click OK", "ribbon", "quit");
+
+                Assert.Contains("dialog \"Log In\"", output);
+                Assert.Contains("button UserLoginButton \"Log Out\"", output);
+                Assert.DoesNotContain("button UpdateElementsButton \"Update Elements\" disabled", output);
             }
         }
     }

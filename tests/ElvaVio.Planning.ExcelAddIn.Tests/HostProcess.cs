@@ -38,6 +38,16 @@ namespace ElvaVio.Planning.ExcelAddIn.Tests
         }
 
         /// <summary>
+        /// Writes a file into the user's home folder and returns its path.
+        /// </summary>
+        public string WriteFile(string name, string text)
+        {
+            string path = Path.Combine(this.home, name);
+            File.WriteAllText(path, text);
+            return path;
+        }
+
+        /// <summary>
         /// Runs the host over the service with the typed commands and returns what it showed.
         /// </summary>
         public string Run(PlanningServiceProcess service, params string[] commands)

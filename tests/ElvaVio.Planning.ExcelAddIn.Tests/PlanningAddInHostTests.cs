@@ -37,7 +37,7 @@ namespace ElvaVio.Planning.ExcelAddIn.Tests
                 this.service,
                 new[] { "autoclick OK", "open planning/expense-plan.xml", "activate \"Expense Plan\"" }
                     .Concat(LogIn)
-                    .Concat(new[] { "press RefreshSheetButton", "print" })
+                    .Concat(new[] { "press RefreshSheetButton", "print", "ribbon" })
                     .ToArray());
 
             Assert.Equal(new[] { "Account", "Jan 2026", "Feb 2026", "Mar 2026" }, Row(output, "Account").Skip(1).Take(4));
@@ -45,6 +45,39 @@ namespace ElvaVio.Planning.ExcelAddIn.Tests
             Assert.Equal(new[] { "Salaries", "103000", "54000", string.Empty }, Row(output, "Salaries").Skip(1).Take(4));
             Assert.Equal("157000", Row(output, "Salaries").Last());
             Assert.Equal("2500", Row(output, "Travel").Last());
+
+            // The ribbon reads the sheet's named data ranges, which the refresh defined.
+            Assert.DoesNotContain("0x800A03EC", output);
+            Assert.Contains("button RefreshSheetButton \"Refresh sheet\"" + Environment.NewLine, output);
+        }
+
+        [Fact]
+        public void Logging_in_takes_the_instance_of_the_sheet_from_the_users_instances()
+        {
+            string workbook = this.host.WriteFile(
+                "cost-plan.xml",
+                "<workbook activeSheet=\"Cost Plan\"><worksheet name=\"Cost Plan\">" +
+                "<property name=\"AdaptiveSheet\" value=\"0b5d7e0c-64a4-4a3e-8d2b-3c1f9a6e2d17\" />" +
+                "<property name=\"AdaptivePlanningSheet\" value=\"1\" />" +
+                "<property name=\"INSTANCECODE\" value=\"OPS\" />" +
+                "<property name=\"VERSION\" value=\"Working Plan\" />" +
+                "<property name=\"LEVEL\" value=\"Sandbox\" />" +
+                "<property name=\"LEVEL_ID_KEY\" value=\"1\" />" +
+                "<property name=\"SHEETS\" value=\"Cost Plan\" />" +
+                "<property name=\"SHEETID\" value=\"1\" />" +
+                "<property name=\"ASSUMPTION\" value=\"-1\" />" +
+                "</worksheet></workbook>");
+
+            string output = this.host.Run(
+                this.service,
+                new[] { "autoclick OK", "open " + workbook }
+                    .Concat(LogIn)
+                    .Concat(new[] { "press RefreshSheetButton", "print" })
+                    .ToArray());
+
+            // The user's default instance is DEMO; the sheet's OPS is found in the list the log-in loaded.
+            Assert.Equal(new[] { "Energy", "7300" }, Row(output, "Energy").Skip(1).Take(2));
+            Assert.Equal("7300", Row(output, "Costs").Last());
         }
 
         [Fact]

@@ -1814,5 +1814,115 @@ namespace CrossfireDesigner.Properties {
                 return ((System.Drawing.Bitmap)(obj));
             }
         }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Expand To Leaf Level.
+        /// </summary>
+        internal static string ExpandToLeafLevelButtonScreenTip {
+            get {
+                return ResourceManager.GetString("ExpandToLeafLevelButtonScreenTip", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Refresh All Sheets
+        /// </summary>
+        internal static string RefreshAllSheetsButtonLabel {
+            get {
+                return ResourceManager.GetString("RefreshAllSheetsButtonLabel", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Refresh all sheets.
+        /// </summary>
+        internal static string RefreshAllSheetsButtonScreenTip {
+            get {
+                return ResourceManager.GetString("RefreshAllSheetsButtonScreenTip", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Refresh all sheets.
+        /// </summary>
+        internal static string RefreshAllSheetsButtonSuperTip {
+            get {
+                return ResourceManager.GetString("RefreshAllSheetsButtonSuperTip", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Refresh Current Selection
+        /// </summary>
+        internal static string RefreshCurrentSelectionButtonLabel {
+            get {
+                return ResourceManager.GetString("RefreshCurrentSelectionButtonLabel", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Refresh the current selection.
+        /// </summary>
+        internal static string RefreshCurrentSelectionButtonScreenTip {
+            get {
+                return ResourceManager.GetString("RefreshCurrentSelectionButtonScreenTip", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Refresh the current selection.
+        /// </summary>
+        internal static string RefreshCurrentSelectionButtonSuperTip {
+            get {
+                return ResourceManager.GetString("RefreshCurrentSelectionButtonSuperTip", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Refresh Selected Sheets
+        /// </summary>
+        internal static string RefreshSelectedSheetsButtonLabel {
+            get {
+                return ResourceManager.GetString("RefreshSelectedSheetsButtonLabel", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Refresh the selected sheets.
+        /// </summary>
+        internal static string RefreshSelectedSheetsButtonScreenTip {
+            get {
+                return ResourceManager.GetString("RefreshSelectedSheetsButtonScreenTip", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Refresh the selected sheets.
+        /// </summary>
+        internal static string RefreshSelectedSheetsButtonSuperTip {
+            get {
+                return ResourceManager.GetString("RefreshSelectedSheetsButtonSuperTip", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap.
+        /// </summary>
+        internal static System.Drawing.Bitmap RefreshSelection_32 {
+            get {
+                object obj = ResourceManager.GetObject("RefreshSelection_32", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap.
+        /// </summary>
+        internal static System.Drawing.Bitmap Folio_Refresh_16 {
+            get {
+                object obj = ResourceManager.GetObject("Folio_Refresh_16", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
     }
 }

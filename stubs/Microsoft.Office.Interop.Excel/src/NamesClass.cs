@@ -46,9 +46,7 @@ namespace Microsoft.Office.Interop.Excel
         {
             if (Index is string text)
             {
-                string localName = text.Split('!').Last();
-                return this.names.FirstOrDefault(n => string.Equals(n.LocalName, localName, StringComparison.OrdinalIgnoreCase))
-                    ?? throw new COMException("Exception from HRESULT: 0x800A03EC", A1Reference.GenericError);
+                return this.Find(text) ?? throw new COMException("Exception from HRESULT: 0x800A03EC", A1Reference.GenericError);
             }
 
             return this.names[Convert.ToInt32(Index, CultureInfo.InvariantCulture) - 1];
@@ -61,11 +59,27 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         /// <summary>
+        /// Gets the areas of the range that a name of this sheet refers to, as the sheet's Range
+        /// reads a name; null when the reference is no name of the sheet.
+        /// </summary>
+        /// <param name="reference">The name, alone or after the sheet's name and '!'.</param>
+        internal List<RangeArea> Resolve(string reference)
+        {
+            return this.Find(reference)?.Range.Areas.ToList();
+        }
+
+        /// <summary>
         /// Forgets a deleted name.
         /// </summary>
         internal void Remove(NameClass name)
         {
             this.names.Remove(name);
+        }
+
+        private NameClass Find(string text)
+        {
+            string localName = text.Split('!').Last();
+            return this.names.FirstOrDefault(n => string.Equals(n.LocalName, localName, StringComparison.OrdinalIgnoreCase));
         }
     }
 }

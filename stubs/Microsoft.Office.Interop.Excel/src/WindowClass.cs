@@ -32,13 +32,7 @@ namespace Microsoft.Office.Interop.Excel
         /// <inheritdoc />
         public dynamic Activate()
         {
-            ApplicationClass application = this.workbook.ApplicationClass;
-            if (application.ActiveWorkbookClass != this.workbook)
-            {
-                application.ActiveWorkbookClass = this.workbook;
-                application.OnWorkbookActivate(this.workbook);
-            }
-
+            this.workbook.ApplicationClass.ActivateWorkbook(this.workbook);
             return true;
         }
     }

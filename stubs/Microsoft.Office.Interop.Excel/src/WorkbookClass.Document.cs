@@ -44,5 +44,15 @@ namespace Microsoft.Office.Interop.Excel
         {
             this.Windows[1].Activate();
         }
+
+        /// <inheritdoc />
+        /// <remarks>
+        /// The workbook is never saved to a file, so closing it discards it, as closing without
+        /// saving does.
+        /// </remarks>
+        public void Close(object SaveChanges = null, object Filename = null, object RouteWorkbook = null)
+        {
+            ((WorkbooksClass)this.ApplicationClass.Workbooks).Close(this);
+        }
     }
 }

@@ -31,9 +31,27 @@ namespace Microsoft.Office.Interop.Excel
             this.created++;
             var workbook = new WorkbookClass(this.application, "Book" + this.created.ToString(CultureInfo.InvariantCulture));
             this.workbooks.Add(workbook);
-            this.application.ActiveWorkbookClass = workbook;
-            this.application.OnWorkbookActivate(workbook);
+            this.application.ActivateWorkbook(workbook);
+            this.application.OnNewWorkbook(workbook);
             return workbook;
+        }
+
+        /// <summary>
+        /// Closes a workbook unless a WorkbookBeforeClose handler keeps it open; the last workbook
+        /// of the list becomes active when the closed one was active.
+        /// </summary>
+        internal void Close(WorkbookClass workbook)
+        {
+            if (!this.workbooks.Contains(workbook) || this.application.OnWorkbookBeforeClose(workbook))
+            {
+                return;
+            }
+
+            this.workbooks.Remove(workbook);
+            if (this.application.ActiveWorkbookClass == workbook)
+            {
+                this.application.ActivateWorkbook(this.workbooks.Count == 0 ? null : this.workbooks[this.workbooks.Count - 1]);
+            }
         }
 
         /// <inheritdoc />

@@ -353,7 +353,7 @@ namespace Microsoft.Office.Interop.Excel
             switch (cell)
             {
                 case string reference:
-                    return A1Reference.Parse(reference, this.workbook.ApplicationClass.ListSeparator);
+                    return ((NamesClass)this.Names).Resolve(reference) ?? A1Reference.Parse(reference, this.workbook.ApplicationClass.ListSeparator);
                 case RangeClass range when range.Worksheet == this:
                     return range.Areas.ToList();
                 default:

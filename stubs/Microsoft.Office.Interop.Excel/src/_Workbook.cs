@@ -81,5 +81,13 @@ namespace Microsoft.Office.Interop.Excel
         /// Makes the workbook the active workbook.
         /// </summary>
         void Activate();
+
+        /// <summary>
+        /// Closes the workbook.
+        /// </summary>
+        /// <param name="SaveChanges">Not used by the stand-in: it keeps workbooks in memory only.</param>
+        /// <param name="Filename">Not used by the stand-in.</param>
+        /// <param name="RouteWorkbook">Not used by the stand-in.</param>
+        void Close([System.Runtime.InteropServices.Optional] object SaveChanges, [System.Runtime.InteropServices.Optional] object Filename, [System.Runtime.InteropServices.Optional] object RouteWorkbook);
     }
 }

@@ -41,6 +41,15 @@ namespace Microsoft.Office.Interop.Word
         /// </summary>
         public string Version => "16.0";
 
+        /// <inheritdoc />
+        public string StatusBar { get; set; } = string.Empty;
+
+        /// <inheritdoc />
+        public Options Options { get; } = new OptionsClass();
+
+        /// <inheritdoc />
+        public WdAlertLevel DisplayAlerts { get; set; } = WdAlertLevel.wdAlertsAll;
+
         /// <summary>
         /// Gets the open documents.
         /// </summary>

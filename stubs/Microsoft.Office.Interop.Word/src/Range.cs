@@ -84,7 +84,7 @@ namespace Microsoft.Office.Interop.Word
         void InsertParagraphBefore();
 
         /// <summary>
-        /// Puts the paragraphs and tables of a Word (.docx) file in place of the range, and extends
+        /// Puts the paragraphs, tables and bookmarks of a Word (.docx) file in place of the range, and extends
         /// the range over them.
         /// </summary>
         /// <param name="FileName">The path of the file.</param>

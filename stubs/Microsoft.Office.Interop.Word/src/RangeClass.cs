@@ -94,6 +94,7 @@ namespace Microsoft.Office.Interop.Word
         {
             int start = this.document.Replace(this.Start, this.End, string.Empty);
             int position = start;
+            var marks = new BookmarkMarks();
             using (var package = DocumentFormat.OpenXml.Packaging.WordprocessingDocument.Open(FileName, false))
             {
                 foreach (DocumentFormat.OpenXml.OpenXmlElement element in package.MainDocumentPart.Document.Body.Elements())
@@ -102,6 +103,7 @@ namespace Microsoft.Office.Interop.Word
                     {
                         string text = paragraph.InnerText + "\r";
                         this.document.Replace(position, position, text);
+                        marks.Read(paragraph, position);
                         position += text.Length;
                     }
                     else if (element is DocumentFormat.OpenXml.Wordprocessing.Table table)
@@ -111,9 +113,21 @@ namespace Microsoft.Office.Interop.Word
                                 .Select(cell => string.Join("\r", cell.Elements<DocumentFormat.OpenXml.Wordprocessing.Paragraph>().Select(p => p.InnerText)))
                                 .ToList())
                             .ToList();
+                        marks.Read(table, position);
                         position = this.document.AddTable(position, cells).End;
                     }
+                    else
+                    {
+                        marks.Read(element, position);
+                    }
                 }
+            }
+
+            // As in Word, the bookmarks of the file come with its text.
+            foreach ((string name, int markStart, int markEnd) in marks.Bookmarks)
+            {
+                this.document.BookmarkList.RemoveAll(b => string.Equals(b.Name, name, System.StringComparison.OrdinalIgnoreCase));
+                this.document.BookmarkList.Add(new BookmarkClass(this.document, name, this.document.Track(markStart, markEnd)));
             }
 
             this.span.Start = start;

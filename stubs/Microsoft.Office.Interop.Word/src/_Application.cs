@@ -37,5 +37,20 @@ namespace Microsoft.Office.Interop.Word
         /// Gets the version number of Word, e.g. "16.0".
         /// </summary>
         string Version { get; }
+
+        /// <summary>
+        /// Gets or sets the text of the status bar.
+        /// </summary>
+        string StatusBar { get; set; }
+
+        /// <summary>
+        /// Gets the application settings.
+        /// </summary>
+        Options Options { get; }
+
+        /// <summary>
+        /// Gets or sets which alerts and messages are shown while code runs.
+        /// </summary>
+        WdAlertLevel DisplayAlerts { get; set; }
     }
 }

@@ -67,6 +67,11 @@ namespace Microsoft.Office.Tools
         }
 
         /// <summary>
+        /// Gets or sets how the user may change where the pane is docked.
+        /// </summary>
+        public MsoCTPDockPositionRestrict DockPositionRestrict { get; set; }
+
+        /// <summary>
         /// Gets or sets the width of the pane, in points.
         /// </summary>
         public int Width { get; set; }

@@ -28,5 +28,10 @@ namespace Microsoft.Office.Core
         /// </summary>
         /// <param name="Index">The name or number.</param>
         DocumentProperty this[object Index] { get; }
+
+        /// <summary>
+        /// Gets the number of properties in the collection.
+        /// </summary>
+        int Count { get; }
     }
 }

@@ -48,6 +48,9 @@ namespace Microsoft.Office.Core
             }
         }
 
+        /// <inheritdoc />
+        public int Count => this.properties.Count;
+
         public IEnumerator GetEnumerator()
         {
             // A copy is enumerated, so that a property can be deleted while the collection is read.
