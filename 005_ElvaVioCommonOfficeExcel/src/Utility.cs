@@ -59,9 +59,9 @@ namespace ElvaVio.Common.Office.Excel
             Throw.IfNull(input, "input");
             Throw.IfNull(existingStrings, "existingStrings");
 
-            // Duplicates in existingStrings are harmless, but matching uses the set's default
-            // comparer, which is case-sensitive.
-            var existingStringSet = new HashSet<String>(existingStrings);
+            // Duplicates in existingStrings are harmless; names match ignoring case, as Excel's
+            // sheet names do.
+            var existingStringSet = new HashSet<String>(existingStrings, StringComparer.OrdinalIgnoreCase);
 
             // If the base string is free it is used unchanged; numbering only starts on a
             // collision.

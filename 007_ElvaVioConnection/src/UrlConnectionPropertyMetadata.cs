@@ -20,9 +20,10 @@ public class UrlConnectionPropertyMetadata : StringConnectionPropertyMetaData, I
     private static readonly HttpClient httpClient = new HttpClient();
 
     /// <summary>
-    /// Matches a URL made only of the scheme and the host (and port), e.g. "https://host.example.com/".
+    /// Matches the path of a URL made only of the scheme and the host (and port), e.g.
+    /// "https://host.example.com/".
     /// </summary>
-    public static Regex ProtocolAndHostOnlyUrlRegex { get; } = new Regex( @"^https?://[^/?#\s]+/?$", RegexOptions.IgnoreCase );
+    public static Regex ProtocolAndHostOnlyUrlRegex { get; } = new Regex( @"^/?$" );
 
     public UrlConnectionPropertyMetadata( string propertyKey, string displayLabel, string description )
         : base( propertyKey, displayLabel, description )
@@ -61,9 +62,10 @@ public class UrlConnectionPropertyMetadata : StringConnectionPropertyMetaData, I
     public string? RegexValidationFailureMessage { get; set; }
 
     /// <summary>
-    /// The regular expression is matched against the value.
+    /// The regular expression is matched against the path of the URL; the host is checked against
+    /// <see cref="AcceptableDomains"/>. A value that is no absolute URL is matched as it is.
     /// </summary>
-    public string? ValidationText => Value;
+    public string? ValidationText => Uri.TryCreate( Value, UriKind.Absolute, out Uri? uri ) ? uri.AbsolutePath : Value;
 
     public override async Task CheckForErrors()
     {

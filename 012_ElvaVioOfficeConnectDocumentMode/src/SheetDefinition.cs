@@ -29,7 +29,7 @@ namespace ElvaVio.OfficeConnect.DocumentModel
         /// Gets a flag indicating whether there are any <see cref="Part"/> instances
         /// associated with the definition.
         /// </summary>
-        public bool HasParts => this.parts.Count > 0;
+        public bool HasParts => this.parts.Values.Any(p => p.Count > 0);
 
         /// <summary>
         /// Gets the current count of all the parts that exist.

@@ -16,15 +16,6 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel
         ReportingDateShort = 11,
         ReportingDateLong = 12,
         Rounding = 13,
-        RepeatingReportElement = 14,
-        Today = 15,
-        Time = 16,
-        ReportDate = 17,
-        ReportDay = 18,
-        ReportMonth = 19,
-        CreateDate = 20,
-        CreateTime = 21,
-        FileName = 22,
-        RepeatingReportElementName = 23
+        RepeatingReportElement = 14
     }
 }

@@ -25,7 +25,8 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 
         private readonly ActionResult actionResult = new ActionResult(ActionEndState.Success);
 
-        // The sheet's report definition as it was before Execute, for Revert.
+        // The report definitions of the document (which records the group) and of the sheet as
+        // they were before Execute, for Revert.
         private ReportDefinitionSnapshot snapshot;
 
         public CreateReportGroupAction(
@@ -60,7 +61,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 
             ReportDocumentDefinition ReportDocumentDef = document.GetDefinition<ReportDocumentDefinition>();
             ReportSheetDefinition ReportSheetDef = sheet.GetDefinition<ReportSheetDefinition>();
-            this.snapshot = ReportDefinitionSnapshot.OfSheets(document, sheet);
+            this.snapshot = ReportDefinitionSnapshot.OfDocument(document, new[] { sheet });
 
             // create the group, but don't insert the parts (because we don't have cell addresses to set for the parts, so there will be NullReferenceExceptions everywhere)
             var group = ReportSheetDef.AddGroup(ReportDocumentDef, sheet, dataInstance, parentEntity, enabledElements, disabledElements);

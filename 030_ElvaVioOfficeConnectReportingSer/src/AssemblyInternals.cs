@@ -5,3 +5,6 @@ using System.Runtime.CompilerServices;
 
 // The report group and apply operations validate their input with the internal business rules.
 [assembly: InternalsVisibleTo("ElvaVio.OfficeConnect.Reporting.Operations")]
+
+// The tests check the internal scope update and the group apply rules.
+[assembly: InternalsVisibleTo("ElvaVio.OfficeConnect.Reporting.Services.Tests")]

@@ -409,7 +409,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                     {
                         // when we update a repeating static label, the whole thing turns into a "StaticLabel",
                         // so we can't check that the type is specifically "RepeatingReportElementLabel"
-                        if (definition.LabelType == LabelType.System && definition is SystemLabelDefinition sld && sld.Label == SystemLabel.RepeatingReportElementName)
+                        if (definition.LabelType == LabelType.System && definition is SystemLabelDefinition sld && sld.Label == SystemLabel.RepeatingReportElement)
                         {
                             labelDefinitions.Add(label);
                             containsRepeater = true;

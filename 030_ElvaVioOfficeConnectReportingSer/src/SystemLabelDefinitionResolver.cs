@@ -87,7 +87,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
             switch (systemLabelDefinition.Label)
             {
                 // Today
-                case SystemLabel.Today:
+                case SystemLabel.SystemDate:
                     // Today and Time read the clock on each call, so two labels resolved a moment
                     // apart can differ. The pattern comes from the user's format, while month and
                     // day names use the current culture.
@@ -95,12 +95,12 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                     break;
 
                 // Time
-                case SystemLabel.Time:
+                case SystemLabel.SystemTime:
                     result = DateTime.Now.ToString(dateTimeFormatInfo.ShortTimePattern, CultureInfo.CurrentCulture);
                     break;
 
                 // Created Date
-                case SystemLabel.CreateDate:
+                case SystemLabel.CreationDate:
                     // Make sure the created date is valid.
                     if ((workbookRuntimeInfo.CreatedDate > DateTime.MinValue) &&
                         (workbookRuntimeInfo.CreatedDate < DateTime.MaxValue))
@@ -113,7 +113,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                     break;
 
                 // Created Time
-                case SystemLabel.CreateTime:
+                case SystemLabel.CreationTime:
                     // Make sure the created date is valid.
                     if ((workbookRuntimeInfo.CreatedDate > DateTime.MinValue) &&
                         (workbookRuntimeInfo.CreatedDate < DateTime.MaxValue))
@@ -168,7 +168,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                     break;
 
                 // File Name
-                case SystemLabel.FileName:
+                case SystemLabel.BookName:
                     // Only the base name is kept, so "Budget.xlsx" becomes "Budget". A null name
                     // gives null rather than an empty string.
                     result = Path.GetFileNameWithoutExtension(workbookRuntimeInfo.Name);
@@ -225,7 +225,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                     break;
 
                 // Report Date
-                case SystemLabel.ReportDate:
+                case SystemLabel.ReportingDate:
                     if ((reportDate > DateTime.MinValue) &&
                         (reportDate < DateTime.MaxValue))
                     {
@@ -236,7 +236,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                     break;
 
                 // Report Month
-                case SystemLabel.ReportMonth:
+                case SystemLabel.ReportingDateShort:
                     if ((reportDate > DateTime.MinValue) &&
                         (reportDate < DateTime.MaxValue))
                     {
@@ -247,7 +247,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                     break;
 
                 // Report Day
-                case SystemLabel.ReportDay:
+                case SystemLabel.ReportingDateLong:
                     if ((reportDate > DateTime.MinValue) &&
                         (reportDate < DateTime.MaxValue))
                     {

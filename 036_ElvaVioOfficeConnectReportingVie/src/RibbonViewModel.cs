@@ -660,9 +660,7 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
             var builder = new StringBuilder();
             using (XmlWriter writer = XmlWriter.Create(builder, new XmlWriterSettings { Indent = true }))
             {
-                writer.WriteStartElement("document");
                 document.SerializeToXmlWithSheetDefinitions(writer);
-                writer.WriteEndElement();
             }
 
             string path = Path.Combine(Path.GetTempPath(), document.Id + ".xml");
@@ -679,7 +677,7 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
                 return;
             }
 
-            foreach (LocationCategory category in Enum.GetValues(typeof(LocationCategory)))
+            foreach (LocationCategory category in workbookClient.LocationCategories)
             {
                 IWorksheetClientAsync hiddenSheet = await this.ApplicationClient.HiddenSheetClient.GetHiddenSheetAsync(workbookClient.FullName, category, false).ConfigureAwait(false);
                 if (hiddenSheet != null)

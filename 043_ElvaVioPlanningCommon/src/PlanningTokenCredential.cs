@@ -147,7 +147,7 @@ namespace ElvaVio.Planning.Common
             base.FromXmlElement(element);
             this.UserName = element.GetAttributeValue(UserNameAttributeName);
 
-            string additionalUrl = element.GetAttributeValue("PlanningApiUrl");
+            string additionalUrl = element.GetAttributeValue("PlanningApiUrl", null);
             // A missing or empty attribute yields null. A non-empty relative or malformed value
             // throws UriFormatException.
             this.PlanningApiUrl = !string.IsNullOrEmpty(additionalUrl) ? new Uri(additionalUrl) : null;

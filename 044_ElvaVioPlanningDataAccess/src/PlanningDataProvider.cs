@@ -109,9 +109,7 @@ namespace ElvaVio.Planning.DataAccess
         /// <returns>A task that represents an asynchronous operation.</returns>
         public async Task<TResponse> SubmitAsync<TResponse>(Request<TResponse> request, CancellationToken cancellationToken) where TResponse : Response
         {
-            // This overload passes cacheResponse false, so responses fetched through it are not
-            // written to the caches.
-            return await SubmitAsync(request, cancellationToken, cacheResponse: false).ConfigureAwait(false);
+            return await SubmitAsync(request, cancellationToken, cacheResponse: true).ConfigureAwait(false);
         }
 
         /// <summary>

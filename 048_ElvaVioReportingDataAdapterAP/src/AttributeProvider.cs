@@ -148,7 +148,6 @@ namespace ElvaVio.Reporting.DataAdapter.AP
 
             return new Lazy<Task<Dictionary<string, Client.Dimension>>>(async () =>
             {
-                // Cached, unlike the attribute request.
                 var response = await this.PlanningDataProvider.SubmitAsync(request, cancellationToken, cacheResponse: true).ConfigureAwait(false);
                 if (response == null)
                 {

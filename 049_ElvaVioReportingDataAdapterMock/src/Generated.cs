@@ -84,10 +84,13 @@ namespace ElvaVio.Reporting.DataAdapter.Mock
         {
             GeneralUtility.CheckNotNull(element, nameof(element));
 
-            // Only these four element names map to identities. Any other name yields null.
+            // Only these element names map to identities. Any other name yields null.
             switch (element.Name.LocalName)
             {
                 case "mockElement": return MockReportElementIdentity.FromXml(element);
+                case MockCalendarElementIdentity.XmlElementName: return MockCalendarElementIdentity.FromXml(element);
+                case SimpleCalendarIdentity.XmlElementName: return SimpleCalendarIdentity.FromXml(element);
+                case InstancePropertyValueIdentity.XmlElementName: return MockInstancePropertyValueIdentity.FromXml(element);
                 case "group": return MockReportElementGroupIdentity.FromXml(element);
                 case "instance": return DataInstanceIdentity.FromXml(element);
                 case "type": return MockReportElementTypeIdentity.FromXml(element);

@@ -67,5 +67,22 @@ namespace ElvaVio.Reporting.DataAdapter.Mock
                 new XAttribute(IdAttributeName, this.Id.ToString(CultureInfo.InvariantCulture)),
                 this.ElementType.Id.ToXml());
         }
+
+        /// <summary>
+        /// Reads an identity written by <see cref="ToXml"/>.
+        /// </summary>
+        /// <param name="element">The XML element.</param>
+        /// <returns>The identity.</returns>
+        public static MockCalendarElementIdentity FromXml(XElement element)
+        {
+            if (element == null)
+            {
+                throw new ArgumentNullException(nameof(element));
+            }
+
+            element.AssertName(XmlElementName);
+            var typeIdentity = MockReportElementTypeIdentity.FromXml(element.GetElement(MockReportElementTypeIdentity.XmlElementName));
+            return new MockCalendarElementIdentity(new MockReportElementType(typeIdentity), element.GetAttributeValue<int>(IdAttributeName));
+        }
     }
 }

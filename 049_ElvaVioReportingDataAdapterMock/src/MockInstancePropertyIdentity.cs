@@ -50,5 +50,21 @@ namespace ElvaVio.Reporting.DataAdapter.Mock
         {
             return new XElement(XmlElementName, new XAttribute("id", this.Property.ToString()));
         }
+
+        /// <summary>
+        /// Reads an identity written by <see cref="ToXml"/>.
+        /// </summary>
+        /// <param name="element">The XML element.</param>
+        /// <returns>The identity.</returns>
+        public static MockInstancePropertyIdentity FromXml(XElement element)
+        {
+            if (element == null)
+            {
+                throw new System.ArgumentNullException(nameof(element));
+            }
+
+            element.AssertName(XmlElementName);
+            return new MockInstancePropertyIdentity((MockUtilities.MockInstanceProperty)System.Enum.Parse(typeof(MockUtilities.MockInstanceProperty), element.GetAttributeValue("id")));
+        }
     }
 }

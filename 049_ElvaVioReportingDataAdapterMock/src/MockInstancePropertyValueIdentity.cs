@@ -52,5 +52,22 @@ namespace ElvaVio.Reporting.DataAdapter.Mock
                 new XAttribute(IdAttributeName, this.Id),
                 this.PropertyIdentity.ToXml());
         }
+
+        /// <summary>
+        /// Reads an identity written by <see cref="ToXml"/>.
+        /// </summary>
+        /// <param name="element">The XML element.</param>
+        /// <returns>The identity.</returns>
+        public static MockInstancePropertyValueIdentity FromXml(XElement element)
+        {
+            if (element == null)
+            {
+                throw new ArgumentNullException(nameof(element));
+            }
+
+            element.AssertName(XmlElementName);
+            var propertyIdentity = MockInstancePropertyIdentity.FromXml(element.GetElement(MockInstancePropertyIdentity.XmlElementName));
+            return new MockInstancePropertyValueIdentity(propertyIdentity, element.GetAttributeValue(IdAttributeName));
+        }
     }
 }

@@ -13,7 +13,7 @@ namespace ElvaVio.Reporting.DataAdapter.Mock
         #region Constants
         public const string LabelName = "North America";
         public const string DataAdapterName = "Mock data adapter";
-        public const short DataAdapterId = 1;
+        public const short DataAdapterId = 0;
         #endregion
 
         public enum MockInstanceProperty

@@ -122,7 +122,7 @@ namespace ExcelHost
                 case "sheets":
                     foreach (Excel.Worksheet sheet in this.Application.ActiveWorkbook.Worksheets)
                     {
-                        this.output.WriteLine("  " + sheet.Name);
+                        this.output.WriteLine("  " + sheet.Name + (((Excel._Worksheet)sheet).Visible == Excel.XlSheetVisibility.xlSheetVisible ? string.Empty : " (hidden)"));
                     }
 
                     break;

@@ -9,9 +9,10 @@ namespace ExcelHost
 {
     /// <summary>
     /// Opens and saves workbooks for the host. The Excel stand-in keeps workbooks in memory only,
-    /// so the host keeps them in a plain XML file: per worksheet its name, its custom properties
-    /// and the cells' contents (values, or formulas as typed). Opening loads the file into a new
-    /// workbook with Excel's events off, as Excel loads a file, and then activates the workbook.
+    /// so the host keeps them in a plain XML file: per worksheet its name, whether it is hidden,
+    /// its custom properties and the cells' contents (values, or formulas as typed). Opening loads
+    /// the file into a new workbook with Excel's events off, as Excel loads a file, and then
+    /// activates the workbook.
     /// </summary>
     public static class WorkbookFile
     {
@@ -32,6 +33,11 @@ namespace ExcelHost
                         ? (Excel.Worksheet)workbook.Worksheets[1]
                         : (Excel.Worksheet)workbook.Worksheets.Add(After: workbook.Worksheets[i]);
                     sheet.Name = (string)sheets[i].Attribute("name");
+                    if ((string)sheets[i].Attribute("visible") is string visible)
+                    {
+                        ((Excel._Worksheet)sheet).Visible = (Excel.XlSheetVisibility)Enum.Parse(typeof(Excel.XlSheetVisibility), visible);
+                    }
+
                     foreach (XElement property in sheets[i].Elements("property"))
                     {
                         sheet.CustomProperties.Add((string)property.Attribute("name"), (string)property.Attribute("value"));
@@ -63,6 +69,11 @@ namespace ExcelHost
             foreach (Excel.Worksheet sheet in workbook.Worksheets)
             {
                 var element = new XElement("worksheet", new XAttribute("name", sheet.Name));
+                if (((Excel._Worksheet)sheet).Visible != Excel.XlSheetVisibility.xlSheetVisible)
+                {
+                    element.Add(new XAttribute("visible", ((Excel._Worksheet)sheet).Visible));
+                }
+
                 foreach (Excel.CustomProperty property in sheet.CustomProperties)
                 {
                     element.Add(new XElement("property", new XAttribute("name", property.Name), new XAttribute("value", Convert.ToString(property.Value, CultureInfo.InvariantCulture))));

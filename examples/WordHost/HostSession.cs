@@ -184,7 +184,8 @@ namespace WordHost
 
         /// <summary>
         /// Prints the document as it reads: each paragraph with its character positions, each table
-        /// as a grid; then its bookmarks, content controls and custom XML parts.
+        /// as a grid; then its bookmarks (the hidden ones too, as the designer's markup is), content
+        /// controls and custom XML parts.
         /// </summary>
         private void Print(Word.Document document)
         {
@@ -207,12 +208,17 @@ namespace WordHost
             Word.Range selection = this.Application.Selection.Range;
             this.output.WriteLine("selection [{0}-{1}]", selection.Start, selection.End);
             this.output.WriteLine("bookmarks:");
-            foreach (Word.Bookmark bookmark in document.Bookmarks)
+            Word.Bookmarks bookmarks = document.Bookmarks;
+            bool hidden = bookmarks.ShowHidden;
+            bookmarks.ShowHidden = true;
+            foreach (Word.Bookmark bookmark in bookmarks.Cast<Word.Bookmark>().ToList())
             {
                 Word.Table table = tables.FirstOrDefault(t => t.Range.Start == bookmark.Start && t.Range.End == bookmark.End);
                 string what = table != null ? "table " + (tables.IndexOf(table) + 1) : "\"" + Visible(bookmark.Range.Text) + "\"";
                 this.output.WriteLine("  {0} [{1}-{2}] {3}", bookmark.Name, bookmark.Start, bookmark.End, what);
             }
+
+            bookmarks.ShowHidden = hidden;
 
             if (document.ContentControls.Count > 0)
             {

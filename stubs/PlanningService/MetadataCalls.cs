@@ -380,6 +380,9 @@ namespace PlanningService
                 version.Get("description") == null ? null : new XAttribute("description", version.Get("description")),
                 new XAttribute("type", version.Get("type", "PLANNING")),
                 version.Get("isDefault") == "true" ? new XAttribute("isDefault", "true") : null,
+                version.Get("start") == null ? null : new XAttribute("startVersion", version.Get("start")),
+                version.Get("start") == null ? null : new XAttribute("startScroll", version.Get("start")),
+                version.Get("end") == null ? null : new XAttribute("endVersion", version.Get("end")),
                 version.Children.Select(VersionElement));
         }
 

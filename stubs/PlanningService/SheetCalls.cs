@@ -106,7 +106,14 @@ namespace PlanningService
                     }
 
                 default:
-                    // addSplit, deleteSplit and splitRow: the model has no account splits.
+                    // addSplit, deleteSplit and splitRow change rows, which a grid that cannot be
+                    // edited (a rollup level or a closed version) refuses; the model has no account
+                    // splits.
+                    if (!grid.Editable)
+                    {
+                        return Responses.Error("show-message", "The sheet cannot be edited for this version and level.");
+                    }
+
                     return Responses.Error("show-message", "Sheet control save failed: this planning service keeps no account splits.");
             }
         }

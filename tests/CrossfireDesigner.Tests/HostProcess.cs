@@ -22,6 +22,11 @@ namespace CrossfireDesigner.Tests
         public static string BaseDirectory => AppDomain.CurrentDomain.BaseDirectory;
 
         /// <summary>
+        /// Gets the user's home folder, where a test may put the files the user opens.
+        /// </summary>
+        public string HomeDirectory => this.home;
+
+        /// <summary>
         /// Runs the host with the typed commands and returns what it showed.
         /// </summary>
         public string Run(params string[] commands)

@@ -49,6 +49,67 @@ namespace ElvaVio.OfficeConnect.Windows.UpdateLauncher.Tests
         }
 
         [Theory]
+        [InlineData(0, "The update for Office Connect is installed.")]
+        [InlineData(1602, "The update for Office Connect could not be installed. Windows Installer exit code: {0}.")]
+        public void TheInstallerRunsOnTheDownloadedPackageAndTheApplicationStartsAgainWhateverItsExitCode(int exitCode, string message)
+        {
+            if (!IsMono)
+            {
+                // The stand-in installer below is a shell script.
+                return;
+            }
+
+            var tools = Path.Combine(Path.GetTempPath(), "Update Tools " + Guid.NewGuid());
+            Directory.CreateDirectory(tools);
+            try
+            {
+                // msiexec and the application to start again record their arguments, one a line.
+                var script = "#!/bin/sh\nfor a in \"$@\"; do echo \"$a\"; done > \"$0.args\"\nexit " + exitCode + "\n";
+                foreach (var name in new[] { "msiexec.exe", "application" })
+                {
+                    File.WriteAllText(Path.Combine(tools, name), script);
+                }
+
+                Process.Start("chmod", "+x \"" + tools + "/msiexec.exe\" \"" + tools + "/application\"").WaitForExit();
+
+                using (var server = new PackageServer("OfficeConnect.msi", new byte[] { 0xD0, 0xCF, 0x11, 0xE0 }))
+                {
+                    var parameters = new UpdateParameters
+                    {
+                        ApplicationName = "Office Connect",
+                        InstallationUrl = new Uri(server.UpdateLocation, "OfficeConnect.msi"),
+                        AssemblyFolderPath = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar),
+                        LaunchApplicationPath = Path.Combine(tools, "application"),
+                        QuietMode = true,
+                    };
+                    parameters.SetLaunchApplicationParameters(new[] { "/open", "Q1 Report.xlsx" });
+
+                    var result = RunLauncher(string.Join(" ", parameters.ToArray()), tools);
+
+                    // Exit codes are 8 bits wide here.
+                    Assert.Contains(string.Format(message, exitCode & 0xFF), result.Value);
+                    var installerArguments = File.ReadAllLines(Path.Combine(tools, "msiexec.exe.args"));
+                    Assert.Equal("/i", installerArguments[0]);
+                    Assert.Equal("OfficeConnect.msi", Path.GetFileName(installerArguments[1]));
+                    Assert.Equal("/quiet", installerArguments[2]);
+                    Assert.False(File.Exists(installerArguments[1]), "The downloaded package is left behind.");
+                    // The launcher does not wait for the application it starts.
+                    var applicationArguments = Path.Combine(tools, "application.args");
+                    for (var wait = 0; wait < 100 && !File.Exists(applicationArguments); wait++)
+                    {
+                        Thread.Sleep(100);
+                    }
+
+                    Assert.Equal(new[] { "/open", "Q1 Report.xlsx" }, File.ReadAllLines(applicationArguments));
+                }
+            }
+            finally
+            {
+                Directory.Delete(tools, true);
+            }
+        }
+
+        [Theory]
         [InlineData("/installationUrl:not-a-url /assemblyFolderPath:product", "The value is not a valid absolute URL. Parameter name: installationUrl")]
         [InlineData("/installationUrl:http://127.0.0.1/updates/packages/OfficeConnect.msi", "The argument is required. Parameter name: assemblyFolderPath")]
         [InlineData("/installationUrl:http://127.0.0.1/p.msi /assemblyFolderPath:product /restart", "The argument is not recognized. Parameter name: /restart")]
@@ -61,7 +122,7 @@ namespace ElvaVio.OfficeConnect.Windows.UpdateLauncher.Tests
             Assert.DoesNotContain("Downloading", result.Value);
         }
 
-        private static KeyValuePair<int, string> RunLauncher(string arguments)
+        private static KeyValuePair<int, string> RunLauncher(string arguments, string toolsFolder = null)
         {
             // The launcher runs from a folder of its own, with a space in its path.
             var baseDirectory = AppDomain.CurrentDomain.BaseDirectory;
@@ -82,6 +143,11 @@ namespace ElvaVio.OfficeConnect.Windows.UpdateLauncher.Tests
                     UseShellExecute = false,
                     RedirectStandardOutput = true,
                 };
+                if (toolsFolder != null)
+                {
+                    startInfo.EnvironmentVariables["PATH"] = toolsFolder + Path.PathSeparator + startInfo.EnvironmentVariables["PATH"];
+                }
+
                 using (var process = Process.Start(startInfo))
                 {
                     var output = process.StandardOutput.ReadToEnd();

@@ -108,6 +108,80 @@ namespace ElvaVio.Planning.ExcelAddIn.Tests
             Assert.Contains("button LogOutButton \"Log out\" hidden", output);
         }
 
+        [Fact]
+        public void Logging_out_shows_the_log_in_button_again()
+        {
+            string output = this.RunOnExpensePlan("press RefreshSheetButton", "press LogOutButton", "ribbon");
+
+            Assert.Contains("button LogInButton \"Log in\"" + Environment.NewLine, output);
+            Assert.Contains("button RefreshSheetButton \"Refresh sheet\" disabled", output);
+        }
+
+        [Fact]
+        public void Viewing_an_account_by_level_loads_the_sheet_for_that_account()
+        {
+            string output = this.RunOnExpensePlan("press RefreshSheetButton", "rightclick A4", "press ViewByModeContextButton", "print");
+
+            // The standard sheet's account rows offer the switch; the sheet then shows only Salaries.
+            Assert.Contains("button ViewByModeContextButton \"View by Level\"" + Environment.NewLine, output);
+            Assert.Equal(new[] { "Salaries", "103000", "54000" }, Row(output, "Salaries").Skip(1).Take(3));
+            Assert.DoesNotContain(output.Substring(output.LastIndexOf("sheet Expense Plan:", StringComparison.Ordinal)).Split('\n'), l => l.Contains("Travel"));
+        }
+
+        [Fact]
+        public void The_row_details_of_a_planned_account_are_asked_of_the_service()
+        {
+            string output = this.RunOnExpensePlan("press RefreshSheetButton", "rightclick C4", "press RowDetailsContextButton");
+
+            Assert.Contains("button RowDetailsContextButton \"Row Details\"" + Environment.NewLine, output);
+            Assert.DoesNotContain("The row details could not be shown.", output);
+        }
+
+        [Fact]
+        public void Accepting_the_display_options_loads_the_sheet_again()
+        {
+            string output = this.RunOnExpensePlan("press RefreshSheetButton", "select C4", "press DisplayOptionsButton", "dialog", "click OK", "print");
+
+            // The version's start and end periods make the default range valid, so OK is enabled.
+            Assert.Contains("dialog \"Display Options\":", output);
+            Assert.DoesNotContain("The time range must overlap the version.", output);
+            Assert.Equal("157000", Row(output, "Salaries").Last());
+        }
+
+        [Theory]
+        [InlineData("PreserveFormattingCheckBox", "\"Preserve Formatting\" [x]")]
+        [InlineData("GroupAccountsCheckBox", "\"Group accounts\" [ ]")]
+        public void Pressing_a_settings_check_box_turns_its_setting_over(string checkBox, string shown)
+        {
+            string output = this.RunOnExpensePlan("press RefreshSheetButton", "press " + checkBox, "ribbon");
+
+            Assert.Contains("checkBox " + checkBox + " " + shown, output);
+        }
+
+        [Theory]
+        [InlineData("AboutButton", "dialog \"About\":", "Label \"ElvaVio Planning\"")]
+        [InlineData("LicenseTermsButton", "dialog \"License Agreement\":", "Button \"Decline\"")]
+        public void The_help_menu_shows_its_dialogs_without_log_in(string button, string dialog, string control)
+        {
+            string output = this.host.Run(this.service, "press " + button, "dialog");
+
+            Assert.Contains(dialog, output);
+            Assert.Contains(control, output);
+        }
+
+        /// <summary>
+        /// Opens the example workbook, logs in and runs the commands on its planning sheet.
+        /// </summary>
+        private string RunOnExpensePlan(params string[] commands)
+        {
+            return this.host.Run(
+                this.service,
+                new[] { "autoclick OK", "open planning/expense-plan.xml", "activate \"Expense Plan\"" }
+                    .Concat(LogIn)
+                    .Concat(commands)
+                    .ToArray());
+        }
+
         /// <summary>
         /// The cells of the printed grid's row whose first column holds the text.
         /// </summary>

@@ -87,7 +87,7 @@ namespace ElvaVio.Reporting.DataAdapter.Mock.Tests
             Assert.False(value.Value.IsValid);
         }
 
-        private static async Task<DataAdapter> LoadAdapterAsync()
+        internal static async Task<DataAdapter> LoadAdapterAsync()
         {
             // The loader reads the DataAdapters folder of the working folder, which beside the
             // add-in is the add-in's own folder.
@@ -106,12 +106,12 @@ namespace ElvaVio.Reporting.DataAdapter.Mock.Tests
             return adapter;
         }
 
-        private static ReportElementNode GetTree(ReportElementResult elements, string name)
+        internal static ReportElementNode GetTree(ReportElementResult elements, string name)
         {
             return elements.ElementTrees.Single(t => t.Value.Name == name);
         }
 
-        private static ReportElementIdentity Id(ReportElementNode node)
+        internal static ReportElementIdentity Id(ReportElementNode node)
         {
             return (ReportElementIdentity)node.Value.Id;
         }
@@ -119,7 +119,7 @@ namespace ElvaVio.Reporting.DataAdapter.Mock.Tests
         /// <summary>
         /// The mock adapter reads no settings.
         /// </summary>
-        private sealed class NoSettingsProviderFactory : IDataAdapterSettingsProviderFactory
+        internal sealed class NoSettingsProviderFactory : IDataAdapterSettingsProviderFactory
         {
             public ISettingsProvider CreateSettingsProvider(int identifier)
             {

@@ -60,7 +60,18 @@ namespace ElvaVio.OfficeConnect.Locations.Spreadsheet
                 }
                 else
                 {
-                    cellReferences.Add(new CreateCellReferenceArguments<Guid>(arguments.CorrelationId, new CellReferenceLocationInfo(cellReference.CellLocationInfo)));
+                    // A cell that already holds a stored reference keeps it, so that what is kept
+                    // at that place (a report part) is found again through the location.
+                    CellLocationInfo cell = cellReference.CellLocationInfo;
+                    CellReferenceLocationInfo stored = await this.cellReferenceInfoDataSource.GetLocationAsync(cell.BookLocationInfo?.BookName, cell.SheetLocationInfo.SheetInfo, cell.CellAddress, cell.Category).ConfigureAwait(false);
+                    if (stored != null)
+                    {
+                        results.Add(new CreateLocationResult(LocationFactory.Create(stored), arguments.CorrelationId));
+                    }
+                    else
+                    {
+                        cellReferences.Add(new CreateCellReferenceArguments<Guid>(arguments.CorrelationId, new CellReferenceLocationInfo(cellReference.CellLocationInfo)));
+                    }
                 }
             }
 

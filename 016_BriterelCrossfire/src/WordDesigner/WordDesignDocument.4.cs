@@ -599,47 +599,36 @@ namespace Briterel.Crossfire.WordDesigner
         }
 
         /// <summary>
-        /// Tags the new table, and its rows and columns with the ids of the source's rows and columns.
+        /// Tags the new table as a detail table of the noteblock (on a hidden top row, as tagging a
+        /// table does), with a nugget for each of its rows and columns that holds the id of the
+        /// source's row or column; the refresh of the link reads them back.
         /// </summary>
         private bool ApplyRowColumnLevelBookmarks(ExcelLinkWordPublish excelLinkPublish)
         {
-            Table table = excelLinkPublish.NewTable;
-            bool showHidden = theDocument.Bookmarks.ShowHidden;
             try
             {
-                theDocument.Bookmarks.ShowHidden = true;
-
-                Guid tableId = Guid.NewGuid();
-                theDocument.Bookmarks.Add(ConvertGuidToBookmarkId(tableId), table.Range);
-
+                DetailTableOperationResponse response = GetDetailTableFromRange(excelLinkPublish.NewTable.Range, true);
+                DetailTable detailTable = response.DetailTable;
+                detailTable.MyNuggetFolioCache = new DocumentNuggetFolioCache { Id = detailTable.Id, ExcelLinkId = excelLinkPublish.MyRangeName };
                 foreach (KeyValuePair<int, string> rowId in excelLinkPublish.RowIds ?? new Dictionary<int, string>())
                 {
-                    if (rowId.Key >= 1 && rowId.Key <= table.Rows.Count)
-                    {
-                        theDocument.Bookmarks.Add(ConvertGuidStringToBookmarkId(rowId.Value), table.Rows[rowId.Key].Range);
-                    }
+                    detailTable.SetNuggetFolioCache(rowId.Key, 0, new DocumentNuggetFolioCache { RowIndex = rowId.Key, ExcelLinkId = rowId.Value });
                 }
 
                 foreach (KeyValuePair<int, string> colId in excelLinkPublish.ColIds ?? new Dictionary<int, string>())
                 {
-                    if (colId.Key >= 1 && colId.Key <= table.Rows[1].Cells.Count)
-                    {
-                        theDocument.Bookmarks.Add(ConvertGuidStringToBookmarkId(colId.Value), table.Rows[1].Cells[colId.Key].Range);
-                    }
+                    detailTable.SetNuggetFolioCache(0, colId.Key, new DocumentNuggetFolioCache { ColumnIndex = colId.Key, ExcelLinkId = colId.Value });
                 }
 
-                excelLinkPublish.TableBlockId = tableId.ToString();
-                return true;
+                excelLinkPublish.NewTable = response.Table;
+                excelLinkPublish.TableBlockId = detailTable.BlockId;
+                return TryReapplyWordBookmarkToTable(detailTable, response.Table, false, out _);
             }
             catch (Exception ex)
             {
                 ElvaVio.Common.Logger.LogException(ex);
                 excelLinkPublish.ErrorMessage = ex.Message;
                 return false;
-            }
-            finally
-            {
-                theDocument.Bookmarks.ShowHidden = showHidden;
             }
         }
 

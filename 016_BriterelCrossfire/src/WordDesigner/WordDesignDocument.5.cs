@@ -37,7 +37,8 @@ namespace Briterel.Crossfire.WordDesigner
         }
 
         /// <summary>
-        /// Puts the value of a workbook cell in place of the selection and tags it with a new markup.
+        /// Puts the value of a workbook cell in place of the selection and tags it with a new markup,
+        /// whose nugget holds the name of the cell's range.
         /// </summary>
         /// <param name="value">The text of the cell.</param>
         /// <param name="sourceRangeName">The name of the range of the cell.</param>
@@ -50,6 +51,7 @@ namespace Briterel.Crossfire.WordDesigner
             range.Text = value ?? string.Empty;
             DetailBlockKey key = CreateMarkupLink(range, true);
             cellId = key.DetailBlockId;
+            MyNoteblockInfo.DetailLevelBlocks[cellId].MyNuggetFolioCache = new DocumentNuggetFolioCache { ExcelLinkId = sourceRangeName };
             return true;
         }
 

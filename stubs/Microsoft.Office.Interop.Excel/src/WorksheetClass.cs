@@ -93,7 +93,7 @@ namespace Microsoft.Office.Interop.Excel
         XlSheetVisibility _Worksheet.Visible
         {
             get => this.visibility;
-            set => this.visibility = value;
+            set => this.SetVisibility(value);
         }
 
         /// <summary>
@@ -103,7 +103,23 @@ namespace Microsoft.Office.Interop.Excel
         public dynamic Visible
         {
             get => (int)this.visibility;
-            set => this.visibility = (XlSheetVisibility)Convert.ToInt32(value, CultureInfo.InvariantCulture);
+            set => this.SetVisibility((XlSheetVisibility)Convert.ToInt32(value, CultureInfo.InvariantCulture));
+        }
+
+        /// <summary>
+        /// Shows or hides the worksheet; hiding the active sheet activates the next shown one, as
+        /// Excel does.
+        /// </summary>
+        private void SetVisibility(XlSheetVisibility value)
+        {
+            this.visibility = value;
+            if (value != XlSheetVisibility.xlSheetVisible && this.workbook.ActiveSheet == this)
+            {
+                List<WorksheetClass> sheets = this.workbook.WorksheetList;
+                int index = sheets.IndexOf(this);
+                sheets.Skip(index + 1).Concat(sheets.Take(index).Reverse())
+                    .FirstOrDefault(s => s.visibility == XlSheetVisibility.xlSheetVisible)?.Activate();
+            }
         }
 
         /// <inheritdoc />

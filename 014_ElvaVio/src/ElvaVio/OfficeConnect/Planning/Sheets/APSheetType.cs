@@ -32,11 +32,13 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets
         /// </summary>
         [Description("StandardAssumption")]
         StandardAssumption,
+        Assumption, AverageBalance, Balance, CollectionSheet, EditView,
+        LinearModel, MANAGEMENT_SHEET, ManualInput, MemberSheet, ModelBuilderSheet, OfflineSheet,
+        Planning, PlanView, PUBLIC_DATASOURCE, RelationalSheet, SourceView, SPAggregateFinanceSheet,
+        SPGridSheet,
         None = Unknown,
         MODELED = Modeled,
-        Assumption, AverageBalance, Balance, CollectionSheet, CUBE_RES, CUBE_VIEW_SHEET, CUBESHEET, EditView,
-        LinearModel, MANAGEMENT_SHEET, ManualInput, MemberSheet, ModelBuilderSheet, MODELED_VIEW_SHEET, OfflineSheet,
-        Planning, PlanningGrid, PlanView, PUBLIC_DATASOURCE, RelationalSheet, SourceView, SPAggregateFinanceSheet,
-        SPGridSheet, STANDARD_VIEW_SHEET
+        STANDARD_VIEW_SHEET = Standard, PlanningGrid = Standard, MODELED_VIEW_SHEET = Modeled,
+        CUBE_RES = Cube, CUBE_VIEW_SHEET = Cube, CUBESHEET = Cube
     }
 }
