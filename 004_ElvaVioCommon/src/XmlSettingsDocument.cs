@@ -26,7 +26,9 @@ namespace ElvaVio.Common
             var document = new XmlSettingsDocument();
             if (File.Exists(filePath))
             {
-                using (var reader = XmlReader.Create(filePath))
+                // Another provider may save the file meanwhile; a half-written file fails to read.
+                using (var stream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                using (var reader = XmlReader.Create(stream))
                 {
                     new XmlRootSerializer(new XmlRootAttribute(xmlRootName), document).ReadXml(reader);
                 }
@@ -38,7 +40,10 @@ namespace ElvaVio.Common
         public void Save(string filePath, string xmlRootName)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(filePath)));
-            using (var writer = XmlWriter.Create(filePath, new XmlWriterSettings { Indent = true }))
+
+            // A provider that reloads the file meanwhile reads it with FileShare.ReadWrite (see Load).
+            using (var stream = new FileStream(filePath, FileMode.Create, FileAccess.Write, FileShare.Read))
+            using (var writer = XmlWriter.Create(stream, new XmlWriterSettings { Indent = true }))
             {
                 writer.WriteStartDocument();
                 new XmlRootSerializer(new XmlRootAttribute(xmlRootName), this).WriteXml(writer);

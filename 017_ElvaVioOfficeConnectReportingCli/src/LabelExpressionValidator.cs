@@ -172,11 +172,10 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients
             var reEmpty = new Regex("^(\\s*[" + LabelTokenStart + LabelTokenEnd + "]+\\s*)+$");
             foreach (string line in lines)
             {
-                // The first line with no brace ends the check, so lines after it are never
-                // examined.
+                // A line with no brace has nothing to check.
                 if (line.IndexOfAny(tokens) < 0)
                 {
-                    break;
+                    continue;
                 }
 
                 bool clearCurrentToken = true;

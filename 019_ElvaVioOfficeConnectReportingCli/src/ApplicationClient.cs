@@ -583,11 +583,11 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto
             else
             {
                 sourceWorksheets.Move(After: targetWorksheet);
-                // On a move, a sheet at or before the anchor leaves a gap when it is taken out, so
-                // the anchor's index ends up pointing at the last moved sheet. Example: anchor at
-                // 10 with 3 sheets moved gives a start of 8. This holds only when every moved
-                // sheet came from before the anchor.
-                insertIndex -= (sheetList.Count - 1);
+                // On a move within the workbook, a sheet at or before the anchor leaves a gap when
+                // it is taken out, so the anchor's index ends up pointing at the last moved sheet.
+                // Example: anchor at 10 with 3 sheets moved gives a start of 8. Sheets moved in
+                // from another workbook start right after the anchor, as copies do.
+                insertIndex -= differentWorkbook ? -1 : (sheetList.Count - 1);
             }
 
             var info = new StringBuilder();

@@ -371,8 +371,6 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto
             // built from the same properties client.
             await this.GetDataStoreClient<Document>().RemoveContentAsync();
 
-            // Only the property is removed here; the cached id for this identity is left as it
-            // was.
             await this.RemoveDocumentIdAsync();
             await this.RemoveReportingDocumentPropertiesAsync();
 
@@ -1026,6 +1024,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto
         private void RemoveDocumentId()
         {
             this.workbookPropertiesClient.RemoveProperty("AdaptiveDocumentId");
+            RemoveDocumentIdFromCache(this.Identity);
         }
 
         private async Task RemoveAllLocationMapsAsync()

@@ -582,9 +582,9 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto
             XlDeleteShiftDirection shift = direction.ToExcelValue();
             try
             {
-                // The ranges are deleted from the last one in the shift direction back, so an
-                // earlier deletion does not move the cells of a later one.
-                IEnumerable<Range> targets = ranges.Select(r => this.worksheet.Range[r]).ToList();
+                // The ranges (each area of them) are deleted from the last one in the shift
+                // direction back, so an earlier deletion does not move the cells of a later one.
+                IEnumerable<Range> targets = ranges.Select(r => this.worksheet.Range[r]).SelectMany(r => Enumerable.Range(1, r.Areas.Count).Select(i => r.Areas[i])).ToList();
                 targets = direction == DeleteDirection.Left
                     ? targets.OrderByDescending(r => r.Column)
                     : targets.OrderByDescending(r => r.Row);

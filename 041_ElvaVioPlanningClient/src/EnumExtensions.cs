@@ -74,6 +74,9 @@ namespace ElvaVio.Planning.Client
                 case "ver":
                     return ElementType.Version;
 
+                case "ccal":
+                    return ElementType.CustomCalculatedCalendarType;
+
                 default:
                     return ElementType.None;
             }
@@ -109,6 +112,9 @@ namespace ElvaVio.Planning.Client
 
                 case ElementType.Version:
                     return "ver";
+
+                case ElementType.CustomCalculatedCalendarType:
+                    return "ccal";
 
                 default:
                     return string.Empty;

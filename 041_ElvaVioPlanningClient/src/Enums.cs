@@ -482,11 +482,6 @@ namespace ElvaVio.Planning.Client
         ToDate,
 
         /// <summary>
-        /// The element is of type calendar.
-        /// </summary>
-        Calendar,
-
-        /// <summary>
         /// The element is of type custom calculated calendar type.
         /// </summary>
         CustomCalculatedCalendarType,
@@ -504,7 +499,12 @@ namespace ElvaVio.Planning.Client
         /// <summary>
         /// The element is of type meta component.
         /// </summary>
-        MetaComponent
+        MetaComponent,
+
+        /// <summary>
+        /// The calendar (time) elements of a report request: the time tier.
+        /// </summary>
+        Calendar = Time
     }
 
     /// <summary>

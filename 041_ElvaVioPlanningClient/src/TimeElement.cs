@@ -49,8 +49,8 @@ namespace ElvaVio.Planning.Client
         /// </summary>
         public override int ContentKey => GeneralUtility.CombineHashCodes(
             base.ContentKey,
-            this.ComplexType,
             this.AsOf,
+            this.ComplexType,
             this.StratumId,
             this.Start,
             this.End);

@@ -157,8 +157,8 @@ namespace PlanningService
         }
 
         /// <summary>
-        /// exportTime: the calendar's strata and periods, limited to a version's years when a
-        /// version is given.
+        /// exportTime: the standard calendar's strata (year, quarter, month) and periods, limited to
+        /// a version's years when a version is given.
         /// </summary>
         public static XElement ExportTime(ApiCall call)
         {
@@ -169,7 +169,7 @@ namespace PlanningService
             if (version != null)
             {
                 HashSet<ModelPeriod> months = new HashSet<ModelPeriod>(call.Instance.VersionMonths(version));
-                years = years.Where(y => y.Children.Any(months.Contains));
+                years = years.Where(y => y.Months.Any(months.Contains));
             }
 
             bool legacy = call.ChildAttribute("options", "includeLegacyInformation") == "1";
@@ -188,12 +188,19 @@ namespace PlanningService
                         new XAttribute("inUse", 1),
                         new XElement(
                             "stratum",
-                            new XAttribute("code", "month"),
-                            new XAttribute("label", "Month"),
-                            new XAttribute("shortName", "Mo"),
-                            new XAttribute("id", ModelCalendar.MonthStratumId),
+                            new XAttribute("code", "quarter"),
+                            new XAttribute("label", "Quarter"),
+                            new XAttribute("shortName", "Qtr"),
+                            new XAttribute("id", ModelCalendar.QuarterStratumId),
                             new XAttribute("inUse", 1),
-                            new XAttribute("isDefault", 1))),
+                            new XElement(
+                                "stratum",
+                                new XAttribute("code", "month"),
+                                new XAttribute("label", "Month"),
+                                new XAttribute("shortName", "Mo"),
+                                new XAttribute("id", ModelCalendar.MonthStratumId),
+                                new XAttribute("inUse", 1),
+                                new XAttribute("isDefault", 1)))),
                     years.Select(y => PeriodElement(y, legacy))));
         }
 
@@ -456,7 +463,7 @@ namespace PlanningService
                 new XAttribute("shortName", period.ShortName),
                 new XAttribute("stratumId", period.StratumId),
                 period.IsMonth ? new XAttribute("timeslot", period.Timeslot) : null,
-                new XAttribute("encodedTimePeriod", (period.IsMonth ? "m" : "y") + period.Id.ToString(CultureInfo.InvariantCulture)),
+                new XAttribute("encodedTimePeriod", (period.IsMonth ? "m" : period.StratumId == ModelCalendar.QuarterStratumId ? "q" : "y") + period.Id.ToString(CultureInfo.InvariantCulture)),
                 new XAttribute("id", period.Id),
                 new XAttribute("start", period.Start.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture)),
                 new XAttribute("end", period.End.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture)),

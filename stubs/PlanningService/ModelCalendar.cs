@@ -1,4 +1,4 @@
-// Stands in for the maker's planning service: the served calendar of years and months.
+// Stands in for the maker's planning service: the served calendar of years, quarters and months.
 namespace PlanningService
 {
     using System;
@@ -8,19 +8,25 @@ namespace PlanningService
     using System.Xml.Linq;
 
     /// <summary>
-    /// The calendar of an instance: years of twelve months each, built from the model's year list.
+    /// The calendar of an instance: a standard calendar of years, each of four quarters of three
+    /// months, built from the model's year list.
     /// </summary>
     public sealed class ModelCalendar
     {
         /// <summary>
         /// The stratum id of years.
         /// </summary>
-        public const string YearStratumId = "1";
+        public const string YearStratumId = "3";
+
+        /// <summary>
+        /// The stratum id of quarters.
+        /// </summary>
+        public const string QuarterStratumId = "2";
 
         /// <summary>
         /// The stratum id of months.
         /// </summary>
-        public const string MonthStratumId = "2";
+        public const string MonthStratumId = "1";
 
         /// <summary>
         /// Gets the calendar id.
@@ -31,6 +37,11 @@ namespace PlanningService
         /// Gets the years in order.
         /// </summary>
         public List<ModelPeriod> Years { get; } = new List<ModelPeriod>();
+
+        /// <summary>
+        /// Gets all quarters in order.
+        /// </summary>
+        public List<ModelPeriod> Quarters { get; } = new List<ModelPeriod>();
 
         /// <summary>
         /// Gets all months in order; a month's index is its timeslot.
@@ -63,23 +74,45 @@ namespace PlanningService
                     End = start.AddYears(1).AddDays(-1),
                 };
 
-                for (int month = 0; month < 12; month++)
+                for (int quarterIndex = 0; quarterIndex < 4; quarterIndex++)
                 {
-                    DateTime monthStart = start.AddMonths(month);
-                    var period = new ModelPeriod
+                    DateTime quarterStart = start.AddMonths(quarterIndex * 3);
+                    var quarter = new ModelPeriod
                     {
-                        Id = (year.Id * 100) + month + 1,
-                        Code = year.Code + "M" + (month + 1).ToString("00", CultureInfo.InvariantCulture),
-                        Label = monthStart.ToString("MMM yyyy", CultureInfo.InvariantCulture),
-                        ShortName = monthStart.ToString("MMM", CultureInfo.InvariantCulture),
-                        StratumId = MonthStratumId,
-                        Start = monthStart,
-                        End = monthStart.AddMonths(1).AddDays(-1),
-                        Timeslot = calendar.Months.Count,
+                        Id = (year.Id * 10) + quarterIndex + 1,
+                        Code = year.Code + "Q" + (quarterIndex + 1).ToString(CultureInfo.InvariantCulture),
+                        Label = "Q" + (quarterIndex + 1).ToString(CultureInfo.InvariantCulture) + " " + year.Label,
+                        ShortName = "Q" + (quarterIndex + 1).ToString(CultureInfo.InvariantCulture),
+                        StratumId = QuarterStratumId,
+                        Start = quarterStart,
+                        End = quarterStart.AddMonths(3).AddDays(-1),
                         Parent = year,
                     };
-                    year.Children.Add(period);
-                    calendar.Months.Add(period);
+
+                    for (int month = quarterIndex * 3; month < (quarterIndex * 3) + 3; month++)
+                    {
+                        DateTime monthStart = start.AddMonths(month);
+                        var period = new ModelPeriod
+                        {
+                            Id = (year.Id * 100) + month + 1,
+                            Code = year.Code + "M" + (month + 1).ToString("00", CultureInfo.InvariantCulture),
+                            Label = monthStart.ToString("MMM yyyy", CultureInfo.InvariantCulture),
+                            ShortName = monthStart.ToString("MMM", CultureInfo.InvariantCulture),
+                            StratumId = MonthStratumId,
+                            Start = monthStart,
+                            End = monthStart.AddMonths(1).AddDays(-1),
+                            Timeslot = calendar.Months.Count,
+                            Parent = year,
+                        };
+                        period.Months.Add(period);
+                        quarter.Children.Add(period);
+                        quarter.Months.Add(period);
+                        year.Months.Add(period);
+                        calendar.Months.Add(period);
+                    }
+
+                    year.Children.Add(quarter);
+                    calendar.Quarters.Add(quarter);
                 }
 
                 calendar.Years.Add(year);
@@ -89,11 +122,11 @@ namespace PlanningService
         }
 
         /// <summary>
-        /// Finds a year or month by id or code.
+        /// Finds a year, quarter or month by id or code.
         /// </summary>
         public ModelPeriod Find(string idOrCode)
         {
-            return this.Years.Concat(this.Months).FirstOrDefault(
+            return this.Years.Concat(this.Quarters).Concat(this.Months).FirstOrDefault(
                 p => p.Id.ToString(CultureInfo.InvariantCulture) == idOrCode || p.Code == idOrCode);
         }
     }

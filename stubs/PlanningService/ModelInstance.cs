@@ -130,8 +130,8 @@ namespace PlanningService
                 return new List<ModelPeriod>();
             }
 
-            int first = start.IsMonth ? start.Timeslot : start.Children.First().Timeslot;
-            int last = end.IsMonth ? end.Timeslot : end.Children.Last().Timeslot;
+            int first = start.Months.First().Timeslot;
+            int last = end.Months.Last().Timeslot;
             return this.Calendar.Months.Where(m => m.Timeslot >= first && m.Timeslot <= last).ToList();
         }
 
@@ -141,7 +141,7 @@ namespace PlanningService
         /// </summary>
         public double? Sum(string versionId, IEnumerable<ModelNode> levels, ModelNode account, ModelPeriod period)
         {
-            IEnumerable<ModelPeriod> months = period.IsMonth ? new[] { period } : period.Children;
+            IEnumerable<ModelPeriod> months = period.Months;
             double total = 0;
             bool any = false;
             lock (this.sync)

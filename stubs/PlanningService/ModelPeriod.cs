@@ -1,4 +1,4 @@
-// Stands in for the maker's planning service: a time period (a year or one of its months) of the
+// Stands in for the maker's planning service: a time period (a year, a quarter or a month) of the
 // served calendar.
 namespace PlanningService
 {
@@ -6,12 +6,13 @@ namespace PlanningService
     using System.Collections.Generic;
 
     /// <summary>
-    /// A period of the calendar: a year with its months, or a month.
+    /// A period of the calendar: a year with its quarters, a quarter with its months, or a month.
     /// </summary>
     public sealed class ModelPeriod
     {
         /// <summary>
-        /// Gets or sets the numeric id, e.g. 2025 for a year and 202501 for its first month.
+        /// Gets or sets the numeric id, e.g. 2025 for a year, 20251 for its first quarter and 202501
+        /// for its first month.
         /// </summary>
         public int Id { get; set; }
 
@@ -31,7 +32,7 @@ namespace PlanningService
         public string ShortName { get; set; }
 
         /// <summary>
-        /// Gets or sets the stratum id (1 for years, 2 for months).
+        /// Gets or sets the stratum id (3 for years, 2 for quarters, 1 for months).
         /// </summary>
         public string StratumId { get; set; }
 
@@ -51,14 +52,19 @@ namespace PlanningService
         public int Timeslot { get; set; } = -1;
 
         /// <summary>
-        /// Gets or sets the parent year of a month.
+        /// Gets or sets the year of a quarter or month.
         /// </summary>
         public ModelPeriod Parent { get; set; }
 
         /// <summary>
-        /// Gets the months of a year.
+        /// Gets the periods of the next stratum down: the quarters of a year, the months of a quarter.
         /// </summary>
         public List<ModelPeriod> Children { get; } = new List<ModelPeriod>();
+
+        /// <summary>
+        /// Gets the months the period covers, in order (a month covers itself).
+        /// </summary>
+        public List<ModelPeriod> Months { get; } = new List<ModelPeriod>();
 
         /// <summary>
         /// Gets a value indicating whether the period is a month (a leaf of the calendar).

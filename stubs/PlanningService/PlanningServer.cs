@@ -43,6 +43,7 @@ namespace PlanningService
             ["getRowDetailsUrl"] = MetadataCalls.GetRowDetailsUrl,
             ["getSheetFilterUrl"] = MetadataCalls.GetSheetFilterUrl,
             ["excelPlanning"] = SheetCalls.ExcelPlanning,
+            ["customReportValues"] = ReportCalls.CustomReportValues,
         };
 
         private readonly HttpListener listener = new HttpListener();

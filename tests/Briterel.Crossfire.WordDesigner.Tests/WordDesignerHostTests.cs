@@ -46,7 +46,7 @@ namespace Briterel.Crossfire.WordDesigner.Tests
         [Fact]
         public void Linking_to_a_file_that_is_no_workbook_is_refused()
         {
-            string notes = Path.Combine(this.host.Home, "notes.txt");
+            string notes = Path.Combine(this.host.HomeDirectory, "notes.txt");
             File.WriteAllText(notes, "Sales grew.");
 
             string output = this.host.Run("autoclick OK", "ribbon", "press LinkToWorkbookButton", "fill 8 " + notes, "click Open");

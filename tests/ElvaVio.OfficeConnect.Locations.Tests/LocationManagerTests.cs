@@ -22,7 +22,7 @@ namespace ElvaVio.OfficeConnect.Locations.Tests
             var cache = useCache ? manager.CreateCache() : null;
             var cellInfo = LocationHelper.GetLocationInfo("Book1", Sheet, new CellAddress(4, 2));
 
-            Assert.Null(manager.GetLocation(cellInfo, false, cache));
+            Assert.IsNotType<CellReferenceLocationInfo>(manager.GetLocation(cellInfo, false, cache).LocationInfo);
             var created = manager.GetLocation(cellInfo, true, cache);
             Assert.Equal(created, manager.GetLocation(cellInfo, false, cache));
             Assert.True(manager.ContainsLocation(new[] { cellInfo }));
@@ -32,7 +32,7 @@ namespace ElvaVio.OfficeConnect.Locations.Tests
 
             var moved = manager.GetLocation(LocationHelper.GetLocationInfo("Book1", Sheet, created.LocationInfo), false, cache);
             Assert.Equal(new CellAddress(7, 2), moved.GetCellAddress());
-            Assert.Null(manager.GetLocation(cellInfo, false, cache));
+            Assert.IsNotType<CellReferenceLocationInfo>(manager.GetLocation(cellInfo, false, cache).LocationInfo);
 
             manager.RemoveLocation(moved);
             Assert.False(manager.ContainsLocation(new[] { moved.LocationInfo }));

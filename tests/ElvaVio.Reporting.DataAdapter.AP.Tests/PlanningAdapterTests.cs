@@ -6,6 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using ElvaVio.Common;
 using ElvaVio.Connection;
+using ElvaVio.Planning;
 using ElvaVio.Planning.Common;
 using Xunit;
 
@@ -13,7 +14,8 @@ namespace ElvaVio.Reporting.DataAdapter.AP.Tests
 {
     /// <summary>
     /// The service adapter as the Reporting add-in drives it: log-in, the instances Office Connect
-    /// may use, and the report elements of an instance, all from the planning service.
+    /// may use, the report elements of an instance and the values of a report, all from the
+    /// planning service.
     /// </summary>
     public class PlanningAdapterTests : IClassFixture<PlanningServiceProcess>
     {
@@ -45,6 +47,46 @@ namespace ElvaVio.Reporting.DataAdapter.AP.Tests
         }
 
         [Fact]
+        public async Task TheAdapterReadsTheValuesOfAReportGridFromTheService()
+        {
+            // Rows: revenue and its accounts; columns: the year 2026, its first quarter and month;
+            // for the budget of the whole company (the levels below it hold the values).
+            string[] rows = { "Revenue", "Product Revenue", "Service Revenue" };
+            string[] columns = { "FY 2026", "Q1 FY 2026", "Jan 2026" };
+
+            Func<string, string, decimal?> values = await this.GetValuesAsync(rows, columns, false);
+
+            Assert.Equal(
+                new[] { "441000 441000 175000", "396000 396000 130000", "45000 45000 45000" },
+                rows.Select(row => string.Join(" ", columns.Select(column => values(row, column)))));
+        }
+
+        [Theory]
+        [InlineData("Jan 2026+Feb 2026", 262000)]
+        [InlineData("Mar 2026+year to Date", 396000)]
+        [InlineData("Q1 FY 2026+quarter to Date", 396000)]
+        [InlineData("Feb 2026+Beginning Balance (month)", 130000)]
+        [InlineData("May 2026+Beginning Balance (quarter)", 134000)]
+        public async Task SeveralPeriodsAddUpAndAContextTurnsAPeriodIntoItsPeriodToDateOrThePriorBalance(string column, int value)
+        {
+            Func<string, string, decimal?> values = await this.GetValuesAsync(new[] { "Product Revenue" }, new[] { column }, false);
+
+            Assert.Equal(value, values("Product Revenue", column));
+        }
+
+        [Theory]
+        [InlineData(false, null)]
+        [InlineData(true, 0)]
+        public async Task ARowWithoutValuesIsLeftOutUnlessZeroResultsAreAskedFor(bool includeZeroResults, int? value)
+        {
+            // Rent holds actuals only, nothing in the budget.
+            Func<string, string, decimal?> values = await this.GetValuesAsync(new[] { "Product Revenue", "Rent" }, new[] { "FY 2026" }, includeZeroResults);
+
+            Assert.Equal(396000, values("Product Revenue", "FY 2026"));
+            Assert.Equal(value, values("Rent", "FY 2026"));
+        }
+
+        [Fact]
         public async Task ANewSessionFirstReportsTheLastSessionsElementsFromTheCacheThenTheServices()
         {
             // The cache lies in the user's local application data, which Mono finds through XDG_DATA_HOME.
@@ -62,7 +104,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP.Tests
                     await adapter.RetrieveReportElementsAsync((await adapter.GetDataInstancesAsync()).DataInstances.Single(), false, CancellationToken.None);
                 }
 
-                string trees = "Accounts:9,Time:32,Levels:5,Versions:4,Currencies:2,Attributes:2,Dimensions:8";
+                string trees = "Accounts:9,Time:40,Levels:5,Versions:4,Currencies:2,Attributes:2,Dimensions:8";
                 Assert.Equal(new[] { (false, trees), (true, trees) }, reported);
             }
             finally
@@ -100,6 +142,37 @@ namespace ElvaVio.Reporting.DataAdapter.AP.Tests
             PlanningAdapter adapter = this.CreateAdapter("wrong");
 
             await Assert.ThrowsAsync<AuthenticationException>(() => adapter.ValidateCredentialAsync());
+        }
+
+        /// <summary>
+        /// Asks the adapter for the values of a grid (a coordinate joins names with "+") for the
+        /// budget of the whole company, and reads them back by row and column.
+        /// </summary>
+        private async Task<Func<string, string, decimal?>> GetValuesAsync(string[] rows, string[] columns, bool includeZeroResults)
+        {
+            PlanningAdapter adapter = this.CreateAdapter("plan-2025");
+            await adapter.ValidateCredentialAsync();
+            DataInstance demo = (await adapter.GetDataInstancesAsync()).DataInstances.Single();
+            ReportElementResult elements = await adapter.RetrieveReportElementsAsync(demo, false, CancellationToken.None);
+            IEnumerable<ReportElementIdentity> Ids(string names) => names.Split('+').Select(name => (ReportElementIdentity)elements.ElementTrees.SelectMany(t => t.Descendants).First(n => n.Value.Name == name).Value.Id);
+
+            var request = new ReportValueRequest { IncludeZeroResults = includeZeroResults };
+            ReportAxis rowAxis = request.AddAxis(0);
+            foreach (string row in rows)
+            {
+                rowAxis.AddCoordinate(Ids(row));
+            }
+
+            ReportAxis columnAxis = request.AddAxis(1);
+            foreach (string column in columns)
+            {
+                columnAxis.AddCoordinate(Ids(column));
+            }
+
+            request.AddDefault(Ids("Budget 2026").Single());
+            request.AddDefault(Ids("Total Company").Single());
+            ReportValueResult result = await adapter.GetValuesAsync(demo, request, await adapter.GetCalendarsAsync(demo), CancellationToken.None);
+            return (row, column) => result.GetResult(Ids(row).Concat(Ids(column)).Concat(Ids("Budget 2026+Total Company")))?.Value;
         }
 
         private static ReportElementNode Tree(ReportElementResult elements, string name) => elements.ElementTrees.Single(t => t.Value.Name == name);

@@ -162,7 +162,9 @@ namespace ElvaVio.OfficeConnect.Locations.Spreadsheet
                 locationCache?.Clear();
             }
 
-            return found == null ? null : LocationFactory.Create(found);
+            // A cell with no stored reference gives a location that is not stored, holding the
+            // info as given: nothing is kept at it.
+            return found == null ? LocationFactory.Create(cellReference.CellLocationInfo) : LocationFactory.Create(found);
         }
 
         public override Task<IEnumerable<Location>> GetLocationsAsync(IEnumerable<ILocationInfo> locationsInfo)
@@ -214,14 +216,15 @@ namespace ElvaVio.OfficeConnect.Locations.Spreadsheet
 
             foreach (var locationInfo in locationsInfo)
             {
-                var location = await this.GetLocationAsync(locationInfo, false, locationCache).ConfigureAwait(false);
-                if (location != null)
+                var cellReference = ToCellReference(locationInfo);
+                var found = cellReference == null ? null : await this.FindAsync(cellReference, locationCache as LocationCache).ConfigureAwait(false);
+                if (cellReference == null || found != null)
                 {
-                    result.Add(location);
+                    result.Add(LocationFactory.Create((ILocationInfo)found ?? locationInfo));
                 }
                 else if (create)
                 {
-                    missing.Add(new CellReferenceLocationInfo(ToCellReference(locationInfo).CellLocationInfo));
+                    missing.Add(new CellReferenceLocationInfo(cellReference.CellLocationInfo));
                 }
             }
 

@@ -148,7 +148,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations.Properties
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to (Criteria - {0})* - #{1}.
+        ///   Looks up a localized string similar to (Criteria - {0}) - #{1}.
         /// </summary>
         internal static string RepeatingReportSheetNameWithUniqueIdFormat {
             get {
@@ -166,7 +166,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations.Properties
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to ({0})* - #{1}.
+        ///   Looks up a localized string similar to ({0}) - #{2}.
         /// </summary>
         internal static string ShowDetailSheetNameWithUniqueIdFormat {
             get {
@@ -175,7 +175,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations.Properties
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to (View By - {0})*.
+        ///   Looks up a localized string similar to (View By - {0}).
         /// </summary>
         internal static string ViewBySheetNameFormat {
             get {
@@ -184,7 +184,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations.Properties
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to (View By - {0})* - #{1}.
+        ///   Looks up a localized string similar to (View By - {0}) - #{2}.
         /// </summary>
         internal static string ViewBySheetNameWithUniqueIdFormat {
             get {

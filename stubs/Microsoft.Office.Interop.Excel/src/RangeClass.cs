@@ -120,7 +120,7 @@ namespace Microsoft.Office.Interop.Excel
             {
                 int formulas = this.StoredCells().Count(c => c.Value.Formula != null);
                 long cells = this.Areas.Sum(a => (long)a.RowCount * a.ColumnCount);
-                return formulas == 0 ? false : formulas == cells ? true : (object)null;
+                return formulas == 0 ? false : formulas == cells ? true : (object)DBNull.Value;
             }
         }
 
