@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Windows.Forms;
 using Microsoft.Office.Core;
 using Microsoft.Office.Tools;
 using Excel = Microsoft.Office.Interop.Excel;
@@ -18,6 +19,7 @@ namespace ExcelHost
         private readonly TextReader input;
         private readonly TextWriter output;
         private readonly DialogResponder dialogs;
+        private readonly List<Form> windows = new List<Form>();
 
         public HostSession(TextReader input, TextWriter output)
         {
@@ -25,6 +27,7 @@ namespace ExcelHost
             this.output = output ?? throw new ArgumentNullException(nameof(output));
             this.Application = new Excel.ApplicationClass();
             this.Application.EnableEvents = true;
+            this.Application.WindowActivate += this.ShowWindow;
             this.Application.Workbooks.Add();
             this.dialogs = new DialogResponder(input, output);
         }
@@ -90,6 +93,24 @@ namespace ExcelHost
         {
             this.AddIn?.Stop();
             this.dialogs.Dispose();
+            this.windows.ForEach(w => w.Dispose());
+        }
+
+        /// <summary>
+        /// Gives a workbook window, as it is first activated, a native window (a form that is never
+        /// shown), as Excel shows each workbook in a window of its own: the add-in's message boxes
+        /// take the active window as their owner. The host subscribes before the add-in starts, so
+        /// the add-in sees the native window's handle.
+        /// </summary>
+        private void ShowWindow(Excel.Workbook workbook, Excel.Window window)
+        {
+            var stand = (Excel.WindowClass)window;
+            if (!this.windows.Any(w => w.Handle.ToInt32() == stand.Hwnd))
+            {
+                var form = new Form { Text = workbook.Name };
+                this.windows.Add(form);
+                stand.Hwnd = form.Handle.ToInt32();
+            }
         }
 
         public void Execute(IList<string> words)

@@ -3,16 +3,19 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Xml.Linq;
+using Microsoft.Office.Core;
 using Excel = Microsoft.Office.Interop.Excel;
 
 namespace ExcelHost
 {
     /// <summary>
     /// Opens and saves workbooks for the host. The Excel stand-in keeps workbooks in memory only,
-    /// so the host keeps them in a plain XML file: per worksheet its name, whether it is hidden,
-    /// its custom properties and the cells' contents (values, or formulas as typed). Opening loads
+    /// so the host keeps them in a plain XML file: the workbook's custom document properties and
+    /// custom XML parts (with their ids), and per worksheet its name, whether it is hidden, its
+    /// custom properties, its names and the cells' contents (values, or formulas as typed). Opening loads
     /// the file into a new workbook with Excel's events off, as Excel loads a file, and then
-    /// activates the workbook.
+    /// activates the workbook and raises WorkbookOpen; saving raises WorkbookBeforeSave (a handler
+    /// may cancel it) before the file is written and WorkbookAfterSave after.
     /// </summary>
     public static class WorkbookFile
     {
@@ -26,6 +29,17 @@ namespace ExcelHost
             try
             {
                 workbook = application.Workbooks.Add();
+                foreach (XElement property in file.Elements("property"))
+                {
+                    object value = (string)property.Attribute("type") == "date" ? (object)(DateTime)property.Attribute("value") : (string)property.Attribute("value");
+                    workbook.CustomDocumentProperties.Add((string)property.Attribute("name"), false, (string)property.Attribute("type") == "date" ? MsoDocProperties.msoPropertyTypeDate : MsoDocProperties.msoPropertyTypeString, value);
+                }
+
+                foreach (XElement part in file.Elements("customXml"))
+                {
+                    ((CustomXMLPartsClass)workbook.CustomXMLParts).Load((string)part.Attribute("id"), part.Elements().SingleOrDefault()?.ToString(SaveOptions.DisableFormatting) ?? string.Empty);
+                }
+
                 var sheets = file.Elements("worksheet").ToList();
                 for (int i = 0; i < sheets.Count; i++)
                 {
@@ -47,6 +61,11 @@ namespace ExcelHost
                     {
                         sheet.get_Range((string)cell.Attribute("ref")).Formula = cell.Value;
                     }
+
+                    foreach (XElement name in sheets[i].Elements("name"))
+                    {
+                        sheet.Names.Add((string)name.Attribute("name"), (string)name.Attribute("refersTo"));
+                    }
                 }
 
                 string active = (string)file.Attribute("activeSheet");
@@ -60,12 +79,31 @@ namespace ExcelHost
 
             workbook.Activate();
             workbook.Saved = true;
+            application.OnWorkbookOpen(workbook);
             return workbook;
         }
 
         public static void Save(Excel.Workbook workbook, string path)
         {
+            var application = (Excel.ApplicationClass)workbook.Application;
+            if (application.OnWorkbookBeforeSave(workbook, false))
+            {
+                return;
+            }
+
             var file = new XElement("workbook", new XAttribute("activeSheet", ((Excel.Worksheet)workbook.ActiveSheet).Name));
+            foreach (DocumentProperty property in workbook.CustomDocumentProperties)
+            {
+                file.Add(property.Value is DateTime date
+                    ? new XElement("property", new XAttribute("name", property.Name), new XAttribute("type", "date"), new XAttribute("value", date))
+                    : new XElement("property", new XAttribute("name", property.Name), new XAttribute("value", Convert.ToString(property.Value, CultureInfo.InvariantCulture))));
+            }
+
+            foreach (CustomXMLPart part in workbook.CustomXMLParts)
+            {
+                file.Add(new XElement("customXml", new XAttribute("id", part.Id), string.IsNullOrEmpty(part.XML) ? null : XElement.Parse(part.XML)));
+            }
+
             foreach (Excel.Worksheet sheet in workbook.Worksheets)
             {
                 var element = new XElement("worksheet", new XAttribute("name", sheet.Name));
@@ -93,11 +131,17 @@ namespace ExcelHost
                     }
                 }
 
+                foreach (Excel.Name name in sheet.Names)
+                {
+                    element.Add(new XElement("name", new XAttribute("name", name.Name.Split('!').Last()), new XAttribute("refersTo", name.Value)));
+                }
+
                 file.Add(element);
             }
 
             file.Save(path);
             workbook.Saved = true;
+            application.OnWorkbookAfterSave(workbook, true);
         }
     }
 }

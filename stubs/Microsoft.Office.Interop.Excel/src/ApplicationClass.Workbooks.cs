@@ -1,8 +1,9 @@
 // Stand-in for the Excel application (Microsoft.Office.Interop.Excel), continued: the events of
 // workbooks and their windows (created, activated, deactivated, closing, opened, saving). Excel is a
 // host program and cannot run here; the in-memory model raises the events of its own actions
-// (adding, activating and closing workbooks); it opens and saves no files, so it raises no
-// WorkbookOpen, WorkbookBeforeSave or WorkbookAfterSave.
+// (adding, activating and closing workbooks); it opens and saves no files itself, so the host
+// program that reads and writes a workbook's file has it raise WorkbookOpen, WorkbookBeforeSave and
+// WorkbookAfterSave, as Excel raises them around its own file work.
 namespace Microsoft.Office.Interop.Excel
 {
     /// <summary>
@@ -67,6 +68,43 @@ namespace Microsoft.Office.Interop.Excel
             if (this.EnableEvents)
             {
                 this.NewWorkbook?.Invoke(workbook);
+            }
+        }
+
+        /// <summary>
+        /// Raises WorkbookOpen when events are enabled, once a workbook is loaded from its file.
+        /// </summary>
+        public void OnWorkbookOpen(Workbook workbook)
+        {
+            if (this.EnableEvents)
+            {
+                this.WorkbookOpen?.Invoke(workbook);
+            }
+        }
+
+        /// <summary>
+        /// Raises WorkbookBeforeSave when events are enabled, before a workbook is written to its
+        /// file, and tells whether a handler cancelled the save.
+        /// </summary>
+        public bool OnWorkbookBeforeSave(Workbook workbook, bool saveAsUI)
+        {
+            bool cancel = false;
+            if (this.EnableEvents)
+            {
+                this.WorkbookBeforeSave?.Invoke(workbook, saveAsUI, ref cancel);
+            }
+
+            return cancel;
+        }
+
+        /// <summary>
+        /// Raises WorkbookAfterSave when events are enabled, once a workbook is written to its file.
+        /// </summary>
+        public void OnWorkbookAfterSave(Workbook workbook, bool success)
+        {
+            if (this.EnableEvents)
+            {
+                this.WorkbookAfterSave?.Invoke(workbook, success);
             }
         }
 

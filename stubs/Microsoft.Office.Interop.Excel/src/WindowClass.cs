@@ -21,10 +21,11 @@ namespace Microsoft.Office.Interop.Excel
 
         /// <inheritdoc />
         /// <remarks>
-        /// No native window exists: the handle is a number that tells the windows apart (as the
-        /// handles of Excel's workbook windows do), not a handle the operating system knows.
+        /// The in-memory model makes no native window: the handle is a number that tells the windows
+        /// apart (as the handles of Excel's workbook windows do), until the host program that shows
+        /// the window gives it the handle of its native window.
         /// </remarks>
-        public int Hwnd { get; } = System.Threading.Interlocked.Increment(ref lastHandle);
+        public int Hwnd { get; set; } = System.Threading.Interlocked.Increment(ref lastHandle);
 
         /// <inheritdoc />
         public dynamic Selection => this.workbook.ActiveSheet.Selection;

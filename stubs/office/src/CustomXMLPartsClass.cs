@@ -48,6 +48,20 @@ namespace Microsoft.Office.Core
             return part;
         }
 
+        /// <summary>
+        /// Adds a part that a document file holds, with the id it was stored under, as the host
+        /// loads a file's parts.
+        /// </summary>
+        /// <param name="id">The stored id of the part, a GUID in braces.</param>
+        /// <param name="xml">The XML of the part.</param>
+        /// <returns>The part.</returns>
+        public CustomXMLPart Load(string id, string xml)
+        {
+            var part = new CustomXMLPartClass(id, xml, p => this.parts.Remove(p), this.application);
+            this.parts.Add(part);
+            return part;
+        }
+
         /// <inheritdoc />
         public CustomXMLPart SelectByID(string Id)
         {
