@@ -100,7 +100,8 @@ namespace ElvaVio.Reporting.DataAdapter.Mock
 
         public override ConnectionInfo CreateConnectionInfo()
         {
-            return new ConnectionInfo();
+            // The connection names this adapter, through which its report documents are loaded.
+            return new ConnectionInfo(new ConnectionPropertyCollection(new[] { new ConnectionProperty(nameof(ConnectionInfo.DataAdapterId), AdapterId.ToString(CultureInfo.InvariantCulture)) }));
         }
 
         protected override DataInstanceResult GetDataInstancesInternal()

@@ -15,7 +15,7 @@ namespace CrossfireDesigner.Tests
         [Fact]
         public void OpeningAReportAndLoggingInEnablesTheReportCommands()
         {
-            using (var host = NewHost())
+            using (var host = new HostProcess())
             {
                 string output = host.Run(Commands(new[] { "open reporting/report.xml" }, LogIn, new[] { "ribbon", "quit" }));
 
@@ -28,7 +28,7 @@ namespace CrossfireDesigner.Tests
         [Fact]
         public void AReportOpenedAfterLogInIsLoadedToo()
         {
-            using (var host = NewHost())
+            using (var host = new HostProcess())
             {
                 string output = host.Run(Commands(LogIn, new[] { "open reporting/report.xml", "ribbon", "quit" }));
 
@@ -39,7 +39,7 @@ namespace CrossfireDesigner.Tests
         [Fact]
         public void ClearDataWritesTheReplacementTextIntoTheReportsCells()
         {
-            using (var host = NewHost())
+            using (var host = new HostProcess())
             {
                 string output = host.Run(Commands(new[] { "open reporting/report.xml" }, LogIn, new[] { "press ResetDataWithDefault", "print", "quit" }));
 
@@ -52,7 +52,7 @@ namespace CrossfireDesigner.Tests
         [InlineData("CrossTracksBriterelButton", "Adaptive Cells")]
         public void AReportsDisplayToggleTurnsOver(string control, string label)
         {
-            using (var host = NewHost())
+            using (var host = new HostProcess())
             {
                 string output = host.Run(Commands(new[] { "open reporting/report.xml" }, LogIn, new[] { "press " + control, "ribbon", "quit" }));
 
@@ -63,7 +63,7 @@ namespace CrossfireDesigner.Tests
         [Fact]
         public void AReportSavedByTheHostOpensAsAReportAgain()
         {
-            using (var host = NewHost())
+            using (var host = new HostProcess())
             {
                 string copy = Path.Combine(host.HomeDirectory, "copy.xml");
                 host.Run("open reporting/report.xml", "save \"" + copy + "\"", "quit");
@@ -78,7 +78,7 @@ namespace CrossfireDesigner.Tests
         [Fact]
         public void RepeatingReportsOffersTheElementTypeOfTheReportsRows()
         {
-            using (var host = NewHost())
+            using (var host = new HostProcess())
             {
                 string output = host.Run(Commands(new[] { "open reporting/report.xml" }, LogIn, new[] { "autoclick off", "press RepeatingReportsButton", "click Cancel", "quit" }));
 
@@ -91,24 +91,12 @@ namespace CrossfireDesigner.Tests
         [Fact]
         public void ExpandOnACellWithoutElementsSaysThereIsNothingToExpand()
         {
-            using (var host = NewHost())
+            using (var host = new HostProcess())
             {
                 string output = host.Run(Commands(new[] { "open reporting/report.xml" }, LogIn, new[] { "select D6", "press ExpandButton", "quit" }));
 
                 Assert.Contains("There are no elements to expand.", output);
             }
-        }
-
-        /// <summary>
-        /// A host whose user has the connection to the mock adapter, as the installer writes it.
-        /// </summary>
-        private static HostProcess NewHost()
-        {
-            var host = new HostProcess();
-            string folder = Path.Combine(host.HomeDirectory, ".config", "ElvaVio");
-            Directory.CreateDirectory(folder);
-            File.Copy(Path.Combine(HostProcess.BaseDirectory, "reporting", "connections.config"), Path.Combine(folder, "connections.config"));
-            return host;
         }
 
         private static string[] Commands(params string[][] parts)
