@@ -60,30 +60,7 @@ namespace ExcelHost
         /// </summary>
         public void Run()
         {
-            string line;
-            while ((line = this.input.ReadLine()) != null)
-            {
-                List<string> words = CommandLine.Split(line);
-                if (words.Count == 0 || words[0].StartsWith("#", StringComparison.Ordinal))
-                {
-                    continue;
-                }
-
-                this.output.WriteLine("> " + line);
-                if (string.Equals(words[0], "quit", StringComparison.OrdinalIgnoreCase))
-                {
-                    break;
-                }
-
-                try
-                {
-                    this.Execute(words);
-                }
-                catch (Exception exception)
-                {
-                    this.output.WriteLine("error: {0}: {1}", exception.GetType().Name, exception.Message);
-                }
-            }
+            CommandLine.Run(this.input, this.output, this.Execute);
         }
 
         /// <summary>
