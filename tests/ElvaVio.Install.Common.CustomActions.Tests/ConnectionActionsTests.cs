@@ -41,5 +41,29 @@ namespace ElvaVio.Install.Common.CustomActions.Tests
             Assert.Equal(ActionResult.Failure, ConnectionActions.ProcessConnectionConfig(session));
             Assert.Contains(session.LogMessages, message => message.StartsWith("The specified config file path is not valid.") && message.EndsWith("missing.config"));
         }
+
+        [Fact]
+        public void ProcessConnectionConfig_LeavesOutAConnectionMissingARequiredValueThoughItHasAnOptionalOne()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "connections.config"),
+                "<connections><connection name=\"complete\"><Server>https://a.example.test</Server><Database>A</Database></connection>" +
+                "<connection name=\"noDatabase\"><Server>https://b.example.test</Server><Timeout>30</Timeout></connection></connections>");
+            string tables = Path.Combine(folder, "own.tables");
+            File.WriteAllText(tables,
+                "[ProcessConnectionConfig]\nConfigPath | RegistryKeyPath | ComponentName | RequiredValueNames | OptionalValueNames\n" +
+                "[SourceDir]connections.config | Key | Component | Server=Url,Database | Timeout\n\n" +
+                "[Registry]\nRegistry | Root | Key | Name | Value | Component_\n");
+            Session session = new Session(new Database(tables));
+            session["SourceDir"] = folder + Path.DirectorySeparatorChar;
+
+            Assert.Equal(ActionResult.Success, ConnectionActions.ProcessConnectionConfig(session));
+
+            Table registry = session.Database.Tables.Single(table => table.Name == "Registry");
+            Assert.Equal(new[] { "Url", "Database" }, registry.TemporaryRows.Select(row => (string)row[3]).ToArray());
+            Assert.All(registry.TemporaryRows, row => Assert.EndsWith("complete", (string)row[2]));
+            Assert.Contains(session.LogMessages, message => message.Contains("\"Database\" for connection \"noDatabase\" was not found"));
+        }
     }
 }

@@ -179,13 +179,19 @@ namespace ElvaVio.Install.Common.CustomActions
                     {
                         session.Log("Required element \"{0}\" for connection \"{1}\" was not found, or its value is null, empty or whitespace.", newValueName, name);
                         // break stops reading required values, so this connection ends up with too
-                        // few values and is dropped below.
+                        // few values and is dropped.
                         break;
                     }
 
                     session.Log("Adding required element \"{0}\" with value \"{1}\" for connection \"{2}\".", newValueName, element.Value, name);
                     // Dictionary.Add throws if two names map to the same registry value name.
                     connectionItem.Values.Add(newValueName, element.Value);
+                }
+
+                // A connection missing a required value is dropped before optional values are read.
+                if (connectionItem.Values.Count < valueNames.Length)
+                {
+                    continue;
                 }
 
                 foreach (string optionalValueName in optionalValueNamesStrings)
@@ -209,13 +215,6 @@ namespace ElvaVio.Install.Common.CustomActions
 
                     session.Log("Adding optional element \"{0}\" with value \"{1}\" for connection \"{2}\".", newOptionalValueName, element.Value, name);
                     connectionItem.Values.Add(newOptionalValueName, element.Value);
-                }
-
-                // Optional values count toward this total, so a connection missing one required
-                // value can still pass when it has enough optional ones.
-                if (connectionItem.Values.Count < valueNames.Length)
-                {
-                    continue;
                 }
 
                 connections.Add(connectionItem);
