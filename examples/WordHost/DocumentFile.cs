@@ -15,7 +15,8 @@ namespace WordHost
     /// Opens and saves documents for the host. The Word stand-in keeps documents in memory only,
     /// so the host keeps them in Word (.docx) files: the paragraphs' text, the tables, the bookmarks
     /// and the custom XML parts. Opening inserts the file into a new document, as Word's
-    /// Range.InsertFile does, and takes the file's custom XML parts.
+    /// Range.InsertFile does, and takes the file's custom XML parts. Saving raises DocumentBeforeSave
+    /// first, as Word does (a handler may cancel it).
     /// </summary>
     public static class DocumentFile
     {
@@ -51,6 +52,12 @@ namespace WordHost
 
         public static void Save(Word.Document document, string path)
         {
+            var application = (Word.ApplicationClass)document.Application;
+            if (application.OnDocumentBeforeSave(document, false))
+            {
+                return;
+            }
+
             var writer = new BodyWriter(document);
             using (WordprocessingDocument package = WordprocessingDocument.Create(path, WordprocessingDocumentType.Document))
             {

@@ -161,8 +161,8 @@ namespace WordHost
 
         /// <summary>
         /// Prints the document as it reads: each paragraph with its character positions, each table
-        /// as a grid; then its bookmarks (the hidden ones too, as the designer's markup is), content
-        /// controls and custom XML parts.
+        /// as a grid; then its bookmarks (the hidden ones too, as the designer's markup is), highlighted
+        /// text, content controls and custom XML parts.
         /// </summary>
         private void Print(Word.Document document)
         {
@@ -197,6 +197,13 @@ namespace WordHost
 
             bookmarks.ShowHidden = hidden;
 
+            List<string> highlights = Highlights(document).ToList();
+            if (highlights.Count > 0)
+            {
+                this.output.WriteLine("highlights:");
+                highlights.ForEach(line => this.output.WriteLine("  " + line));
+            }
+
             if (document.ContentControls.Count > 0)
             {
                 this.output.WriteLine("content controls:");
@@ -212,6 +219,41 @@ namespace WordHost
                 foreach (CustomXMLPart part in document.CustomXMLParts)
                 {
                     this.output.WriteLine("  " + Shorten(part.XML));
+                }
+            }
+        }
+
+        /// <summary>
+        /// Gets the runs of highlighted text, each with its colour, as Word shows the colour of each
+        /// character.
+        /// </summary>
+        private static IEnumerable<string> Highlights(Word.Document document)
+        {
+            Word.Range character = document.Content;
+            int length = character.End;
+            int start = 0;
+            Word.WdColorIndex color = Word.WdColorIndex.wdNoHighlight;
+            for (int position = 0; position <= length; position++)
+            {
+                Word.WdColorIndex next = Word.WdColorIndex.wdNoHighlight;
+                if (position < length)
+                {
+                    character.Start = position;
+                    character.End = position + 1;
+                    next = character.HighlightColorIndex;
+                }
+
+                if (next != color)
+                {
+                    if (color != Word.WdColorIndex.wdNoHighlight)
+                    {
+                        character.Start = start;
+                        character.End = position;
+                        yield return string.Format(CultureInfo.InvariantCulture, "[{0}-{1}] {2} \"{3}\"", start, position, color, Visible(character.Text));
+                    }
+
+                    start = position;
+                    color = next;
                 }
             }
         }

@@ -36,7 +36,7 @@ namespace Briterel.Crossfire.WordDesigner.Tests
         }
 
         [Fact]
-        public void A_value_linked_into_a_paragraph_is_kept_in_the_document_and_found_again_when_it_is_opened()
+        public void A_value_linked_into_a_paragraph_and_saved_with_Word_is_kept_in_the_document_and_found_again_when_it_is_opened()
         {
             string file = Path.Combine(this.session.Folder, "linked.docx");
             this.session.NewDocument("type Sales grew.", "type Total sales: 1,000", "select 1,000");
@@ -44,7 +44,6 @@ namespace Briterel.Crossfire.WordDesigner.Tests
 
             Assert.True(DocumentData.MyDesignTemplate.TryCreateCellLevelLink("1,250", "Total", false, out string cellId));
             LinkTo(design, "Total", cellId, 1, 1);
-            WordControlsInteractionManager.TheMgr.SaveFolio(design.GetDocumentContainerIdentity(), file, false);
             this.session.Run("save " + file, "open " + file, "select 1,250");
 
             WordDesignDocument opened = this.session.DesignDocument();
@@ -75,6 +74,26 @@ namespace Briterel.Crossfire.WordDesigner.Tests
             Assert.Equal(new[] { "1:0", "2:1", "3:2" }, table.GetColumns().Select(c => c.Column + ":" + c.ExcelLinkId));
             Assert.Equal("Q2\r\a30\r\a40\r\a\r\a", this.session.Bookmark(table.GetRows()[2].Id.ToString()).Range.Text);
             Assert.Equal(tableBlockId, WordControlsInteractionManager.GetCurrentlySelectedLinkedStringId(design.GetDocumentContainerIdentity(), design));
+        }
+
+        [Fact]
+        public void Highlight_Results_colours_the_linked_values_and_gives_them_back_their_own_colours_when_it_is_turned_off()
+        {
+            this.session.NewDocument("type Total sales: 1,000", "select 1,000");
+            WordDesignDocument design = this.session.DesignDocument();
+            Assert.True(DocumentData.MyDesignTemplate.TryCreateCellLevelLink("1,250", "Total", false, out string cellId));
+            LinkTo(design, "Total", cellId, 1, 1);
+            Word.Range value = this.session.Bookmark(cellId).Range;
+            Word.Range comma = value.Duplicate;
+            comma.Start = value.Start + 1;
+            comma.End = value.Start + 2;
+            comma.HighlightColorIndex = (Word.WdColorIndex)7;
+
+            this.session.Run("press HighlightResultsButton");
+            Assert.Equal(Word.WdColorIndex.wdBrightGreen, value.HighlightColorIndex);
+
+            this.session.Run("press HighlightResultsButton");
+            Assert.Equal(new[] { 0, 7, 0, 0, 0 }, Enumerable.Range(value.Start, 5).Select(p => { comma.Start = p; comma.End = p + 1; return (int)comma.HighlightColorIndex; }));
         }
 
         /// <summary>

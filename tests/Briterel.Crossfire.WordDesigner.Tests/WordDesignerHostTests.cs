@@ -36,7 +36,7 @@ namespace Briterel.Crossfire.WordDesigner.Tests
 
             Assert.Contains("button LinkToWorkbookButton \"Link to Workbook\"", output);
             Assert.Contains("dialog \"Select Excel with Data\":", output);
-            Assert.DoesNotContain("Linking not supported message", output);
+            Assert.DoesNotContain("Only Excel workbooks", output);
             string[] document = Printed(output);
             Assert.Contains("  [0-22] Total sales for 2025:", document);
             Assert.DoesNotContain(document, line => line.Contains(" table "));
@@ -51,7 +51,7 @@ namespace Briterel.Crossfire.WordDesigner.Tests
 
             string output = this.host.Run("autoclick OK", "ribbon", "press LinkToWorkbookButton", "fill 8 " + notes, "click Open");
 
-            Assert.Contains("Linking not supported message", output);
+            Assert.Contains("Only Excel workbooks (.xlsx, .xlsm or .xlsxai files) can be linked.", output);
             Assert.DoesNotContain("TabbedPaneHostControl", output);
         }
 

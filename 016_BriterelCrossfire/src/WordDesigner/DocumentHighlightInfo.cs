@@ -9,9 +9,9 @@ namespace Briterel.Crossfire.WordDesigner
     {
         public HighlightTypes CurrentHighlightTypes { get; set; }
         /// <summary>
-        /// Highlighting starts enabled for each new document.
+        /// Highlighting starts off for each new document: nothing is highlighted until it is turned on.
         /// </summary>
-        public bool IsHighlightingEnabled { get; set; } = true;
+        public bool IsHighlightingEnabled { get; set; }
         /// <summary>
         /// Three separate caches: the untouched original range styles, the original styles as they
         /// may be adjusted, and temporary styles.

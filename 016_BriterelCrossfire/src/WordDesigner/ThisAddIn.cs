@@ -44,6 +44,7 @@ namespace Briterel.Crossfire.WordDesigner
             DocumentData.MyDesignTemplate = this.designTemplate;
             WordControlsInteractionManager.TheMgr.InitializeDocumentDataManager();
             WordControlsInteractionManager.TheMgr.DesignerEventRouter.BeforeSave += this.designTemplate.DesignerBeforeSave;
+            this.Application.DocumentBeforeSave += this.Application_DocumentBeforeSave;
 
             this.ribbonView = new WordRibbonView(this.designTemplate, applicationSettingsClient);
             this.designTemplate.Ribbon = this.ribbonView;
@@ -54,12 +55,25 @@ namespace Briterel.Crossfire.WordDesigner
             if (this.designTemplate != null)
             {
                 WordControlsInteractionManager.TheMgr.DesignerEventRouter.BeforeSave -= this.designTemplate.DesignerBeforeSave;
+                this.Application.DocumentBeforeSave -= this.Application_DocumentBeforeSave;
             }
 
             this.documentClosedMonitor?.Dispose();
             this.documentClosedMonitor = null;
             DocumentData.MyDesignTemplate = null;
             this.designTemplate = null;
+        }
+
+        /// <summary>
+        /// Word's save goes to the designer's before-save event, whose handler writes the folio
+        /// into the document, unless the designer has turned its events off.
+        /// </summary>
+        private void Application_DocumentBeforeSave(Microsoft.Office.Interop.Word.Document doc, ref bool saveAsUI, ref bool cancel)
+        {
+            if (!this.designTemplate.GetIgnoreEvents())
+            {
+                WordControlsInteractionManager.TheMgr.DesignerEventRouter.OnBeforeSave(doc, EventArgs.Empty);
+            }
         }
 
         /// <summary>

@@ -32,6 +32,85 @@ namespace Briterel.Crossfire.WordDesigner
        
         public IEnumerable<Range> HighlightingCacheRanges { get { return highlightInfo.RangeStyleCacheOriginal.Select(s => s.AlternateRange); } }
 
+        /// <summary>
+        /// Highlights the results of the document that are linked to workbooks (a linked table as
+        /// a whole), keeping the highlight colours they had; or takes the highlighting off again and
+        /// gives them back their colours.
+        /// </summary>
+        private void ApplyHighlighting(bool highlight)
+        {
+            if (!highlight)
+            {
+                foreach (HighlightingCacheInfo cached in highlightInfo.RangeStyleCacheOriginal)
+                {
+                    RestoreRangeStyle(cached.AlternateRange, cached.RangeStyle);
+                }
+
+                highlightInfo.RangeStyleCacheOriginal.Clear();
+                highlightInfo.CurrentHighlightTypes = Jalvono.MAX.Crossfire.Data.Document.HighlightTypes.None;
+                return;
+            }
+
+            var folioProperties = Jalvono.MAX.Crossfire.Managers.DocumentDataManager.TheMgr.GetFolioProperties(GetDocumentContainerIdentity());
+            var blockIds = folioProperties?.MyLinks.MyLinks.SelectMany(l => l.DestinationLinks).OfType<Jalvono.MAX.Common.Data.Linking.DestinationWordLinkDetail>().Select(d => d.MyBlockId) ?? Enumerable.Empty<string>();
+            foreach (string blockId in blockIds.Distinct())
+            {
+                string bookmarkId = ConvertGuidStringToBookmarkId(blockId);
+                bool isTable = MyNoteblockInfo.DetailLevelBlocks.TryGetValue(blockId, out Jalvono.MAX.Common.Data.DetailBlock block) && block is Jalvono.MAX.Common.Data.DetailTable;
+                Range range = isTable ? GetWordTableFromChild(bookmarkId)?.Range : GetBookmark(bookmarkId)?.Range;
+                if (range == null || HighlightingCacheRanges.Any(r => r.Start == range.Start && r.End == range.End))
+                {
+                    continue;
+                }
+
+                highlightInfo.RangeStyleCacheOriginal.Add(new HighlightingCacheInfo { DetailBlockKey = new Jalvono.MAX.Common.Data.DetailBlockKey { DetailBlockId = blockId }, RangeStyle = GetRangeStyle(range), AlternateRange = range });
+                range.HighlightColorIndex = highlightOn;
+                highlightInfo.CurrentHighlightTypes |= isTable ? Jalvono.MAX.Crossfire.Data.Document.HighlightTypes.Table : Jalvono.MAX.Crossfire.Data.Document.HighlightTypes.Paragraph;
+            }
+        }
+
+        /// <summary>
+        /// Gets the highlight colour of the range; when it has more than one, the colour of each
+        /// character.
+        /// </summary>
+        private static RangeStyle GetRangeStyle(Range range)
+        {
+            WdColorIndex color = range.HighlightColorIndex;
+            if (color.ToString() != MULTI_COLOR_HIGHLIGHT_COLOR_INDEX)
+            {
+                return new RangeStyle(color);
+            }
+
+            var rangeStyle = new RangeStyle();
+            Range character = range.Duplicate;
+            for (int position = range.Start; position < range.End; position++)
+            {
+                character.Start = position;
+                character.End = position + 1;
+                rangeStyle.DynamicHighlightOrigColors.Add(character.HighlightColorIndex);
+            }
+
+            return rangeStyle;
+        }
+
+        private static void RestoreRangeStyle(Range range, RangeStyle rangeStyle)
+        {
+            if (rangeStyle.DynamicHighlightOrigColors.Count == 1)
+            {
+                range.HighlightColorIndex = rangeStyle.DynamicHighlightOrigColors[0];
+                return;
+            }
+
+            Range character = range.Duplicate;
+            int start = range.Start;
+            for (int i = 0; i < rangeStyle.DynamicHighlightOrigColors.Count && start + i < range.End; i++)
+            {
+                character.Start = start + i;
+                character.End = start + i + 1;
+                character.HighlightColorIndex = rangeStyle.DynamicHighlightOrigColors[i];
+            }
+        }
+
         public bool TryReapplyWordBookmarkToTable(Jalvono.MAX.Common.Data.DetailTable detailTable,
             Word.Table table, bool deleteOrig, out string errorMessage)
         {

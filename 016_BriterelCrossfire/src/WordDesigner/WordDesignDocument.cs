@@ -138,6 +138,7 @@ namespace Briterel.Crossfire.WordDesigner
             set
             {
                 highlightInfo.IsHighlightingEnabled = value;
+                ApplyHighlighting(value);
             }
         }
 

@@ -182,7 +182,7 @@ namespace Briterel.Crossfire.WordDesigner
 
         /// <summary>
         /// Gets the control of the document's task pane, which holds the tabbed pane of the designer;
-        /// the pane is made, hidden, on first use.
+        /// the pane is made, hidden, on first use, and the ribbon's Show links pane box follows it.
         /// </summary>
         public UserControl GetTaskPaneControl(DocumentContainerIdentity documentContainerId)
         {
@@ -193,6 +193,7 @@ namespace Briterel.Crossfire.WordDesigner
                 var control = new UserControl();
                 control.Controls.Add(tabbedPane);
                 taskPane = Globals.ThisAddIn.CustomTaskPanes.Add(control, CommonStrings.ProductName, this.documents[documentContainerId].ActiveWindow);
+                taskPane.VisibleChanged += (sender, e) => this.InvalidateRibbonControl(WordRibbonView.ShowLinksPaneCheckBoxId);
                 this.taskPanes[documentContainerId] = taskPane;
             }
 

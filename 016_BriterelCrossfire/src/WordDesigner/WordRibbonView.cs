@@ -43,7 +43,7 @@ namespace Briterel.Crossfire.WordDesigner
 
         private const string HighlightResultsButtonId = "HighlightResultsButton";
 
-        private const string ShowLinksPaneCheckBoxId = "ShowLinksPaneCheckBox";
+        internal const string ShowLinksPaneCheckBoxId = "ShowLinksPaneCheckBox";
 
         private const string TextContextMenuId = "ContextMenuText";
 

@@ -34,6 +34,9 @@ namespace Microsoft.Office.Interop.Word
         public event ApplicationEvents4_DocumentBeforeCloseEventHandler DocumentBeforeClose;
 
         /// <inheritdoc />
+        public event ApplicationEvents4_DocumentBeforeSaveEventHandler DocumentBeforeSave;
+
+        /// <inheritdoc />
         public Window ActiveWindow => this.ActiveDocumentClass?.ActiveWindow;
 
         /// <summary>
@@ -63,6 +66,18 @@ namespace Microsoft.Office.Interop.Word
         {
             bool cancel = false;
             this.DocumentBeforeClose?.Invoke(document, ref cancel);
+            return cancel;
+        }
+
+        /// <summary>
+        /// Raises <see cref="DocumentBeforeSave"/>, as Word does before it writes a document: the
+        /// document's Save does, and so does a host program that saves the document to a file.
+        /// </summary>
+        /// <returns><c>true</c> when a handler cancelled the saving.</returns>
+        public bool OnDocumentBeforeSave(Document document, bool saveAsUI)
+        {
+            bool cancel = false;
+            this.DocumentBeforeSave?.Invoke(document, ref saveAsUI, ref cancel);
             return cancel;
         }
 

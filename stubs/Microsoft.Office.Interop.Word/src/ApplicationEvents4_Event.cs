@@ -12,5 +12,10 @@ namespace Microsoft.Office.Interop.Word
         /// Occurs when a document is about to close.
         /// </summary>
         event ApplicationEvents4_DocumentBeforeCloseEventHandler DocumentBeforeClose;
+
+        /// <summary>
+        /// Occurs when a document is about to be saved.
+        /// </summary>
+        event ApplicationEvents4_DocumentBeforeSaveEventHandler DocumentBeforeSave;
     }
 }

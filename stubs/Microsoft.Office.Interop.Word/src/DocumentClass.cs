@@ -1,7 +1,8 @@
 // Stand-in for a Word document (Microsoft.Office.Interop.Word). Word is a host program and cannot
 // run here; this class keeps a document in memory: its text (paragraphs end with '\r', table cells
 // and rows with "\r\a"), the spans that follow the edits (ranges, the selection, bookmarks, content
-// controls, editors, table cells, hidden text), tables, paragraph settings and custom XML parts.
+// controls, editors, table cells, hidden and highlighted text), tables, paragraph settings and
+// custom XML parts.
 // There is no rendering and no undo. Tables and content controls are added with AddTable and
 // AddContentControl, for the Word calls that insert them (Range.InsertFile, ContentControls.Add).
 using System;
@@ -95,6 +96,11 @@ namespace Microsoft.Office.Interop.Word
         /// </summary>
         internal List<TrackedSpan> HiddenSpans { get; } = new List<TrackedSpan>();
 
+        /// <summary>
+        /// Gets the spans of highlighted text, each with its colour; they do not overlap.
+        /// </summary>
+        internal List<(TrackedSpan Span, WdColorIndex Color)> HighlightSpans { get; } = new List<(TrackedSpan Span, WdColorIndex Color)>();
+
         /// <inheritdoc />
         public event DocumentEvents2_ContentControlAfterAddEventHandler ContentControlAfterAdd;
 
@@ -127,7 +133,10 @@ namespace Microsoft.Office.Interop.Word
         /// <inheritdoc />
         public void Save()
         {
-            this.Saved = true;
+            if (!this.ApplicationClass.OnDocumentBeforeSave(this, false))
+            {
+                this.Saved = true;
+            }
         }
 
         /// <inheritdoc />
@@ -200,6 +209,53 @@ namespace Microsoft.Office.Interop.Word
             this.ParagraphSettingsList.RemoveAll(s => !this.IsParagraphMark(s.Mark.Start) || s.Mark.End != s.Mark.Start + 1);
             this.Saved = false;
             return start;
+        }
+
+        /// <summary>
+        /// Gets the highlight colour of the text between two positions (of the character at the
+        /// start when they are the same); as in Word, 9999999 (wdUndefined) when it has more than one.
+        /// </summary>
+        internal WdColorIndex GetHighlight(int start, int end)
+        {
+            WdColorIndex At(int position) => this.HighlightSpans.FirstOrDefault(h => h.Span.Start <= position && position < h.Span.End).Color;
+            WdColorIndex color = At(start);
+            for (int position = start + 1; position < end; position++)
+            {
+                if (At(position) != color)
+                {
+                    return (WdColorIndex)9999999;
+                }
+            }
+
+            return color;
+        }
+
+        /// <summary>
+        /// Highlights the text between two positions in a colour, or takes its highlight off.
+        /// </summary>
+        internal void SetHighlight(int start, int end, WdColorIndex color)
+        {
+            // The parts of highlighted spans outside the text keep their colour.
+            foreach ((TrackedSpan Span, WdColorIndex Color) highlight in this.HighlightSpans.Where(h => h.Span.Start < end && start < h.Span.End).ToList())
+            {
+                this.HighlightSpans.Remove(highlight);
+                if (highlight.Span.Start < start)
+                {
+                    this.HighlightSpans.Add((this.Track(highlight.Span.Start, start), highlight.Color));
+                }
+
+                if (end < highlight.Span.End)
+                {
+                    this.HighlightSpans.Add((this.Track(end, highlight.Span.End), highlight.Color));
+                }
+            }
+
+            if (color != WdColorIndex.wdNoHighlight && start < end)
+            {
+                this.HighlightSpans.Add((this.Track(start, end), color));
+            }
+
+            this.Saved = false;
         }
 
         /// <summary>

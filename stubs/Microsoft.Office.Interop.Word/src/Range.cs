@@ -54,6 +54,12 @@ namespace Microsoft.Office.Interop.Word
         ContentControl ParentContentControl { get; }
 
         /// <summary>
+        /// Gets or sets the highlight colour of the text; 9999999 (wdUndefined) when the text has
+        /// more than one.
+        /// </summary>
+        WdColorIndex HighlightColorIndex { get; set; }
+
+        /// <summary>
         /// Gets the paragraphs that overlap the range.
         /// </summary>
         Paragraphs Paragraphs { get; }

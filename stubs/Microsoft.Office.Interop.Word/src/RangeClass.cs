@@ -1,6 +1,6 @@
 // Stand-in for a Word range (Microsoft.Office.Interop.Word). Word is a host program and cannot run
 // here; this class is a span of the text of an in-memory DocumentClass that follows the edits, and
-// reads and writes the document there.
+// reads and writes the document there (its text, and the highlight colour of the text).
 using System.Linq;
 
 namespace Microsoft.Office.Interop.Word
@@ -73,6 +73,13 @@ namespace Microsoft.Office.Interop.Word
             .Where(c => c.Span.Start <= this.Start && this.End <= c.Span.End)
             .OrderBy(c => c.Span.End - c.Span.Start)
             .FirstOrDefault();
+
+        /// <inheritdoc />
+        public WdColorIndex HighlightColorIndex
+        {
+            get => this.document.GetHighlight(this.Start, this.End);
+            set => this.document.SetHighlight(this.Start, this.End, value);
+        }
 
         /// <inheritdoc />
         public Paragraphs Paragraphs => new ParagraphsClass(this.document, this.span);

@@ -9,6 +9,11 @@ namespace Microsoft.Office.Interop.Word
     public enum WdColorIndex
     {
         /// <summary>
+        /// No highlight.
+        /// </summary>
+        wdNoHighlight = 0,
+
+        /// <summary>
         /// Bright green.
         /// </summary>
         wdBrightGreen = 4,

@@ -882,8 +882,10 @@ namespace Jalvono.MAX.Crossfire.DesignerControls
                 linkCreatorPresenter.PanelView = taskPaneControl.TabbedPaneViewModel.ExcelLinksViewModel;
             }
             
-            // The Excel links tab is brought forward whether the presenter was new or reused.
+            // The Excel links tab is brought forward, and the pane shown, whether the presenter was
+            // new or reused.
             taskPaneControl.SelectExcelLinksTab();
+            (DocumentData.MyDesignTemplate as ICrossfireTaskPaneUI)?.SetTaskPaneVisibility(id, TaskPaneVisibility.Visible);
 
             // this operation either success or we end up with an error message
             if (!linkCreatorPresenters[id].TryAddLink(header, out string errorMessage))

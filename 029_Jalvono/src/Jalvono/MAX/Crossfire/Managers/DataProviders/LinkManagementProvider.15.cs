@@ -1240,7 +1240,7 @@ namespace Jalvono.MAX.Crossfire.Managers.DataProviders
         // Aspose's "Invalid password." text is swapped for the resource message about
         // password-protected files. Other Cells errors are passed through as they are.
         lui.Message = cx.Message.Equals("Invalid password.", StringComparison.OrdinalIgnoreCase)
-          ? StringResourceUtility.GetString("Crossfire.Linking.PasswordFilesNotSupported")
+          ? string.Format(CultureInfo.CurrentCulture, StringResourceUtility.GetString("Crossfire.Linking.PasswordFilesNotSupported"), lui.MyLocalExcelFileName)
             : cx.Message;
         lui.IsValid = false;
         return false;
