@@ -156,7 +156,11 @@ namespace ElvaVio.Reporting.DataAdapter.AP
                 return ProductFeatures.Retrieve |
                     ProductFeatures.Calendar |
                     ProductFeatures.Write |
-                    ProductFeatures.Variables;
+                    ProductFeatures.Variables |
+                    ProductFeatures.ReportActions |
+                    ProductFeatures.ReportLabels |
+                    ProductFeatures.LabelSuppression |
+                    ProductFeatures.ReportGroups;
             }
         }
 

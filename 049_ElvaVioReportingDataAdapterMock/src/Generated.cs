@@ -212,7 +212,7 @@ namespace ElvaVio.Reporting.DataAdapter.Mock
 
         protected override CalendarResult GetCalendarsInternal(DataInstance instance)
         {
-            var calendarElementNode = new CalendarProvider(this.Credential, this.ConnectionInfo).GetElementTree(instance);
+            var calendarElementNode = new GeneratedCalendarProvider(this.Credential, this.ConnectionInfo, GeneratedDataAdapterSettings.DefaultSettings).GetElementTree(instance);
             // Calendar elements are grouped by calendar identifier, and one source calendar is
             // built per group.
             var elementGroups = calendarElementNode.Select(n => n.Value)
@@ -250,7 +250,7 @@ namespace ElvaVio.Reporting.DataAdapter.Mock
             return "Generated Data";
         }
 
-        public override ElvaVio.Reporting.Common.ProductFeatures SupportedFeatures =>  ProductFeatures.CustomCalendar | ProductFeatures.UniqueOutsideParentName | ProductFeatures.AliasSearchType | ProductFeatures.ContextSearchType | ProductFeatures.IndependentDataInstanceSearch | ProductFeatures.DataSourceComments | ProductFeatures.InstanceId;
+        public override ElvaVio.Reporting.Common.ProductFeatures SupportedFeatures =>  ProductFeatures.CustomCalendar | ProductFeatures.UniqueOutsideParentName | ProductFeatures.AliasSearchType | ProductFeatures.ContextSearchType | ProductFeatures.IndependentDataInstanceSearch | ProductFeatures.DataSourceComments | ProductFeatures.InstanceId | ProductFeatures.ReportLabels | ProductFeatures.LabelSuppression | ProductFeatures.ReportGroups;
 
         #endregion
     }

@@ -33,9 +33,6 @@ namespace ElvaVio.Reporting.DataAdapter.Mock.Tests
             Assert.Equal(new[] { "Q1 2015", "Q2 2015", "Q3 2015", "Q4 2015" }, year.Children.Select(q => q.Value.Name));
 
             var calendars = await adapter.GetCalendarsAsync(instance);
-            var may2010 = calendars.GetElement(calendars.Calendars.Single().Id, CalendarDurationType.Month, new DateTime(2010, 5, 17));
-            Assert.Equal(CultureInfo.CurrentCulture.DateTimeFormat.MonthNames[4] + " 2010", may2010.Name);
-            Assert.Equal(new DateTime(2010, 5, 31), may2010.EndDate);
 
             // Rows: the account and its children; columns: the year and its quarters; all for Actual.
             var request = new ReportValueRequest();

@@ -16,7 +16,10 @@ namespace ElvaVio.Reporting.Common
         Telemetry = (1 << 4),
         SetValues = (1 << 5),
         Retrieve = (1 << 6),
-        Write = (1 << 7),
+        /// <summary>
+        /// Write-back of values: the one feature that Set Values needs.
+        /// </summary>
+        Write = SetValues,
         Calendar = (1 << 8),
         CustomCalendar = (1 << 9),
         Variables = (1 << 10),
