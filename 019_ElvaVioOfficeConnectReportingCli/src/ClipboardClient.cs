@@ -50,8 +50,8 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto
             using (var stream = new System.IO.MemoryStream())
             {
                 serializer.Serialize(stream, data);
-                // Placed while the stream is still open, before the using block disposes it.
-                Clipboard.SetData(clipboardDataFormatName, stream);
+                // The clipboard gets a stream of its own, which outlives this one and reads from the start.
+                Clipboard.SetData(clipboardDataFormatName, new System.IO.MemoryStream(stream.ToArray()));
             }
         }
     }
