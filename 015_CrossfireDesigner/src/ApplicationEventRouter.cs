@@ -43,9 +43,10 @@ namespace CrossfireDesigner
         }
 
         /// <summary>
-        /// Subscribes the handlers to Excel's application events and to the monitors' events.
+        /// Subscribes the handlers to Excel's application events, to the copy, cut and paste keys
+        /// and to the monitors' events.
         /// </summary>
-        public void Subscribe()
+        public void Subscribe(IKeyboardEvents keyboardEvents)
         {
             var events = (AppEvents_Event)this.application;
             events.NewWorkbook += this.OnNewWorkbook;
@@ -60,6 +61,10 @@ namespace CrossfireDesigner
             this.workbookClosedMonitor.WorkbookAfterClose += this.WorkbookAfterClose;
             this.workbookProtectionStateMonitor.WorkbookEditableStateChanged += this.WorkbookEditableStateChanged;
             this.workbookProtectionStateMonitor.WorkbookProtectStructureChanged += this.WorkbookProtectStructureChanged;
+            this.keyboardEvents = keyboardEvents;
+            this.keyboardEvents.Copy += this.OnCopy;
+            this.keyboardEvents.Cut += this.OnCut;
+            this.keyboardEvents.Paste += this.OnPaste;
         }
 
         /// <summary>
@@ -80,6 +85,9 @@ namespace CrossfireDesigner
             this.workbookClosedMonitor.WorkbookAfterClose -= this.WorkbookAfterClose;
             this.workbookProtectionStateMonitor.WorkbookEditableStateChanged -= this.WorkbookEditableStateChanged;
             this.workbookProtectionStateMonitor.WorkbookProtectStructureChanged -= this.WorkbookProtectStructureChanged;
+            this.keyboardEvents.Copy -= this.OnCopy;
+            this.keyboardEvents.Cut -= this.OnCut;
+            this.keyboardEvents.Paste -= this.OnPaste;
             this.workbookClosedMonitor.Dispose();
             this.workbookProtectionStateMonitor.Dispose();
         }

@@ -14,6 +14,7 @@ namespace CrossfireDesigner
         private AddInInitialization addInInitialization;
         private ApplicationViewModel applicationViewModel;
         private ApplicationEventRouter applicationEventRouter;
+        private KeyboardEvents keyboardEvents;
 
         private void ThisAddIn_Startup(object sender, EventArgs e)
         {
@@ -23,14 +24,17 @@ namespace CrossfireDesigner
             this.applicationViewModel = this.addInInitialization.CreateApplicationViewModel(this.Application);
             ApplicationViewModel.Startup();
 
+            this.keyboardEvents = new KeyboardEvents();
             this.applicationEventRouter = new ApplicationEventRouter(this.applicationViewModel, this.Application);
-            this.applicationEventRouter.Subscribe();
+            this.applicationEventRouter.Subscribe(this.keyboardEvents);
         }
 
         private void ThisAddIn_Shutdown(object sender, EventArgs e)
         {
             this.applicationEventRouter?.Unsubscribe();
             this.applicationEventRouter = null;
+            this.keyboardEvents?.Dispose();
+            this.keyboardEvents = null;
             this.applicationViewModel = null;
             this.addInInitialization?.Dispose();
             this.addInInitialization = null;

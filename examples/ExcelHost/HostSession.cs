@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Microsoft.Office.Core;
 using Microsoft.Office.Tools;
@@ -117,6 +118,9 @@ namespace ExcelHost
                     }
 
                     break;
+                case "key":
+                    this.PressKey((Keys)new KeysConverter().ConvertFromInvariantString(Argument(words, 1)));
+                    break;
                 case "sheets":
                     foreach (Excel.Worksheet sheet in this.Application.ActiveWorkbook.Worksheets)
                     {
@@ -142,7 +146,7 @@ namespace ExcelHost
                     this.output.WriteLine("saved {0} as {1}", this.Application.ActiveWorkbook.Name, words[1]);
                     break;
                 default:
-                    this.output.WriteLine("commands: ribbon, press <id>, select <range>, type <cell> <value>, rightclick <range>, sheets, activate <sheet>, print [sheet], open <file>, save <file>, autoclick <button>|off, quit");
+                    this.output.WriteLine("commands: ribbon, press <id>, select <range>, type <cell> <value>, rightclick <range>, key <keys>, sheets, activate <sheet>, print [sheet], open <file>, save <file>, autoclick <button>|off, quit");
                     break;
             }
         }
@@ -169,6 +173,20 @@ namespace ExcelHost
             {
                 return control.Kind + " " + control.Id + " (error: " + exception.Message + ")";
             }
+        }
+
+        /// <summary>
+        /// Presses a key (such as Ctrl+C) in Excel's worksheet window. Windows hands it to the
+        /// keyboard hooks set on Excel's thread; Mono has none, so the host hands it to the hook of
+        /// the add-in (its keyboardEvents field), as the hook's callback would, and says whether the
+        /// add-in took it.
+        /// </summary>
+        private void PressKey(Keys keyData)
+        {
+            object hook = this.AddIn.GetType().GetField("keyboardEvents", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(this.AddIn)
+                ?? throw new InvalidOperationException("The add-in has no keyboard hook.");
+            bool taken = (bool)hook.GetType().GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(hook, new object[] { keyData });
+            this.output.WriteLine(taken ? "(the add-in took {0})" : "(Excel gets {0})", new KeysConverter().ConvertToInvariantString(keyData));
         }
 
         private Excel.Range Range(string reference)

@@ -1,7 +1,7 @@
 // The Excel host example: plays Office's part for an Excel add-in over the Excel stand-in. It
 // creates the in-memory Excel, loads the add-in named on the command line, starts it, asks it for
 // its ribbon, and then reads typed commands from standard input: ribbon, press <control id>,
-// select <range>, type <cell> <value>, rightclick <range>, sheets, activate <sheet>, print [sheet],
+// select <range>, type <cell> <value>, rightclick <range>, key <keys>, sheets, activate <sheet>, print [sheet],
 // open <file>, save <file>, quit; while a dialog of the add-in is open: fill <control> <text>,
 // check|uncheck <control>, click <control>, dialog (autoclick <button> answers every message box).
 using System;
