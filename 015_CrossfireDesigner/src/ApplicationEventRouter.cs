@@ -511,11 +511,17 @@ namespace CrossfireDesigner
         }
 
         /// <summary>
-        /// Always returns true, even when the paste threw and the exception was logged and
-        /// swallowed.
+        /// Leaves the key to Excel when no report definition can be pasted (as the ribbon's Paste
+        /// button is then disabled); otherwise returns true, even when the paste threw and the
+        /// exception was logged and swallowed.
         /// </summary>
         private bool OnPaste()
         {
+            if (!this.applicationViewModel.RibbonViewModel.CanPasteReportDefinition())
+            {
+                return false;
+            }
+
             HandleException(
                 () =>
                 {
