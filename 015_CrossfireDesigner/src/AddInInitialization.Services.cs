@@ -36,8 +36,8 @@ namespace CrossfireDesigner
     /// </summary>
     internal partial class AddInInitialization
     {
-        /// <summary>The event log source of the add-in.</summary>
-        private const string LogSource = "CrossfireDesigner";
+        /// <summary>The event log source of the add-in, the one Export Logs reads.</summary>
+        private const string LogSource = EventLogConstants.SourceName;
 
         /// <summary>The event log category of Excel.</summary>
         private const short ExcelEventLogCategory = 1;

@@ -348,7 +348,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients
                 if (isLegacyDocument)
                 {
                     Logger.WriteInformation("Couldn't open legacy document");
-                    await workbookClient.DialogClient.ShowMessageAsync(Resources.FileVersionNotSupported).ConfigureAwait(false);
+                    await workbookClient.DialogClient.ShowMessageAsync(string.Format(CultureInfo.CurrentCulture, Resources.FileVersionNotSupported, workbookName)).ConfigureAwait(false);
                     await workbookClient.RemoveLegacyDocumentContentAsync().ConfigureAwait(false);
                     return new LoadDocumentResult(null, isLegacyDocument, true, false, false);
                 }
@@ -362,7 +362,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients
             if (!version.HasValue || version.Value < MinimumSupportedVersion)
             {
                 Logger.WriteInformation("Couldn't open workbook because its version ({0}) is unsupported.", version);
-                await workbookClient.DialogClient.ShowMessageAsync(Resources.FileVersionNotSupported).ConfigureAwait(false);
+                await workbookClient.DialogClient.ShowMessageAsync(string.Format(CultureInfo.CurrentCulture, Resources.FileVersionNotSupported, workbookName)).ConfigureAwait(false);
                 // Below the minimum, the stored document content is removed from the workbook as
                 // well as being rejected.
                 await workbookClient.RemoveDocumentContentAsync(document).ConfigureAwait(false);

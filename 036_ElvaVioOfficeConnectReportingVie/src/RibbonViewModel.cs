@@ -188,8 +188,8 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
                 this.ApplicationClient,
                 this.DocumentManager,
                 this.dataAdapterDefinitionProvider,
-                hierarchyResult?.HierarchyElementCurrencyDescription,
-                hierarchyResult?.DefaultCurrencyDescription,
+                hierarchyResult?.HierarchyElementCurrencyDescription ?? "Level currency",
+                hierarchyResult?.DefaultCurrencyDescription ?? "Corporate currency",
                 definition.ReportDate);
             DocumentSettingsInfo settingsInfo = settingsClient.GetDocumentSettingsInfoAsync(dataSession.DataInstance).GetAwaiter().GetResult();
             ReportDocumentDefinition editedDefinition = settingsClient.GetDocumentDefinitionAsync(dataSession.DataInstance).GetAwaiter().GetResult();
@@ -281,17 +281,21 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
             this.ApplicationClient.RibbonClient.InvalidateShowTaskPaneButton();
         }
 
-        /// <summary>Hides (or shows) rows and columns of zeros and blanks, and refreshes the active report with the setting.</summary>
-        public void SetSuppressZerosAndBlanks(bool isPressed)
+        /// <summary>Hides (or shows) rows of zeros and blanks: sets them in the active report's document, which the refresh reads, and refreshes the active report with the setting.</summary>
+        public Task SetSuppressZerosAndBlanks(bool isPressed)
         {
             IApplicationSettings settings = this.applicationViewModel.ApplicationSettings;
             settings.HideZerosAndBlanks = isPressed;
             settings.Save();
 
-            if (this.RibbonState?.CanRefreshActiveSheet ?? false)
+            ReportDocumentDefinition definition = this.ActiveWorkbookClient == null ? null : this.DocumentManager.GetDocument(this.ActiveWorkbookClient)?.GetDefinition<ReportDocumentDefinition>();
+            if (definition != null)
             {
-                this.applicationViewModel.RefreshRunner.RefreshActiveSheet(this.ActiveWorkbookClient);
+                const ReportSuppressions zerosAndBlanks = ReportSuppressions.ZeroRows | ReportSuppressions.BlankRows;
+                definition.Suppressions = isPressed ? definition.Suppressions | zerosAndBlanks : definition.Suppressions & ~zerosAndBlanks;
             }
+
+            return (this.RibbonState?.CanRefreshActiveSheet ?? false) ? this.applicationViewModel.RefreshRunner.RefreshActiveSheet(this.ActiveWorkbookClient) : Task.CompletedTask;
         }
 
         /// <summary>Switches the highlighting of the report cells (adaptive cells) of the active workbook.</summary>

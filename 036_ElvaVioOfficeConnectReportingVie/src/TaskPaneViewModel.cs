@@ -191,7 +191,7 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
 
         /// <summary>
         /// The tab index must line up with the TaskPaneTab values. Setting either property raises
-        /// change notifications for both.
+        /// change notifications for both and makes the tab's pane (Filters or Reporting) the active task pane.
         /// </summary>
         public TaskPaneTab SelectedTab
         {
@@ -211,6 +211,7 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
             set
             {
                 selectedTabIndex = value;
+                ElvaVio.OfficeConnect.Windows.SharedSessionData.Instance.ActiveTaskPane = SelectedTab == TaskPaneTab.Filters ? TaskPaneType.Filters : TaskPaneType.Reporting;
                 OnPropertyChanged();
                 OnPropertyChanged(nameof(SelectedTab));
             }

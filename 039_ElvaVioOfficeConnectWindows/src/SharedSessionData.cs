@@ -197,6 +197,7 @@ namespace ElvaVio.OfficeConnect.Windows
         private void RaiseInternalNotification(NotificationType type)
         {
             this.InternalNotification(this, new InternalNotificationEventArgs(type));
+            this.RaiseNotificationEvent(type);
         }
 
         private T ReadValue<T>(string fieldName)

@@ -675,7 +675,7 @@ namespace CrossfireDesigner.Ribbon
                                                                   Resources.Zero_Suppress_32, 
                                                                   LargeSizeValue)
                                                                   {
-                                                                      OnAction = isPressed => this.ribbonViewModel.SetSuppressZerosAndBlanks(isPressed), 
+                                                                      OnAction = async isPressed => await this.ExecuteAsync(() => this.ribbonViewModel.SetSuppressZerosAndBlanks(isPressed)).ConfigureAwait(true), 
                                                                       IsEnabled =
                                                                           () =>
                                                                           (this.ribbonViewModel.RibbonState

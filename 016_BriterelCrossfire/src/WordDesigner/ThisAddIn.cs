@@ -19,9 +19,9 @@ namespace Briterel.Crossfire.WordDesigner
     public sealed partial class ThisAddIn : Microsoft.Office.Tools.AddInBase
     {
         /// <summary>
-        /// The source the add-in logs against in the event log.
+        /// The source the add-in logs against in the event log, the one Export Logs reads.
         /// </summary>
-        private const string LogSource = "CrossfireWordDesigner";
+        private const string LogSource = EventLogConstants.SourceName;
 
         /// <summary>
         /// The event log category of the Word add-in (the Excel add-in logs under 1).

@@ -186,11 +186,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Properties
       }
       
       /// <summary>
-      ///   Looks up a localized string similar to Report Definition: {0}
-      ///Version: {1}
-      ///Data Model Edition: {2}
-      ///Last Processed: {3}
-      ///Data: {4}.
+      ///   Looks up a localized string similar to &lt;!DOCTYPE html&gt;&lt;html&gt;...{{DocumentInfo}}&lt;h3&gt;Sheets&lt;/h3&gt;{{Sheets}}&lt;/body&gt;&lt;/html&gt;.
       /// </summary>
       public static string DocumentInfoTemplate {
          get {
@@ -199,7 +195,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Properties
       }
       
       /// <summary>
-      ///   Looks up a localized string similar to The file &apos;{0}&apos; contains a connection that was created by a newer version of CPM Excel Add-In and cannot be handled by the current version. .
+      ///   Looks up a localized string similar to The file &apos;{0}&apos; contains a report definition that was created by an older version of CPM Spreadsheet Reporting and cannot be handled by the current version..
       /// </summary>
       public static string FileVersionNotSupported {
          get {
