@@ -9,7 +9,9 @@ namespace ExcelHost
     /// <summary>
     /// Lets the user answer the add-in's Windows Forms dialogs: while a modal dialog is open, a
     /// timer on the dialog's message loop shows the dialog's controls and reads the user's next
-    /// lines as actions on them (fill a text box, tick a check box, click a button).
+    /// lines as actions on them (fill a text box, tick a check box or a list's item, click a button).
+    /// A dialog that a click opens (a message box from the dialog's own click handler) is answered
+    /// in turn while the click waits for it.
     /// </summary>
     public sealed class DialogResponder : IDisposable
     {
@@ -92,6 +94,10 @@ namespace ExcelHost
                 {
                     state += checkBox.Checked ? " [x]" : " [ ]";
                 }
+                else if (control is CheckedListBox list)
+                {
+                    state += string.Concat(list.Items.Cast<object>().Select((item, i) => string.Format("\n      {0}. {1} {2}", i + 1, list.GetItemChecked(i) ? "[x]" : "[ ]", list.GetItemText(item))));
+                }
 
                 string text = control is TextBox textBox && textBox.UseSystemPasswordChar ? new string('*', textBox.TextLength) : control.Text;
                 this.output.WriteLine("  [{0}] {1} \"{2}\"{3}", index, control.GetType().Name, Shorten(text), state);
@@ -127,6 +133,14 @@ namespace ExcelHost
                         break;
                     case "check":
                     case "uncheck":
+                        if (words.Count > 2)
+                        {
+                            var list = (CheckedListBox)this.Find(form, words[1], c => c is CheckedListBox);
+                            int item = int.TryParse(words[2], out int number) ? number - 1 : list.Items.Cast<object>().Select(list.GetItemText).ToList().FindIndex(t => string.Equals(t, words[2], StringComparison.OrdinalIgnoreCase));
+                            list.SetItemChecked(item, words[0] == "check");
+                            break;
+                        }
+
                         ((CheckBox)this.Find(form, words[1], c => c is CheckBox)).Checked = words[0] == "check";
                         break;
                     case "click":
@@ -136,13 +150,15 @@ namespace ExcelHost
                             throw new InvalidOperationException("the button is disabled");
                         }
 
-                        ((IButtonControl)button).PerformClick();
+                        // Clicked from the dialog's message loop, after this tick: the timer (which
+                        // does not tick again inside its own tick) then answers what the click opens.
+                        form.BeginInvoke(new Action(((IButtonControl)button).PerformClick));
                         break;
                     case "dialog":
                         this.Show(form);
                         break;
                     default:
-                        this.output.WriteLine("a dialog is open: fill <control> <text>, check|uncheck <control>, click <control>, dialog");
+                        this.output.WriteLine("a dialog is open: fill <control> <text>, check|uncheck <control> [<list item>], click <control>, dialog");
                         break;
                 }
             }
