@@ -21,7 +21,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
 
         public LocationsIntersectHierarchyRule(IEnumerable<Location> locations, ReportSheetDefinition sheetDefinition, IReportHierarchyService reportHierarchyService, string message)
         {
-            this.locations = Throw.IfNullOrEmpty(locations, nameof(locations));
+            this.locations = Throw.IfNull(locations, nameof(locations));
             this.reportHierarchyService = reportHierarchyService ?? throw new ArgumentNullException(nameof(reportHierarchyService));
             this.message = message ?? throw new ArgumentNullException(nameof(message));
             // The sheet definition may be null, in which case the rule always passes.

@@ -81,9 +81,21 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
         /// <summary>
         /// Execute the refresh process
         /// </summary>
-        public async Task<bool> Refresh(IEnumerable<Guid> sheetIds, CancellationTokenSource tokenSource)
+        public Task<bool> Refresh(IEnumerable<Guid> sheetIds, CancellationTokenSource tokenSource)
                 {
             Throw.IfNullOrEmpty(sheetIds, nameof(sheetIds));
+
+            // Empty GUIDs are dropped after the not-empty check on sheetIds, so a list of only
+            // Guid.Empty passes validation yet yields an empty scope.
+            return this.Refresh(ReportScopeBuilder.CreateReportScope(sheetIds.Where(id => id != Guid.Empty)), tokenSource);
+        }
+
+        /// <summary>
+        /// Execute the refresh process on a scope: whole sheets, or rows or columns of one sheet
+        /// </summary>
+        public async Task<bool> Refresh(ReportScope reportScope, CancellationTokenSource tokenSource)
+        {
+            Throw.IfNull(reportScope, nameof(reportScope));
             Throw.IfNull(tokenSource, nameof(tokenSource));
 
             var document = await this.documentManager.GetDocumentAsync(this.workbookClient).ConfigureAwait(false);
@@ -110,12 +122,6 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
             // Old messages for this workbook are cleared up front so that only this run's messages
             // are shown at the end.
             this.messageClient.ClearMessages(this.workbookClient.Identity);
-
-            // Empty GUIDs are dropped after the not-empty check on sheetIds, so a list of only
-            // Guid.Empty passes validation yet yields an empty scope.
-            var refreshSheetIds = sheetIds.Where(id => id != Guid.Empty);
-
-            var reportScope = ReportScopeBuilder.CreateReportScope(refreshSheetIds);
 
             var runtime = new WorkbookRuntimeInfo
                 {

@@ -273,6 +273,8 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
 
                         case HierarchyType.SiblingsOfAncestors:
                         case HierarchyType.SelfAndSiblingsOfAncestors:
+                        case HierarchyType.ExpandAll:
+                        case HierarchyType.ExpandToLeafLevel:
                             options = new HierarchyOptions(expandInfo.HierarchyType.Value, expandInfo.ExpandAfter, expandInfo.ExcludeOptions, expandInfo.IsDynamic);
                             break;
 

@@ -80,8 +80,8 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
         }
 
         /// <summary>
-        /// The report refresh operation refreshes whole sheets: the sheets that hold the locations
-        /// are refreshed.
+        /// Only the rows or columns of the locations are refreshed when they lie on one sheet and
+        /// are all rows or all columns; otherwise the sheets that hold them.
         /// </summary>
         public Task RefreshLocations(IWorkbookClient workbookClient, IEnumerable<Location> locations)
         {
@@ -94,7 +94,7 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
             Throw.IfNull(scope, nameof(scope));
             return scope.IsAllSheets
                 ? this.RefreshWorkbook(workbookClient)
-                : this.Refresh(workbookClient, scope.SheetIds);
+                : this.Refresh(workbookClient, scope.SheetIds, scope);
         }
 
         /// <summary>
@@ -136,7 +136,7 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
 
         public bool CanRefreshSheets(IWorkbookClient workbookClient, IEnumerable<IWorksheetClient> worksheetClients) => this.canRefreshProvider.CanRefreshSheets(workbookClient, worksheetClients);
 
-        private async Task Refresh(IWorkbookClient workbookClient, IEnumerable<Guid> sheetIds)
+        private async Task Refresh(IWorkbookClient workbookClient, IEnumerable<Guid> sheetIds, ReportScope scope = null)
         {
             if (sheetIds.IsNullOrEmpty())
             {
@@ -159,7 +159,7 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
                         this.featureAvailabilityClient,
                         refreshClient,
                         this.workbooksCurrentlyRefreshed);
-                    await operation.Refresh(sheetIds, tokenSource).ConfigureAwait(false);
+                    await (scope == null ? operation.Refresh(sheetIds, tokenSource) : operation.Refresh(scope, tokenSource)).ConfigureAwait(false);
                 }
                 finally
                 {

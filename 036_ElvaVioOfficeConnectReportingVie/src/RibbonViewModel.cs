@@ -750,7 +750,7 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
             Sheet sheet = worksheetClient == null || !worksheetClient.IsReportingSheet ? null : document?.GetSheet(worksheetClient.GetSheetId());
             ReportSheetDefinition sheetDefinition = sheet?.GetDefinition<ReportSheetDefinition>();
             List<ILocationInfo> locations = this.ApplicationClient.LocationProvider.GetSelectedLocations()?.ToList();
-            if (sheetDefinition == null || locations.IsNullOrEmpty())
+            if (sheetDefinition == null || locations.IsNullOrEmpty() || !workbookClient.LocationManager.ContainsLocation(locations))
             {
                 return null;
             }
