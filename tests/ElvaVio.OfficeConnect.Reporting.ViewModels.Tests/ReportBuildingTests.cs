@@ -7,6 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using ElvaVio.Common;
 using ElvaVio.OfficeConnect.Common;
+using ElvaVio.OfficeConnect.DocumentModel;
 using ElvaVio.OfficeConnect.DocumentModel.Managers;
 using ElvaVio.OfficeConnect.Locations;
 using ElvaVio.OfficeConnect.Locations.Spreadsheet;
@@ -61,6 +62,48 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels.Tests
             Assert.True(bench.Book.LocationManager.ContainsLocation(new ILocationInfo[] { bench.Row(3), bench.Column(2) }));
         }
 
+        /// <summary>
+        /// Expand (children, sent as all generations at depth 1), Expand To Level 2, Expand All and
+        /// Expand To Leaf Level on an account row and on a year column insert a row or column for
+        /// each element they name.
+        /// </summary>
+        [Theory]
+        [InlineData("Expand", true)]
+        [InlineData("Expand To Level 2", true)]
+        [InlineData("Expand All", true)]
+        [InlineData("Expand To Leaf Level", true)]
+        [InlineData("Expand", false)]
+        [InlineData("Expand To Level 2", false)]
+        [InlineData("Expand All", false)]
+        [InlineData("Expand To Leaf Level", false)]
+        public async Task ExpandInsertsTheElementsItNamesOnAccountRowsAndCalendarColumns(string command, bool row)
+        {
+            var bench = new Bench();
+            ReportElementNode account = bench.Tree("Accounts").Children.First(n => n.Children.Any(c => c.Children.Any()));
+            ReportElementNode year = bench.Tree("Custom Calendar").Children.First();
+            bench.Select("3:3");
+            Assert.True(await bench.Actions.Apply(new[] { Item(account) }));
+            bench.Select("B:B");
+            Assert.True(await bench.Actions.Apply(new[] { Item(year) }));
+            ReportElementNode node = row ? account : year;
+            var (options, expected) = command switch
+            {
+                "Expand" => (new HierarchyOptions(HierarchyType.AllGenerations, 1, true, HierarchyExcludeOptions.None, false), node.Children),
+                "Expand To Level 2" => (new HierarchyOptions(HierarchyType.AllGenerations, 2, true, HierarchyExcludeOptions.None, false), node.Children.Concat(node.Children.SelectMany(c => c.Children))),
+                "Expand All" => (new HierarchyOptions(HierarchyType.ExpandAll, true, HierarchyExcludeOptions.None, false), node.Descendants),
+                _ => (new HierarchyOptions(HierarchyType.ExpandToLeafLevel, true, HierarchyExcludeOptions.None, false), node.Descendants.Where(d => !d.HasChildren)),
+            };
+            ILocationInfo location = row ? bench.Row(3) : bench.Column(2);
+            int before = bench.Count(row);
+
+            IWorksheetClient sheet = bench.Book.GetActiveWorksheetClient();
+            var document = bench.Session.DocumentManager.GetDocument(bench.Book.GetDocumentId());
+            new ReportHierarchyService(bench.Session.DocumentManager, bench.Book.LocationManager, bench.ApplicationClient.SettingsProvider).Expand(
+                bench.Session.GetDataSession(bench.Book.Identity), default, Nothing<IRefreshRunner>(), bench.Book, document, sheet, document.GetSheet(sheet.GetSheetId()).GetDefinition<ReportSheetDefinition>(), new[] { location }, options, false, false, false);
+
+            Assert.Equal(expected.Count(), bench.Count(row) - before);
+        }
+
         private static IdentityTreeItem Item(ReportElementNode node) => new IdentityTreeItem(node.Value.Name, 1, node.Value.Id);
 
         /// <summary>
@@ -98,6 +141,11 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels.Tests
             public ReportElementNode Tree(string name) => this.Elements.ElementTrees.Single(t => t.Value.Name == name);
 
             public void Select(string range) => ((Excel.Worksheet)this.Application.ActiveSheet).Range[range].Select();
+
+            /// <summary>
+            /// The number of rows (or columns) of the active sheet in the report's location map.
+            /// </summary>
+            public int Count(bool rows) => this.Book.LocationManager.GetLocations(Enumerable.Range(1, 200).Select(i => rows ? this.Row(i) : this.Column(i))).Count();
 
             public ILocationInfo Row(int row) => new RowLocationInfo(row, new SheetInfo(this.Book.GetActiveWorksheetClient().GetSheetId(), 1, "Sheet1"), this.Book.FullName);
 
