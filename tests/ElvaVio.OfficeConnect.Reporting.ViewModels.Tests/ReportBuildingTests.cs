@@ -104,6 +104,29 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels.Tests
             Assert.Equal(expected.Count(), bench.Count(row) - before);
         }
 
+        /// <summary>
+        /// Refresh Current Selection on one row of a report writes the values of that row only.
+        /// </summary>
+        [Fact]
+        public async Task RefreshingTheSelectedRowWritesOnlyItsCells()
+        {
+            var bench = new Bench();
+            ReportElementNode parent = bench.Tree("Accounts").Children.First(n => n.Children.Count() >= 2);
+            bench.Select("3:4");
+            Assert.True(await bench.Actions.Apply(new[] { Item(parent.Children.First()), Item(parent.Children.Skip(1).First()) }));
+            bench.Select("B:B");
+            Assert.True(await bench.Actions.Apply(new[] { Item(bench.Tree("Custom Calendar").Children.First()) }));
+            var client = (ISpreadsheetApplicationClient)new Forwarder(typeof(ISpreadsheetApplicationClient), bench.ApplicationClient, call => call.MethodName == "GetProgressClient" ? Nothing<IProgressClient>() : null).GetTransparentProxy();
+            var runner = new RefreshRunner(bench.Session, client, Nothing<IReportMessageClient>(), Nothing<IFeatureAvailabilityClient>(), AddInServices.Provider.GetService<ReportRefreshClientFactory>());
+
+            bench.Select("4:4");
+            await runner.RefreshSelectedRange(bench.Book);
+
+            var sheet = (Excel.Worksheet)bench.Application.ActiveSheet;
+            Assert.IsType<double>(sheet.Range["B4"].Value2);
+            Assert.Null(sheet.Range["B3"].Value2);
+        }
+
         private static IdentityTreeItem Item(ReportElementNode node) => new IdentityTreeItem(node.Value.Name, 1, node.Value.Id);
 
         /// <summary>
