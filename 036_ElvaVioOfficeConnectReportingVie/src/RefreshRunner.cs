@@ -16,7 +16,7 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
 {
     /// <summary>
     /// Runs the refreshes the user asks for. Each refresh runs the report refresh operation on the
-    /// sheets that hold its target, with a progress window that can cancel it; the workbooks being
+    /// sheets, or rows or columns of a sheet, it targets, with a progress window that can cancel it; the workbooks being
     /// refreshed are tracked so that the refresh checks and the cancel find them.
     /// </summary>
     public class RefreshRunner : IRefreshRunner
