@@ -192,7 +192,8 @@ namespace PlanningService
                     new XElement("Body", new XElement("B", this.Roots.Select(r => this.RowElement(r, ref rank))))),
                 this.ViewStateElement(),
                 this.CurrencyElement(),
-                new XElement("gridMeta", this.GridMeta().ToString(Newtonsoft.Json.Formatting.None)));
+                new XElement("gridMeta", this.GridMeta().ToString(Newtonsoft.Json.Formatting.None)),
+                new XElement("colIdToName", new JObject(this.Columns.Select(c => new JProperty(ColumnId(c), ColumnId(c)))).ToString(Newtonsoft.Json.Formatting.None)));
         }
 
         /// <summary>

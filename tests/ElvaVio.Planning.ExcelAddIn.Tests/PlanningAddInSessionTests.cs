@@ -1,0 +1,57 @@
+using System.Collections.Generic;
+using Xunit;
+using Excel = Microsoft.Office.Interop.Excel;
+
+namespace ElvaVio.Planning.ExcelAddIn.Tests
+{
+    /// <summary>
+    /// Editing, submitting and the task pane's choices on the refreshed example sheet, through
+    /// <see cref="ThisAddIn"/> as the host starts it. Under Mono the add-in's cell edit handler
+    /// (<c>WorksheetChangeController.WorksheetChange</c>) cannot be compiled, as it names a field of
+    /// the WPF pane: the tests take the steps it takes (sort the edited cells, record the good ones
+    /// in one batch).
+    /// </summary>
+    public sealed class PlanningAddInSessionTests : IClassFixture<PlanningAddInSession>
+    {
+        private readonly PlanningAddInSession session;
+
+        public PlanningAddInSessionTests(PlanningAddInSession session)
+        {
+            this.session = session;
+        }
+
+        [Fact]
+        public void An_edited_data_cell_is_recorded_and_submitted_and_a_text_entry_is_refused()
+        {
+            // Sales has no levels below it, so its Revenue Plan can be edited.
+            this.session.OpenPlanningSheet("Revenue Plan", 100, "Sales", 2);
+            string refused = this.Edit("B5", "abc", out List<ExcelPlanningCell> goods);
+            Assert.Empty(goods);
+            Assert.Contains("dialog \"OfficeConnect\":", refused);
+
+            this.Edit("B4", "1000", out goods);
+            AdaptiveSheet sheet = this.session.Sheet;
+            sheet.BatchChange(() => sheet.SheetChangeController.HandleCellChange(Assert.Single(goods), true));
+            Assert.Equal(1, sheet.ChangeList.ChangeCount);
+
+            this.session.AddIn.DoSubmit();
+
+            Assert.Equal(0, this.session.Sheet.ChangeList.ChangeCount);
+            Assert.Equal(new[] { "1000", "46000", "267000", "312000" }, new[] { this.session.Cell("B4"), this.session.Cell("B3"), this.session.Cell("N4"), this.session.Cell("N3") });
+        }
+
+        /// <summary>
+        /// Types a value into a cell and sorts the edit as the edit handler does, with its
+        /// warnings; returns what the host showed.
+        /// </summary>
+        private string Edit(string cell, string value, out List<ExcelPlanningCell> goods)
+        {
+            var sorted = new List<ExcelPlanningCell>();
+            Excel.Range target = ((Excel.Worksheet)this.session.Application.ActiveSheet).get_Range(cell);
+            string shown = this.session.Run("type " + cell + " " + value) + this.session.Shown(
+                () => PlanningAddInSession.Call(this.session.Sheet.SheetChangeController, "findBadChanges", target, sorted, true));
+            goods = sorted;
+            return shown;
+        }
+    }
+}
