@@ -47,6 +47,7 @@ namespace ElvaVio.Planning.ExcelAddIn.Tests
             this.host.Load(entry);
             this.host.Run();
             this.AddIn = (ThisAddIn)this.host.AddIn;
+            this.ExpensePlan = this.Application.ActiveWorkbook;
             Assert.True(this.AddIn.loggedIn(), this.output.ToString());
         }
 
@@ -55,6 +56,11 @@ namespace ElvaVio.Planning.ExcelAddIn.Tests
         public string Folder { get; }
 
         public ThisAddIn AddIn { get; }
+
+        /// <summary>
+        /// Gets the example workbook, in which the user logged in.
+        /// </summary>
+        public Excel.Workbook ExpensePlan { get; }
 
         public Excel.Application Application => this.host.Application;
 

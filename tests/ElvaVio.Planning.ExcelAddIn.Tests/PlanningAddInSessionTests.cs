@@ -40,6 +40,18 @@ namespace ElvaVio.Planning.ExcelAddIn.Tests
             Assert.Equal(new[] { "1000", "46000", "267000", "312000" }, new[] { this.session.Cell("B4"), this.session.Cell("B3"), this.session.Cell("N4"), this.session.Cell("N3") });
         }
 
+        [Fact]
+        public void The_keep_alive_tick_reaches_the_service_at_the_address_the_log_in_used()
+        {
+            this.session.ExpensePlan.Activate();
+            object keepAlive = typeof(ThisAddIn).Assembly.GetType("ElvaVio.Planning.ExcelAddIn.SheetKeepAliveManager").GetProperty("Instance").GetValue(null);
+
+            // The timer's callback, as it runs on each tick after the sheet is loaded.
+            PlanningAddInSession.Call(keepAlive, "KeepAlive", new object[] { null });
+
+            Assert.StartsWith(this.session.Service.ApiUrl, this.session.AddIn.serverURL);
+        }
+
         /// <summary>
         /// Types a value into a cell and sorts the edit as the edit handler does, with its
         /// warnings; returns what the host showed.

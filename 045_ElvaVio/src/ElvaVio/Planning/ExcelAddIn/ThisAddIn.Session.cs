@@ -261,6 +261,7 @@ namespace ElvaVio.Planning.ExcelAddIn {
 
             Credential = result.Credential;
             planningAPIUrl = connection.DataSourceUri;
+            serverURL = planningAPIUrl?.AbsoluteUri;
             return Credential;
         }
 
