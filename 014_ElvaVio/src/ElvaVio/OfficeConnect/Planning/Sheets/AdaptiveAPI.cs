@@ -446,7 +446,7 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets
 					{
 						case "error-authentication-failure":
 						case "error-authorization-failure":
-							throw new CredentialValidationException();
+							throw new CredentialValidationException(message.Text);
 						case "error-password-expired":
 							throw new ExpiredPasswordException();
 					}

@@ -135,7 +135,7 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets.AccountSplit
 
         /// <summary>
         /// Throws on a null row. Returns null when the row cannot take a split or the server call
-        /// fails, and then the sheet is left as it was.
+        /// fails (its messages are shown), and then the sheet is left as it was.
         /// </summary>
         public AccountTreeNode AddSplit(AccountTreeNode row, string splitName)
         {
@@ -164,6 +164,10 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets.AccountSplit
             splitName = splitName ?? string.Empty;
 
             var response= this.AdaptiveAPI.AddRow(SelectedSheet, ConnectionInfoProvider, levelId, Utilities.RemoveIdPrefixes(accountId), row.acctId, splitName);
+            if (response?.Success == false)
+            {
+                Utilities.standardErrorMsg(Utilities.CheckResponseForError(response));
+            }
 
             return response?.Success == true ? HandleAddSplitResponse(response, row, parentRow, levelId, accountId) : null;
 
