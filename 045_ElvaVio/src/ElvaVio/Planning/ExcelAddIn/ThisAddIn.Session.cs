@@ -568,6 +568,7 @@ namespace ElvaVio.Planning.ExcelAddIn {
 
                 if (activeSheet.ViewByMode == ViewMode.ViewByPlan) {
                     activeSheet.ViewByMode = ViewMode.ViewByAccount;
+                    activeSheet.theSelectedAccount = null;
                 } else {
                     AccountTreeNode row = SelectedAccountRow();
                     if (row == null) {

@@ -4,10 +4,10 @@ using Xunit;
 namespace ElvaVio.Planning.ExcelAddIn.Tests
 {
     /// <summary>
-    /// What the Planning add-in in the Excel host tells the user when the planning service refuses
-    /// a call: the service's own message.
+    /// Runs of the Excel host with the Planning add-in over the planning service stand-in: what the
+    /// user reads when the service refuses a call, and switching the view by level.
     /// </summary>
-    public sealed class PlanningAddInMessageTests : IDisposable
+    public sealed class PlanningAddInHostRunTests : IDisposable
     {
         private readonly PlanningServiceProcess service = new PlanningServiceProcess();
         private readonly HostProcess host = new HostProcess();
@@ -46,6 +46,34 @@ namespace ElvaVio.Planning.ExcelAddIn.Tests
 
             // Total Company has levels below it: the service refuses the split.
             Assert.Contains("  The sheet cannot be edited for this version and level.", output);
+        }
+
+        [Fact]
+        public void Viewing_by_level_and_back_shows_the_account_and_then_all_accounts()
+        {
+            string output = this.host.Run(
+                this.service,
+                "autoclick OK",
+                "open planning/expense-plan.xml",
+                "activate \"Expense Plan\"",
+                "press LogInButton",
+                "click Accept",
+                "fill \"User name\" planner@example.test",
+                "fill Password plan-2025",
+                "click OK",
+                "press RefreshSheetButton",
+                "rightclick A4",
+                "press ViewByModeContextButton",
+                "print",
+                "rightclick A3",
+                "press ViewByModeContextButton",
+                "print");
+
+            int back = output.LastIndexOf("sheet Expense Plan:", StringComparison.Ordinal);
+            string byLevel = output.Substring(0, back);
+            Assert.DoesNotContain("Travel", byLevel.Substring(byLevel.LastIndexOf("sheet Expense Plan:", StringComparison.Ordinal)));
+            Assert.Contains("| Operating Expenses |", output.Substring(back));
+            Assert.Contains("|      Travel        |", output.Substring(back));
         }
     }
 }
