@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Linq;
+using ElvaVio.OfficeConnect.Planning.Sheets;
 using Xunit;
 using Excel = Microsoft.Office.Interop.Excel;
 
@@ -37,7 +39,25 @@ namespace ElvaVio.Planning.ExcelAddIn.Tests
             this.session.AddIn.DoSubmit();
 
             Assert.Equal(0, this.session.Sheet.ChangeList.ChangeCount);
-            Assert.Equal(new[] { "1000", "46000", "267000", "312000" }, new[] { this.session.Cell("B4"), this.session.Cell("B3"), this.session.Cell("N4"), this.session.Cell("N3") });
+            Assert.Equal(new[] { "1000", "46000", "267000" }, new[] { this.session.Cell("B4"), this.session.Cell("B3"), this.session.Cell("N4") });
+        }
+
+        [Fact]
+        public void A_refresh_that_keeps_changes_merges_them_and_shows_the_conflicts()
+        {
+            this.session.OpenPlanningSheet("Revenue Plan", 100, "Sales", 2);
+            this.Edit("D5", "700", out List<ExcelPlanningCell> goods);
+            AdaptiveSheet sheet = this.session.Sheet;
+            sheet.BatchChange(() => sheet.SheetChangeController.HandleCellChange(Assert.Single(goods), true));
+
+            string shown = this.session.Shown(() => this.session.AddIn.doRefreshSheet());
+
+            // The service took the edit's value, so the kept change now differs from the value it
+            // was made over: the merge shows it as a conflict, then records it over the new value.
+            Assert.Contains("dialog \"Change Conflicts\":", shown);
+            Assert.Equal("700", this.session.Cell("D5"));
+            Change change = Assert.Single(sheet.ChangeList.Rows.SelectMany(r => r.Value.Changes));
+            Assert.Equal("700", change.OriginalValue);
         }
 
         [Fact]

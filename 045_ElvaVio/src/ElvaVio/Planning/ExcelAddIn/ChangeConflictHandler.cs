@@ -70,7 +70,8 @@ namespace ElvaVio.Planning.ExcelAddIn
                 }
             }
 
-            using (var conflictForm = new ChangeConflictForm(conflictItems, invalidChanges))
+            // The form binds lists: a binding source under Mono resets what it is given, which a query cannot do.
+            using (var conflictForm = new ChangeConflictForm(conflictItems.ToList(), invalidChanges.ToList()))
             {
                 conflictForm.ShowDialog(ApplicationMessageBox.DefaultOwner);
             }

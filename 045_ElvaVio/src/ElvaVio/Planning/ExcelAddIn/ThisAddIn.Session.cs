@@ -410,6 +410,9 @@ namespace ElvaVio.Planning.ExcelAddIn {
 
             sheet.ApplyHeaderIndicators();
             groupAccounts(sheet.groupAccountsSetting);
+            if (retainChanges) {
+                new SheetMerger(sheet, new ChangeConflictHandler(sheet)).ProcessChanges();
+            }
         }
 
         /// <summary>
@@ -468,6 +471,12 @@ namespace ElvaVio.Planning.ExcelAddIn {
                 }
 
                 if (!activeSheet.ConfirmSubmitIfBadFormulas()) {
+                    return;
+                }
+
+                var invalidChanges = new SheetUpdateValidator(activeSheet, Instance, this, AdaptiveClient, activeSheet.m_Sheet.Name).ValidateDimensionChanges();
+                if (invalidChanges?.Any() == true) {
+                    TaskPaneManager.ShowMessages(Application.ActiveWindow, invalidChanges);
                     return;
                 }
 
