@@ -75,5 +75,33 @@ namespace ElvaVio.Planning.ExcelAddIn.Tests
             Assert.Contains("| Operating Expenses |", output.Substring(back));
             Assert.Contains("|      Travel        |", output.Substring(back));
         }
+
+        [Fact]
+        public void A_sheet_kept_with_the_legacy_calendar_is_loaded_again_after_log_in()
+        {
+            // The sheet's change list was kept in the second format (CHANGELIST_KEY_V2), which
+            // marks a sheet made with the legacy calendar.
+            string workbook = this.host.WriteFile(
+                "legacy-plan.xml",
+                "<workbook activeSheet=\"Expense Plan\"><worksheet name=\"Expense Plan\">" +
+                "<property name=\"AdaptiveSheet\" value=\"5a1c3e0b-2d4f-4b6a-8c9e-0f1a2b3c4d5e\" /><property name=\"AdaptivePlanningSheet\" value=\"1\" />" +
+                "<property name=\"INSTANCECODE\" value=\"DEMO\" /><property name=\"VERSION\" value=\"Budget 2026\" />" +
+                "<property name=\"LEVEL\" value=\"Total Company\" /><property name=\"LEVEL_ID_KEY\" value=\"1\" />" +
+                "<property name=\"SHEETS\" value=\"Expense Plan\" /><property name=\"SHEETID\" value=\"101\" /><property name=\"ASSUMPTION\" value=\"-1\" />" +
+                "<property name=\"CHANGELIST_KEY_V2\" value=\"{&quot;_changeCount&quot;:0}\" /></worksheet></workbook>");
+
+            string output = this.host.Run(
+                this.service,
+                "autoclick OK",
+                "open " + workbook,
+                "press LogInButton",
+                "click Accept",
+                "fill \"User name\" planner@example.test",
+                "fill Password plan-2025",
+                "click OK",
+                "print");
+
+            Assert.Contains("3 | Operating Expenses | 103000", output);
+        }
     }
 }

@@ -223,6 +223,20 @@ namespace ElvaVio.Planning.ExcelAddIn {
                     PlanningModel.SetInstance(instance);
                 }
 
+                // Sheets kept with the legacy calendar are loaded again, which needs the context's
+                // lists: the sheets follow the versions the first load brings.
+                var calendarUpgrade = new CalendarUpgradeHelper(this, Sheets);
+                if (calendarUpgrade.NeedsCalendarUpgrade()) {
+                    PlanningModel.LoadSheetElements(Context);
+                    PlanningModel.LoadSheets(SheetRequestType.Normal, Context);
+                    PlanningModel.LoadSheets(SheetRequestType.Assumption, Context);
+                    loadedContext = Context;
+                    using (var progressForm = new RefreshProgressForm()) {
+                        progressForm.Show();
+                        calendarUpgrade.HandleUpgrade(progressForm);
+                    }
+                }
+
                 SheetKeepAliveManager.Start(this);
                 refreshUI();
                 UpdateTaskPane();
