@@ -103,5 +103,27 @@ namespace ElvaVio.Planning.ExcelAddIn.Tests
 
             Assert.Contains("3 | Operating Expenses | 103000", output);
         }
+
+        [Fact]
+        public void Cell_explorer_is_offered_on_a_data_cell_and_not_on_the_account_name()
+        {
+            string output = this.host.Run(
+                this.service,
+                "autoclick OK",
+                "open planning/expense-plan.xml",
+                "activate \"Expense Plan\"",
+                "press LogInButton",
+                "click Accept",
+                "fill \"User name\" planner@example.test",
+                "fill Password plan-2025",
+                "click OK",
+                "press RefreshSheetButton",
+                "rightclick C4",
+                "rightclick A4");
+
+            string[] menus = output.Split(new[] { "> rightclick" }, StringSplitOptions.None);
+            Assert.Contains("button CellExplorerContextButton \"Cell Explorer\"" + Environment.NewLine, menus[1]);
+            Assert.Contains("button CellExplorerContextButton \"Cell Explorer\" hidden", menus[2]);
+        }
     }
 }

@@ -127,7 +127,8 @@ namespace ElvaVio.Planning.ExcelAddIn.Tests
             }
             catch (TargetInvocationException exception)
             {
-                throw exception.InnerException;
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(exception.InnerException).Throw();
+                throw;
             }
         }
 

@@ -78,11 +78,13 @@ namespace SheetBeans
             input,
             allocation,
             number,
-            ACCOUNT,
+            // Later names: an account's data cells (Cell Explorer) and the time span columns are
+            // the grid cell columns.
+            ACCOUNT = gridCell,
             BLOCK,
             STAT_BLOCK,
             CUBE,
-            TIMESPAN,
+            TIMESPAN = gridCell,
             INPUT,
             CHECKBOX
         }
