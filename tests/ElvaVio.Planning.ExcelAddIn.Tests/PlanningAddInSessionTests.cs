@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using ElvaVio.OfficeConnect.Planning.Sheets;
@@ -58,6 +59,22 @@ namespace ElvaVio.Planning.ExcelAddIn.Tests
             Assert.Equal("700", this.session.Cell("D5"));
             Change change = Assert.Single(sheet.ChangeList.Rows.SelectMany(r => r.Value.Changes));
             Assert.Equal("700", change.OriginalValue);
+        }
+
+        [Fact]
+        public void Choosing_a_level_and_then_a_sheet_of_that_level_loads_it_on_a_plain_sheet()
+        {
+            string workbook = System.IO.Path.Combine(this.session.Folder, "blank.xml");
+            System.IO.File.WriteAllText(workbook, "<workbook activeSheet=\"Sheet1\"><worksheet name=\"Sheet1\" /></workbook>");
+            this.session.Run("open " + workbook);
+            Assert.Null(this.session.Sheet);
+
+            // As the pane's level tree and sheet list do; under Mono the load ends at the pane.
+            this.session.AddIn.SetLevelAndRefresh(this.session.AddIn.levels["2"]);
+            Exception paneUpdate = Record.Exception(() => Assert.True(this.session.AddIn.ChangeSheetSelection("Revenue Plan", true)));
+
+            Assert.True(paneUpdate == null || paneUpdate is TypeLoadException, paneUpdate?.ToString());
+            Assert.Equal(new[] { "Revenue", "Product Revenue", "Service Revenue" }, new[] { "A3", "A4", "A5" }.Select(c => this.session.Cell(c).Trim()));
         }
 
         [Fact]

@@ -915,6 +915,10 @@ namespace ElvaVio.Planning.ExcelAddIn {
             SelectedLevelId = level.Id;
             if (activeSheet != null && SelectionsComplete()) {
                 doQuery(false, false, false);
+            } else if (activeSheet == null && loadedContext != null) {
+                // With no planning sheet active, the choice changes the sheets the pane offers.
+                PlanningModel.LoadSheetElements(Context, loadedContext);
+                loadedContext = Context;
             }
         }
 
@@ -944,6 +948,9 @@ namespace ElvaVio.Planning.ExcelAddIn {
 
             if (activeSheet != null && SelectionsComplete()) {
                 doQuery(false, false, false);
+            } else if (activeSheet == null && loadedContext != null) {
+                PlanningModel.LoadSheetElements(Context, loadedContext);
+                loadedContext = Context;
             }
         }
 
