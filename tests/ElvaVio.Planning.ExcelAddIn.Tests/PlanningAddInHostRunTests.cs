@@ -5,7 +5,8 @@ namespace ElvaVio.Planning.ExcelAddIn.Tests
 {
     /// <summary>
     /// Runs of the Excel host with the Planning add-in over the planning service stand-in: what the
-    /// user reads when the service refuses a call, and switching the view by level.
+    /// user reads when the service refuses a split, switching the view by level, the legacy
+    /// calendar upgrade after log-in and where Cell Explorer is offered.
     /// </summary>
     public sealed class PlanningAddInHostRunTests : IDisposable
     {
@@ -19,7 +20,7 @@ namespace ElvaVio.Planning.ExcelAddIn.Tests
         }
 
         [Fact]
-        public void A_wrong_password_and_a_refused_split_show_the_services_message()
+        public void A_refused_split_shows_the_services_message()
         {
             string output = this.host.Run(
                 this.service,
@@ -29,10 +30,6 @@ namespace ElvaVio.Planning.ExcelAddIn.Tests
                 "press LogInButton",
                 "click Accept",
                 "fill \"User name\" planner@example.test",
-                "fill Password wrong",
-                "click OK",
-                "press LogInButton",
-                "fill \"User name\" planner@example.test",
                 "fill Password plan-2025",
                 "click OK",
                 "press RefreshSheetButton",
@@ -40,9 +37,6 @@ namespace ElvaVio.Planning.ExcelAddIn.Tests
                 "press AddSplitContextButton",
                 "fill 3 North",
                 "click OK");
-
-            Assert.Contains("  The session ticket or log-in is not valid." + Environment.NewLine, output);
-            Assert.DoesNotContain("CredentialValidationException", output);
 
             // Total Company has levels below it: the service refuses the split.
             Assert.Contains("  The sheet cannot be edited for this version and level.", output);

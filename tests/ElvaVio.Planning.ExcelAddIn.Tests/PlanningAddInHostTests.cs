@@ -93,7 +93,8 @@ namespace ElvaVio.Planning.ExcelAddIn.Tests
                 "click OK",
                 "ribbon");
 
-            Assert.Contains("CredentialValidationException", output);
+            // The service's own message, not the exception's type.
+            Assert.Contains("  The session ticket or log-in is not valid." + Environment.NewLine, output);
             Assert.Contains("button LogInButton \"Log in\"" + Environment.NewLine, output);
             Assert.Contains("button LogOutButton \"Log out\" hidden", output);
         }

@@ -20,6 +20,7 @@ namespace ElvaVio.Planning.ExcelAddIn.Tests
     {
         private readonly HostSession host;
         private readonly StringWriter output = new StringWriter();
+        private readonly string configurationHome;
 
         public PlanningAddInSession()
         {
@@ -28,6 +29,7 @@ namespace ElvaVio.Planning.ExcelAddIn.Tests
             string configuration = Path.Combine(this.Folder, ".config");
             Directory.CreateDirectory(Path.Combine(configuration, "ElvaVio"));
             File.Copy(Path.Combine(HostProcessBase.BaseDirectory, "planning", "connections.config"), Path.Combine(configuration, "ElvaVio", "connections.config"));
+            this.configurationHome = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", configuration);
 
             AddInCatalog entry = AddInCatalog.Get("planning");
@@ -137,6 +139,9 @@ namespace ElvaVio.Planning.ExcelAddIn.Tests
             this.host.Dispose();
             this.Service.Dispose();
             Directory.Delete(this.Folder, true);
+
+            // The host processes of the other tests find the connection in their own home folder.
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", this.configurationHome);
         }
     }
 }
