@@ -223,6 +223,20 @@ namespace ElvaVio.Planning.ExcelAddIn {
                     PlanningModel.SetInstance(instance);
                 }
 
+                // Sheets kept with the legacy calendar are loaded again, which needs the context's
+                // lists: the sheets follow the versions the first load brings.
+                var calendarUpgrade = new CalendarUpgradeHelper(this, Sheets);
+                if (calendarUpgrade.NeedsCalendarUpgrade()) {
+                    PlanningModel.LoadSheetElements(Context);
+                    PlanningModel.LoadSheets(SheetRequestType.Normal, Context);
+                    PlanningModel.LoadSheets(SheetRequestType.Assumption, Context);
+                    loadedContext = Context;
+                    using (var progressForm = new RefreshProgressForm()) {
+                        progressForm.Show();
+                        calendarUpgrade.HandleUpgrade(progressForm);
+                    }
+                }
+
                 SheetKeepAliveManager.Start(this);
                 refreshUI();
                 UpdateTaskPane();
@@ -261,6 +275,7 @@ namespace ElvaVio.Planning.ExcelAddIn {
 
             Credential = result.Credential;
             planningAPIUrl = connection.DataSourceUri;
+            serverURL = planningAPIUrl?.AbsoluteUri;
             return Credential;
         }
 
@@ -409,6 +424,9 @@ namespace ElvaVio.Planning.ExcelAddIn {
 
             sheet.ApplyHeaderIndicators();
             groupAccounts(sheet.groupAccountsSetting);
+            if (retainChanges) {
+                new SheetMerger(sheet, new ChangeConflictHandler(sheet)).ProcessChanges();
+            }
         }
 
         /// <summary>
@@ -467,6 +485,12 @@ namespace ElvaVio.Planning.ExcelAddIn {
                 }
 
                 if (!activeSheet.ConfirmSubmitIfBadFormulas()) {
+                    return;
+                }
+
+                var invalidChanges = new SheetUpdateValidator(activeSheet, Instance, this, AdaptiveClient, activeSheet.m_Sheet.Name).ValidateDimensionChanges();
+                if (invalidChanges?.Any() == true) {
+                    TaskPaneManager.ShowMessages(Application.ActiveWindow, invalidChanges);
                     return;
                 }
 
@@ -567,6 +591,7 @@ namespace ElvaVio.Planning.ExcelAddIn {
 
                 if (activeSheet.ViewByMode == ViewMode.ViewByPlan) {
                     activeSheet.ViewByMode = ViewMode.ViewByAccount;
+                    activeSheet.theSelectedAccount = null;
                 } else {
                     AccountTreeNode row = SelectedAccountRow();
                     if (row == null) {
@@ -890,6 +915,10 @@ namespace ElvaVio.Planning.ExcelAddIn {
             SelectedLevelId = level.Id;
             if (activeSheet != null && SelectionsComplete()) {
                 doQuery(false, false, false);
+            } else if (activeSheet == null && loadedContext != null) {
+                // With no planning sheet active, the choice changes the sheets the pane offers.
+                PlanningModel.LoadSheetElements(Context, loadedContext);
+                loadedContext = Context;
             }
         }
 
@@ -919,6 +948,9 @@ namespace ElvaVio.Planning.ExcelAddIn {
 
             if (activeSheet != null && SelectionsComplete()) {
                 doQuery(false, false, false);
+            } else if (activeSheet == null && loadedContext != null) {
+                PlanningModel.LoadSheetElements(Context, loadedContext);
+                loadedContext = Context;
             }
         }
 

@@ -1,0 +1,123 @@
+using System;
+using Xunit;
+
+namespace ElvaVio.Planning.ExcelAddIn.Tests
+{
+    /// <summary>
+    /// Runs of the Excel host with the Planning add-in over the planning service stand-in: what the
+    /// user reads when the service refuses a split, switching the view by level, the legacy
+    /// calendar upgrade after log-in and where Cell Explorer is offered.
+    /// </summary>
+    public sealed class PlanningAddInHostRunTests : IDisposable
+    {
+        private readonly PlanningServiceProcess service = new PlanningServiceProcess();
+        private readonly HostProcess host = new HostProcess();
+
+        public void Dispose()
+        {
+            this.host.Dispose();
+            this.service.Dispose();
+        }
+
+        [Fact]
+        public void A_refused_split_shows_the_services_message()
+        {
+            string output = this.host.Run(
+                this.service,
+                "autoclick OK",
+                "open planning/expense-plan.xml",
+                "activate \"Expense Plan\"",
+                "press LogInButton",
+                "click Accept",
+                "fill \"User name\" planner@example.test",
+                "fill Password plan-2025",
+                "click OK",
+                "press RefreshSheetButton",
+                "rightclick A4",
+                "press AddSplitContextButton",
+                "fill 3 North",
+                "click OK");
+
+            // Total Company has levels below it: the service refuses the split.
+            Assert.Contains("  The sheet cannot be edited for this version and level.", output);
+        }
+
+        [Fact]
+        public void Viewing_by_level_and_back_shows_the_account_and_then_all_accounts()
+        {
+            string output = this.host.Run(
+                this.service,
+                "autoclick OK",
+                "open planning/expense-plan.xml",
+                "activate \"Expense Plan\"",
+                "press LogInButton",
+                "click Accept",
+                "fill \"User name\" planner@example.test",
+                "fill Password plan-2025",
+                "click OK",
+                "press RefreshSheetButton",
+                "rightclick A4",
+                "press ViewByModeContextButton",
+                "print",
+                "rightclick A3",
+                "press ViewByModeContextButton",
+                "print");
+
+            int back = output.LastIndexOf("sheet Expense Plan:", StringComparison.Ordinal);
+            string byLevel = output.Substring(0, back);
+            Assert.DoesNotContain("Travel", byLevel.Substring(byLevel.LastIndexOf("sheet Expense Plan:", StringComparison.Ordinal)));
+            Assert.Contains("| Operating Expenses |", output.Substring(back));
+            Assert.Contains("|      Travel        |", output.Substring(back));
+        }
+
+        [Fact]
+        public void A_sheet_kept_with_the_legacy_calendar_is_loaded_again_after_log_in()
+        {
+            // The sheet's change list was kept in the second format (CHANGELIST_KEY_V2), which
+            // marks a sheet made with the legacy calendar.
+            string workbook = this.host.WriteFile(
+                "legacy-plan.xml",
+                "<workbook activeSheet=\"Expense Plan\"><worksheet name=\"Expense Plan\">" +
+                "<property name=\"AdaptiveSheet\" value=\"5a1c3e0b-2d4f-4b6a-8c9e-0f1a2b3c4d5e\" /><property name=\"AdaptivePlanningSheet\" value=\"1\" />" +
+                "<property name=\"INSTANCECODE\" value=\"DEMO\" /><property name=\"VERSION\" value=\"Budget 2026\" />" +
+                "<property name=\"LEVEL\" value=\"Total Company\" /><property name=\"LEVEL_ID_KEY\" value=\"1\" />" +
+                "<property name=\"SHEETS\" value=\"Expense Plan\" /><property name=\"SHEETID\" value=\"101\" /><property name=\"ASSUMPTION\" value=\"-1\" />" +
+                "<property name=\"CHANGELIST_KEY_V2\" value=\"{&quot;_changeCount&quot;:0}\" /></worksheet></workbook>");
+
+            string output = this.host.Run(
+                this.service,
+                "autoclick OK",
+                "open " + workbook,
+                "press LogInButton",
+                "click Accept",
+                "fill \"User name\" planner@example.test",
+                "fill Password plan-2025",
+                "click OK",
+                "print");
+
+            Assert.Contains("3 | Operating Expenses | 103000", output);
+        }
+
+        [Fact]
+        public void Cell_explorer_is_offered_on_a_data_cell_and_not_on_the_account_name()
+        {
+            string output = this.host.Run(
+                this.service,
+                "autoclick OK",
+                "open planning/expense-plan.xml",
+                "activate \"Expense Plan\"",
+                "press LogInButton",
+                "click Accept",
+                "fill \"User name\" planner@example.test",
+                "fill Password plan-2025",
+                "click OK",
+                "press RefreshSheetButton",
+                "rightclick C4",
+                "rightclick A4");
+
+            string[] menus = output.Split(new[] { "> rightclick" }, StringSplitOptions.None);
+            Assert.Contains("button CellExplorerContextButton \"Cell Explorer\"" + Environment.NewLine, menus[1]);
+            Assert.Contains("button CellExplorerContextButton \"Cell Explorer\" hidden", menus[2]);
+        }
+    }
+}
