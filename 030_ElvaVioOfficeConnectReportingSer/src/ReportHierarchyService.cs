@@ -9,7 +9,7 @@ using ElvaVio.OfficeConnect.Reporting.Common;
 using ElvaVio.OfficeConnect.Reporting.Controller;
 using ElvaVio.OfficeConnect.Reporting.DocumentModel;
 using ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions;
-using IExpansionFilter = ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions.IExpansionFilter;
+using IExpansionFilter = ElvaVio.OfficeConnect.Reporting.DocumentModel.IExpansionFilter;
 using SheetScope = ElvaVio.OfficeConnect.Reporting.DocumentModel.SheetScope;
 using ElvaVio.OfficeConnect.Reporting.Services.Properties;
 using ElvaVio.Reporting.Common;

@@ -1,17 +1,19 @@
 using ElvaVio.OfficeConnect.Common;
+using ElvaVio.OfficeConnect.Locations;
 using ElvaVio.OfficeConnect.Reporting.Common;
 using ElvaVio.OfficeConnect.Reporting.Controller;
 using ElvaVio.OfficeConnect.Reporting.DocumentModel;
 using ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace ElvaVio.OfficeConnect.Reporting.Services
 {
     /// <summary>
-    /// Holds the result of the Update.
+    /// Holds the result of the Update; it is also the result of a refresh's structure update.
     /// </summary>
-    public class UpdateHierarchiesResult
+    public class UpdateHierarchiesResult : IReportStructureUpdateResult
     {
         /// <summary>
         /// Gets the resolved scopes.
@@ -41,6 +43,17 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
         /// The update hierarchy process times.
         /// </value>
         public IEnumerable<KeyValuePair<Guid, long>> UpdateHierarchyProcessTimes { get; }
+
+        /// <summary>
+        /// Gets the location caches for the sheets as the update left them (set by a refresh's
+        /// structure update; null otherwise).
+        /// </summary>
+        public LocationCacheCollection LocationCacheCollection { get; internal set; }
+
+        /// <summary>
+        /// Gets the milliseconds the update took on a sheet.
+        /// </summary>
+        public long GetStructureUpdateProcessTimes(Guid sheetId) => UpdateHierarchyProcessTimes?.Where(t => t.Key == sheetId).Sum(t => t.Value) ?? 0;
 
         /// <summary>
         /// Used when there is no offset result and no timings, so both stay null.

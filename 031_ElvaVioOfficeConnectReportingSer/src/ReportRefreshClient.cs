@@ -62,6 +62,12 @@ namespace ElvaVio.OfficeConnect.Reporting.Services.Bridge
         }
 
         /// <summary>
+        /// Gets or sets the updater that creates the rows and columns of dynamic hierarchies during
+        /// the refresh (set for a dynamic expansion); none when null.
+        /// </summary>
+        public IReportStructureUpdater StructureUpdater { get; set; }
+
+        /// <summary>
         /// Arguments are checked only when enumeration starts, because an async iterator runs none
         /// of its body until the first MoveNext.
         /// </summary>
@@ -103,7 +109,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services.Bridge
             // The cast makes progressClient also implement IProgress<ProgressStatus>, or an
             // InvalidCastException is thrown here after the cache update has run. The token goes
             // both to RefreshDocument and to WithCancellation, so it also covers enumeration.
-            await foreach (IReportResult result in refreshService.RefreshDocument(document, scope, locationManager, locationCache, workbookInfo, connectionInfo, accessToken, (IProgress<ProgressStatus>)progressClient, cancellationToken).WithCancellation(cancellationToken).ConfigureAwait(false))
+            await foreach (IReportResult result in refreshService.RefreshDocument(document, scope, locationManager, locationCache, workbookInfo, connectionInfo, accessToken, StructureUpdater, (IProgress<ProgressStatus>)progressClient, cancellationToken).WithCancellation(cancellationToken).ConfigureAwait(false))
             {
                 yield return result;
             }

@@ -10,6 +10,7 @@ using ElvaVio.OfficeConnect.Reporting.Common;
 using ElvaVio.OfficeConnect.Reporting.Controller;
 using ElvaVio.OfficeConnect.Reporting.DocumentModel;
 using ElvaVio.OfficeConnect.Reporting.Operations;
+using ElvaVio.OfficeConnect.Reporting.Services;
 using ElvaVio.OfficeConnect.Reporting.Services.Bridge;
 
 namespace ElvaVio.OfficeConnect.Reporting.ViewModels
@@ -98,11 +99,14 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
         }
 
         /// <summary>
-        /// The refreshed results are written to the grid, which grows to hold them.
+        /// The refreshed results are written to the grid, which grows to hold them: the dynamic
+        /// hierarchy recorded at the location gets the rows or columns of its descendants with data.
         /// </summary>
         public Task RefreshAndExpandLocation(IWorkbookClient workbookClient, Location location)
         {
-            return this.RefreshLocations(workbookClient, new[] { location });
+            ReportScope scope = ReportScopeBuilder.CreateReportScope(new[] { location });
+            var structureUpdater = new ReportStructureUpdater(this.applicationSession.DocumentManager, workbookClient.LocationManager, this.applicationClient.SettingsProvider, this.applicationSession.GetDataSession(workbookClient.Identity), workbookClient);
+            return this.Refresh(workbookClient, scope.SheetIds, scope, structureUpdater);
         }
 
         public bool IsRefreshInProgress(IWorkbookClient workbookClient)
@@ -136,7 +140,7 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
 
         public bool CanRefreshSheets(IWorkbookClient workbookClient, IEnumerable<IWorksheetClient> worksheetClients) => this.canRefreshProvider.CanRefreshSheets(workbookClient, worksheetClients);
 
-        private async Task Refresh(IWorkbookClient workbookClient, IEnumerable<Guid> sheetIds, ReportScope scope = null)
+        private async Task Refresh(IWorkbookClient workbookClient, IEnumerable<Guid> sheetIds, ReportScope scope = null, IReportStructureUpdater structureUpdater = null)
         {
             if (sheetIds.IsNullOrEmpty())
             {
@@ -150,6 +154,7 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
                 {
                     IProgressClient progressClient = this.applicationClient.GetProgressClient(false, Strings.ProgressStatusRefresh, tokenSource);
                     ReportRefreshClient refreshClient = await this.refreshClientFactory.CreateAsync(progressClient).ConfigureAwait(false);
+                    refreshClient.StructureUpdater = structureUpdater;
                     var operation = new ReportRefreshOperation(
                         workbookClient,
                         this.applicationSession.DocumentManager,

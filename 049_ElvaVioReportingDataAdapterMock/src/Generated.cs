@@ -145,6 +145,10 @@ namespace ElvaVio.Reporting.DataAdapter.Mock
 
                 HashSet<EquatableSet<long>> identitySets = new HashSet<EquatableSet<long>>();
 
+                // The members of an axis's expansion coordinates that meet data (an amount other than
+                // zero) on the other axes, as a server answers a dynamic expansion.
+                var coordinateResults = request.Axes.Select(a => new AxisCoordinateResult(a.Id)).ToList();
+
                 // Each result cell is one pick from every axis's coordinates. With axes of 3 and 4
                 // coordinates, 12 combinations are visited.
                 foreach (var element in request.Axes.Select(a => a.Coordinates).CartesianProduct())
@@ -175,7 +179,23 @@ namespace ElvaVio.Reporting.DataAdapter.Mock
                         {
                             builder.AddValue(new ReportValue(value.Value), identities);
                         }
+
+                        int axis = 0;
+                        foreach (var coordinate in element)
+                        {
+                            if (coordinate is ReportExpansionCoordinate expansion && !value.IsInvalid && value.Value != 0)
+                            {
+                                coordinateResults[axis].AddCoordinate(expansion.Criteria.ElementIdentities.Concat(expansion.CommonCriteria?.ElementIdentities ?? Enumerable.Empty<ReportElementIdentity>()));
+                            }
+
+                            axis++;
+                        }
                     }
+                }
+
+                foreach (var coordinateResult in coordinateResults.Where(r => r.HasCoordinates))
+                {
+                    builder.AddCoordinateResult(coordinateResult);
                 }
             }
             // Single coordinates are added directly, without the duplicate check or the

@@ -34,7 +34,7 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels.Tests
     /// explore commands give), keep/remove only outside the report (RibbonViewModel) and refreshing
     /// the selection (RefreshRunner), on the mock adapter.
     /// </summary>
-    public class ReportBuildingTests
+    public partial class ReportBuildingTests
     {
         [Theory]
         [InlineData("apply")]

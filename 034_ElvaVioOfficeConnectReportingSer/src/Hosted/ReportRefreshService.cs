@@ -44,7 +44,8 @@ namespace ElvaVio.OfficeConnect.Reporting.Services.Hosted
 		/// <summary>
 		/// Runs the reports of the scope and returns the results of the document and of each sheet
 		/// as they complete. Nothing is returned when the document's instance is no longer offered
-		/// by its data adapter.
+		/// by its data adapter. A structure updater, if given, creates the rows and columns of the
+		/// dynamic hierarchies in the scope.
 		/// </summary>
 		public async IAsyncEnumerable<IReportResult> RefreshDocument(
 			Document document,
@@ -54,6 +55,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services.Hosted
 			WorkbookRuntimeInfo workbookInfo,
 			ConnectionInfo connectionInfo,
 			ICredential credential,
+			IReportStructureUpdater structureUpdater,
 			IProgress<ProgressStatus> progress,
 			[EnumeratorCancellation] CancellationToken cancellationToken)
 		{
@@ -77,7 +79,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services.Hosted
 			var labelRefreshService = new LabelRefreshService(dataAccess, document, workbookInfo, new LabelDefinitionResolverFactory(), DateTimeFormatInfo.CurrentInfo);
 			var resultService = new ReportResultService(workbookInfo.Name, dataAccess, document, locationManager, labelRefreshService, Guid.NewGuid(), null);
 
-			await foreach (var result in resultService.GetReportResults(scope, progress, locationCache, null, cancellationToken).ConfigureAwait(false))
+			await foreach (var result in resultService.GetReportResults(scope, progress, locationCache, structureUpdater, cancellationToken).ConfigureAwait(false))
 			{
 				yield return result;
 			}
