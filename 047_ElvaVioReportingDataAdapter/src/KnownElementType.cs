@@ -30,8 +30,8 @@ namespace ElvaVio.Reporting.DataAdapter
         /// <summary>A date type.</summary>
         Date = 7,
 
-        /// <summary>A calendar date and time type.</summary>
-        CalendarDateTime = 8,
+        /// <summary>A calendar type (the name some callers use for <see cref="Calendar"/>).</summary>
+        CalendarDateTime = Calendar,
 
         /// <summary>A day slice type.</summary>
         DaySlice = 9,
@@ -42,8 +42,8 @@ namespace ElvaVio.Reporting.DataAdapter
         /// <summary>A year and month type.</summary>
         YearMonth = 11,
 
-        /// <summary>A period type.</summary>
-        Period = 12,
+        /// <summary>A calendar type (the name some callers use for <see cref="Calendar"/>).</summary>
+        Period = Calendar,
 
         /// <summary>A fiscal period type.</summary>
         FiscalPeriod = 13,

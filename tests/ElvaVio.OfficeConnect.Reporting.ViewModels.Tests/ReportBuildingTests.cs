@@ -115,7 +115,7 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels.Tests
             bench.Select("3:4");
             Assert.True(await bench.Actions.Apply(new[] { Item(parent.Children.First()), Item(parent.Children.Skip(1).First()) }));
             bench.Select("B:B");
-            Assert.True(await bench.Actions.Apply(new[] { Item(bench.Tree("Custom Calendar").Children.First()) }));
+            Assert.True(await bench.Actions.Apply(new[] { Item(bench.Tree("Custom Calendar").Children.First()), Item(bench.Tree("Scenarios").Children.First()) }));
             var client = (ISpreadsheetApplicationClient)new Forwarder(typeof(ISpreadsheetApplicationClient), bench.ApplicationClient, call => call.MethodName == "GetProgressClient" ? Nothing<IProgressClient>() : null).GetTransparentProxy();
             var runner = new RefreshRunner(bench.Session, client, Nothing<IReportMessageClient>(), Nothing<IFeatureAvailabilityClient>(), AddInServices.Provider.GetService<ReportRefreshClientFactory>());
 
@@ -123,7 +123,7 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels.Tests
             await runner.RefreshSelectedRange(bench.Book);
 
             var sheet = (Excel.Worksheet)bench.Application.ActiveSheet;
-            Assert.IsType<double>(sheet.Range["B4"].Value2);
+            Assert.NotEqual(0d, Assert.IsType<double>(sheet.Range["B4"].Value2));
             Assert.Null(sheet.Range["B3"].Value2);
         }
 
