@@ -28,8 +28,6 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels.Tests
             ReportElementNode account = bench.Tree("Accounts").Children.First(n => n.Children.Count() >= 2);
             bench.Select("3:3");
             Assert.True(await bench.Actions.Apply(new[] { Item(account) }));
-            // Dates fixed, as Document Properties sets them.
-            bench.Session.DocumentManager.GetDocument(bench.Book.GetDocumentId()).GetDefinition<ReportDocumentDefinition>().Options.AreDatesRelativeByDefault = false;
             bench.Select("B:B");
             Assert.True(await bench.Actions.Apply(new[] { Item(bench.Tree("Custom Calendar").Children.First()), Item(bench.Tree("Scenarios").Children.First()) }));
             var client = (ISpreadsheetApplicationClient)new Forwarder(typeof(ISpreadsheetApplicationClient), bench.ApplicationClient, call => call.MethodName == "GetProgressClient" ? Nothing<IProgressClient>() : null).GetTransparentProxy();
