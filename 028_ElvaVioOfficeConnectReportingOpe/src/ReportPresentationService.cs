@@ -160,6 +160,31 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
             return aggregator;
         }
 
+        /// <summary>
+        /// Hides each row whose cells with a row suppression all hold zero (SuppressZero) or no
+        /// value (SuppressNull), and shows again the other rows with such cells and the rows of
+        /// zeros and blanks only, which an earlier refresh may have hidden. A protected sheet is
+        /// skipped, as by the update.
+        /// </summary>
+        internal static async Task SetRowVisibilityAsync(Services.CellValueSheetResult sheetResult, IWorksheetClientAsync worksheetClient)
+        {
+            if (await worksheetClient.IsProtectedAsync().ConfigureAwait(false))
+            {
+                return;
+            }
+
+            bool isSuppressed(Services.CellResult c) => c.SuppressZero || c.SuppressNull;
+            bool isZero(Services.CellResult c) => c.DecimalValue == decimal.Zero;
+            bool isNull(Services.CellResult c) => !c.DecimalValue.HasValue && (c.IsEmpty || c.IsInvalid);
+
+            var rows = sheetResult.CellResults.Where(c => !c.IsLabel).GroupBy(c => c.CellAddress.Row).ToList();
+            var hidden = rows.Where(r => r.Any(isSuppressed) && r.Where(isSuppressed).All(c => (c.SuppressZero && isZero(c)) || (c.SuppressNull && isNull(c)))).ToList();
+            var shown = rows.Except(hidden).Where(r => r.Any(isSuppressed) || r.All(c => isZero(c) || isNull(c)));
+
+            await worksheetClient.SetVisibilityAsync(hidden.Select(r => new CellAddress(r.Key, 0)).ToList(), false).ConfigureAwait(false);
+            await worksheetClient.SetVisibilityAsync(shown.Select(r => new CellAddress(r.Key, 0)).ToList(), true).ConfigureAwait(false);
+        }
+
         private static CellValue GetCellValue(Services.CellResult cellResult)
         {
             // A decimal value takes priority over a string; an empty result is written as a null

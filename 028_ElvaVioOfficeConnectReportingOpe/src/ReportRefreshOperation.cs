@@ -176,13 +176,18 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
                             var worksheetClient = await this.workbookClient.GetWorksheetClientAsync(sheetResult.SheetId).ConfigureAwait(false);
 
                             ReportPresentationResult? presentationResult = null;
-                            // The presentation update runs inside ExecuteWithoutSuppressionAsync,
+                            // The presentation update, and the hiding of the rows the report's zero
+                            // and blank suppressions leave out, run inside ExecuteWithoutSuppressionAsync,
                             // and the lambda captures its result into presentationResult. It stays
                             // null if the delegate never runs, which the null-coalescing below
                             // covers.
                             await suppressionOperation.ExecuteWithoutSuppressionAsync(
                                 worksheetClient,
-                                async () => presentationResult = await presentationService.UpdateAsync(sheetResult, worksheetClient, tokenSource.Token).ConfigureAwait(false))
+                                async () =>
+                                {
+                                    presentationResult = await presentationService.UpdateAsync(sheetResult, worksheetClient, tokenSource.Token).ConfigureAwait(false);
+                                    await ReportPresentationService.SetRowVisibilityAsync(sheetResult, worksheetClient).ConfigureAwait(false);
+                                })
                                 .ConfigureAwait(false);
 
                             await this.messageClient.AddMessages(this.workbookClient, presentationResult?.ReportMessages ?? Array.Empty<ReportMessage>()).ConfigureAwait(false);

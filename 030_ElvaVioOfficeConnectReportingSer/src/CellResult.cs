@@ -4,8 +4,8 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
     using OfficeConnect.Common;
 
     /// <summary>
-    /// Immutable result for one report cell. Each constructor sets either the decimal value or the
-    /// string value, never both.
+    /// Result for one report cell. Each constructor sets either the decimal value or the string
+    /// value, never both; the mapper adds the row suppressions of the cell.
     /// </summary>
     [DebuggerDisplay("Label:{IsLabel},{StringValue},{DecimalValue}")]
     public class CellResult : ICellResult
@@ -29,6 +29,12 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
         public bool IsInvalid { get; }
 
         public bool IsLabel { get; }
+
+        /// <summary> True if the cell's row is hidden when its suppressed cells are all zero. </summary>
+        public bool SuppressZero { get; set; }
+
+        /// <summary> True if the cell's row is hidden when its suppressed cells all have no value. </summary>
+        public bool SuppressNull { get; set; }
 
         public CellResult(CellAddress cellAddress, decimal? value)
         {

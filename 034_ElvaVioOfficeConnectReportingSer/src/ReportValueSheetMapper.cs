@@ -26,6 +26,14 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
 
         protected override CellResult GetCellResult(CellAddress address, ReportValue? value, ReportOptions reportOptions, PartSuppressions suppressions)
         {
+            CellResult result = GetValueCellResult(address, value, reportOptions, suppressions);
+            result.SuppressZero = suppressions?.SuppressZero == true;
+            result.SuppressNull = suppressions?.SuppressNull == true;
+            return result;
+        }
+
+        private static CellResult GetValueCellResult(CellAddress address, ReportValue? value, ReportOptions reportOptions, PartSuppressions suppressions)
+        {
             ElvaVio.Common.Throw.IfNull(reportOptions, "reportOptions");
 
             // A missing value is not an error; the report options decide whether it shows as zero
