@@ -409,6 +409,7 @@ namespace PlanningService
                 new XAttribute("shortName", level.Get("shortName", level.Code)),
                 new XAttribute("currency", level.Get("currency", systemCurrency)),
                 level.Parent == null ? new XAttribute("isTopLevelHierarchy", "true") : null,
+                children.Count > 0 ? new XAttribute("hasChildren", "true") : null,
                 children);
         }
 

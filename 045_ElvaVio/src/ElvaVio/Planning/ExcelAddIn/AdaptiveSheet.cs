@@ -1527,7 +1527,7 @@ namespace ElvaVio.Planning.ExcelAddIn
             }
 
             // In level view every row shares the selected level.
-            if (ViewByMode == ViewMode.LEVEL)   // If view by level
+            if (ViewByMode != ViewMode.ACCOUNT)   // If view by level
             {
                 return SelectedLevelId;
             }

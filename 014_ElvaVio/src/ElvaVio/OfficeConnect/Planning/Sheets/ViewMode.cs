@@ -19,9 +19,9 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets
         /// View by plan.
         /// </summary>
         ViewByPlan = 2,
-        ACCOUNT = ViewByAccount,
+        ACCOUNT = ViewByPlan,
         LEVEL = 3,
-        ROW_HIERARCHY = 4,
+        ROW_HIERARCHY = ViewByPlan,
         Accounts = 5,
         Amounts = 6,
         Variance = 7
