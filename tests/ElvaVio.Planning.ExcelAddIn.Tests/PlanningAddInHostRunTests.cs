@@ -6,7 +6,7 @@ namespace ElvaVio.Planning.ExcelAddIn.Tests
     /// <summary>
     /// Runs of the Excel host with the Planning add-in over the planning service stand-in: what the
     /// user reads when the service refuses a split, switching the view by level, the legacy
-    /// calendar upgrade after log-in and where Cell Explorer is offered.
+    /// calendar upgrade after log-in and where Cell Explorer is offered and what it asks of the service.
     /// </summary>
     public sealed class PlanningAddInHostRunTests : IDisposable
     {
@@ -118,6 +118,29 @@ namespace ElvaVio.Planning.ExcelAddIn.Tests
             string[] menus = output.Split(new[] { "> rightclick" }, StringSplitOptions.None);
             Assert.Contains("button CellExplorerContextButton \"Cell Explorer\"" + Environment.NewLine, menus[1]);
             Assert.Contains("button CellExplorerContextButton \"Cell Explorer\" hidden", menus[2]);
+        }
+
+        [Fact]
+        public void Cell_explorer_on_a_data_cell_asks_the_service_for_its_page()
+        {
+            string output = this.host.Run(
+                this.service,
+                "autoclick OK",
+                "open planning/expense-plan.xml",
+                "activate \"Expense Plan\"",
+                "press LogInButton",
+                "click Accept",
+                "fill \"User name\" planner@example.test",
+                "fill Password plan-2025",
+                "click OK",
+                "press RefreshSheetButton",
+                "rightclick C4",
+                "press CellExplorerContextButton");
+
+            // The add-in starts the browser only at the address the service gave back for the
+            // cell (account, level, version and month); starting it fails here: there is none.
+            string pressed = output.Substring(output.LastIndexOf("> press CellExplorerContextButton", StringComparison.Ordinal));
+            Assert.Contains("error: Win32Exception", pressed);
         }
     }
 }
