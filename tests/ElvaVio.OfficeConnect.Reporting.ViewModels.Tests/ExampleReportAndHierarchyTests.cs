@@ -23,9 +23,9 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels.Tests
     {
         /// <summary>
         /// On the example report (opened from its file as the Excel host opens it, and loaded as
-        /// the add-in loads an opened workbook), an account applied to row 6 (with the Actual scenario,
-        /// as on the report's rows) and a calendar element applied to column D become part of the report, and a refresh writes the mock's values
-        /// into their cells.
+        /// the add-in loads an opened workbook), an account applied to row 6 (with the Actual
+        /// scenario, as on the report's rows) and a calendar element applied to column D become part
+        /// of the report, and a refresh writes the mock's values into their cells.
         /// </summary>
         [Fact]
         public async Task ApplyingToANewRowAndColumnOfTheExampleReportMakesARefreshFillThem()
