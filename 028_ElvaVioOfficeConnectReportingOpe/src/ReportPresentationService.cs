@@ -173,13 +173,13 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
                 return;
             }
 
-            bool isSuppressed(Services.CellResult c) => c.SuppressZero || c.SuppressNull;
-            bool isZero(Services.CellResult c) => c.DecimalValue == decimal.Zero;
-            bool isNull(Services.CellResult c) => !c.DecimalValue.HasValue && (c.IsEmpty || c.IsInvalid);
+            bool IsSuppressed(Services.CellResult c) => c.SuppressZero || c.SuppressNull;
+            bool IsZero(Services.CellResult c) => c.DecimalValue == decimal.Zero;
+            bool IsNull(Services.CellResult c) => !c.DecimalValue.HasValue && (c.IsEmpty || c.IsInvalid);
 
             var rows = sheetResult.CellResults.Where(c => !c.IsLabel).GroupBy(c => c.CellAddress.Row).ToList();
-            var hidden = rows.Where(r => r.Any(isSuppressed) && r.Where(isSuppressed).All(c => (c.SuppressZero && isZero(c)) || (c.SuppressNull && isNull(c)))).ToList();
-            var shown = rows.Except(hidden).Where(r => r.Any(isSuppressed) || r.All(c => isZero(c) || isNull(c)));
+            var hidden = rows.Where(r => r.Any(IsSuppressed) && r.Where(IsSuppressed).All(c => (c.SuppressZero && IsZero(c)) || (c.SuppressNull && IsNull(c)))).ToList();
+            var shown = rows.Except(hidden).Where(r => r.Any(IsSuppressed) || r.All(c => IsZero(c) || IsNull(c)));
 
             await worksheetClient.SetVisibilityAsync(hidden.Select(r => new CellAddress(r.Key, 0)).ToList(), false).ConfigureAwait(false);
             await worksheetClient.SetVisibilityAsync(shown.Select(r => new CellAddress(r.Key, 0)).ToList(), true).ConfigureAwait(false);

@@ -188,8 +188,8 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
                 this.ApplicationClient,
                 this.DocumentManager,
                 this.dataAdapterDefinitionProvider,
-                hierarchyResult?.HierarchyElementCurrencyDescription ?? "Level currency",
-                hierarchyResult?.DefaultCurrencyDescription ?? "Corporate currency",
+                hierarchyResult?.HierarchyElementCurrencyDescription ?? Properties.Resources.LevelCurrencyDescription,
+                hierarchyResult?.DefaultCurrencyDescription ?? Properties.Resources.CorporateCurrencyDescription,
                 definition.ReportDate);
             DocumentSettingsInfo settingsInfo = settingsClient.GetDocumentSettingsInfoAsync(dataSession.DataInstance).GetAwaiter().GetResult();
             ReportDocumentDefinition editedDefinition = settingsClient.GetDocumentDefinitionAsync(dataSession.DataInstance).GetAwaiter().GetResult();

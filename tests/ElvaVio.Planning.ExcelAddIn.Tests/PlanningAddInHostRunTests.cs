@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Xunit;
 
 namespace ElvaVio.Planning.ExcelAddIn.Tests
@@ -19,11 +20,14 @@ namespace ElvaVio.Planning.ExcelAddIn.Tests
             this.service.Dispose();
         }
 
-        [Fact]
-        public void A_refused_split_shows_the_services_message()
+        /// <summary>
+        /// Opens the example workbook, logs in as the README's planner, refreshes the Expense Plan
+        /// sheet and then runs the commands.
+        /// </summary>
+        private string RunOnTheRefreshedExpensePlan(params string[] commands)
         {
-            string output = this.host.Run(
-                this.service,
+            string[] loggedIn =
+            {
                 "autoclick OK",
                 "open planning/expense-plan.xml",
                 "activate \"Expense Plan\"",
@@ -33,6 +37,14 @@ namespace ElvaVio.Planning.ExcelAddIn.Tests
                 "fill Password plan-2025",
                 "click OK",
                 "press RefreshSheetButton",
+            };
+            return this.host.Run(this.service, loggedIn.Concat(commands).ToArray());
+        }
+
+        [Fact]
+        public void A_refused_split_shows_the_services_message()
+        {
+            string output = this.RunOnTheRefreshedExpensePlan(
                 "rightclick A4",
                 "press AddSplitContextButton",
                 "fill 3 North",
@@ -45,17 +57,7 @@ namespace ElvaVio.Planning.ExcelAddIn.Tests
         [Fact]
         public void Viewing_by_level_and_back_shows_the_account_and_then_all_accounts()
         {
-            string output = this.host.Run(
-                this.service,
-                "autoclick OK",
-                "open planning/expense-plan.xml",
-                "activate \"Expense Plan\"",
-                "press LogInButton",
-                "click Accept",
-                "fill \"User name\" planner@example.test",
-                "fill Password plan-2025",
-                "click OK",
-                "press RefreshSheetButton",
+            string output = this.RunOnTheRefreshedExpensePlan(
                 "rightclick A4",
                 "press ViewByModeContextButton",
                 "print",
@@ -101,17 +103,7 @@ namespace ElvaVio.Planning.ExcelAddIn.Tests
         [Fact]
         public void Cell_explorer_is_offered_on_a_data_cell_and_not_on_the_account_name()
         {
-            string output = this.host.Run(
-                this.service,
-                "autoclick OK",
-                "open planning/expense-plan.xml",
-                "activate \"Expense Plan\"",
-                "press LogInButton",
-                "click Accept",
-                "fill \"User name\" planner@example.test",
-                "fill Password plan-2025",
-                "click OK",
-                "press RefreshSheetButton",
+            string output = this.RunOnTheRefreshedExpensePlan(
                 "rightclick C4",
                 "rightclick A4");
 
@@ -123,17 +115,7 @@ namespace ElvaVio.Planning.ExcelAddIn.Tests
         [Fact]
         public void Cell_explorer_on_a_data_cell_asks_the_service_for_its_page()
         {
-            string output = this.host.Run(
-                this.service,
-                "autoclick OK",
-                "open planning/expense-plan.xml",
-                "activate \"Expense Plan\"",
-                "press LogInButton",
-                "click Accept",
-                "fill \"User name\" planner@example.test",
-                "fill Password plan-2025",
-                "click OK",
-                "press RefreshSheetButton",
+            string output = this.RunOnTheRefreshedExpensePlan(
                 "rightclick C4",
                 "press CellExplorerContextButton");
 

@@ -75,6 +75,15 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Corporate currency.
+        /// </summary>
+        internal static string CorporateCurrencyDescription {
+            get {
+                return ResourceManager.GetString("CorporateCurrencyDescription", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to The target worksheet belongs to a repeating report that will not be copied because it already exists in the destination workbook’s data instance..
         /// </summary>
         internal static string CopySheetDifferentInstanceMessage {
@@ -134,6 +143,15 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels.Properties {
         internal static string LabelSuppressionTitleFormat {
             get {
                 return ResourceManager.GetString("LabelSuppressionTitleFormat", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Level currency.
+        /// </summary>
+        internal static string LevelCurrencyDescription {
+            get {
+                return ResourceManager.GetString("LevelCurrencyDescription", resourceCulture);
             }
         }
         
