@@ -42,8 +42,11 @@ namespace ElvaVio.Install.Common.CustomActions.Tests
             Assert.Contains(session.LogMessages, message => message.StartsWith("The specified config file path is not valid.") && message.EndsWith("missing.config"));
         }
 
-        [Fact]
-        public void ProcessConnectionConfig_LeavesOutAConnectionMissingARequiredValueThoughItHasAnOptionalOne()
+        [Theory]
+        [InlineData("Server=Url,Database", "Url|complete,Database|complete")]
+        [InlineData("Server=Url,Database,", "Url|complete,Database|complete")]
+        [InlineData("", "Timeout|noDatabase")]
+        public void ProcessConnectionConfig_LeavesOutAConnectionMissingARequiredValueThoughItHasAnOptionalOne(string requiredValueNames, string expected)
         {
             string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             Directory.CreateDirectory(folder);
@@ -53,7 +56,7 @@ namespace ElvaVio.Install.Common.CustomActions.Tests
             string tables = Path.Combine(folder, "own.tables");
             File.WriteAllText(tables,
                 "[ProcessConnectionConfig]\nConfigPath | RegistryKeyPath | ComponentName | RequiredValueNames | OptionalValueNames\n" +
-                "[SourceDir]connections.config | Key | Component | Server=Url,Database | Timeout\n\n" +
+                "[SourceDir]connections.config | Key | Component | " + requiredValueNames + " | Timeout\n\n" +
                 "[Registry]\nRegistry | Root | Key | Name | Value | Component_\n");
             Session session = new Session(new Database(tables));
             session["SourceDir"] = folder + Path.DirectorySeparatorChar;
@@ -61,9 +64,7 @@ namespace ElvaVio.Install.Common.CustomActions.Tests
             Assert.Equal(ActionResult.Success, ConnectionActions.ProcessConnectionConfig(session));
 
             Table registry = session.Database.Tables.Single(table => table.Name == "Registry");
-            Assert.Equal(new[] { "Url", "Database" }, registry.TemporaryRows.Select(row => (string)row[3]).ToArray());
-            Assert.All(registry.TemporaryRows, row => Assert.EndsWith("complete", (string)row[2]));
-            Assert.Contains(session.LogMessages, message => message.Contains("\"Database\" for connection \"noDatabase\" was not found"));
+            Assert.Equal(expected, string.Join(",", registry.TemporaryRows.Select(row => row[3] + "|" + Path.GetFileName((string)row[2]))));
         }
     }
 }

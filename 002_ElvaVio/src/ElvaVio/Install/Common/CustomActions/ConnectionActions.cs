@@ -189,7 +189,7 @@ namespace ElvaVio.Install.Common.CustomActions
                 }
 
                 // A connection missing a required value is dropped before optional values are read.
-                if (connectionItem.Values.Count < valueNames.Length)
+                if (connectionItem.Values.Count < valueNames.Count(valueName => !string.IsNullOrWhiteSpace(valueName)))
                 {
                     continue;
                 }
