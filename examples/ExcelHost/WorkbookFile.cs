@@ -28,7 +28,7 @@ namespace ExcelHost
             Excel.Workbook workbook;
             try
             {
-                workbook = application.Workbooks.Add();
+                workbook = application.Workbooks.Open(path);
                 foreach (XElement property in file.Elements("property"))
                 {
                     object value = (string)property.Attribute("type") == "date" ? (object)(DateTime)property.Attribute("value") : (string)property.Attribute("value");

@@ -89,7 +89,7 @@ namespace CrossfireDesigner.Tests
 
                 string output = host.Run(new[] { "open \"" + old + "\"" }.Concat(OpenAndLogIn.Skip(1)).Concat(new[] { "quit" }).ToArray());
 
-                Assert.Contains("The file 'Book2' contains a report definition that was created by an older version", output);
+                Assert.Contains("The file 'old.xml' contains a report definition that was created by an older version", output);
             }
         }
 

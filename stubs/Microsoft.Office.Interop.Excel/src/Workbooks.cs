@@ -17,6 +17,13 @@ namespace Microsoft.Office.Interop.Excel
         /// <param name="Template">Not used by the stand-in.</param>
         /// <returns>The new workbook.</returns>
         Workbook Add([Optional] object Template);
+
+        /// <summary>
+        /// Opens a workbook file, which becomes the active workbook, named after the file.
+        /// </summary>
+        /// <param name="Filename">The path of the file.</param>
+        /// <returns>The opened workbook.</returns>
+        Workbook Open(string Filename);
     
 
         /// <summary>

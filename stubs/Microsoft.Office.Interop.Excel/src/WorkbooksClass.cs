@@ -3,6 +3,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 
 namespace Microsoft.Office.Interop.Excel
 {
@@ -33,6 +34,16 @@ namespace Microsoft.Office.Interop.Excel
             this.workbooks.Add(workbook);
             this.application.ActivateWorkbook(workbook);
             this.application.OnNewWorkbook(workbook);
+            return workbook;
+        }
+
+        /// <inheritdoc />
+        /// <remarks>The in-memory model reads no file: the host program that opens it loads its contents.</remarks>
+        public Workbook Open(string Filename)
+        {
+            var workbook = new WorkbookClass(this.application, Path.GetFileName(Filename));
+            this.workbooks.Add(workbook);
+            this.application.ActivateWorkbook(workbook);
             return workbook;
         }
 
