@@ -44,30 +44,5 @@ namespace ElvaVio.Common.Windows
         [DllImport("advapi32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
         [return: MarshalAs(UnmanagedType.Bool)]
         internal static extern bool ReportEvent(SafeEventLogHandle hEventLog, ushort wType, ushort wCategory, uint dwEventID, IntPtr lpUserSid, ushort wNumStrings, uint dwDataSize, string[] lpStrings, byte[] lpRawData);
-
-        /// <summary>
-        /// The callback of a window subclass.
-        /// </summary>
-        internal delegate IntPtr SubclassProcedure(IntPtr hWnd, uint uMsg, IntPtr wParam, IntPtr lParam, IntPtr uIdSubclass, IntPtr dwRefData);
-
-        /// <summary>
-        /// Installs or updates a window subclass callback.
-        /// </summary>
-        [DllImport("comctl32.dll", SetLastError = true)]
-        [return: MarshalAs(UnmanagedType.Bool)]
-        internal static extern bool SetWindowSubclass(IntPtr hWnd, SubclassProcedure pfnSubclass, IntPtr uIdSubclass, IntPtr dwRefData);
-
-        /// <summary>
-        /// Removes a subclass callback from a window.
-        /// </summary>
-        [DllImport("comctl32.dll", SetLastError = true)]
-        [return: MarshalAs(UnmanagedType.Bool)]
-        internal static extern bool RemoveWindowSubclass(IntPtr hWnd, SubclassProcedure pfnSubclass, IntPtr uIdSubclass);
-
-        /// <summary>
-        /// Calls the next handler in a window's subclass chain.
-        /// </summary>
-        [DllImport("comctl32.dll")]
-        internal static extern IntPtr DefSubclassProc(IntPtr hWnd, uint uMsg, IntPtr wParam, IntPtr lParam);
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Windows.Forms;
 
 namespace ElvaVio.Common.Windows
 {
@@ -7,14 +8,10 @@ namespace ElvaVio.Common.Windows
     /// the window handles it. A callback that disposes this object while handling a message keeps that
     /// message from the window.
     /// </summary>
-    public sealed class NativeWindowEx : IDisposable
+    public sealed class NativeWindowEx : NativeWindow, IDisposable
     {
         private readonly IntPtr subclassId;
-        private readonly IntPtr windowHandle;
         private readonly SubclassProc subclassProc;
-
-        // Kept in a field so that the delegate handed to the window lives as long as the subclass.
-        private readonly NativeMethods.SubclassProcedure nativeSubclassProc;
         private bool disposed;
 
         /// <summary>
@@ -26,11 +23,8 @@ namespace ElvaVio.Common.Windows
         public NativeWindowEx(IntPtr subclassId, IntPtr windowHandle, SubclassProc subclassProc)
         {
             this.subclassId = subclassId;
-            this.windowHandle = windowHandle;
             this.subclassProc = subclassProc ?? throw new ArgumentNullException(nameof(subclassProc));
-            this.nativeSubclassProc = this.WindowProc;
-
-            NativeMethods.SetWindowSubclass(windowHandle, this.nativeSubclassProc, subclassId, IntPtr.Zero);
+            this.AssignHandle(windowHandle);
         }
 
         /// <summary>
@@ -44,19 +38,21 @@ namespace ElvaVio.Common.Windows
             }
 
             this.disposed = true;
-            NativeMethods.RemoveWindowSubclass(this.windowHandle, this.nativeSubclassProc, this.subclassId);
+            this.ReleaseHandle();
         }
 
-        private IntPtr WindowProc(IntPtr hWnd, uint msg, IntPtr wParam, IntPtr lParam, IntPtr uIdSubclass, IntPtr dwRefData)
+        /// <inheritdoc />
+        protected override void WndProc(ref Message m)
         {
-            int result = this.subclassProc(hWnd, new IntPtr(msg), wParam, lParam, uIdSubclass, dwRefData);
+            int result = this.subclassProc(m.HWnd, new IntPtr(m.Msg), m.WParam, m.LParam, this.subclassId, IntPtr.Zero);
 
             if (this.disposed)
             {
-                return new IntPtr(result);
+                m.Result = new IntPtr(result);
+                return;
             }
 
-            return NativeMethods.DefSubclassProc(hWnd, msg, wParam, lParam);
+            base.WndProc(ref m);
         }
     }
 }

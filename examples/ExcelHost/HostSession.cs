@@ -28,6 +28,8 @@ namespace ExcelHost
             this.output = output ?? throw new ArgumentNullException(nameof(output));
             this.Application = new Excel.ApplicationClass();
             this.Application.EnableEvents = true;
+            this.windows.Add(new Form { Text = "Excel" });
+            this.Application.Hwnd = this.windows[0].Handle.ToInt32();
             this.Application.WindowActivate += this.ShowWindow;
             this.Application.Workbooks.Add();
             this.dialogs = new DialogResponder(input, output);

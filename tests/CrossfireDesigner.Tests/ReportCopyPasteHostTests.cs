@@ -51,6 +51,17 @@ namespace CrossfireDesigner.Tests
             }
         }
 
+        [Fact]
+        public void TwoRowsPastedOntoOneCellShowTheAddInsPasteShapeMessage()
+        {
+            using (var host = new HostProcess())
+            {
+                string output = host.Run(Commands("select 3:4", "press CopyButton", "select D10", "press PasteButton"));
+
+                Assert.Contains("The selected paste shape doesn't match the copied range.", output);
+            }
+        }
+
         private static string[] Commands(params string[] commands)
         {
             var all = new System.Collections.Generic.List<string>(OpenAndLogIn);

@@ -105,8 +105,8 @@ namespace Microsoft.Office.Interop.Excel
         public Range ActiveCell => this.ActiveWorkbookClass?.ActiveSheet.Selection.TopLeftCell;
 
         /// <inheritdoc />
-        /// <remarks>No native window exists, so the handle is 0 (no window).</remarks>
-        public int Hwnd => 0;
+        /// <remarks>0 (no window) until the host gives the application a native window.</remarks>
+        public int Hwnd { get; set; }
 
         /// <inheritdoc />
         public string Version => "16.0";
