@@ -14,6 +14,7 @@ namespace PlanningService
     using System.Web;
     using System.Xml;
     using System.Xml.Linq;
+    using Newtonsoft.Json.Linq;
 
     /// <summary>
     /// The HTTP server.
@@ -22,6 +23,8 @@ namespace PlanningService
     {
         private const string LogoutPath = "/api/rest/security/v1/default/ralogout";
         private const string TelemetryPath = "/api/rest/appmetrics/v1/default/logs";
+        private const string LockQueryPath = "/api/rest/data/v1/default/hypercube/locks/query";
+        private const string WritePath = "/api/rest/data/v1/default/hypercube";
 
         private static readonly Dictionary<string, Func<ApiCall, XElement>> Methods = new Dictionary<string, Func<ApiCall, XElement>>
         {
@@ -92,7 +95,7 @@ namespace PlanningService
                     string page = WebPages.Detail(path.Substring(5), HttpUtility.ParseQueryString(context.Request.Url.Query), out HttpStatusCode status);
                     Reply(context, status, "text/html", page);
                 }
-                else if (path == LogoutPath || path == TelemetryPath)
+                else if (path == LogoutPath || path == TelemetryPath || path == LockQueryPath || path == WritePath)
                 {
                     this.ServeJson(context, path);
                 }
@@ -158,9 +161,26 @@ namespace PlanningService
         {
             string authorization = context.Request.Headers["Authorization"] ?? string.Empty;
             string ticket = authorization.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase) ? authorization.Substring(7).Trim() : null;
-            if (ServiceState.Tickets.Check(ticket) == null)
+            ModelNode user = ServiceState.Tickets.Check(ticket);
+            if (user == null)
             {
                 Reply(context, HttpStatusCode.Unauthorized, "application/json", "{\"success\":false,\"message\":\"The session ticket is not valid.\"}");
+                return;
+            }
+
+            // The hypercube calls of Set Values work on the instance the query names.
+            if (path == LockQueryPath || path == WritePath)
+            {
+                ModelInstance instance = ServiceState.Model.InstancesOf(user).FirstOrDefault(i => i.Code == context.Request.QueryString["instanceCode"]);
+                if (instance == null)
+                {
+                    Reply(context, HttpStatusCode.Forbidden, "application/json", "{\"success\":false,\"message\":\"The user may not use the instance.\"}");
+                    return;
+                }
+
+                JObject body = JObject.Parse(ReadBody(context.Request));
+                JObject answer = path == LockQueryPath ? ReportCalls.LockInfo(instance, body) : ReportCalls.Write(instance, body);
+                Reply(context, (bool?)answer["success"] == false ? HttpStatusCode.BadRequest : HttpStatusCode.OK, "application/json", answer.ToString(Newtonsoft.Json.Formatting.None));
                 return;
             }
 

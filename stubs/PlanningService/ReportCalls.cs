@@ -1,5 +1,7 @@
 // Stands in for the maker's planning service: the customReportValues call (the values of a report
-// grid of row, column and filter axes), computed from the served model.
+// grid of row, column and filter axes), computed from the served model, and the hypercube calls
+// of Set Values (the locks of a grid's cells and the write of values), answered from and applied
+// to it.
 namespace PlanningService
 {
     using System;
@@ -7,9 +9,10 @@ namespace PlanningService
     using System.Globalization;
     using System.Linq;
     using System.Xml.Linq;
+    using Newtonsoft.Json.Linq;
 
     /// <summary>
-    /// Answers the report value calls.
+    /// Answers the report value calls and the hypercube calls of Set Values.
     /// </summary>
     public static class ReportCalls
     {
@@ -22,6 +25,18 @@ namespace PlanningService
         /// The coordinate type of the calendar elements in a response, computed from the request's.
         /// </summary>
         public const string CalculatedCalendarType = "ccal";
+
+        /// <summary>
+        /// What keeps a hypercube cell from being written, by lock code.
+        /// </summary>
+        private static readonly Dictionary<string, string> Locks = new Dictionary<string, string>
+        {
+            ["closed-version"] = "The version is actuals or locked and cannot be edited.",
+            ["rollup"] = "The cell sums other cells (an account or a level with others below it, or more than a month) and cannot be edited.",
+            ["outside-version"] = "The month is outside the version.",
+            ["not-a-cell"] = "The cell names no account, level, version and month of the model.",
+            ["not-a-number"] = "The value is not a number.",
+        };
 
         /// <summary>
         /// customReportValues: each segment of the Y (row) and X (column) axes gives a row or column
@@ -79,6 +94,102 @@ namespace PlanningService
                     filters.Count == 0 ? null : new XElement("filters", Coordinates(filters)),
                     new XElement("cols", columns.Select((c, index) => new XElement("col", new XAttribute("id", index + 1), Coordinates(c)))),
                     new XElement("rows", rowElements)));
+        }
+
+        /// <summary>
+        /// The hypercube lock query: the grid (row, column and filter dimension sets, the rows and
+        /// columns as member indexes) comes back with the cells the user may not write, each with
+        /// its lock code, and what each code means.
+        /// </summary>
+        public static JObject LockInfo(ModelInstance instance, JObject grid)
+        {
+            var rows = new JArray();
+            var codes = new HashSet<string>();
+            foreach (JToken row in grid["rows"])
+            {
+                var cells = new JArray();
+                foreach (JToken column in grid["columns"])
+                {
+                    var members = Members(grid["rowDimensionSets"], row["c"]).Concat(Members(grid["columnDimensionSets"], column["c"]))
+                        .Concat(((JArray)grid["filterDimensionSets"]).SelectMany(s => s["members"].Select(m => Tuple.Create((int)s["dimension"]["typeId"], (string)m["id"]))));
+                    string code = HypercubeCell.Read(instance, members.ToList()).Lock;
+                    if (code != null)
+                    {
+                        codes.Add(code);
+                        cells.Add(new JObject(new JProperty("c", column["c"]), new JProperty("lockCode", code)));
+                    }
+                }
+
+                if (cells.Count > 0)
+                {
+                    rows.Add(new JObject(new JProperty("c", row["c"]), new JProperty("lockedCells", cells)));
+                }
+            }
+
+            return new JObject(new JProperty(
+                "lockedGrid",
+                new JObject(
+                    new JProperty("grid", grid),
+                    new JProperty("lockMappings", new JArray(codes.Select(c => new JObject(new JProperty(c, new JObject(new JProperty("code", c), new JProperty("description", Locks[c]))))))),
+                    new JProperty("lockedRows", rows))));
+        }
+
+        /// <summary>
+        /// The hypercube write: each indexed coordinate's value (a null clears it) is stored in the
+        /// model when the user may write every one of them; otherwise nothing is stored and the
+        /// answer names the coordinates refused, by lock.
+        /// </summary>
+        public static JObject Write(ModelInstance instance, JObject request)
+        {
+            var cells = new List<Tuple<HypercubeCell, double?>>();
+            var refused = new Dictionary<string, JArray>();
+            foreach (JToken coordinate in request["indexedCoordinates"])
+            {
+                HypercubeCell cell = HypercubeCell.Read(instance, Members(request["dimensionSets"], coordinate["c"]).ToList());
+                string text = (string)coordinate["v"];
+                bool number = double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out double value);
+                string code = cell.Lock ?? (text == null || number ? null : "not-a-number");
+                if (code != null)
+                {
+                    if (!refused.ContainsKey(code))
+                    {
+                        refused[code] = new JArray();
+                    }
+
+                    refused[code].Add(coordinate["c"]);
+                }
+
+                cells.Add(Tuple.Create(cell, text == null ? null : (double?)value));
+            }
+
+            if (refused.Count > 0)
+            {
+                return new JObject(
+                    new JProperty("success", false),
+                    new JProperty("errorDetails", new JObject(
+                        new JProperty("error", "The values were not written."),
+                        new JProperty("errors", new JArray(refused.Select(r => new JObject(
+                            new JProperty("error", Locks[r.Key]),
+                            new JProperty("code", r.Key),
+                            new JProperty("details", new JObject(new JProperty("coordinates", r.Value))))))))));
+            }
+
+            foreach (var cell in cells)
+            {
+                instance.Store(cell.Item1.Version.Id, cell.Item1.Level.Id, cell.Item1.Account.Id, cell.Item1.Month, cell.Item2);
+            }
+
+            return new JObject(new JProperty("success", true));
+        }
+
+        /// <summary>
+        /// Gets the members an indexed coordinate names (an index per dimension set, -1 for none),
+        /// as the type id of their dimension and their id.
+        /// </summary>
+        private static IEnumerable<Tuple<int, string>> Members(JToken dimensionSets, JToken coordinate)
+        {
+            return coordinate.Select((index, set) => (int)index < 0 ? null : Tuple.Create((int)dimensionSets[set]["dimension"]["typeId"], (string)dimensionSets[set]["members"][(int)index]["id"]))
+                .Where(m => m != null);
         }
 
         /// <summary>
@@ -154,6 +265,64 @@ namespace PlanningService
                     new XAttribute("type", m.Type == CalendarType ? CalculatedCalendarType : m.Type),
                     m.EntityId == null ? null : new XAttribute("entity-id", m.EntityId),
                     m.Elements.Select(e => new XElement("el", e.Attributes())))));
+        }
+
+        /// <summary>
+        /// The stored value a hypercube cell names, and what keeps the user from writing it.
+        /// </summary>
+        private sealed class HypercubeCell
+        {
+            /// <summary>
+            /// Gets the version, or null.
+            /// </summary>
+            public ModelNode Version { get; private set; }
+
+            /// <summary>
+            /// Gets the level, or null.
+            /// </summary>
+            public ModelNode Level { get; private set; }
+
+            /// <summary>
+            /// Gets the account, or null.
+            /// </summary>
+            public ModelNode Account { get; private set; }
+
+            /// <summary>
+            /// Gets the period, or null.
+            /// </summary>
+            public ModelPeriod Month { get; private set; }
+
+            /// <summary>
+            /// Gets the lock code, or null when the user may write the cell: as on a sheet, a leaf
+            /// account on a level without levels below it, in a planning version that is not locked,
+            /// for one of the version's months. Members of other dimensions only name the cell, as in
+            /// customReportValues.
+            /// </summary>
+            public string Lock { get; private set; }
+
+            /// <summary>
+            /// Reads a cell from its members (the type id of their dimension and their id; the
+            /// type ids are -1 level, -2 account, -3 time and -4 version).
+            /// </summary>
+            public static HypercubeCell Read(ModelInstance instance, List<Tuple<int, string>> members)
+            {
+                string[] Ids(int typeId) => members.Where(m => m.Item1 == typeId).Select(m => m.Item2).Distinct().ToArray();
+                string[] versions = Ids(-4), levels = Ids(-1), accounts = Ids(-2), times = Ids(-3);
+                var cell = new HypercubeCell
+                {
+                    Version = versions.Length == 1 ? instance.FindVersion(versions[0]) : null,
+                    Level = levels.Length == 1 ? ModelNode.Find(instance.Levels, levels[0]) : null,
+                    Account = accounts.Length == 1 ? ModelNode.Find(instance.Accounts, accounts[0]) : null,
+                    Month = times.Length == 1 ? instance.Calendar.Find(times[0]) : null,
+                };
+                cell.Lock = new[] { versions, levels, accounts, times }.Any(ids => ids.Length > 1) ? "rollup"
+                    : cell.Version == null || cell.Level == null || cell.Account == null || cell.Month == null ? "not-a-cell"
+                    : cell.Version.Get("type") == "ACTUALS" || cell.Version.Get("locked") == "true" ? "closed-version"
+                    : !cell.Level.IsLeaf || !cell.Account.IsLeaf || !cell.Month.IsMonth ? "rollup"
+                    : !instance.VersionMonths(cell.Version).Contains(cell.Month) ? "outside-version"
+                    : null;
+                return cell;
+            }
         }
 
         /// <summary>
