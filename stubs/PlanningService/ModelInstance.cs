@@ -138,8 +138,9 @@ namespace PlanningService
         /// <summary>
         /// Sums the stored values of the leaf accounts under <paramref name="account"/> over the
         /// levels and the months of <paramref name="period"/>. Null when nothing is stored there.
+        /// The <paramref name="edits"/> (by <see cref="Key"/>; null clears a value) count instead of the stored values.
         /// </summary>
-        public double? Sum(string versionId, IEnumerable<ModelNode> levels, ModelNode account, ModelPeriod period)
+        public double? Sum(string versionId, IEnumerable<ModelNode> levels, ModelNode account, ModelPeriod period, IDictionary<string, double?> edits = null)
         {
             IEnumerable<ModelPeriod> months = period.Months;
             double total = 0;
@@ -152,9 +153,11 @@ namespace PlanningService
                     {
                         foreach (ModelPeriod month in months)
                         {
-                            if (this.values.TryGetValue(Key(versionId, level.Id, leaf.Id, month), out double value))
+                            string key = Key(versionId, level.Id, leaf.Id, month);
+                            double? value = edits != null && edits.TryGetValue(key, out double? edit) ? edit : this.values.TryGetValue(key, out double stored) ? stored : (double?)null;
+                            if (value.HasValue)
                             {
-                                total += value;
+                                total += value.Value;
                                 any = true;
                             }
                         }
@@ -208,7 +211,10 @@ namespace PlanningService
             }
         }
 
-        private static string Key(string versionId, string levelId, string accountId, ModelPeriod month)
+        /// <summary>
+        /// Gets the key of a value of a leaf account, level and month.
+        /// </summary>
+        public static string Key(string versionId, string levelId, string accountId, ModelPeriod month)
         {
             return versionId + "|" + levelId + "|" + accountId + "|" + month.Id.ToString(CultureInfo.InvariantCulture);
         }

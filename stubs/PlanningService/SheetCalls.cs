@@ -145,10 +145,9 @@ namespace PlanningService
 
             foreach (var change in changes)
             {
-                call.Instance.Store(grid.Version.Id, grid.Level.Id, change.Item1.Id, change.Item2, change.Item3);
+                grid.Edits[ModelInstance.Key(grid.Version.Id, grid.Level.Id, change.Item1.Id, change.Item2)] = change.Item3;
             }
 
-            call.Instance.RaiseSheetSerial(sheet.Id);
             var results = new JArray(changes.Select(c => c.Item1).Distinct().SelectMany(grid.RowCells));
             return Feeder(grid, call.Instance.SheetSerial(sheet.Id), userId, new JObject(new JProperty("results", results)));
         }

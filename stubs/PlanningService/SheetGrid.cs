@@ -125,6 +125,12 @@ namespace PlanningService
         public bool Editable { get; }
 
         /// <summary>
+        /// Gets the values of the cell update being answered, by <see cref="ModelInstance.Key"/>: they
+        /// count instead of the stored values, which only the upload of Submit changes.
+        /// </summary>
+        public Dictionary<string, double?> Edits { get; } = new Dictionary<string, double?>();
+
+        /// <summary>
         /// Gets the id of a column.
         /// </summary>
         public static string ColumnId(ModelPeriod period) => "c" + period.Id.ToString(CultureInfo.InvariantCulture);
@@ -144,7 +150,7 @@ namespace PlanningService
         /// </summary>
         public double? Value(ModelNode account, ModelPeriod column)
         {
-            return this.instance.Sum(this.Version.Id, this.levels, account, column);
+            return this.instance.Sum(this.Version.Id, this.levels, account, column, this.Edits);
         }
 
         /// <summary>

@@ -14,7 +14,7 @@ namespace ElvaVio.Planning.ExcelAddIn.Tests
     /// the WPF pane: the tests take the steps it takes (sort the edited cells, record the good ones
     /// in one batch).
     /// </summary>
-    public sealed class PlanningAddInSessionTests : IClassFixture<PlanningAddInSession>
+    public sealed partial class PlanningAddInSessionTests : IClassFixture<PlanningAddInSession>
     {
         private readonly PlanningAddInSession session;
 
@@ -44,7 +44,7 @@ namespace ElvaVio.Planning.ExcelAddIn.Tests
         }
 
         [Fact]
-        public void A_refresh_that_keeps_changes_merges_them_and_shows_the_conflicts()
+        public void A_refresh_that_keeps_changes_merges_them_without_a_conflict_where_the_service_kept_its_value()
         {
             this.session.OpenPlanningSheet("Revenue Plan", 100, "Sales", 2);
             this.Edit("D5", "700", out List<ExcelPlanningCell> goods);
@@ -53,12 +53,12 @@ namespace ElvaVio.Planning.ExcelAddIn.Tests
 
             string shown = this.session.Shown(() => this.session.AddIn.doRefreshSheet());
 
-            // The service took the edit's value, so the kept change now differs from the value it
-            // was made over: the merge shows it as a conflict, then records it over the new value.
-            Assert.Contains("dialog \"Change Conflicts\":", shown);
+            // The service keeps the edit only once Submit uploads it, so the kept change is still
+            // made over the service's value (none): the merge records it again without a conflict.
+            Assert.DoesNotContain("dialog \"Change Conflicts\":", shown);
             Assert.Equal("700", this.session.Cell("D5"));
             Change change = Assert.Single(sheet.ChangeList.Rows.SelectMany(r => r.Value.Changes));
-            Assert.Equal("700", change.OriginalValue);
+            Assert.True(string.IsNullOrEmpty(change.OriginalValue), change.OriginalValue);
         }
 
         [Fact]

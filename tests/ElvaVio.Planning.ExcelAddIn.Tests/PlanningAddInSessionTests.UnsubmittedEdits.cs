@@ -1,0 +1,37 @@
+using System.Collections.Generic;
+using Xunit;
+using Excel = Microsoft.Office.Interop.Excel;
+
+namespace ElvaVio.Planning.ExcelAddIn.Tests
+{
+    /// <summary>
+    /// An edit not yet submitted: the service answers it with the recalculated row and keeps it
+    /// only once Submit uploads it.
+    /// </summary>
+    public sealed partial class PlanningAddInSessionTests
+    {
+        [Fact]
+        public void Another_workbook_sees_an_edit_once_it_is_submitted()
+        {
+            this.session.OpenPlanningSheet("Revenue Plan", 100, "Sales", 2);
+            Excel.Workbook editing = this.session.Application.ActiveWorkbook;
+            string[] before = { this.session.Cell("C5"), this.session.Cell("N5") };
+            this.Edit("C5", "2000", out List<ExcelPlanningCell> goods);
+            AdaptiveSheet sheet = this.session.Sheet;
+            sheet.BatchChange(() => sheet.SheetChangeController.HandleCellChange(Assert.Single(goods), true));
+            string total = this.session.Cell("N5");
+
+            this.session.OpenPlanningSheet("Revenue Plan", 100, "Sales", 2);
+            Excel.Workbook other = this.session.Application.ActiveWorkbook;
+            Assert.Equal(before, new[] { this.session.Cell("C5"), this.session.Cell("N5") });
+            editing.Activate();
+            this.session.AddIn.DoSubmit();
+            other.Activate();
+            this.session.AddIn.doRefreshSheet();
+
+            // The edit's answer recalculated the row's year total.
+            Assert.NotEqual(before[1], total);
+            Assert.Equal(new[] { "2000", total }, new[] { this.session.Cell("C5"), this.session.Cell("N5") });
+        }
+    }
+}
