@@ -394,7 +394,7 @@ namespace ElvaVio.Planning.Client.ExcelPlanning
                     formulaPartIndex = attribute.Name.LocalName.IndexOf(ColumnFormulaPart, StringComparison.Ordinal);
                     cellNotePartIndex = attribute.Name.LocalName.IndexOf(ColumnCellNotePart, StringComparison.Ordinal);
 
-                    if (canEditPartIndex != -1)
+                    if (canEditPartIndex > 0)
                     {
                         CellInfo ci = AccountInfo.GetCellInfo(cellInfo, attribute.Name.LocalName.Substring(0, canEditPartIndex));
                         // XmlConvert is used here, unlike the row flags above. A cell flag of "0"

@@ -38,7 +38,7 @@ namespace ElvaVio.Planning.Client.ExcelPlanning
 
         public Time Time { get; set; }
 
-        public CubeDimensions CubeDimensions { get; set; } = new CubeDimensions();
+        public CubeDimensions CubeDimensions { get; set; }
 
         /// <summary>
         /// Gets or sets the start of the time view; it is that of the selected calendar until one

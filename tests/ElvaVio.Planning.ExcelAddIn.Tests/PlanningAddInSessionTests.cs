@@ -14,7 +14,7 @@ namespace ElvaVio.Planning.ExcelAddIn.Tests
     /// the WPF pane: the tests take the steps it takes (sort the edited cells, record the good ones
     /// in one batch).
     /// </summary>
-    public sealed class PlanningAddInSessionTests : IClassFixture<PlanningAddInSession>
+    public sealed partial class PlanningAddInSessionTests : IClassFixture<PlanningAddInSession>
     {
         private readonly PlanningAddInSession session;
 

@@ -754,7 +754,7 @@ namespace ElvaVio.Planning.ExcelAddIn
                 case "ViewByMode":
                     // The label names the mode the toggle switches to, not the current one;
                     // activeSheet must be non-null here.
-                    if (m_addin.activeSheet.ViewByMode != ViewMode.ViewByAccount)
+                    if (m_addin.activeSheet.ViewByMode != ViewMode.ViewByPlan)
                     {
                         return Strings.ViewByLevelLabel;
                     }

@@ -134,7 +134,6 @@ namespace ElvaVio.Planning.ExcelAddIn {
                 activatedSheet = sheet as Excel.Worksheet;
                 activatedWB = ActiveOrActiveProtectedWorkbook;
                 activeSheet = RetrieveExistingAdaptiveSheet(activatedSheet);
-                _serverURL = null;
                 ActiveSheetChanged?.Invoke(this, EventArgs.Empty);
                 UpdateTaskPane();
                 refreshUI();
