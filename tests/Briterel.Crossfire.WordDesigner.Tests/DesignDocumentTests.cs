@@ -22,9 +22,7 @@ namespace Briterel.Crossfire.WordDesigner.Tests
     /// The designer's design document in the Word host, in this process: linking a value into a
     /// paragraph and a range as a table, and keeping the links in the document. The link creator
     /// reads the workbook through Aspose, whose licence the stand-ins refuse, so the tests make the
-    /// calls it makes on the document with the workbook's values. Under Mono
-    /// the first call that reaches the active document fails at the add-in's window hook
-    /// (comctl32.dll); the session takes that call once before the tests.
+    /// calls it makes on the document with the workbook's values.
     /// </summary>
     public sealed class DesignDocumentTests : IClassFixture<DesignDocumentTests.Session>
     {
@@ -145,7 +143,6 @@ namespace Briterel.Crossfire.WordDesigner.Tests
                 this.host = new HostSession(new StringReader(string.Empty), new StringWriter());
                 this.host.Execute(new[] { "autoclick", "OK" });
                 this.host.Load(AddInCatalog.Get("designer"));
-                Assert.Throws<DllNotFoundException>(() => this.DesignDocument());
             }
 
             public string Folder { get; }
