@@ -33,5 +33,24 @@ namespace ElvaVio.Planning.ExcelAddIn.Tests
             Assert.NotEqual(before[1], total);
             Assert.Equal(new[] { "2000", total }, new[] { this.session.Cell("C5"), this.session.Cell("N5") });
         }
+
+        [Fact]
+        public void A_refresh_that_keeps_an_edit_shows_a_conflict_when_another_workbook_submitted_that_cell()
+        {
+            this.session.OpenPlanningSheet("Revenue Plan", 100, "Sales", 2);
+            Excel.Workbook editing = this.session.Application.ActiveWorkbook;
+            this.Edit("E5", "300", out List<ExcelPlanningCell> goods);
+            AdaptiveSheet sheet = this.session.Sheet;
+            sheet.BatchChange(() => sheet.SheetChangeController.HandleCellChange(Assert.Single(goods), true));
+
+            this.session.OpenPlanningSheet("Revenue Plan", 100, "Sales", 2);
+            this.Edit("E5", "400", out goods);
+            AdaptiveSheet other = this.session.Sheet;
+            other.BatchChange(() => other.SheetChangeController.HandleCellChange(Assert.Single(goods), true));
+            this.session.AddIn.DoSubmit();
+            editing.Activate();
+
+            Assert.Contains("dialog \"Change Conflicts\":", this.session.Shown(() => this.session.AddIn.doRefreshSheet()));
+        }
     }
 }
