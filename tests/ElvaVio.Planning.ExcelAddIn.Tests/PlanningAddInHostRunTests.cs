@@ -6,7 +6,7 @@ namespace ElvaVio.Planning.ExcelAddIn.Tests
 {
     /// <summary>
     /// Runs of the Excel host with the Planning add-in over the planning service stand-in: what the
-    /// user reads when the service refuses a split, switching the view by level, the legacy
+    /// user reads when the service refuses a split, switching the view by level, a saved workbook opened again, the legacy
     /// calendar upgrade after log-in and where Cell Explorer is offered and what it asks of the service.
     /// </summary>
     public sealed class PlanningAddInHostRunTests : IDisposable
@@ -55,7 +55,7 @@ namespace ElvaVio.Planning.ExcelAddIn.Tests
         }
 
         [Fact]
-        public void Viewing_by_level_and_back_shows_the_account_and_then_all_accounts()
+        public void Viewing_by_level_and_back_shows_the_account_and_then_all_accounts_and_the_item_names_the_next_view()
         {
             string output = this.RunOnTheRefreshedExpensePlan(
                 "rightclick A4",
@@ -63,13 +63,33 @@ namespace ElvaVio.Planning.ExcelAddIn.Tests
                 "print",
                 "rightclick A3",
                 "press ViewByModeContextButton",
-                "print");
+                "print",
+                "rightclick A3");
 
             int back = output.LastIndexOf("sheet Expense Plan:", StringComparison.Ordinal);
             string byLevel = output.Substring(0, back);
             Assert.DoesNotContain("Travel", byLevel.Substring(byLevel.LastIndexOf("sheet Expense Plan:", StringComparison.Ordinal)));
             Assert.Contains("| Operating Expenses |", output.Substring(back));
             Assert.Contains("|      Travel        |", output.Substring(back));
+            string[] menus = output.Split(new[] { "> rightclick" }, StringSplitOptions.None);
+            Assert.Contains("button ViewByModeContextButton \"View by Level\"", menus[1]);
+            Assert.Contains("button ViewByModeContextButton \"View by Account\"", menus[2]);
+            Assert.Contains("button ViewByModeContextButton \"View by Level\"", menus[3]);
+        }
+
+        [Fact]
+        public void A_workbook_saved_after_a_refresh_opens_again_and_its_sheet_refreshes()
+        {
+            string saved = System.IO.Path.Combine(this.host.HomeDirectory, "saved-plan.xml");
+            this.RunOnTheRefreshedExpensePlan("save " + saved);
+
+            // Opened again, the sheet is a planning sheet: Salaries' January typed over is
+            // written again by the refresh.
+            string output = this.host.Run(this.service, "autoclick OK", "open " + saved, "activate \"Expense Plan\"", "press LogInButton", "fill \"User name\" planner@example.test", "fill Password plan-2025", "click OK", "type B4 5", "press RefreshSheetButton", "print");
+
+            Assert.DoesNotContain("There is an error in XML document", output);
+            Assert.DoesNotContain("Object reference not set", output);
+            Assert.Contains("4 |      Salaries      | 103000", output);
         }
 
         [Fact]
