@@ -325,7 +325,7 @@ namespace ElvaVio.Reporting.DataAdapter
         /// <returns>The completed connection information.</returns>
         public virtual ConnectionInfo CreateConnectionInfo(ConnectionInfo connectionInfo)
         {
-            return connectionInfo ?? this.CreateConnectionInfo();
+            return connectionInfo == null ? this.CreateConnectionInfo() : new AdapterConnectionInfo(connectionInfo, this.Id);
         }
 
         /// <summary>
@@ -647,6 +647,17 @@ namespace ElvaVio.Reporting.DataAdapter
             {
                 this.session = null;
                 this.sessionInstance = null;
+            }
+        }
+
+        /// <summary>
+        /// A copy of a connection that names the adapter it was completed for.
+        /// </summary>
+        private sealed class AdapterConnectionInfo : ConnectionInfo
+        {
+            public AdapterConnectionInfo(ConnectionInfo info, int adapterId)
+                : base(info, adapterId)
+            {
             }
         }
     }

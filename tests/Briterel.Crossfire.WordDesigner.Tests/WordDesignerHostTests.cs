@@ -7,10 +7,9 @@ namespace Briterel.Crossfire.WordDesigner.Tests
 {
     /// <summary>
     /// The Word designer add-in in the Word host: its ribbon, "Link to Workbook" on the example
-    /// workbook, and the licence check of the linking. Under Mono the add-in's window hook (the
-    /// first time the ribbon asks the active document) and its WPF links pane end in the add-in's
-    /// own error message, which the user dismisses with its OK button ("autoclick OK"). The open
-    /// dialog is Mono's, whose eighth control is the file name box.
+    /// workbook, and the licence check of the linking. Under Mono the add-in's WPF links pane ends
+    /// in the add-in's own error message, which the user dismisses with its OK button ("autoclick
+    /// OK"). The open dialog is Mono's, whose eighth control is the file name box.
     /// </summary>
     public sealed class WordDesignerHostTests : IDisposable
     {

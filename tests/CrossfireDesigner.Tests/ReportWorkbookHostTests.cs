@@ -47,6 +47,23 @@ namespace CrossfireDesigner.Tests
             }
         }
 
+        /// <summary>
+        /// The user's first stored connection is the Planning add-in's, which names no data
+        /// adapter: the add-in completes it for its own adapter and the report loads on it.
+        /// </summary>
+        [Fact]
+        public void AReportLoadsOnAStoredConnectionThatNamesNoAdapter()
+        {
+            using (var host = new HostProcess())
+            {
+                string folder = Directory.CreateDirectory(Path.Combine(host.HomeDirectory, ".config", "ElvaVio")).FullName;
+                File.Copy(Path.Combine(HostProcess.BaseDirectory, "planning", "connections.config"), Path.Combine(folder, "connections.config"));
+                string output = host.Run(Commands(new[] { "open reporting/report.xml" }, LogIn, new[] { "press ResetDataWithDefault", "print", "quit" }));
+
+                Assert.Contains("3 | n/a | n/a | n/a\n4 | n/a | n/a | n/a\n", output.Replace("\r", string.Empty));
+            }
+        }
+
         [Theory]
         [InlineData("SuppressionModeBriterelButton", "Hide Zeros And Blanks")]
         [InlineData("CrossTracksBriterelButton", "Adaptive Cells")]
