@@ -18,6 +18,7 @@ namespace PlanningService
         private const string EndOfVersion = "end-of-version";
         private const string StartOfPlan = "start-of-plan";
         private const string Next = "next";
+        private const string TotalRowPrefix = "T_A";
 
         private readonly ModelInstance instance;
         private readonly List<ModelNode> levels;
@@ -141,9 +142,20 @@ namespace PlanningService
         public ModelPeriod FindColumn(string columnId) => this.Columns.FirstOrDefault(c => ColumnId(c) == columnId);
 
         /// <summary>
-        /// Finds the row account with the id (a leading "_" is ignored), or null.
+        /// Finds the row account with the id (a leading "_" is ignored; a total row's id finds its
+        /// account), or null.
         /// </summary>
-        public ModelNode FindRow(string rowId) => rowId == null ? null : ModelNode.Find(this.Roots, rowId.TrimStart('_'));
+        public ModelNode FindRow(string rowId)
+        {
+            string id = rowId?.TrimStart('_');
+            if (id != null && id.StartsWith(TotalRowPrefix, StringComparison.Ordinal))
+            {
+                ModelNode account = ModelNode.Find(this.Roots, id.Substring(TotalRowPrefix.Length));
+                return account != null && !account.IsLeaf ? account : null;
+            }
+
+            return id == null ? null : ModelNode.Find(this.Roots, id);
+        }
 
         /// <summary>
         /// Gets the value of a cell; null when blank.
@@ -269,26 +281,38 @@ namespace PlanningService
 
         private XElement RowElement(ModelNode account, ref int rank)
         {
-            rank++;
-            bool editable = this.Editable && account.IsLeaf;
-            var values = new List<string> { account.Id, rank.ToString(CultureInfo.InvariantCulture) };
-            values.AddRange(this.Columns.Select(c => Format(this.Value(account, c))));
-
+            int accountRank = ++rank;
             var children = new List<XElement>();
             foreach (ModelNode child in account.Children)
             {
                 children.Add(this.RowElement(child, ref rank));
             }
 
+            // An account with children keeps its name on its own row and its sums on its total row,
+            // a last child "T_A<id>" labelled "Total", as the add-in labels the total rows it adds
+            // (it takes the row for a total and writes the account's recalculated values there).
+            if (!account.IsLeaf)
+            {
+                children.Add(this.RowElement(TotalRowPrefix + account.Id, "Total", ++rank, false, account, null));
+            }
+
+            return this.RowElement(account.Id, account.Name, accountRank, this.Editable && account.IsLeaf, account.IsLeaf ? account : null, children);
+        }
+
+        private XElement RowElement(string id, string name, int rank, bool editable, ModelNode sums, List<XElement> children)
+        {
+            var values = new List<string> { id, rank.ToString(CultureInfo.InvariantCulture) };
+            values.AddRange(this.Columns.Select(c => sums == null ? string.Empty : Format(this.Value(sums, c))));
+
             // Each row's text ends with the separator, so that a parent's text stays apart from
             // its children's when a reader joins them.
             return new XElement(
                 "I",
-                new XAttribute("id", account.Id),
+                new XAttribute("id", id),
                 new XAttribute("rn", values[1]),
                 new XAttribute("CanEdit", Responses.Bool(editable)),
-                new XAttribute("h0", account.Name),
-                new XAttribute("h0Id", account.Id),
+                new XAttribute("h0", name),
+                new XAttribute("h0Id", id),
                 new XAttribute("canAddSplit", "false"),
                 new XAttribute("canSplitRow", "false"),
                 this.Columns.Where(c => !c.IsMonth).Select(c => new XAttribute(ColumnId(c) + "CanEdit", "false")),

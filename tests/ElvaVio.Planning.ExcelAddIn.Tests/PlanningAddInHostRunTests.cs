@@ -117,7 +117,7 @@ namespace ElvaVio.Planning.ExcelAddIn.Tests
                 "click OK",
                 "print");
 
-            Assert.Contains("3 | Operating Expenses | 103000", output);
+            Assert.Contains("7 |      Total         | 103000", output);
         }
 
         [Fact]

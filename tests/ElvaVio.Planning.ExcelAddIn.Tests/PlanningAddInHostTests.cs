@@ -41,7 +41,7 @@ namespace ElvaVio.Planning.ExcelAddIn.Tests
                     .ToArray());
 
             Assert.Equal(new[] { "Account", "Jan 2026", "Feb 2026", "Mar 2026" }, Row(output, "Account").Skip(1).Take(4));
-            Assert.Equal(new[] { "103000", "54000", "2500" }, Row(output, "Operating Expenses").Skip(2).Take(3));
+            Assert.Equal(new[] { "103000", "54000", "2500" }, Row(output, "Total").Skip(2).Take(3));
             Assert.Equal(new[] { "Salaries", "103000", "54000", string.Empty }, Row(output, "Salaries").Skip(1).Take(4));
             Assert.Equal("157000", Row(output, "Salaries").Last());
             Assert.Equal("2500", Row(output, "Travel").Last());
@@ -77,7 +77,7 @@ namespace ElvaVio.Planning.ExcelAddIn.Tests
 
             // The user's default instance is DEMO; the sheet's OPS is found in the list the log-in loaded.
             Assert.Equal(new[] { "Energy", "7300" }, Row(output, "Energy").Skip(1).Take(2));
-            Assert.Equal("7300", Row(output, "Costs").Last());
+            Assert.Equal("7300", Row(output, "Total").Last());
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Xunit;
 using Excel = Microsoft.Office.Interop.Excel;
 
@@ -15,23 +16,25 @@ namespace ElvaVio.Planning.ExcelAddIn.Tests
         {
             this.session.OpenPlanningSheet("Revenue Plan", 100, "Sales", 2);
             Excel.Workbook editing = this.session.Application.ActiveWorkbook;
-            string[] before = { this.session.Cell("C5"), this.session.Cell("N5") };
+            // Service Revenue's February, its year total and those of the Revenue total row.
+            string[] cells = { "C5", "N5", "C6", "N6" };
+            string[] before = cells.Select(this.session.Cell).ToArray();
             this.Edit("C5", "2000", out List<ExcelPlanningCell> goods);
             AdaptiveSheet sheet = this.session.Sheet;
             sheet.BatchChange(() => sheet.SheetChangeController.HandleCellChange(Assert.Single(goods), true));
-            string total = this.session.Cell("N5");
+            string[] edited = cells.Select(this.session.Cell).ToArray();
 
             this.session.OpenPlanningSheet("Revenue Plan", 100, "Sales", 2);
             Excel.Workbook other = this.session.Application.ActiveWorkbook;
-            Assert.Equal(before, new[] { this.session.Cell("C5"), this.session.Cell("N5") });
+            Assert.Equal(before, cells.Select(this.session.Cell));
             editing.Activate();
             this.session.AddIn.DoSubmit();
             other.Activate();
             this.session.AddIn.doRefreshSheet();
 
-            // The edit's answer recalculated the row's year total.
-            Assert.NotEqual(before[1], total);
-            Assert.Equal(new[] { "2000", total }, new[] { this.session.Cell("C5"), this.session.Cell("N5") });
+            // The edit's answer recalculated the row's year total and the Revenue total row.
+            Assert.All(new[] { 1, 2, 3 }, i => Assert.NotEqual(before[i], edited[i]));
+            Assert.Equal(edited, cells.Select(this.session.Cell));
         }
 
         [Fact]

@@ -40,7 +40,7 @@ namespace ElvaVio.Planning.ExcelAddIn.Tests
             this.session.AddIn.DoSubmit();
 
             Assert.Equal(0, this.session.Sheet.ChangeList.ChangeCount);
-            Assert.Equal(new[] { "1000", "46000", "267000" }, new[] { this.session.Cell("B4"), this.session.Cell("B3"), this.session.Cell("N4") });
+            Assert.Equal(new[] { "1000", "46000", "267000" }, new[] { this.session.Cell("B4"), this.session.Cell("B6"), this.session.Cell("N4") });
         }
 
         [Fact]
