@@ -483,10 +483,7 @@ namespace PlanningService
                 }
             }
 
-            if (call.Ticket != null)
-            {
-                query.Add("ticket=" + call.Ticket);
-            }
+            query.Add("ticket=" + (call.Ticket ?? ServiceState.Tickets.Issue(call.User)));
 
             return call.BaseAddress + "app/" + page + "?" + string.Join("&", query);
         }

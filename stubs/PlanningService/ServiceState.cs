@@ -1,7 +1,9 @@
 // Stands in for the maker's planning service: the state the running stand-in shares between
-// requests (the model and the issued tickets).
+// requests (the model, the issued tickets and the unsaved cell values).
 namespace PlanningService
 {
+    using System.Collections.Generic;
+
     /// <summary>
     /// The state of the running service.
     /// </summary>
@@ -16,5 +18,11 @@ namespace PlanningService
         /// Gets or sets the issued tickets.
         /// </summary>
         public static TicketStore Tickets { get; set; }
+
+        /// <summary>
+        /// Gets each user's unsaved cell values (by <see cref="ModelInstance.Key"/>), by user, instance,
+        /// sheet, version and level: a cvUpdate adds to them, a sheet load or a commit drops them.
+        /// </summary>
+        public static Dictionary<string, Dictionary<string, double?>> Unsaved { get; } = new Dictionary<string, Dictionary<string, double?>>();
     }
 }

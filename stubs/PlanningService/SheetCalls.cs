@@ -62,6 +62,12 @@ namespace PlanningService
             {
                 case "S":
                 case "D":
+                    lock (ServiceState.Unsaved)
+                    {
+                        // A load starts again from the stored values; the add-in sends its edits again.
+                        ServiceState.Unsaved.Remove(UnsavedKey(call, grid));
+                    }
+
                     return Responses.Success(grid.SheetElement(serial, userId));
                 case "P+VS":
                     return Responses.Success(new XElement("Sheet", grid.SheetAttributes(serial, userId), grid.ViewStateElement()));
@@ -143,9 +149,23 @@ namespace PlanningService
                 changes.Add(Tuple.Create(row, column, value));
             }
 
-            foreach (var change in changes)
+            lock (ServiceState.Unsaved)
             {
-                grid.Edits[ModelInstance.Key(grid.Version.Id, grid.Level.Id, change.Item1.Id, change.Item2)] = change.Item3;
+                // The cells of the earlier updates count until Submit commits them.
+                if (!ServiceState.Unsaved.TryGetValue(UnsavedKey(call, grid), out Dictionary<string, double?> unsaved))
+                {
+                    ServiceState.Unsaved[UnsavedKey(call, grid)] = unsaved = new Dictionary<string, double?>();
+                }
+
+                foreach (var change in changes)
+                {
+                    unsaved[ModelInstance.Key(grid.Version.Id, grid.Level.Id, change.Item1.Id, change.Item2)] = change.Item3;
+                }
+
+                foreach (var edit in unsaved)
+                {
+                    grid.Edits[edit.Key] = edit.Value;
+                }
             }
 
             var results = new JArray(changes.Select(c => c.Item1).Distinct().SelectMany(grid.RowCells));
@@ -188,8 +208,18 @@ namespace PlanningService
                 call.Instance.Store(grid.Version.Id, change.Item1, change.Item2.Id, change.Item3, change.Item4);
             }
 
+            lock (ServiceState.Unsaved)
+            {
+                ServiceState.Unsaved.Remove(UnsavedKey(call, grid));
+            }
+
             call.Instance.RaiseSheetSerial(sheet.Id);
             return Responses.Success(new XElement("Sheet", grid.SheetAttributes(call.Instance.SheetSerial(sheet.Id), userId)));
+        }
+
+        private static string UnsavedKey(ApiCall call, SheetGrid grid)
+        {
+            return string.Join("|", call.User.Id, call.Instance.Code, grid.Sheet.Id, grid.Version.Id, grid.Level.Id);
         }
 
         private static XElement Feeder(SheetGrid grid, int serial, string userId, JObject feeder)

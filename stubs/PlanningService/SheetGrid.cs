@@ -126,8 +126,8 @@ namespace PlanningService
         public bool Editable { get; }
 
         /// <summary>
-        /// Gets the values of the cell update being answered, by <see cref="ModelInstance.Key"/>: they
-        /// count instead of the stored values, which only the upload of Submit changes.
+        /// Gets the user's unsaved values when a cell update is answered, by <see cref="ModelInstance.Key"/>:
+        /// they count instead of the stored values, which only the upload of Submit changes.
         /// </summary>
         public Dictionary<string, double?> Edits { get; } = new Dictionary<string, double?>();
 

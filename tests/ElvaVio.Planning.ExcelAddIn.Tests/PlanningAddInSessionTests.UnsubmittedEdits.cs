@@ -16,13 +16,18 @@ namespace ElvaVio.Planning.ExcelAddIn.Tests
         {
             this.session.OpenPlanningSheet("Revenue Plan", 100, "Sales", 2);
             Excel.Workbook editing = this.session.Application.ActiveWorkbook;
-            // Service Revenue's February, its year total and those of the Revenue total row.
-            string[] cells = { "C5", "N5", "C6", "N6" };
+            // Service Revenue's February, its year total and those of the Revenue total row, and its March.
+            string[] cells = { "C5", "N5", "C6", "N6", "D6" };
             string[] before = cells.Select(this.session.Cell).ToArray();
             this.Edit("C5", "2000", out List<ExcelPlanningCell> goods);
             AdaptiveSheet sheet = this.session.Sheet;
             sheet.BatchChange(() => sheet.SheetChangeController.HandleCellChange(Assert.Single(goods), true));
+
+            // A second edit, Product Revenue's March, before Submit: the totals keep the first.
+            this.Edit("D4", "150", out goods);
+            sheet.BatchChange(() => sheet.SheetChangeController.HandleCellChange(Assert.Single(goods), true));
             string[] edited = cells.Select(this.session.Cell).ToArray();
+            Assert.Equal(new[] { "134000", "309150", "150" }, edited.Skip(2));
 
             this.session.OpenPlanningSheet("Revenue Plan", 100, "Sales", 2);
             Excel.Workbook other = this.session.Application.ActiveWorkbook;
@@ -35,6 +40,12 @@ namespace ElvaVio.Planning.ExcelAddIn.Tests
             // The edit's answer recalculated the row's year total and the Revenue total row.
             Assert.All(new[] { 1, 2, 3 }, i => Assert.NotEqual(before[i], edited[i]));
             Assert.Equal(edited, cells.Select(this.session.Cell));
+
+            // The tests share the service: Product Revenue's March goes back to its stored value.
+            this.Edit("D4", "134000", out goods);
+            sheet = this.session.Sheet;
+            sheet.BatchChange(() => sheet.SheetChangeController.HandleCellChange(Assert.Single(goods), true));
+            this.session.AddIn.DoSubmit();
         }
 
         [Fact]

@@ -132,7 +132,8 @@ namespace ElvaVio.Reporting.DataAdapter.AP.Tests
                 new CoordinateActionRequest(adapter.GetSupportedCoordinateActions().Single().Identity, coordinate), demo, CancellationToken.None);
 
             Assert.Equal(address != null, result.Success);
-            Assert.Equal(address, result.Value?.PathAndQuery);
+            // The address ends with the ticket the service issues for the adapter's log-in and password.
+            Assert.Equal(address, result.Value?.PathAndQuery.Split(new[] { "&ticket=" }, StringSplitOptions.None)[0]);
             Assert.Equal(address != null ? 0 : 1, result.Messages.Count());
         }
 
