@@ -129,7 +129,9 @@ namespace ExcelHost
                 switch (words[0].ToLowerInvariant())
                 {
                     case "fill":
-                        this.Find(form, words[1], c => c is TextBoxBase || c is ComboBox).Text = string.Join(" ", words.Skip(2));
+                        Control box = this.Find(form, words[1], c => c is TextBoxBase || c is ComboBox);
+                        box.Focus();
+                        box.Text = string.Join(" ", words.Skip(2));
                         break;
                     case "check":
                     case "uncheck":
@@ -148,6 +150,13 @@ namespace ExcelHost
                         if (!button.Enabled)
                         {
                             throw new InvalidOperationException("the button is disabled");
+                        }
+
+                        // Focused first, as a mouse click does: a box that refuses its text keeps
+                        // the focus, and the click does nothing.
+                        if (!button.Focus())
+                        {
+                            throw new InvalidOperationException("the focus stays on " + form.ActiveControl?.GetType().Name + " \"" + form.ActiveControl?.Text + "\"");
                         }
 
                         // Clicked from the dialog's message loop, after this tick: the timer (which
