@@ -131,7 +131,14 @@ namespace ExcelHost
                     case "fill":
                         Control box = this.Find(form, words[1], c => c is TextBoxBase || c is ComboBox);
                         box.Focus();
+                        int selected = (box as ComboBox)?.SelectedIndex ?? -1;
                         box.Text = string.Join(" ", words.Skip(2));
+                        if (box is ComboBox combo && combo.SelectedIndex != selected)
+                        {
+                            // A user's choice in the list is committed, as the mouse or the keys commit it.
+                            typeof(ComboBox).GetMethod("OnSelectionChangeCommitted", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(combo, new object[] { EventArgs.Empty });
+                        }
+
                         break;
                     case "check":
                     case "uncheck":

@@ -141,12 +141,19 @@ namespace ElvaVio.Planning.ExcelAddIn.Tests
         [Fact]
         public void Accepting_the_display_options_loads_the_sheet_again()
         {
-            string output = this.RunOnExpensePlan("press RefreshSheetButton", "select C4", "press DisplayOptionsButton", "dialog", "click OK", "print");
+            string output = this.RunOnExpensePlan(
+                "press RefreshSheetButton", "select C4", "press DisplayOptionsButton", "dialog", "click OK", "print",
+                "press DisplayOptionsButton", "fill Start \"Start of Plan\"", "click OK",
+                "press DisplayOptionsButton", "fill 28 2", "click OK", "print");
 
             // The version's start and end periods make the default range valid, so OK is enabled.
             Assert.Contains("dialog \"Display Options\":", output);
             Assert.DoesNotContain("The time range must overlap the version.", output);
             Assert.Equal("157000", Row(output, "Salaries").Last());
+
+            // The start of plan, offset by two months (the box shown once the dialog opens on that
+            // start type), reaches the service with the sheet: the sheet starts in March.
+            Assert.Equal("Mar 2026", Row(output, "Account")[2]);
         }
 
         [Theory]

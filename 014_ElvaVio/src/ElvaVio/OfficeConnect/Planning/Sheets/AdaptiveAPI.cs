@@ -1205,6 +1205,12 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets
 				sheet.AccountId = accountIdInt;
 			}
 
+			if (!switchedSheets)
+			{
+				// The sheet's display options (time range, version comparison) go with every sheet type.
+				requestViewState = viewState;
+			}
+
 			if (activeSheet != null && activeSheet.PlanningSheetType == APSheetType.Cube && activeSheet.CubeViewState != null)
 			{
 				if (!switchedSheets)
