@@ -9,7 +9,8 @@ namespace ExcelHost
     /// <summary>
     /// Lets the user answer the add-in's Windows Forms dialogs: while a modal dialog is open, a
     /// timer on the dialog's message loop shows the dialog's controls and reads the user's next
-    /// lines as actions on them (fill a text box, tick a check box or a list's item, click a button).
+    /// lines as actions on them (fill a text box, tick a check box or a list's item, click a button,
+    /// double-click a tree's node).
     /// A dialog that a click opens (a message box from the dialog's own click handler) is answered
     /// in turn while the click waits for it.
     /// </summary>
@@ -98,6 +99,10 @@ namespace ExcelHost
                 {
                     state += string.Concat(list.Items.Cast<object>().Select((item, i) => string.Format("\n      {0}. {1} {2}", i + 1, list.GetItemChecked(i) ? "[x]" : "[ ]", list.GetItemText(item))));
                 }
+                else if (control is TreeView tree)
+                {
+                    state += string.Concat(Nodes(tree.Nodes).Select((node, i) => string.Format("\n      {0}. {1}{2}", i + 1, new string(' ', 2 * node.Level), node.Text)));
+                }
 
                 string text = control is TextBox textBox && textBox.UseSystemPasswordChar ? new string('*', textBox.TextLength) : control.Text;
                 this.output.WriteLine("  [{0}] {1} \"{2}\"{3}", index, control.GetType().Name, Shorten(text), state);
@@ -152,6 +157,16 @@ namespace ExcelHost
 
                         ((CheckBox)this.Find(form, words[1], c => c is CheckBox)).Checked = words[0] == "check";
                         break;
+                    case "choose":
+                        var tree = (TreeView)this.Find(form, words[1], c => c is TreeView);
+                        List<TreeNode> nodes = Nodes(tree.Nodes).ToList();
+                        TreeNode node = nodes[int.TryParse(words[2], out int position) ? position - 1 : nodes.FindIndex(n => string.Equals(n.Text, words[2], StringComparison.OrdinalIgnoreCase))];
+
+                        // A double-click selects the node, then reports it; reported from the
+                        // dialog's message loop, as a click is, so that what it opens is answered.
+                        tree.SelectedNode = node;
+                        form.BeginInvoke(new Action(() => typeof(TreeView).GetMethod("OnNodeMouseDoubleClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(tree, new object[] { new TreeNodeMouseClickEventArgs(node, MouseButtons.Left, 2, 0, 0) })));
+                        break;
                     case "click":
                         Control button = this.Find(form, words[1], c => c is ButtonBase);
                         if (!button.Enabled)
@@ -174,7 +189,7 @@ namespace ExcelHost
                         this.Show(form);
                         break;
                     default:
-                        this.output.WriteLine("a dialog is open: fill <control> <text>, check|uncheck <control> [<list item>], click <control>, dialog");
+                        this.output.WriteLine("a dialog is open: fill <control> <text>, check|uncheck <control> [<list item>], choose <tree> <node>, click <control>, dialog");
                         break;
                 }
             }
@@ -227,6 +242,11 @@ namespace ExcelHost
                     yield return child;
                 }
             }
+        }
+
+        private static IEnumerable<TreeNode> Nodes(TreeNodeCollection nodes)
+        {
+            return nodes.Cast<TreeNode>().SelectMany(node => new[] { node }.Concat(Nodes(node.Nodes)));
         }
 
         private static string Shorten(string text)
