@@ -93,8 +93,10 @@ namespace PlanningService
                 ModelPeriod period = instance.Calendar.Find((string)value.Attribute("period"));
                 if (period != null && period.IsMonth)
                 {
-                    instance.values[Key((string)value.Attribute("version"), (string)value.Attribute("level"), (string)value.Attribute("account"), period)] =
-                        double.Parse((string)value.Attribute("amount"), CultureInfo.InvariantCulture);
+                    // A value with a region is that region's part (CubeValues): the parts add up.
+                    string key = Key((string)value.Attribute("version"), (string)value.Attribute("level"), (string)value.Attribute("account"), period);
+                    instance.values.TryGetValue(key, out double parts);
+                    instance.values[key] = parts + double.Parse((string)value.Attribute("amount"), CultureInfo.InvariantCulture);
                 }
             }
 

@@ -33,6 +33,11 @@ namespace PlanningService
                 return Responses.Error("Invalid-argument", "The version is not known.");
             }
 
+            if (sheet.Get("kind") == "cube")
+            {
+                return CubeSheetCalls.ExcelPlanning(call, sheet, version);
+            }
+
             string levelId = (string)call.Child("filters")?.Element("levels")?.Element("level")?.Attribute("id");
             ModelNode level = ModelNode.Find(call.Instance.Levels, levelId);
             if (level == null || !MetadataCalls.SheetLevels(call.Instance, sheet).Contains(level.Id))
@@ -222,7 +227,7 @@ namespace PlanningService
             return string.Join("|", call.User.Id, call.Instance.Code, grid.Sheet.Id, grid.Version.Id, grid.Level.Id);
         }
 
-        private static XElement Feeder(SheetGrid grid, int serial, string userId, JObject feeder)
+        internal static XElement Feeder(SheetGrid grid, int serial, string userId, JObject feeder)
         {
             return Responses.Success(
                 new XElement(
@@ -231,7 +236,7 @@ namespace PlanningService
                     new XElement("feeder", new XCData(feeder.ToString(Newtonsoft.Json.Formatting.None)))));
         }
 
-        private static bool TryParseValue(JToken token, out double? value)
+        internal static bool TryParseValue(JToken token, out double? value)
         {
             value = null;
             if (token == null || token.Type == JTokenType.Null)
@@ -248,7 +253,7 @@ namespace PlanningService
             return TryParseValue((string)token, out value);
         }
 
-        private static bool TryParseValue(string text, out double? value)
+        internal static bool TryParseValue(string text, out double? value)
         {
             value = null;
             if (string.IsNullOrWhiteSpace(text))

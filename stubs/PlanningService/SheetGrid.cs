@@ -268,7 +268,7 @@ namespace PlanningService
             }
         }
 
-        private XElement CurrencyElement()
+        internal XElement CurrencyElement()
         {
             string code = this.Level.Get("currency", this.instance.Get("systemCurrency", "USD"));
             XElement currency = this.instance.Source.Element("currencies")?.Elements("currency").FirstOrDefault(c => (string)c.Attribute("code") == code);
