@@ -47,6 +47,11 @@ namespace PlanningService
                 return Responses.Success(new XElement("tickleResult", "tickleOk"));
             }
 
+            if (sheet.Get("kind") == "modeled")
+            {
+                return ModeledSheetCalls.ExcelPlanning(call, sheet, version, level, serial);
+            }
+
             string accountId = (string)sheetElement.Attribute("accountid");
             var grid = new SheetGrid(
                 call.Instance,

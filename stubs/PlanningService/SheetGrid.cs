@@ -268,7 +268,7 @@ namespace PlanningService
             }
         }
 
-        private XElement CurrencyElement()
+        public XElement CurrencyElement()
         {
             string code = this.Level.Get("currency", this.instance.Get("systemCurrency", "USD"));
             XElement currency = this.instance.Source.Element("currencies")?.Elements("currency").FirstOrDefault(c => (string)c.Attribute("code") == code);
@@ -320,7 +320,7 @@ namespace PlanningService
                 children);
         }
 
-        private JObject GridMeta()
+        public JObject GridMeta()
         {
             var meta = new JObject();
             foreach (ModelPeriod column in this.Columns)
