@@ -320,7 +320,7 @@ namespace PlanningService
                 children);
         }
 
-        private JObject GridMeta()
+        public JObject GridMeta()
         {
             var meta = new JObject();
             foreach (ModelPeriod column in this.Columns)
