@@ -196,7 +196,7 @@ namespace Microsoft.Office.Interop.Excel
         /// <summary>
         /// Gets the areas of the range.
         /// </summary>
-        internal IReadOnlyList<RangeArea> Areas { get; }
+        internal IReadOnlyList<RangeArea> Areas { get; private set; }
 
         /// <inheritdoc />
         public dynamic this[object RowIndex, object ColumnIndex = null]
@@ -533,10 +533,14 @@ namespace Microsoft.Office.Interop.Excel
             if (this.kind == RangeKind.Columns || (OptionalArgument.IsGiven(Shift) && Convert.ToInt32(Shift, CultureInfo.InvariantCulture) == (int)XlInsertShiftDirection.xlShiftToRight))
             {
                 this.Worksheet.ShiftColumns(first.Column1, first.ColumnCount, first.Row1, first.Row2);
+
+                // As in Excel, the range moves on with its cells.
+                this.Areas = this.Areas.Select(a => new RangeArea(a.Row1, a.Column1 + first.ColumnCount, a.Row2, a.Column2 + first.ColumnCount)).ToList();
                 return true;
             }
 
             this.Worksheet.ShiftRows(first.Row1, first.RowCount, first.Column1, first.Column2);
+            this.Areas = this.Areas.Select(a => new RangeArea(a.Row1 + first.RowCount, a.Column1, a.Row2 + first.RowCount, a.Column2)).ToList();
             return true;
         }
 
@@ -714,14 +718,15 @@ namespace Microsoft.Office.Interop.Excel
         private void Write(object input)
         {
             RangeArea first = this.Areas[0];
-            if (input is Array array && array.Rank == 2)
+            if (input is Array array && array.Rank <= 2)
             {
-                int rowBase = array.GetLowerBound(0), columnBase = array.GetLowerBound(1);
-                for (int row = 0; row < Math.Min(array.GetLength(0), first.RowCount); row++)
+                // As in Excel, a one-dimensional array is a row, written on each row of the range.
+                int rowBase = array.GetLowerBound(0), columnBase = array.GetLowerBound(array.Rank - 1);
+                for (int row = 0; row < (array.Rank == 1 ? first.RowCount : Math.Min(array.GetLength(0), first.RowCount)); row++)
                 {
-                    for (int column = 0; column < Math.Min(array.GetLength(1), first.ColumnCount); column++)
+                    for (int column = 0; column < Math.Min(array.GetLength(array.Rank - 1), first.ColumnCount); column++)
                     {
-                        this.Worksheet.SetInput(first.Row1 + row, first.Column1 + column, array.GetValue(rowBase + row, columnBase + column));
+                        this.Worksheet.SetInput(first.Row1 + row, first.Column1 + column, array.Rank == 1 ? array.GetValue(columnBase + column) : array.GetValue(rowBase + row, columnBase + column));
                     }
                 }
 
