@@ -69,7 +69,6 @@ namespace SheetBeans
             timeRollup,
             initialValue,
             unknown,
-            desc,
             plan,
             staticLabel,
             measure,
@@ -79,7 +78,9 @@ namespace SheetBeans
             allocation,
             number,
             // Later names: an account's data cells (Cell Explorer) and the time span columns are
-            // the grid cell columns.
+            // the grid cell columns; the description column (the row names, skipped by Add Split)
+            // is the header column.
+            desc = accountorplan,
             ACCOUNT = gridCell,
             BLOCK,
             STAT_BLOCK,

@@ -597,7 +597,7 @@ namespace ElvaVio.Planning.ExcelAddIn {
                         return;
                     }
 
-                    activeSheet.theSelectedAccount = row.acctId;
+                    activeSheet.theSelectedAccount = Utilities.RemoveIdPrefixes(row.acctId);
                     activeSheet.SelectedAccountName = row.name;
                     activeSheet.ViewByMode = ViewMode.ViewByPlan;
                     if (!string.IsNullOrEmpty(ViewByPlanLevelId)) {

@@ -18,8 +18,10 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets
         public enum ChangeType
         {
             gridCell, modeledCell, addSplit, deleteSplit, splitRow, addCellNote, deleteCellNote, parentRowUpdate, renameSplit,
-            multiCell, ValueChange, InputChange, UPD_INPUT, UPD_STYLE,
-            CELL = gridCell, CELLNOTE = addCellNote, CELLNOTE_DELETE = deleteCellNote, DeleteSplit = deleteSplit, RenameSplit = renameSplit
+            multiCell, ValueChange, InputChange,
+            CELL = gridCell, CELLNOTE = addCellNote, CELLNOTE_DELETE = deleteCellNote, DeleteSplit = deleteSplit, RenameSplit = renameSplit,
+            // Later names: the row a split adds and the split a rename relabels get their names written.
+            UPD_INPUT = addSplit, UPD_STYLE = renameSplit
         };
 
         /// <summary>
