@@ -300,7 +300,7 @@ namespace PlanningService
         public static XElement GetCellExplorerUrl(ApiCall call)
         {
             XElement parameters = call.Child("params");
-            string accountId = (string)parameters?.Attribute("acctId");
+            string accountId = SheetGrid.AccountId((string)parameters?.Attribute("acctId"));
             string levelId = (string)parameters?.Attribute("levelId");
             string versionId = (string)parameters?.Attribute("versionId") ?? call.ChildAttribute("version", "id");
             if (ModelNode.Find(call.Instance.Accounts, accountId) == null || ModelNode.Find(call.Instance.Levels, levelId) == null || call.Instance.FindVersion(versionId) == null)
@@ -319,7 +319,7 @@ namespace PlanningService
         public static XElement GetRowDetailsUrl(ApiCall call)
         {
             XElement parameters = call.Child("params");
-            string accountId = (string)parameters?.Attribute("accountId");
+            string accountId = SheetGrid.AccountId((string)parameters?.Attribute("accountId"));
             string levelId = (string)parameters?.Attribute("levelId");
             string versionId = (string)parameters?.Attribute("versionId");
             if (ModelNode.Find(call.Instance.Accounts, accountId) == null || ModelNode.Find(call.Instance.Levels, levelId) == null || call.Instance.FindVersion(versionId) == null)

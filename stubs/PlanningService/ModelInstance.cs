@@ -62,6 +62,11 @@ namespace PlanningService
         public ModelCalendar Calendar { get; private set; }
 
         /// <summary>
+        /// Gets the account splits.
+        /// </summary>
+        public AccountSplits Splits { get; private set; }
+
+        /// <summary>
         /// Gets the model version, raised by every change of stored values.
         /// </summary>
         public int ModelVersion { get; private set; } = 1;
@@ -98,6 +103,7 @@ namespace PlanningService
                 }
             }
 
+            instance.Splits = AccountSplits.Read(instance, element.Element("splits"));
             return instance;
         }
 

@@ -64,10 +64,12 @@ namespace PlanningService
                 case "D":
                     lock (ServiceState.Unsaved)
                     {
-                        // A load starts again from the stored values; the add-in sends its edits again.
+                        // A load starts again from the stored values and splits; the add-in sends its edits again.
                         ServiceState.Unsaved.Remove(UnsavedKey(call, grid));
+                        call.Instance.Splits.Drop(UnsavedKey(call, grid));
                     }
 
+                    grid.Splits.AddRange(call.Instance.Splits.Rows(UnsavedKey(call, grid), grid));
                     return Responses.Success(grid.SheetElement(serial, userId));
                 case "P+VS":
                     return Responses.Success(new XElement("Sheet", grid.SheetAttributes(serial, userId), grid.ViewStateElement()));
@@ -95,10 +97,15 @@ namespace PlanningService
             JObject request = JObject.Parse(json);
             string action = (string)request["action"];
             var cells = (request["cells"] as JArray ?? new JArray()).OfType<JObject>().ToList();
+            grid.Splits.AddRange(call.Instance.Splits.Rows(UnsavedKey(call, grid), grid));
             switch (action)
             {
                 case "cvUpdate":
                     return UpdateCells(call, grid, sheet, cells, userId);
+                case "addSplit":
+                    return AddSplit(call, grid, sheet, grid.FindRow((string)cells.FirstOrDefault()?["coordinate"]?["row"]), (string)request["args"]?["label"], userId);
+                case "deleteSplit":
+                    return DeleteSplit(call, grid, sheet, grid.FindRow((string)request["parameters"]?.FirstOrDefault()?["slotId"]?["rowId"]), userId);
                 case "formulaAccess":
                     {
                         // The model keeps values only, so a cell's formula is its value.
@@ -112,16 +119,76 @@ namespace PlanningService
                     }
 
                 default:
-                    // addSplit, deleteSplit and splitRow change rows, which a grid that cannot be
-                    // edited (a rollup level or a closed version) refuses; the model has no account
-                    // splits.
+                    // splitRow changes rows, which a grid that cannot be edited (a rollup level or a
+                    // closed version) refuses; a standard sheet's rows are split by addSplit.
                     if (!grid.Editable)
                     {
                         return Responses.Error("show-message", "The sheet cannot be edited for this version and level.");
                     }
 
-                    return Responses.Error("show-message", "Sheet control save failed: this planning service keeps no account splits.");
+                    return Responses.Error("show-message", "Sheet control save failed: the rows of this sheet cannot be split.");
             }
+        }
+
+        private static XElement AddSplit(ApiCall call, SheetGrid grid, ModelNode sheet, ModelNode row, string label, string userId)
+        {
+            // On a split row, the new split goes to the split's account.
+            ModelNode account = AccountSplits.IsSplit(row) ? row.Parent : row;
+            if (!grid.Editable)
+            {
+                return Responses.Error("show-message", "The sheet cannot be edited for this version and level.");
+            }
+
+            if (account == null || !account.IsLeaf)
+            {
+                return Responses.Error("show-message", "Sheet control save failed: only an account without accounts below it can be split.");
+            }
+
+            ModelNode split;
+            lock (ServiceState.Unsaved)
+            {
+                // The first split of an account takes over its values, later ones start blank.
+                Dictionary<string, double?> unsaved = Unsaved(call, grid);
+                bool first = !grid.Splits.Any(s => s.Parent == account);
+                grid.Splits.Add(split = call.Instance.Splits.Add(UnsavedKey(call, grid), grid, account, label));
+                foreach (ModelPeriod month in first ? call.Instance.VersionMonths(grid.Version) : new List<ModelPeriod>())
+                {
+                    grid.Edits[ModelInstance.Key(grid.Version.Id, grid.Level.Id, split.Id, month)] = unsaved[ModelInstance.Key(grid.Version.Id, grid.Level.Id, split.Id, month)] = grid.Value(account, month);
+                }
+
+                grid.SumSplits();
+            }
+
+            // The new split's cells with values, then its account's and those above it.
+            var command = new JObject(new JProperty("name", "addSplit"), new JProperty("args", new JObject(new JProperty("id", split.Id), new JProperty("label", split.Name))));
+            var results = new JArray(grid.Columns.Where(c => grid.Value(split, c).HasValue).Select(c => grid.Cell(split, c)).Concat(grid.RowCells(account)));
+            return Feeder(grid, call.Instance.SheetSerial(sheet.Id), userId, new JObject(new JProperty("results", new JObject(new JProperty("command", new JArray(command)), new JProperty("cells", results)))));
+        }
+
+        private static XElement DeleteSplit(ApiCall call, SheetGrid grid, ModelNode sheet, ModelNode split, string userId)
+        {
+            if (!grid.Editable)
+            {
+                return Responses.Error("show-message", "The sheet cannot be edited for this version and level.");
+            }
+
+            if (!AccountSplits.IsSplit(split))
+            {
+                return Responses.Error("show-message", "Sheet control save failed: the split is not known.");
+            }
+
+            lock (ServiceState.Unsaved)
+            {
+                // The account left without splits keeps the values it had.
+                Unsaved(call, grid);
+                call.Instance.Splits.Delete(UnsavedKey(call, grid), split);
+                grid.Splits.Remove(split);
+                grid.SumSplits();
+            }
+
+            var command = new JObject(new JProperty("name", "deleteSplit"), new JProperty("args", new JObject(new JProperty("id", split.Id))));
+            var results = new JObject(new JProperty("command", new JArray(command)), new JProperty("cells", new JArray(grid.RowCells(split.Parent))));
+            return Feeder(grid, call.Instance.SheetSerial(sheet.Id), userId, new JObject(new JProperty("success", true), new JProperty("results", results)));
         }
 
         private static XElement UpdateCells(ApiCall call, SheetGrid grid, ModelNode sheet, List<JObject> cells, string userId)
@@ -136,7 +203,7 @@ namespace PlanningService
             {
                 ModelNode row = grid.FindRow((string)cell["coordinate"]?["row"]);
                 ModelPeriod column = grid.FindColumn((string)cell["coordinate"]?["column"]);
-                if (row == null || column == null || !row.IsLeaf || !column.IsMonth)
+                if (row == null || column == null || !row.IsLeaf || !column.IsMonth || grid.Splits.Any(s => s.Parent == row))
                 {
                     return Responses.Error("show-message", "The cell cannot be edited.");
                 }
@@ -151,21 +218,13 @@ namespace PlanningService
 
             lock (ServiceState.Unsaved)
             {
-                // The cells of the earlier updates count until Submit commits them.
-                if (!ServiceState.Unsaved.TryGetValue(UnsavedKey(call, grid), out Dictionary<string, double?> unsaved))
-                {
-                    ServiceState.Unsaved[UnsavedKey(call, grid)] = unsaved = new Dictionary<string, double?>();
-                }
-
+                Dictionary<string, double?> unsaved = Unsaved(call, grid);
                 foreach (var change in changes)
                 {
-                    unsaved[ModelInstance.Key(grid.Version.Id, grid.Level.Id, change.Item1.Id, change.Item2)] = change.Item3;
+                    grid.Edits[ModelInstance.Key(grid.Version.Id, grid.Level.Id, change.Item1.Id, change.Item2)] = unsaved[ModelInstance.Key(grid.Version.Id, grid.Level.Id, change.Item1.Id, change.Item2)] = change.Item3;
                 }
 
-                foreach (var edit in unsaved)
-                {
-                    grid.Edits[edit.Key] = edit.Value;
-                }
+                grid.SumSplits();
             }
 
             var results = new JArray(changes.Select(c => c.Item1).Distinct().SelectMany(grid.RowCells));
@@ -174,20 +233,30 @@ namespace PlanningService
 
         private static XElement Commit(ApiCall call, SheetGrid grid, ModelNode sheet, XElement upload, string userId)
         {
-            var changes = new List<Tuple<string, ModelNode, ModelPeriod, double?>>();
+            var changes = new List<Tuple<string, string, ModelPeriod, double?>>();
+            var splits = new List<Tuple<string, string, string, XElement>>();
             foreach (XElement row in upload.Elements("row"))
             {
-                if (!string.IsNullOrEmpty((string)row.Attribute("acct-split-id")) || row.Attribute("delete") != null)
-                {
-                    return Responses.Error("show-message", "Sheet control save failed: this planning service keeps no account splits.");
-                }
-
                 string levelId = (string)row.Attribute("plan");
                 ModelNode level = string.IsNullOrEmpty(levelId) ? grid.Level : ModelNode.Find(call.Instance.Levels, levelId);
                 ModelNode account = grid.FindRow((string)row.Attribute("acct-id"));
                 if (level == null || account == null || !account.IsLeaf || !grid.Editable || (level != grid.Level && !level.IsLeaf))
                 {
                     return Responses.Error("show-message", "Sheet control save failed: the row cannot be edited.");
+                }
+
+                // A split row names a new split of the account by a negative id, a committed one by its own.
+                string rowId = account.Id;
+                string splitId = (string)row.Attribute("acct-split-id");
+                if (!string.IsNullOrEmpty(splitId))
+                {
+                    rowId = call.Instance.Splits.CommitRowId(grid.Version.Id, level.Id, account.Id, splitId);
+                    if (rowId == null)
+                    {
+                        return Responses.Error("show-message", "Sheet control save failed: the split is not known.");
+                    }
+
+                    splits.Add(Tuple.Create(level.Id, account.Id, rowId, row));
                 }
 
                 foreach (XElement slot in row.Element("slot-data")?.Elements("slot") ?? Enumerable.Empty<XElement>())
@@ -199,22 +268,53 @@ namespace PlanningService
                         return Responses.Error("show-message", "Sheet control save failed: a value is outside the sheet or not a number.");
                     }
 
-                    changes.Add(Tuple.Create(level.Id, account, month, value));
+                    changes.Add(Tuple.Create(level.Id, rowId, month, value));
                 }
+            }
+
+            foreach (var split in splits)
+            {
+                call.Instance.Splits.Commit(grid.Version.Id, split.Item1, split.Item2, split.Item3, (string)split.Item4.Attribute("acct-split-label"), (string)split.Item4.Attribute("delete") == "yes");
             }
 
             foreach (var change in changes)
             {
-                call.Instance.Store(grid.Version.Id, change.Item1, change.Item2.Id, change.Item3, change.Item4);
+                call.Instance.Store(grid.Version.Id, change.Item1, change.Item2, change.Item3, change.Item4);
+            }
+
+            foreach (var account in splits.Select(s => Tuple.Create(s.Item1, s.Item2)).Distinct())
+            {
+                call.Instance.Splits.StoreSums(grid.Version.Id, account.Item1, account.Item2);
             }
 
             lock (ServiceState.Unsaved)
             {
                 ServiceState.Unsaved.Remove(UnsavedKey(call, grid));
+                call.Instance.Splits.Drop(UnsavedKey(call, grid));
             }
 
             call.Instance.RaiseSheetSerial(sheet.Id);
             return Responses.Success(new XElement("Sheet", grid.SheetAttributes(call.Instance.SheetSerial(sheet.Id), userId)));
+        }
+
+        /// <summary>
+        /// Gets the user's unsaved values on the grid's sheet, version and level, and counts them on
+        /// the grid: the cells of the earlier updates count until Submit commits them. Call it under
+        /// the lock of <see cref="ServiceState.Unsaved"/>.
+        /// </summary>
+        private static Dictionary<string, double?> Unsaved(ApiCall call, SheetGrid grid)
+        {
+            if (!ServiceState.Unsaved.TryGetValue(UnsavedKey(call, grid), out Dictionary<string, double?> unsaved))
+            {
+                ServiceState.Unsaved[UnsavedKey(call, grid)] = unsaved = new Dictionary<string, double?>();
+            }
+
+            foreach (var edit in unsaved)
+            {
+                grid.Edits[edit.Key] = edit.Value;
+            }
+
+            return unsaved;
         }
 
         private static string UnsavedKey(ApiCall call, SheetGrid grid)

@@ -18,7 +18,8 @@ namespace PlanningService
         private const string EndOfVersion = "end-of-version";
         private const string StartOfPlan = "start-of-plan";
         private const string Next = "next";
-        private const string TotalRowPrefix = "T_A";
+        private const string AccountRowPrefix = "A";
+        private const string TotalRowPrefix = "T_" + AccountRowPrefix;
 
         private readonly ModelInstance instance;
         private readonly List<ModelNode> levels;
@@ -83,7 +84,7 @@ namespace PlanningService
             }
 
             List<ModelNode> sheetAccounts = MetadataCalls.SheetAccounts(instance, sheet);
-            ModelNode startAccount = accountId == null ? null : ModelNode.Find(sheetAccounts, accountId);
+            ModelNode startAccount = accountId == null ? null : ModelNode.Find(sheetAccounts, AccountId(accountId));
             this.Roots = startAccount != null ? new List<ModelNode> { startAccount } : sheetAccounts;
 
             this.Editable = version.Get("type") != "ACTUALS" && version.Get("locked") != "true" && (level.IsLeaf || useOnlyLevel);
@@ -132,6 +133,19 @@ namespace PlanningService
         public Dictionary<string, double?> Edits { get; } = new Dictionary<string, double?>();
 
         /// <summary>
+        /// Gets the split rows shown (<see cref="AccountSplits.Rows"/>), each under its account.
+        /// </summary>
+        public List<ModelNode> Splits { get; } = new List<ModelNode>();
+
+        /// <summary>
+        /// Gets the account id an account row's id "A&lt;id&gt;" names (a bare id names it too).
+        /// </summary>
+        public static string AccountId(string rowId)
+        {
+            return rowId != null && rowId.StartsWith(AccountRowPrefix, StringComparison.Ordinal) ? rowId.Substring(AccountRowPrefix.Length) : rowId;
+        }
+
+        /// <summary>
         /// Gets the id of a column.
         /// </summary>
         public static string ColumnId(ModelPeriod period) => "c" + period.Id.ToString(CultureInfo.InvariantCulture);
@@ -142,8 +156,8 @@ namespace PlanningService
         public ModelPeriod FindColumn(string columnId) => this.Columns.FirstOrDefault(c => ColumnId(c) == columnId);
 
         /// <summary>
-        /// Finds the row account with the id (a leading "_" is ignored; a total row's id finds its
-        /// account), or null.
+        /// Finds the row account with the id "A&lt;id&gt;" or the split row with the id (a leading "_"
+        /// is ignored; a total row's id finds its account), or null.
         /// </summary>
         public ModelNode FindRow(string rowId)
         {
@@ -151,10 +165,10 @@ namespace PlanningService
             if (id != null && id.StartsWith(TotalRowPrefix, StringComparison.Ordinal))
             {
                 ModelNode account = ModelNode.Find(this.Roots, id.Substring(TotalRowPrefix.Length));
-                return account != null && !account.IsLeaf ? account : null;
+                return account != null && (!account.IsLeaf || this.Splits.Any(s => s.Parent == account)) ? account : null;
             }
 
-            return id == null ? null : ModelNode.Find(this.Roots, id);
+            return id == null ? null : this.Splits.FirstOrDefault(s => s.Id == id) ?? ModelNode.Find(this.Roots, AccountId(id));
         }
 
         /// <summary>
@@ -163,6 +177,21 @@ namespace PlanningService
         public double? Value(ModelNode account, ModelPeriod column)
         {
             return this.instance.Sum(this.Version.Id, this.levels, account, column, this.Edits);
+        }
+
+        /// <summary>
+        /// Counts each account with splits as the sum of its splits, with the edits, in every month of
+        /// the version (the stored values already hold the sums of the committed splits).
+        /// </summary>
+        public void SumSplits()
+        {
+            foreach (IGrouping<ModelNode, ModelNode> account in this.Splits.GroupBy(s => s.Parent).ToList())
+            {
+                foreach (ModelPeriod month in this.instance.VersionMonths(this.Version))
+                {
+                    this.Edits[ModelInstance.Key(this.Version.Id, this.Level.Id, account.Key.Id, month)] = AccountSplits.Sum(this.instance, this.Version.Id, this.Level, account, month, this.Edits);
+                }
+            }
         }
 
         /// <summary>
@@ -260,12 +289,20 @@ namespace PlanningService
             {
                 foreach (ModelPeriod column in this.Columns)
                 {
-                    double? value = this.Value(row, column);
-                    yield return new JObject(
-                        new JProperty("coordinate", new JObject(new JProperty("row", row.Id), new JProperty("column", ColumnId(column)))),
-                        new JProperty("value", new JObject(new JProperty("value", value.HasValue ? (JToken)value.Value : JValue.CreateNull()))));
+                    yield return this.Cell(row, column);
                 }
             }
+        }
+
+        /// <summary>
+        /// Builds the cell of a row and column, for the answer to a change.
+        /// </summary>
+        public JObject Cell(ModelNode row, ModelPeriod column)
+        {
+            double? value = this.Value(row, column);
+            return new JObject(
+                new JProperty("coordinate", new JObject(new JProperty("row", AccountSplits.IsSplit(row) ? row.Id : AccountRowPrefix + row.Id), new JProperty("column", ColumnId(column)))),
+                new JProperty("value", new JObject(new JProperty("value", value.HasValue ? (JToken)value.Value : JValue.CreateNull()))));
         }
 
         private XElement CurrencyElement()
@@ -288,15 +325,23 @@ namespace PlanningService
                 children.Add(this.RowElement(child, ref rank));
             }
 
-            // An account with children keeps its name on its own row and its sums on its total row,
-            // a last child "T_A<id>" labelled "Total", as the add-in labels the total rows it adds
-            // (it takes the row for a total and writes the account's recalculated values there).
-            if (!account.IsLeaf)
+            // An account's splits are its editable rows "S<id>" with their names.
+            List<ModelNode> splits = this.Splits.Where(s => s.Parent == account).ToList();
+            foreach (ModelNode split in splits)
+            {
+                children.Add(this.RowElement(split.Id, split.Name, ++rank, this.Editable, split, null));
+            }
+
+            // An account with children or splits keeps its name on its own row and its sums on its
+            // total row, a last child "T_A<id>" labelled "Total", as the add-in labels the total rows
+            // it adds (it takes the row for a total and writes the account's recalculated values there).
+            bool plain = account.IsLeaf && splits.Count == 0;
+            if (!plain)
             {
                 children.Add(this.RowElement(TotalRowPrefix + account.Id, "Total", ++rank, false, account, null));
             }
 
-            return this.RowElement(account.Id, account.Name, accountRank, this.Editable && account.IsLeaf, account.IsLeaf ? account : null, children);
+            return this.RowElement(AccountRowPrefix + account.Id, account.Name, accountRank, this.Editable && plain, plain ? account : null, children);
         }
 
         private XElement RowElement(string id, string name, int rank, bool editable, ModelNode sums, List<XElement> children)
