@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ElvaVio.OfficeConnect.Common;
 using Xunit;
+using Excel = Microsoft.Office.Interop.Excel;
 
 namespace ElvaVio.Planning.ExcelAddIn.Tests
 {
@@ -20,6 +21,10 @@ namespace ElvaVio.Planning.ExcelAddIn.Tests
             Assert.Equal(new[] { "AM", "EU" }, sheet.GetValidDimensionValuesForCell(sheet.GetPlanningCell(new CellAddress(3, 1))).Select(v => v.Code));
             Assert.Contains("Enter a valid drop-down value.", this.Edit("A4", "HW", out List<ExcelPlanningCell> goods));
             Assert.Empty(goods);
+
+            // Cell Explorer is offered on a month's amount, not on a dimension cell.
+            Excel.Worksheet records = (Excel.Worksheet)this.session.Application.ActiveSheet;
+            Assert.Equal(new[] { false, true }, new[] { "A4", "C4" }.Select(c => this.session.AddIn.getUIContextLogicForTarget(records.get_Range(c)).CanExploreCell));
 
             this.session.Run("select C4");
             this.session.AddIn.OnAddRowButtonClick();

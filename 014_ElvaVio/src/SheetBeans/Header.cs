@@ -77,17 +77,17 @@ namespace SheetBeans
             input,
             allocation,
             number,
+            BLOCK,
+            STAT_BLOCK,
+            CUBE,
+            INPUT,
+            CHECKBOX,
             // Later names: an account's data cells (Cell Explorer) and the time span columns are
             // the grid cell columns; the description column (the row names, skipped by Add Split)
             // is the header column.
             desc = accountorplan,
             ACCOUNT = gridCell,
-            BLOCK,
-            STAT_BLOCK,
-            CUBE,
-            TIMESPAN = gridCell,
-            INPUT,
-            CHECKBOX
+            TIMESPAN = gridCell
         }
 
         public void setIsEditable(bool isEditable)
