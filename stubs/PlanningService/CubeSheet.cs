@@ -280,10 +280,7 @@ namespace PlanningService
             {
                 foreach (CubeMember column in this.Columns)
                 {
-                    double? value = this.Value(this.Cell(above.Members, column));
-                    yield return new JObject(
-                        new JProperty("coordinate", new JObject(new JProperty("row", above.Id), new JProperty("column", column.Id))),
-                        new JProperty("value", new JObject(new JProperty("value", value.HasValue ? (JToken)value.Value : JValue.CreateNull()))));
+                    yield return SheetGrid.Cell(above.Id, column.Id, this.Value(this.Cell(above.Members, column)));
                 }
             }
         }

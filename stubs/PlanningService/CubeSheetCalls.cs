@@ -84,7 +84,7 @@ namespace PlanningService
             if (action != "cvUpdate" && action != "formulaAccess")
             {
                 // addSplit, deleteSplit and splitRow: the cube's rows are its members, it has no splits.
-                return Responses.Error("show-message", "Sheet control save failed: this planning service keeps no account splits.");
+                return Responses.Error("show-message", "Sheet control save failed: the rows of this sheet cannot be split.");
             }
 
             var cells = new List<Tuple<CubeRow, Dictionary<string, CubeMember>, double?>>();
@@ -116,20 +116,10 @@ namespace PlanningService
 
             lock (ServiceState.Unsaved)
             {
-                // The cells of the earlier updates count until Submit commits them.
-                if (!ServiceState.Unsaved.TryGetValue(unsavedKey, out Dictionary<string, double?> unsaved))
-                {
-                    ServiceState.Unsaved[unsavedKey] = unsaved = new Dictionary<string, double?>();
-                }
-
+                Dictionary<string, double?> unsaved = SheetCalls.Unsaved(unsavedKey, cube.Edits);
                 foreach (var cell in cells)
                 {
-                    unsaved[cube.Key(cell.Item2)] = cell.Item3;
-                }
-
-                foreach (var edit in unsaved)
-                {
-                    cube.Edits[edit.Key] = edit.Value;
+                    cube.Edits[cube.Key(cell.Item2)] = unsaved[cube.Key(cell.Item2)] = cell.Item3;
                 }
             }
 

@@ -64,7 +64,7 @@ namespace PlanningService
         /// <summary>
         /// Gets the id of the total row: "A" and the input account's id.
         /// </summary>
-        public string TotalRowId => "A" + this.Account.Id;
+        public string TotalRowId => SheetGrid.AccountRowPrefix + this.Account.Id;
 
         /// <summary>
         /// Finds the record with the row id, or null.

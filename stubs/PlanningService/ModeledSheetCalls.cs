@@ -290,18 +290,20 @@ namespace PlanningService
 
         private static bool SetAmount(ModeledRecord record, ModelPeriod month, string text)
         {
-            if (string.IsNullOrWhiteSpace(text))
-            {
-                record.Amounts.Remove(month.Id);
-                return true;
-            }
-
-            if (!double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out double amount))
+            if (!SheetCalls.TryParseValue(text, out double? amount))
             {
                 return false;
             }
 
-            record.Amounts[month.Id] = amount;
+            if (amount.HasValue)
+            {
+                record.Amounts[month.Id] = amount.Value;
+            }
+            else
+            {
+                record.Amounts.Remove(month.Id);
+            }
+
             return true;
         }
 
@@ -327,11 +329,7 @@ namespace PlanningService
 
         private static XElement Feeder(ApiCall call, ModeledSheet sheet, JObject feeder)
         {
-            return Responses.Success(
-                new XElement(
-                    "Sheet",
-                    sheet.Grid.SheetAttributes(call.Instance.SheetSerial(sheet.Grid.Sheet.Id), call.User.Id),
-                    new XElement("feeder", new XCData(feeder.ToString(Newtonsoft.Json.Formatting.None)))));
+            return SheetCalls.Feeder(sheet.Grid, call.Instance.SheetSerial(sheet.Grid.Sheet.Id), call.User.Id, feeder);
         }
     }
 }

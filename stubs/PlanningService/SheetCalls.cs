@@ -158,7 +158,7 @@ namespace PlanningService
             lock (ServiceState.Unsaved)
             {
                 // The first split of an account takes over its values, later ones start blank.
-                Dictionary<string, double?> unsaved = Unsaved(call, grid);
+                Dictionary<string, double?> unsaved = Unsaved(UnsavedKey(call, grid), grid.Edits);
                 bool first = !grid.Splits.Any(s => s.Parent == account);
                 grid.Splits.Add(split = call.Instance.Splits.Add(UnsavedKey(call, grid), grid, account, label));
                 foreach (ModelPeriod month in first ? call.Instance.VersionMonths(grid.Version) : new List<ModelPeriod>())
@@ -190,7 +190,7 @@ namespace PlanningService
             lock (ServiceState.Unsaved)
             {
                 // The account left without splits keeps the values it had.
-                Unsaved(call, grid);
+                Unsaved(UnsavedKey(call, grid), grid.Edits);
                 call.Instance.Splits.Delete(UnsavedKey(call, grid), split);
                 grid.Splits.Remove(split);
                 grid.SumSplits();
@@ -228,7 +228,7 @@ namespace PlanningService
 
             lock (ServiceState.Unsaved)
             {
-                Dictionary<string, double?> unsaved = Unsaved(call, grid);
+                Dictionary<string, double?> unsaved = Unsaved(UnsavedKey(call, grid), grid.Edits);
                 foreach (var change in changes)
                 {
                     grid.Edits[ModelInstance.Key(grid.Version.Id, grid.Level.Id, change.Item1.Id, change.Item2)] = unsaved[ModelInstance.Key(grid.Version.Id, grid.Level.Id, change.Item1.Id, change.Item2)] = change.Item3;
@@ -308,20 +308,20 @@ namespace PlanningService
         }
 
         /// <summary>
-        /// Gets the user's unsaved values on the grid's sheet, version and level, and counts them on
-        /// the grid: the cells of the earlier updates count until Submit commits them. Call it under
-        /// the lock of <see cref="ServiceState.Unsaved"/>.
+        /// Gets the user's unsaved values of a sheet (by <paramref name="unsavedKey"/>) and counts them
+        /// in <paramref name="edits"/>: the cells of the earlier updates count until Submit commits
+        /// them. Call it under the lock of <see cref="ServiceState.Unsaved"/>.
         /// </summary>
-        private static Dictionary<string, double?> Unsaved(ApiCall call, SheetGrid grid)
+        internal static Dictionary<string, double?> Unsaved(string unsavedKey, IDictionary<string, double?> edits)
         {
-            if (!ServiceState.Unsaved.TryGetValue(UnsavedKey(call, grid), out Dictionary<string, double?> unsaved))
+            if (!ServiceState.Unsaved.TryGetValue(unsavedKey, out Dictionary<string, double?> unsaved))
             {
-                ServiceState.Unsaved[UnsavedKey(call, grid)] = unsaved = new Dictionary<string, double?>();
+                ServiceState.Unsaved[unsavedKey] = unsaved = new Dictionary<string, double?>();
             }
 
             foreach (var edit in unsaved)
             {
-                grid.Edits[edit.Key] = edit.Value;
+                edits[edit.Key] = edit.Value;
             }
 
             return unsaved;

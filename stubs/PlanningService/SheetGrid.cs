@@ -18,7 +18,7 @@ namespace PlanningService
         private const string EndOfVersion = "end-of-version";
         private const string StartOfPlan = "start-of-plan";
         private const string Next = "next";
-        private const string AccountRowPrefix = "A";
+        internal const string AccountRowPrefix = "A";
         private const string TotalRowPrefix = "T_" + AccountRowPrefix;
 
         private readonly ModelInstance instance;
@@ -299,9 +299,16 @@ namespace PlanningService
         /// </summary>
         public JObject Cell(ModelNode row, ModelPeriod column)
         {
-            double? value = this.Value(row, column);
+            return Cell(AccountSplits.IsSplit(row) ? row.Id : AccountRowPrefix + row.Id, ColumnId(column), this.Value(row, column));
+        }
+
+        /// <summary>
+        /// Builds the cell of a row and column with its value (null when blank), for the answer to a change.
+        /// </summary>
+        public static JObject Cell(string rowId, string columnId, double? value)
+        {
             return new JObject(
-                new JProperty("coordinate", new JObject(new JProperty("row", AccountSplits.IsSplit(row) ? row.Id : AccountRowPrefix + row.Id), new JProperty("column", ColumnId(column)))),
+                new JProperty("coordinate", new JObject(new JProperty("row", rowId), new JProperty("column", columnId))),
                 new JProperty("value", new JObject(new JProperty("value", value.HasValue ? (JToken)value.Value : JValue.CreateNull()))));
         }
 
@@ -365,7 +372,10 @@ namespace PlanningService
                 children);
         }
 
-        public JObject GridMeta()
+        /// <summary>
+        /// Builds the grid's column metadata: each column's id, timeslot (a month), actuals and rollup flags.
+        /// </summary>
+        internal JObject GridMeta()
         {
             var meta = new JObject();
             foreach (ModelPeriod column in this.Columns)
