@@ -687,7 +687,7 @@ namespace ElvaVio.Planning.ExcelAddIn {
                 var header = activeSheet.GetGridCellHeader(selection.Column);
                 TreeItem picked = SelectDimension(header?.name, new DimensionValuesTreeHelper().BuildTree(values, null));
                 try {
-                    if (picked?.Value is ElvaVio.Planning.Client.ExcelPlanning.DimensionValue value) {
+                    if ((picked?.Value as TreeItem<ElvaVio.Planning.Client.ExcelPlanning.DimensionValue>)?.Value is ElvaVio.Planning.Client.ExcelPlanning.DimensionValue value) {
                         selection.Value2 = value.Code;
                     }
                 } finally {
@@ -722,8 +722,8 @@ namespace ElvaVio.Planning.ExcelAddIn {
                 picked = null;
             }
 
-            selectedDimensionValueId = picked?.Value is ElvaVio.Planning.Client.ExcelPlanning.DimensionValue dimensionValue ? dimensionValue.Id
-                : picked?.Value is ElvaVio.Planning.Client.ExcelPlanning.PlanValue planValue ? planValue.Id
+            selectedDimensionValueId = (picked?.Value as TreeItem<ElvaVio.Planning.Client.ExcelPlanning.DimensionValue>)?.Value is ElvaVio.Planning.Client.ExcelPlanning.DimensionValue dimensionValue ? dimensionValue.Id
+                : (picked?.Value as TreeItem<ElvaVio.Planning.Client.ExcelPlanning.PlanValue>)?.Value is ElvaVio.Planning.Client.ExcelPlanning.PlanValue planValue ? planValue.Id
                 : (int?)null;
             return picked;
         }
