@@ -82,8 +82,12 @@ namespace ElvaVio.Install.Common.CustomActions
 
                     using (var record = view.Fetch())
                     {
-                        // When no row matches, record is null and GetStream throws
-                        // NullReferenceException, which InstallerException does not catch.
+                        // When no row matches, record is null and there is nothing to write.
+                        if (record == null)
+                        {
+                            return false;
+                        }
+
                         record.GetStream(1, outputPath);
                     }
 
