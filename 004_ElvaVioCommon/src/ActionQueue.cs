@@ -198,11 +198,11 @@ namespace ElvaVio.Common
         {
             while (isProcessing)
             {
-                // This will effectively pause the queue (and block the thread)
-                _ = queuePauseEvent!.WaitOne();
-
                 try
                 {
+                    // This will effectively pause the queue (and block the thread)
+                    _ = queuePauseEvent!.WaitOne();
+
                     // Blocks until an action arrives or the token is cancelled; cancellation
                     // throws OperationCanceledException and ends the loop.
                     if (jobs!.Take(tokenSource!.Token) is Action action)
@@ -210,7 +210,7 @@ namespace ElvaVio.Common
                         PerformAction(action);
                     }
                 }
-                catch (ArgumentNullException) when (disposed)
+                catch (ObjectDisposedException) when (disposed || !isProcessing)
                 {
                     // An OperationCanceledException will first be thrown in the next loop
                     break;
