@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Runtime.InteropServices;
 using System.Security;
+using System.Text;
 
 namespace ElvaVio.Common
 {
@@ -128,7 +129,20 @@ namespace ElvaVio.Common
                 throw new ArgumentException("Value can't be null or empty.", "oldValue");
             }
 
-            return source.Replace(oldValue, newValue);
+            var result = new StringBuilder();
+            int previousIndex = 0;
+            int index = source.IndexOf(oldValue, comparison);
+            while (index != -1)
+            {
+                result.Append(source, previousIndex, index - previousIndex);
+                result.Append(newValue);
+                index += oldValue.Length;
+                previousIndex = index;
+                index = source.IndexOf(oldValue, index, comparison);
+            }
+
+            result.Append(source, previousIndex, source.Length - previousIndex);
+            return result.ToString();
         }
 
         /// <summary>
@@ -142,7 +156,21 @@ namespace ElvaVio.Common
                 throw new ArgumentNullException("source");
             }
 
-            return source.GetHashCode();
+            switch (comparison)
+            {
+                case StringComparison.CurrentCulture:
+                    return StringComparer.CurrentCulture.GetHashCode(source);
+                case StringComparison.CurrentCultureIgnoreCase:
+                    return StringComparer.CurrentCultureIgnoreCase.GetHashCode(source);
+                case StringComparison.InvariantCulture:
+                    return StringComparer.InvariantCulture.GetHashCode(source);
+                case StringComparison.InvariantCultureIgnoreCase:
+                    return StringComparer.InvariantCultureIgnoreCase.GetHashCode(source);
+                case StringComparison.OrdinalIgnoreCase:
+                    return StringComparer.OrdinalIgnoreCase.GetHashCode(source);
+                default:
+                    return source.GetHashCode();
+            }
         }
 
         // It takes only char type as parameter so it's faster that the overloaded version form .NET
