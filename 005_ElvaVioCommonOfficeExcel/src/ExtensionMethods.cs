@@ -930,7 +930,7 @@ namespace ElvaVio.Common.Office.Excel
                 progressProvider,
                 currentMessage,
                 waitMessage,
-                CancellationToken.None).ConfigureAwait(false);
+                cancellationToken).ConfigureAwait(false);
         }
 
         /// <summary>
