@@ -186,7 +186,7 @@ namespace ElvaVio.Common.Office.Excel
             }
 
             // Find chart
-            bool chartFound = (from drawingPart in ((DocumentFormat.OpenXml.Packaging.WorksheetPart)wbPart.GetPartById(sheet.Id)).GetPartsOfType<DocumentFormat.OpenXml.Packaging.DrawingsPart>().Where(drawingPart => drawingPart != null)
+            bool chartFound = (from drawingPart in wbPart.GetPartById(sheet.Id).GetPartsOfType<DocumentFormat.OpenXml.Packaging.DrawingsPart>().Where(drawingPart => drawingPart != null)
                                from nvdp in drawingPart.WorksheetDrawing.Descendants<DocumentFormat.OpenXml.Drawing.Spreadsheet.NonVisualDrawingProperties>()
                                where nvdp != null
                                select new { drawingPart, nvdp })
