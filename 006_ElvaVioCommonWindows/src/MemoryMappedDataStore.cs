@@ -57,9 +57,10 @@ namespace ElvaVio.Common.Windows
 				size: this.bufferSize
 			))
 			{
-				// Only data.Length bytes are written, so bytes past them keep whatever an earlier,
-				// longer Store left there; Restore would then return the old tail as well.
+				// The bytes past data.Length are set to zero, so Restore does not return a tail
+				// left there by an earlier, longer Store.
 				stream.Write(data, 0, data.Length);
+				stream.Write(new byte[this.bufferSize - data.Length], 0, (int)(this.bufferSize - data.Length));
 			}
 		}
 
