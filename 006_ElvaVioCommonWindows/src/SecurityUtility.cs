@@ -1,3 +1,4 @@
+using System.Security.Claims;
 using System.Security.Principal;
 
 namespace ElvaVio.Common.Windows
@@ -20,7 +21,7 @@ namespace ElvaVio.Common.Windows
             // Checks the token's group claims for the built-in Administrators SID, so under UAC a
             // filtered token may not carry it and this can return false for an administrator. The
             // SID string is rebuilt for every claim that is compared.
-            bool isAdmin = principal.HasClaim(c => c.Value == new SecurityIdentifier(WellKnownSidType.BuiltinAdministratorsSid, null).ToString());
+            bool isAdmin = principal.HasClaim(c => c.Type == ClaimTypes.GroupSid && c.Value == new SecurityIdentifier(WellKnownSidType.BuiltinAdministratorsSid, null).ToString());
 
             return isAdmin;
         }
