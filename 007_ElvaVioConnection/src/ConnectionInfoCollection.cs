@@ -167,7 +167,11 @@ namespace ElvaVio.Connection
                         this.RequireConnectionSelection = Boolean.TryParse(reader.Value, out requireSelection) && requireSelection;
                         break;
                     default:
-                        commonProperties.Add(new ConnectionProperty(reader.Name, reader.Value));
+                        // Namespace declarations are not connection properties.
+                        if (reader.Prefix != "xmlns" && reader.Name != "xmlns")
+                        {
+                            commonProperties.Add(new ConnectionProperty(reader.Name, reader.Value));
+                        }
                         break;
                 }
             }
