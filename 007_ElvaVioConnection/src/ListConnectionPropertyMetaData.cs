@@ -20,7 +20,7 @@ namespace ElvaVio.Connection
         /// <summary>
         /// Gets the string value for this metadata.
         /// </summary>
-        public override string StringValue => this.Value?.Value.ToString();
+        public override string StringValue => this.Value?.Value?.ToString();
 
         /// <summary>
         /// Creates a new instance of <see cref="ListConnectionPropertyMetaData{TValue,TDisplay}"/>.
@@ -89,7 +89,7 @@ namespace ElvaVio.Connection
             // Base checks run first, and the list check then adds to the same errors.
             base.CheckForErrors();
 
-            if (!this.Items.Contains(this.Value))
+            if (this.Items != null && !this.Items.Contains(this.Value))
             {
                 this.AddError(Strings.ItemNotInList);
             }
