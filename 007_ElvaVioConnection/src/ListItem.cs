@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace ElvaVio.Connection
 {
@@ -28,7 +29,7 @@ namespace ElvaVio.Connection
 				return false;
 			}
 
-			return other.Value.Equals(Value);
+			return EqualityComparer<TValue>.Default.Equals(other.Value, Value);
 		}
 
 		public override bool Equals(object obj)
@@ -38,7 +39,7 @@ namespace ElvaVio.Connection
 
 		public override int GetHashCode()
 		{
-			return Value.GetHashCode();
+			return EqualityComparer<TValue>.Default.GetHashCode(Value);
 		}
 		#endregion
 
