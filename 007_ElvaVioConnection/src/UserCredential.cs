@@ -144,7 +144,7 @@ namespace ElvaVio.Connection
             var userCredential = credential as UserCredential;
             // Only another UserCredential can match. User names compare ignoring case, e.g. "Ann"
             // and "ANN" match.
-            return userCredential != null && userCredential.UserName.Equals(this.UserName, StringComparison.OrdinalIgnoreCase);
+            return userCredential != null && userCredential.UserName != null && userCredential.UserName.Equals(this.UserName, StringComparison.OrdinalIgnoreCase);
         }
 
         public void UpdateConnectionInfo(ConnectionInfo info)
