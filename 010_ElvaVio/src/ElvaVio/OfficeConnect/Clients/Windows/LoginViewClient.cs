@@ -102,9 +102,9 @@ namespace ElvaVio.OfficeConnect.Clients.Windows
 			{
 				if (preventLoginChange)
 				{
-					// Uses the name from the last unlocked login in this instance, which is null
-					// until one has completed.
-					loginForm.UserName = userName;
+					// Uses the name from the last unlocked login in this instance; until one has
+					// completed, the stored name is kept.
+					loginForm.UserName = string.IsNullOrEmpty(userName) ? storedUserName : userName;
 					loginForm.DisableUserName = true;
 				}
 				else
