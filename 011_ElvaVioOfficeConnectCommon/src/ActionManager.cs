@@ -88,7 +88,7 @@ public sealed class ActionManager
 		catch (ActionExecutionException x)
 		{
 			Logger.LogException(x);
-			throw x.InnerException;
+			throw x.InnerException ?? x;
 		}
 	}
 
@@ -101,7 +101,7 @@ public sealed class ActionManager
 		catch (ActionExecutionException x)
 		{
 			Logger.LogException(x);
-			throw x.InnerException;
+			throw x.InnerException ?? x;
 		}
 	}
 
