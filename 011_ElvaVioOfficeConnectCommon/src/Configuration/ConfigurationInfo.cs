@@ -77,8 +77,8 @@ namespace ElvaVio.OfficeConnect.Common.Configuration
         {
             get
             {
-                // An invalid id is never cached. SetDataAdapter stores it and then throws, so
-                // later reads return the stored negative value without throwing.
+                // An invalid id is never cached. SetDataAdapter throws before storing it, so
+                // later reads try the setting again and throw while it stays invalid.
                 if (!this.dataAdapterId.HasValue)
                 {
                     this.SetDataAdapter();
@@ -235,15 +235,16 @@ namespace ElvaVio.OfficeConnect.Common.Configuration
         /// <exception cref="ElvaVio.Common.ProductConfigurationException">'Data Adapter Id' configuration value is missing or invalid.</exception>
         private void SetDataAdapter()
         {
-            // The value is assigned before validation. A negative id stays cached after the
-            // exception.
-            this.dataAdapterId = this.configuration.DataAdapterId;
+            // The value is validated before it is assigned. A negative id is not cached.
+            var id = this.configuration.DataAdapterId;
 
             // Zero is accepted. Only negative ids, such as the -1 default, are rejected.
-            if (this.dataAdapterId < 0)
+            if (id < 0)
             {
                 throw new ProductConfigurationException("Data Adapter Id configuration value is missing or invalid.");
             }
+
+            this.dataAdapterId = id;
         }
     }
 }
