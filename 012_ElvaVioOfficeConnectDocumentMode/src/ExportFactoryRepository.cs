@@ -43,7 +43,8 @@ namespace ElvaVio.OfficeConnect.DocumentModel {
                               select new DirectoryCatalog(AppDomain.CurrentDomain.BaseDirectory, s);
 
       // https://msdn.microsoft.com/en-us/library/dd460648(v=vs.110).aspx
-      using (var catalog = new AggregateCatalog(directoryCatalogs)) {
+      this.catalog = new AggregateCatalog(directoryCatalogs);
+      {
         this.container = new CompositionContainer(catalog);
         CompositionBatch batch = new CompositionBatch();
         // Adding this instance as a part is what fills the ImportMany properties below. Without it
@@ -74,6 +75,7 @@ namespace ElvaVio.OfficeConnect.DocumentModel {
     readonly object lockObject = new object();
     bool isDisposed;
     readonly CompositionContainer container;
+    readonly AggregateCatalog catalog;
 
     ~ExportFactoryRepository() {
       Dispose(disposing: false);
@@ -95,6 +97,7 @@ namespace ElvaVio.OfficeConnect.DocumentModel {
         if (!isDisposed) { // ensure we dispose only once.
           // container disposes any part factories - thus invalidating any parts created by those factories.
           this.container?.Dispose();
+          this.catalog?.Dispose();
           this.isDisposed = true;
         }
       }
