@@ -312,8 +312,9 @@ namespace ElvaVio.OfficeConnect.DocumentModel
                 reader.MoveToContent();
             }
 
-            // The closing sheetDefinitions tag is never consumed here; the caller's loop then
-            // meets that EndElement and stops, so any later sibling elements are not read.
+            // This consumes the closing sheetDefinitions tag, so the caller's loop goes on to any
+            // later sibling elements.
+            reader.ReadEndElement();
             return collection;
         }
 
