@@ -60,9 +60,14 @@ namespace ElvaVio.OfficeConnect.DocumentModel
             // Check if there is an existing part for the specified location.
             if (this.parts.TryGetValue(location.LocationInfo.TargetIdentity, out var locationParts))
             {
-                isLocationPresent = locationParts.ContainsKey(location);
-                // An existing part at this location is overwritten, and its event subscription is
-                // not removed here.
+                isLocationPresent = locationParts.TryGetValue(location, out var existingPart);
+                if (isLocationPresent && !ReferenceEquals(existingPart, part))
+                {
+                    existingPart.PartLocationChanged -= this.PartLocationChanged;
+                    isLocationPresent = false;
+                }
+                // An existing part at this location is overwritten; a different part is detached
+                // from the event above.
                 locationParts[location] = part;
             }
             else
