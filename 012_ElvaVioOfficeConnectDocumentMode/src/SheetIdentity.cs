@@ -64,9 +64,8 @@ namespace ElvaVio.OfficeConnect.DocumentModel
         /// <param name="other">The <see cref="Identity" /> to compare with the current <see cref="Identity" />.</param>
         public override bool Equals(Identity other)
         {
-            // Comparing with a different Identity subtype throws an invalid cast here and does not
-            // return false.
-            return this.Equals((SheetIdentity)other);
+            // Comparing with a different Identity subtype returns false.
+            return this.Equals(other as SheetIdentity);
         }
 
         /// <summary>
@@ -95,7 +94,7 @@ namespace ElvaVio.OfficeConnect.DocumentModel
             return new XElement(
                 XmlElementName,
                 new XAttribute(IdAttributeName, this.Id),
-                new XAttribute(NameAttributeName, this.Name));
+                this.Name == null ? null : new XAttribute(NameAttributeName, this.Name));
         }
     }
 }
