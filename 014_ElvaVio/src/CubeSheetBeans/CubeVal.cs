@@ -94,8 +94,8 @@ namespace CubeSheetBeans
             return isEqual;
         }
 
-        // Just to get rid of a warning that we need something custom here.
-        public override int GetHashCode() { return base.GetHashCode(); }
+        // Hashes the readonly fields that Equals compares, so equal values hash alike.
+        public override int GetHashCode() { return unchecked(((n?.GetHashCode() ?? 0) * 31 + (i?.GetHashCode() ?? 0)) * 31 + (a?.GetHashCode() ?? 0)); }
 
         public void addFirstChild(CubeVal child)
         {
