@@ -529,9 +529,11 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets.AccountSplit
             {
                 var viewByAccounts = this.SelectedSheet.ViewByMode == ViewMode.ViewByPlan;
                 var accountId = this.GetAccountId(splitRow);
-                // Here the level id is the raw parent id with no digit stripping, unlike add and
+                // Here the level id is the plan level id with non-digits removed, as in add and
                 // delete.
-                var levelId = viewByAccounts ? splitRow.parent.acctId : this.SelectedSheet.LevelId;
+                var levelId = viewByAccounts
+                    ? Utilities.RemoveNonNumerics(GetLevelIdForSplitRowInViewByPlan(splitRow))
+                    : this.SelectedSheet.LevelId;
 
                 var change = new Change(Change.ChangeType.renameSplit);
                 this.SelectedSheet.AddChange(splitRow.acctId,
