@@ -24,8 +24,7 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets
         [JsonProperty] AccountTreeNode m_head = null;
         SheetBean _grid;
         /// <summary>
-        /// Counts rows excluding the head; 0 means not yet counted. Insert and delete do not reset
-        /// it.
+        /// Counts rows excluding the head; 0 means not yet counted. Insert and delete reset it.
         /// </summary>
         [JsonProperty] int _count = 0; 
         public SheetBean grid
@@ -78,6 +77,7 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets
 
         private void ClearIndices()
         {
+            _count = 0;
             rows.Clear();
             rowsByAid.Clear();
         }
@@ -264,7 +264,10 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets
             rows.Remove(index);
             // Removes whichever row has this account id, even if another row with a duplicate id
             // had replaced it in this lookup.
-            rowsByAid.Remove(removedNode.acctId);
+            if (removedNode.acctId != null)
+            {
+                rowsByAid.Remove(removedNode.acctId);
+            }
         }
 
         public AccountTreeNode lookupNode(int index)
@@ -395,15 +398,15 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets
                 traverseInOrder((AccountTreeNode r, int l) =>
                 {
                     bool retVal = false;
-                    // Finds the first total exactly one level below the row. The search also
-                    // continues into the row's later siblings and their subtrees.
+                    // Finds the first total exactly one level below the row, searching only the
+                    // row's own descendants.
                     if (r.IsTotal && ((row.level + 1) == r.level))
                     {
                         total = r;
                         retVal = true;
                     }
                     return retVal;
-                }, row, row.level);
+                }, row.FirstChild, row.level + 1);
             }
 
             return total;
