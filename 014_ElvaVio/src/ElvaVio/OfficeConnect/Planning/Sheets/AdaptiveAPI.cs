@@ -602,7 +602,7 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets
             var request = new ElvaVio.Planning.Client.SecuredDimensionsRequest()
 			{
 				CallerName = "EIP",
-                Options = new ElvaVio.Planning.Client.SecuredDimensionOptions(ElvaVio.Planning.Client.SecuredDimensionsFilterByType.CustomSecured)
+                Options = new ElvaVio.Planning.Client.SecuredDimensionOptions(filterBy)
 			};
 
             var response = this.Submit<ElvaVio.Planning.Client.SecuredDimensionsResponse>(request, instanceCode, provider);
@@ -2008,7 +2008,7 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets
 								slotString.AppendFormat(
 									CultureInfo.InvariantCulture,
 									"<slot  fv=\"{0}\"  number=\"{1}\" />",
-									slot.FormulaValue,
+									HttpUtility.HtmlEncode(slot.FormulaValue),
 									activeSheet.SheetModel.GetRelativeTimeSlot(slot.ColumnId));
 							}
 						}
@@ -2085,7 +2085,8 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets
 					activeSheet.CubeViewState.GetClientUploadDataXml(csvXml, level, activeSheet) :
 					string.Empty;
 
-				activeSheet.CubeViewState.SelectedMembers.TryGetValue("-1", out string levelValue);
+				string levelValue = null;
+				activeSheet.CubeViewState?.SelectedMembers.TryGetValue("-1", out levelValue);
 
 				if (!string.IsNullOrEmpty(levelValue))
 				{
