@@ -224,12 +224,12 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets
                 IEnumerable<int> linkedAttributeIds = GetLinkedAttributeIds(dimensionCellAddress.Row, SheetModel.dimensions.Values.Where(d => d.LinkedDimensionId == dimensionId));
 
                 Dimension dimension;
-                // A missing target dimension stops the whole loop, not just this pair, so later
-                // pairs are left unprocessed.
+                // A missing target dimension skips only this pair; later pairs are still
+                // processed.
                 if (!SheetModel.dimensions.TryGetValue(dimensionId, out dimension))
                 {
                     Logger.WriteInformation("Sheet does not contain dimension with ID: {0}", dimensionId);
-                    return;
+                    continue;
                 }
 
                 ColumnId dimensionColumnId = new ColumnId("dim" + dimensionId.ToString(CultureInfo.InvariantCulture));
@@ -1007,9 +1007,9 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets
             }
 
             PlanningSheetCoordinate planningSheetCoordinate = GetPlanningSheetCoordinate(SessionInformation, planningCell.CellAddress);
-            // GetPlanningSheetCoordinate returns null for rows without an account, and that null
-            // is dereferenced here.
-            bool cellHasChanges = ChangeList.HasChangeNotCellNote(planningSheetCoordinate.RowId, planningSheetCoordinate.ColumnId);
+            // GetPlanningSheetCoordinate returns null for rows without an account; such a cell
+            // counts as having no changes.
+            bool cellHasChanges = planningSheetCoordinate != null && ChangeList.HasChangeNotCellNote(planningSheetCoordinate.RowId, planningSheetCoordinate.ColumnId);
 
             IEnumerable<int> linkedAttributeIds = GetLinkedAttributeIds(planningCell.CellAddress.Row, SheetModel.dimensions.Values.Where(d => d.LinkedDimensionId == dim.Id));
 
@@ -1104,9 +1104,9 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets
 
             bool isCanceled = false;
             // GetGridCell returns null for rows outside the tree or columns outside the data row.
-            // Such a null is dereferenced here, so callers must pass an address inside the grid.
+            // Such a cell has no formula to retrieve.
             SheetBeans.GridCell gridCell = this.GetGridCell(cellAddress);
-            if (!gridCell.hasFormula || string.IsNullOrEmpty(gridCell.fmlaNdx))
+            if (gridCell == null || !gridCell.hasFormula || string.IsNullOrEmpty(gridCell.fmlaNdx))
             {
                 return new FormulaAccessTaskResponse(null, false);
             }
@@ -1402,7 +1402,7 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets
         {
             var validationFailedMessage = string.Empty;
 
-            if (gridColumnType == ColType.gridCell || (gridColumnType == ColType.driver && this.GetAPDriver(planningCell.CellAddress.Column).DriverType == DriverType.number))
+            if (gridColumnType == ColType.gridCell || (gridColumnType == ColType.driver && this.GetAPDriver(planningCell.CellAddress.Column)?.DriverType == DriverType.number))
             {
                 if (!planningCell.doubleVal && !planningCell.blankVal)
                 {
