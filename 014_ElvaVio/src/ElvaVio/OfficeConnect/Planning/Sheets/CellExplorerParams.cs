@@ -92,7 +92,7 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets
                 // Only when the level is uncategorized is a numeric id replaced by its absolute
                 // value, so a negative id such as -12 becomes 12; an id that is not numeric is
                 // kept as it is.
-                if (level.IsUncategorized)
+                if (level != null && level.IsUncategorized)
                 {
                     int intValue;
                     cellExplorerParams.LevelId = level.Id.TryParseAsInt(out intValue)
@@ -105,8 +105,7 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets
                 }
 
                 // Rollup is turned on only for a level that has children and is not uncategorized.
-                // Because level is dereferenced above, the null-conditional check here never
-                // actually prevents an exception.
+                // A level that was not found leaves rollup turned off.
                 cellExplorerParams.LevelRollup = cellExplorerParams.UseRollup = level?.HasChildren == true && !level.IsUncategorized;
             }
 
