@@ -49,8 +49,13 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets
 					{
 						foreach (Slot slot in change.Slots)
 						{
-							// Slot column ids must be non-empty, since UpgradeTimeslot throws on
+							// Slots without a column id are skipped, since UpgradeTimeslot throws on
 							// null or empty ids.
+							if (slot.ColumnId == null || string.IsNullOrEmpty(slot.ColumnId.Value))
+							{
+								continue;
+							}
+
 							oldId = UpgradeTimeslot(slot.ColumnId.Value);
 
 							// Assign only if mapped (valid date)
