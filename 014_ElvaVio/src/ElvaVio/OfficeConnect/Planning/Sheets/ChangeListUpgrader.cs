@@ -137,7 +137,7 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets
 				// Each old row holds an array of changes; row-level info is taken from its first
 				// change only.
 				JArray sheetRows = oldChangeRow.First.Value<JArray>(); // rows
-				JObject firstChange = sheetRows.First.Value<JObject>(); // first change for row
+				JObject firstChange = sheetRows.First as JObject; // first change for row
 
 				if (firstChange != null)
 				{
@@ -412,6 +412,11 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets
 		/// <returns>new style dimensions</returns>
 		private static JObject GetDriversAndDimensions(JToken driversAndDims)
 		{
+			if (driversAndDims == null)
+			{
+				return null;
+			}
+
 			// convert from old style to new
 			JObject newDims = new JObject();
 			// Each old dimension becomes an Original/New pair whose Original is empty, because
