@@ -118,12 +118,17 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets
         }
 
         /// <summary>
-        /// An ID not in the list gives index -1, so moving down inserts it at index 0. Moving down
-        /// from the last place throws, because Insert goes past the end.
+        /// An ID not in the list is left out, so nothing changes. Moving down
+        /// from the last place keeps the dimension last.
         /// </summary>
         public void MoveVerticalDimensions(string dimensionId, bool moveUp)
         {
             int actualIndex = this.yAxisDimensions.IndexOf(dimensionId);
+
+            if (actualIndex < 0)
+            {
+                return;
+            }
 
             this.yAxisDimensions.Remove(dimensionId);
 
@@ -133,7 +138,7 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets
             }
             else
             {
-                this.yAxisDimensions.Insert(actualIndex + 1, dimensionId);
+                this.yAxisDimensions.Insert(Math.Min(actualIndex + 1, this.yAxisDimensions.Count), dimensionId);
             }
         }
 
