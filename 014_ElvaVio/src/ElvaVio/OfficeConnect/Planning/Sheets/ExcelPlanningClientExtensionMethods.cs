@@ -87,7 +87,7 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets
             }
 
             name = name.Trim(); // only sometimes does the service do this for us
-            return GetPlanValuesByName(assignablePlan, name).Select(p => p.Id);
+            return GetPlanValuesByName(assignablePlan, name)?.Select(p => p.Id) ?? Enumerable.Empty<int>();
         }
 
         /// <summary>
