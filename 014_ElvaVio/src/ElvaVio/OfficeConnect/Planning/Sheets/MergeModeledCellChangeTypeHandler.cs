@@ -129,11 +129,11 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets
                     }
                 }
 
-                // The header is fetched again whether or not the column was found, so Column must
-                // not be null for the attribute check. Attribute columns yield no merge item at
+                // The header is fetched again whether or not the column was found, so Column may
+                // be null for the attribute check. Attribute columns yield no merge item at
                 // all, even when invalid.
                 mergeItem.Column = this.adaptiveSheet.GetGridCellHeader(columnId);
-                if (mergeItem.Column.IsAttribute)
+                if (mergeItem.Column != null && mergeItem.Column.IsAttribute)
                 {
                     continue;
                 }
