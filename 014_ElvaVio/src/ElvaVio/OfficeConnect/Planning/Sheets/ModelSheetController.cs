@@ -182,11 +182,10 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets
         /// <param name="cell">The cell.</param>
         private void concatenateDriverAndDims(Dictionary<string, CellChangeValue> updates, Cell cell)
         {
-            // Dictionary.Add throws ArgumentException when a column key is already present. Each
-            // results list must therefore supply a given column at most once per update set.
+            // A column supplied more than once in a results list keeps the last value seen.
             if (this.ShouldIncludeCellUpdate(cell))
             {
-                updates.Add(cell.Coordinate.Column, new CellChangeValue(cell.Value.StringValue));
+                updates[cell.Coordinate.Column] = new CellChangeValue(cell.Value.StringValue);
             }
         }
 
@@ -456,9 +455,12 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets
                                 }
 
                                 int index = 0; // default to first visible column  (i.e. a1)
-                                // TryGetValue writes 0 to index when the column id is unknown. The
-                                // header lookup below subtracts FirstColumn from that position.
-                                this.ActiveSheet.SheetModel.sheetColumnsById.TryGetValue(c.Coordinate.Column, out index);
+                                // A cell whose column id is unknown has no header and is skipped.
+                                if (!this.ActiveSheet.SheetModel.sheetColumnsById.TryGetValue(c.Coordinate.Column, out index))
+                                {
+                                    continue;
+                                }
+
                                 Header visibleColumnHeader = sheet.SheetModel.header[index - this.ActiveSheet.FirstColumn];
 
                                 // GetVisibleColumn returns -1 for a header that is not laid out.
