@@ -144,7 +144,7 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets
             // loading the same list twice.
             if (isEmpty || hasSheetChanged || previousSheetContext.ViewMode != sheetContext.ViewMode)
             {
-                if (sheetContext.ViewMode == ViewMode.ViewByPlan)
+                if (sheetContext.ViewMode == ViewMode.ViewByPlan && sheetContext.SheetId != null)
                 {
                     LoadAccounts(sheetContext);
                     hasAccountsBeenLoaded = true;
