@@ -384,7 +384,10 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets
 			string sval;
 			string colId = getColID(planningCell.CellAddress);
 			Dimension dim;
-			CalculateValuesByColType(planningCell, null, colId, out sval, out dval, out isNumeric, out isNumberDriver, out dim);
+			if (!CalculateValuesByColType(planningCell, null, colId, out sval, out dval, out isNumeric, out isNumberDriver, out dim))
+			{
+				return;
+			}
 
 			// Now add the change
 			AccountTreeNode acctRow = null;
