@@ -468,7 +468,7 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets
                 Int32.TryParse(newLevelId, NumberStyles.Integer, CultureInfo.InvariantCulture, out planNew))
             {
                 // If they're the same levels, then don't consider them different.
-                if (Math.Abs(planNew) == planExisting)
+                if (Math.Abs(planNew) == Math.Abs(planExisting))
                 {
                     return true;
                 }
