@@ -123,11 +123,11 @@ namespace SheetBeans
         }
 
         /// <summary>
-        /// Newtonsoft matches these parameter names to the JSON names, so renaming a parameter
-        /// changes what the constructor receives.
+        /// Newtonsoft matches these parameters to the JSON names through their JsonProperty
+        /// attributes, so changing an attribute name changes what the constructor receives.
         /// </summary>
         [JsonConstructor]
-        public GridCell(int index, int flags, string value, string formulaIndex, string noteIndex, bool splitable)
+        public GridCell([JsonProperty("_ndx")] int index, [JsonProperty("f")] int flags, [JsonProperty("v")] string value, [JsonProperty("fx")] string formulaIndex, [JsonProperty("nx")] string noteIndex, [JsonProperty("sp")] bool splitable)
         {
             this.Initialize(index, flags, value, formulaIndex, noteIndex, splitable);
         }
