@@ -1122,7 +1122,7 @@ namespace SheetBeans
             // With an offset of 1, xlColumn 6 and firstColumnNumber 2, the grid column is 6 - 1 -
             // 2 - 1 = 2.
             var gridColumnNum = xlColumn - firstColumnNumber - 1;
-            if (gridColumnNum >= this.colIDs.Length)
+            if (gridColumnNum < 0 || gridColumnNum >= this.colIDs.Length)
             {
                 return null;
             }
