@@ -85,7 +85,7 @@ namespace SheetBeans
             {
                 ElvaVio.Common.Logger.LogException(xex);
             }
-            catch (JsonSerializationException ex)
+            catch (JsonException ex)
             {
                 ElvaVio.Common.Logger.LogException(ex);
             }
