@@ -376,9 +376,12 @@ namespace CrossfireDesigner
                     var workbookClient = new WorkbookClient(Wb, this.applicationViewModel.ApplicationClient);
                     this.applicationViewModel.ReportHighlightViewModel.ResumeFormatting(workbookClient);
                     this.applicationViewModel.OnWorkbookAfterSave(workbookClient);
-                    // The dirty flag is cleared after formatting has been resumed, so the save
-                    // leaves the workbook clean.
-                    workbookClient.ClearDirtyFlag();
+                    // The dirty flag is cleared after formatting has been resumed, so a successful
+                    // save leaves the workbook clean.
+                    if (Success)
+                    {
+                        workbookClient.ClearDirtyFlag();
+                    }
                     Logger.WriteVerbose(
                         $"Workbook after save has ended for {fullName}");
                 });
