@@ -863,9 +863,8 @@ namespace Briterel.Crossfire.WordDesigner
                     // unlocked first because a locked parent blocks changes to its children.
                     foreach (ContentControl cc in ccs)
                     {
-                        // A nested control with a null Tag throws here, and the catch below turns
-                        // that into a warning.
-                        if (cc.Range.InRange(control.Range) && cc.Tag.Contains(WordDesignDocument.CONTENT_SECTION_PREFIX))
+                        // A nested control with no Tag is not a section and is skipped.
+                        if (cc.Range.InRange(control.Range) && !String.IsNullOrEmpty(cc.Tag) && cc.Tag.Contains(WordDesignDocument.CONTENT_SECTION_PREFIX))
                         {
                             if (cc.ParentContentControl != null)
                             {
