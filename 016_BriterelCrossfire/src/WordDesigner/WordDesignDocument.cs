@@ -1132,8 +1132,8 @@ namespace Briterel.Crossfire.WordDesigner
                     Guid guidBlockId = new Guid(destinationWordLink.MyBlockId);
                     Microsoft.Office.Interop.Word.Table myWordTable = GetWordTableFromChild(ConvertGuidToBookmarkId(guidBlockId));
                     // first let's check for table bookmark
-                    if (myWordTable == null && GetBookmark(ConvertGuidToBookmarkId(guidBlockId)) == null)
-                        // no table nor text bookmark, let's throw an exception
+                    if (myWordTable == null)
+                        // no table to replace, let's throw an exception
                         //It's possible that the user reshaped out this link, so there won't be a bookmark.
                         //We need to use that bookmarkId to find the right location to place the linked table, 
                         //otherwise it will get stranded at the end of the document.
