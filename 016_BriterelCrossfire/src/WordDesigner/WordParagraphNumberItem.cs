@@ -55,7 +55,7 @@ namespace Briterel.Crossfire.WordDesigner
 				this.ValueContext = strOut.ToString();
 			}
 
-			this.StructuralContext = new NumericContextTemplate(strContext, Value, valuePosition);
+			this.StructuralContext = new NumericContextTemplate(this.ValueContext, Value, valuePosition);
 		}
 
 		public override void SelectValue()
