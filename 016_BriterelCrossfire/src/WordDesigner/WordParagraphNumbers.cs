@@ -107,6 +107,8 @@ namespace Briterel.Crossfire.WordDesigner
                 // End offset of the previous match in the original text. Each new position is
                 // taken relative to it because txtRange is shifted forward after every value.
                 int previousMatchOffset = 0;
+                // Offset in the original text that matches the current start of txtRange.
+                int txtRangeOffset = 0;
 
 				foreach (Match currentMatch in regExMatches)
 				{
@@ -125,7 +127,7 @@ namespace Briterel.Crossfire.WordDesigner
                     {
                         // Example: the previous match ended at 10 and this one starts at 14, so
                         // the value sits 4 characters into the remaining range.
-                        valuePosition = currentMatch.Captures[0].Index - previousMatchOffset;
+                        valuePosition = currentMatch.Captures[0].Index - txtRangeOffset;
                         previousMatchOffset = (currentMatch.Captures[0].Index + currentMatch.Captures[0].Length);
                     }
 
@@ -388,7 +390,7 @@ namespace Briterel.Crossfire.WordDesigner
 											}
 										}
 
-										if (string.IsNullOrEmpty(paragraphMarkupId))
+										if (!string.IsNullOrEmpty(paragraphMarkupId))
 										{
 											//Check for table cell markup
 											if (currentRange.Tables != null && currentRange.Tables.Count == 1)
@@ -435,6 +437,7 @@ namespace Briterel.Crossfire.WordDesigner
 							// The next search starts after this value, so repeated numbers map to
 							// later places in the text.
 							txtRange.Start = currentRange.End;
+							txtRangeOffset = previousMatchOffset;
 						}
 					}
 				}
