@@ -45,10 +45,9 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients
       // Get the default elements from the DataAdapter
       IEnumerable<ReportElement> defaults = await elementAccess.GetDefaultsAsync().ConfigureAwait(false);
 
-      // Restricted root elements are added here and, without includeRestrictedDefaults, again
-      // below, so ids can repeat in defaultElements.
+      // Restricted root elements are added below only without includeRestrictedDefaults.
       IEnumerable<ReportElement> restrictedElements = await elementAccess.GetRestrictedRootElementsAsync().ConfigureAwait(false);
-      IEnumerable<ReportElement> endpointElements = defaults.Concat(restrictedElements);
+      IEnumerable<ReportElement> endpointElements = defaults;
 
       if (includeRestrictedDefaults)
       {
@@ -59,7 +58,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients
       }
       else
       {
-        endpointElements = endpointElements.Concat(await elementAccess.GetRestrictedRootElementsAsync().ConfigureAwait(false));
+        endpointElements = endpointElements.Concat(restrictedElements);
       }
 
       // Deferred query; the element sequences are enumerated again wherever defaultElements is
