@@ -41,7 +41,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients
     public Task<DataInstance> GetDataInstanceAsync()
     {
       // The state provider's instance is preferred; the current-instance provider is the fallback.
-      return Task.FromResult(provider?.DataInstance ?? currentInstanceProvider.CurrentInstance);
+      return Task.FromResult(provider?.DataInstance ?? currentInstanceProvider?.CurrentInstance);
     }
 
     public void SetNewInstance(DataInstance newInstance, IEnumerable<InstancePropertyValueIdentity> propertyValues)
