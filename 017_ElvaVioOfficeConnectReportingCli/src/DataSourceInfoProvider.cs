@@ -40,9 +40,8 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients
             var instanceIdentifier = dataInstance?.Id?.ToString();
 
             var connectionInfo = await this.connectionInfoClient.GetConnectionInfoAsync().ConfigureAwait(false);
-            // Reads DataAdapterId from dataInstance directly, so a null instance fails here even
-            // though the line above tolerates it.
-            var credentialResult = await this.credentialProvider.GetCredentialAsync(dataInstance.DataAdapterId, connectionInfo).ConfigureAwait(false);
+            // A missing instance leaves the credential result null, like the identifier above.
+            var credentialResult = dataInstance == null ? null : await this.credentialProvider.GetCredentialAsync(dataInstance.DataAdapterId, connectionInfo).ConfigureAwait(false);
             var loggingProps = this.applicationInfo.ToNamedLoggingProperties();
             if (instanceIdentifier != null)
             {
