@@ -232,9 +232,9 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients
 						storeDocument = await StoreSheetAndDocumentIfSheetAdditionalDataExist(e, workbookClient, storeDocument, sheet).ConfigureAwait(false);
 					}
 				}
-				else
+				else if (e.Sheets != null)
 				{
-					// Unlike the dirty-marking step above, e.Sheets is not null-checked here when
+					// As in the dirty-marking step above, a null e.Sheets is skipped here when
 					// AllSheetsAffected is false.
 					foreach (var sheet in e.Sheets)
 					{
