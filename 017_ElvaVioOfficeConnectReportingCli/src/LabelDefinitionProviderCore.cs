@@ -176,6 +176,10 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients
             {
                 suffixInt++;
                 definitionName = await LabelDefinitionProviderCore.GetLabelDefinitionTextAsync(reportElementAccess, labelDefinition, dataInstance, suffixInt).ConfigureAwait(false);
+                if (string.IsNullOrEmpty(definitionName))
+                {
+                    definitionName = suffixInt.ToString(CultureInfo.CurrentCulture);
+                }
             }
 
             return definitionName;
