@@ -583,7 +583,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
                         var cellReferenceRowIndices = await GetCellReferenceRowIndicesAsync(locationGroup, hiddenSheet, range).ConfigureAwait(false);
                         if (cellReferenceRowIndices.Any())
                         {
-                            await this.HandeCellReferenceDeleteAsync(bookName, rangeInfo, category, cellReferenceRowIndices, deleteAddressBuilder).ConfigureAwait(false);
+                            await this.DeleteCellReferencesAsync(bookName, rangeInfo, category, cellReferenceRowIndices).ConfigureAwait(false);
                         }
                     }
                 }
