@@ -69,11 +69,12 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
                 }
             }
 
-            // Consumes whatever follows the compressed payload so the reader ends past this
-            // element, either the closing tag or the next node.
+            // Consumes whatever follows the compressed payload and then the closing tag so the
+            // reader ends past this element.
             if (reader.NodeType != XmlNodeType.EndElement)
             {
                 reader.Read();
+                reader.ReadEndElement();
             }
             else
             {
