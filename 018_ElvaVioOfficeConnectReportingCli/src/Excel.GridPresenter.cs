@@ -90,8 +90,13 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
                 updating = true;
                 // Autofit is false here; batch autofit happens after the loop.
                 var result = await this.UpdateRangeAsync(item.RangeInfo, item, overwrite, false).ConfigureAwait(false);
-                // UpdateRangeAsync returns null when the range has no values, in which case
-                // reading Columns throws.
+                // UpdateRangeAsync returns null when the range has no values; such items are
+                // skipped.
+                if (result == null)
+                {
+                    continue;
+                }
+
                 var updatedColumns = result.Columns;
                 if (!updatedColumns.IsNullOrEmpty())
                 {
