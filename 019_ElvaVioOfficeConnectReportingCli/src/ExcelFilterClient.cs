@@ -33,17 +33,28 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto
         /// Make sure to remove and restore all existing filters for the given worksheet and run the given code.
         /// </summary>
         /// <param name="action">Code to execute.</param>
-        /// <returns>Task to wait for execution. Because it is synchronous, you can ignore it.</returns>
-        public Task ExecuteWithoutFiltersAsync(Func<Task> action)
+        /// <returns>Task that completes when the action has finished and the filters are restored.</returns>
+        public async Task ExecuteWithoutFiltersAsync(Func<Task> action)
         {
-            // we are executing a synchronous action because
-            // there's no equivalent async method in excel's AutoFilter api
-            Action taskFunc = new Action(async () => await action.Invoke());
-            // The async lambda becomes an async void delegate, so only the part of the action
-            // before its first real await runs while filters are lifted; anything after that can
-            // run after the filters have been restored.
-            this.ExecuteWithoutFilters(taskFunc, this.sheet.AutoFilter?.Filters?.OfType<Filter>());
-            return Task.CompletedTask;
+            // there's no equivalent async method in excel's AutoFilter api, so the filters are
+            // lifted and restored here around the awaited action
+            var filters = this.sheet.AutoFilter?.Filters?.OfType<Filter>();
+            if (!IsAutoFilterEnabled(filters))
+            {
+                await action.Invoke();
+                return;
+            }
+
+            var existingFilterData = new List<FilterData>(GetFilters(filters));
+            this.sheet.AutoFilter.ShowAllData();
+            try
+            {
+                await action.Invoke();
+            }
+            finally
+            {
+                RestoreFilters(existingFilterData);
+            }
         }
 
         /// <summary>
