@@ -202,7 +202,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto
             return Task.FromResult(result);
         }
 
-        protected override Task<IEnumerable<ReportMessage>> SetRangeAsync(RangeInfo rangeInfo, RangeResult rangeResult)
+        protected override async Task<IEnumerable<ReportMessage>> SetRangeAsync(RangeInfo rangeInfo, RangeResult rangeResult)
         {
             Throw.IfNull(rangeResult, nameof(rangeResult));
 
@@ -214,11 +214,11 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto
                 object valueToSet = valuesToSet[1, 1]; // [1, 1] is not set in Excel ([0, 0] is dummy) - see ExcelGridPresenter.Update() and RangeWriter
                 // Values are written with filters lifted so that rows hidden by a filter still
                 // receive their values.
-                this.FilterClient.ExecuteWithoutFiltersAsync(new Action(() => range.Value2 = valueToSet));
+                await this.FilterClient.ExecuteWithoutFiltersAsync(new Action(() => range.Value2 = valueToSet));
             }
             else
             {
-                this.FilterClient.ExecuteWithoutFiltersAsync(new Action(() => range.Value2 = valuesToSet));
+                await this.FilterClient.ExecuteWithoutFiltersAsync(new Action(() => range.Value2 = valuesToSet));
             }
 
             // Writing Value2 turns array formulas into plain formulas, so the cells recorded on
@@ -232,7 +232,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto
                 rangeToTransform.FormulaArray = rangeToTransform.Formula;
             }
 
-            return Task.FromResult(Enumerable.Empty<ReportMessage>());
+            return Enumerable.Empty<ReportMessage>();
         }
 
         internal Range GetRange(RangeInfo rangeInfo)
