@@ -44,7 +44,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto
 
             var worksheet = range.Worksheet;
 
-            return GetLocationInfo(worksheet, range.Areas, range.Parent.FullName, true);
+            return GetLocationInfo(worksheet, range.Areas, ((Workbook)worksheet.Parent).FullName, true);
         }
 
         /// <summary>
