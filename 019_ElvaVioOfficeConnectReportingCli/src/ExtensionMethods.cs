@@ -76,7 +76,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto
 
             // Append the child nodes of the top level node in the new document to the custom xml part
             // We don't replace the Document Element because that would replace the namespace
-            foreach (CustomXMLNode customXmlNode in customXmlPart.DocumentElement.ChildNodes)
+            foreach (CustomXMLNode customXmlNode in customXmlPart.DocumentElement.ChildNodes.OfType<CustomXMLNode>().ToList())
             {
                 // Existing children are removed first so the new content replaces the old content
                 // rather than being added to it.
