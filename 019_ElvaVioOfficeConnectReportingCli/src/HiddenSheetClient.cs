@@ -256,6 +256,10 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto
             }
 
             var hiddenSheetInfo = HiddenSheetInfo.CreateHiddenSheetInfo(hiddenSheet);
+            if (hiddenSheetInfo == null)
+            {
+                return;
+            }
 
             var regionMapRangesToDelete = new List<RangeInfo>();
             var sheetRegionRangesToClear = new List<RangeInfo>();
