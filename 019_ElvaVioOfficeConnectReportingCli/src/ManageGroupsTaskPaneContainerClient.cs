@@ -222,9 +222,11 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto
                 throw new ArgumentNullException(nameof(workbookIdentity));
             }
 
-            // Closes the most recently created view model, which may belong to another workbook
-            // when several are open.
-            this.manageGroupsViewModel.Close();
+            // Closes the view model registered for this workbook.
+            if (this.ViewModels.TryGetValue(workbookIdentity, out var workbookViewModel))
+            {
+                (workbookViewModel as ManageGroupsViewModel)?.Close();
+            }
             RemoveViewModel(workbookIdentity);
             base.OnTaskPaneControlDisposed(workbookIdentity);
         }
