@@ -94,6 +94,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto
 
             var list = new List<Excel.Range>();
             var sb = new StringBuilder();
+            var chunkAddresses = new List<CellAddress>();
 
             foreach (var address in addresses)
             {
@@ -121,7 +122,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto
                     str = str.Substring(0, str.Length - 1);
 
                     // create the range
-                    var partialRange = GetRange(str);
+                    var partialRange = GetRange(str, chunkAddresses);
                     if (partialRange != null)
                     {
                         list.Add(partialRange);
@@ -130,10 +131,12 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto
                     // create a new range object
                     sb = new StringBuilder();
                     sb.Append(cellAddress);
+                    chunkAddresses = new List<CellAddress> { address };
                 }
                 else
                 {
                     sb.Append(cellAddress);
+                    chunkAddresses.Add(address);
                 }
             }
 
@@ -143,10 +146,9 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto
                 // Drops the trailing list separator, which was appended after every address
                 // including the last one.
                 rangeListStr = rangeListStr.Substring(0, rangeListStr.Length - 1);
-                // Only this final chunk passes the addresses, so only it can fall back to a
-                // cell-by-cell union when Excel rejects the address string; earlier chunks get
-                // null on that error and are left out of the list.
-                var partialRange = GetRange(rangeListStr, addresses);
+                // Every chunk passes addresses, so each can fall back to a cell-by-cell union
+                // when Excel rejects the address string.
+                var partialRange = GetRange(rangeListStr, chunkAddresses);
                 if (partialRange != null)
                 {
                     list.Add(partialRange);
