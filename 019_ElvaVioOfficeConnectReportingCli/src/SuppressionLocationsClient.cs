@@ -16,13 +16,15 @@ using System.Linq;
 namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto;
 
 /// <summary>
-/// Keeps at most one suppression dialog open at a time. A second Show call while it is open reuses
-/// the form and view model and only retargets the selection.
+/// Keeps at most one suppression dialog open at a time. A second Show call for the same workbook and
+/// sheet while it is open reuses the form and view model and only retargets the selection.
 /// </summary>
 public sealed class SuppressionLocationsClient : IDisposable, ISuppressionLocationsClient
 {
     private LabelSuppressionForm form;
     private LabelSuppressionViewModel viewModel;
+    private Identity formWorkbookIdentity;
+    private string formSheetIdentifier;
 
     public bool CanShow(IWorkbookClient workbookClient, IWorksheetClient worksheetClient, DocumentManager documentManager)
     {
@@ -121,6 +123,15 @@ public sealed class SuppressionLocationsClient : IDisposable, ISuppressionLocati
             throw new InvalidOperationException($"There must be exactly one location selected when creating this view model.");
         }
 
+        if (form != null && (formWorkbookIdentity != workbookClient.Identity || formSheetIdentifier != worksheetClient.GetSheetIdentifier()))
+        {
+            var oldForm = form;
+            oldForm.FormClosed -= Form_FormClosed;
+            form = null;
+            viewModel = null;
+            oldForm.Close();
+        }
+
         // Reuses the open dialog. The report date and other constructor arguments from the first
         // Show are kept, and only the selection changes.
         if (form != null && viewModel != null)
@@ -132,6 +143,8 @@ public sealed class SuppressionLocationsClient : IDisposable, ISuppressionLocati
         {
             var reportDate = GetReportDate(documentManager, workbookClient, dataSession);
             viewModel = new LabelSuppressionViewModel(workbookClient, worksheetClient, documentManager, reportDate, new ReportInstanceInfo(dataSession.DataInstance), selectedLocations.First(), applicationSettings);
+            formWorkbookIdentity = workbookClient.Identity;
+            formSheetIdentifier = worksheetClient.GetSheetIdentifier();
 
             form = new LabelSuppressionForm(viewModel, workbookClient.DialogClient);
             // The form is shown modeless and owned by the workbook window, so it stays above that
