@@ -270,7 +270,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto
                 {
                     // Dispose only disposes the user controls. It neither detaches handlers nor
                     // removes panes from the collection.
-                    foreach (var taskPaneInfo in customTaskPaneInfoByWorkbookId.Values)
+                    foreach (var taskPaneInfo in new List<CustomTaskPaneInfo>(customTaskPaneInfoByWorkbookId.Values))
                     {
                         taskPaneInfo.UserControl.Dispose();
                     }
