@@ -220,7 +220,17 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
                 return (Array.Empty<CalendarElementIdentity>(), new List<DatePartCalendarElementIdentity>());
             }
 
+            bool hasYearOrLargerParts = datePartSets.Any(s => s.DurationType.Rank >= yearDuration.Rank);
             HashSet<ReportCalendarElement> yearSet = await this.GetYearSet(date, yearDuration, datePartSets, unknownStandaloneParts).ConfigureAwait(false);
+            if (!hasYearOrLargerParts)
+            {
+                // Without any Year or larger date part, the finer parts are resolved within the year that contains the date.
+                ReportCalendarElement currentYear = await this.calendarElementAccess.GetElementAsync(calendarId, yearDuration, date, 0).ConfigureAwait(false);
+                if (currentYear != null)
+                {
+                    yearSet.Add(currentYear);
+                }
+            }
 
             var resolvedPartIdentities = new List<CalendarElementIdentity>();
             // If any finer-grained sets remain, each one is resolved within every year, and its
