@@ -33,6 +33,11 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
         private Dictionary<DatePartCalendarElementIdentity, DatePartCalendarElement> datePartElements;
 
         /// <summary>
+        /// Set once the date part element cache has been fully built.
+        /// </summary>
+        private volatile bool datePartLookupCreated;
+
+        /// <summary>
         /// Lookup table used to track report calendar element trees that store date part element nodes.
         /// </summary>
         private readonly SimpleLookup<CalendarIdentity, ReportElementNode> datePartElementNodeLookup =
@@ -865,7 +870,8 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
                 }
 
                 // Make sure the element is within the range of the time hierarchy, if a time hierarchy identity was supplied
-                if (element.TimeHierarchyIdentity != null &&
+                if (timeHierarchyIdentity != null &&
+                    element.TimeHierarchyIdentity != null &&
                     element.TimeHierarchyIdentity != timeHierarchyIdentity)
                 {
                     continue;
@@ -970,7 +976,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
         /// <param name="calendarId">The calendar id.</param>
         private void EnsureDatePartLookupIsCreated(CalendarIdentity calendarId)
         {
-            if (datePartElements == null)
+            if (!datePartLookupCreated)
             {
                 lock (datePartElementNodeLookup)
                 {
@@ -985,6 +991,8 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
                         // keys.
                         CreateDatePartElementNode(calendarId, Guid.Empty.ToString());
                     }
+
+                    datePartLookupCreated = true;
                 }
             }
         }
