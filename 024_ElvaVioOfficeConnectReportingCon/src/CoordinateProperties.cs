@@ -189,21 +189,22 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
       IEnumerable<CalendarElementIdentity> calendarIdentities = Array.Empty<CalendarElementIdentity>();
       if (isCalendarResolutionRequired)
       {
-        // This cast assumes the identities-of-interest filter returns calendar identities only;
-        // any other identity type throws when the sequence is enumerated.
+        // Only calendar identities are taken from the identities of interest; any other identity
+        // type is skipped here.
         calendarIdentities = Criteria.GetElementIdentities(instance, ReportElementFilterOptions.IdentitiesOfInterest)
-          .Cast<CalendarElementIdentity>();
+          .OfType<CalendarElementIdentity>();
 
         IEnumerable<CalendarElementIdentity> filteredCalendarIdentities = null;
 
         if (excludeCalendarDateParts)
         {
-          // Lazy filter; it is only built and passed to the resolver when date parts are excluded.
+          // Lazy filter; it is only built when date parts are excluded and replaces the unfiltered sequence.
           filteredCalendarIdentities = calendarIdentities.Where(c => !(c is DatePartCalendarElementIdentity));
+          calendarIdentities = filteredCalendarIdentities;
         }
 
-        // Any() is checked on the unfiltered sequence, so the resolver is still called when every
-        // identity is a date part that the filter removes.
+        // Any() is checked after any date-part filtering, so the resolver is skipped when nothing
+        // remains.
         if (calendarIdentities.Any())
         {
           var resolver = new CalendarElementResolver(calendarInfoProvider, calendarElementAccess);
@@ -212,8 +213,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
               excludeCalendarDateParts ? filteredCalendarIdentities : calendarIdentities, reportDate)
             .ConfigureAwait(false);
           
-          // When nothing resolves, the original calendar identities are kept, including any date
-          // parts the filter would have dropped.
+          // When nothing resolves, the calendar identities are kept as filtered above.
           if (resolvedCalendarSet.HasResolvedCalendarIdentities)
           {
             calendarIdentities = resolvedCalendarSet.AllIdentities.Cast<CalendarElementIdentity>();
