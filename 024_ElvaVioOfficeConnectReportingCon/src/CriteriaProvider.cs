@@ -202,9 +202,12 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
                 yield break;
             }
 
-            await foreach (var cellPart in RowColumnPropertiesAsync(sheet, rowPart, null, null))
+            if (rowPart.IsCriteria)
             {
-                yield return cellPart;
+                await foreach (var cellPart in RowColumnPropertiesAsync(sheet, rowPart, null, null))
+                {
+                    yield return cellPart;
+                }
             }
 
             await foreach (var cellPart in CellPropertiesAsync(sheet, rowPart, null))
@@ -681,15 +684,15 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
             }
 
 
-            // Walks up the parent chain. A part with no parent counts as dynamic only if it is a
-            // dynamic root itself. Each parent's result is memoized by Id in lookup, so siblings
+            // Walks up the parent chain. A dynamic root counts as dynamic, and a part with no parent
+            // counts as dynamic only if it is a dynamic root itself. Each parent's result is memoized by Id in lookup, so siblings
             // share a single walk. lookup is never null here because this runs only when
             // hasHierarchies is true.
             bool IsDynamicOrChildOfDynamic(ReportPart part, ReportPartHierarchyInfo hierarchyInfo)
             {
                 var parent = definition.GetParent(part);
 
-                if (parent == null)
+                if (parent == null || hierarchyInfo.IsDynamicHierarchyRoot)
                 {
                     return hierarchyInfo.IsDynamicHierarchyRoot;
                 }
