@@ -244,9 +244,8 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
         // Returns null if no information is available.
         public async Task<CalendarResult> GetCalendarsAsync(DataInstance dataInstance)
         {
-            // This blocks synchronously inside an async method, and calendar listeners are
-            // notified even when the result is null.
-            var calendarResult = await ExecuteAction(async d =>
+            // Calendar listeners are notified even when the result is null.
+            var calendarResult = await ExecuteActionAsync(async d =>
             {
                 var res = await d.GetCalendarsAsync(dataInstance).ConfigureAwait(false);
                 return res;
