@@ -71,12 +71,13 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
             if (newInstance is null)
                 throw new ArgumentNullException(nameof(newInstance));
 
-            // The clone goes through the setter first, so the change event fires before the
-            // property values are applied to it.
-            DataInstance = newInstance.ShallowClone();
-            // Values are set on the already assigned clone, after the change check and the event
-            // have run.
-            DataInstance.SetPropertyValues(propertyValues);
+            // The property values are applied to the clone before it goes through the setter, so
+            // the change check and the event see the final instance.
+            var clone = newInstance.ShallowClone();
+            clone.SetPropertyValues(propertyValues);
+            // Only the clone is touched; the current instance stays as it is when the change is
+            // skipped or canceled.
+            DataInstance = clone;
         }
 
         public virtual bool IsValid { get; private set; } = true;
