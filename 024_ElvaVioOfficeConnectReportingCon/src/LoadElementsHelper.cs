@@ -23,7 +23,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
 
 			var waitSource = new TaskCompletionSource<bool>();
 			// Any completion event ends the wait, whatever the event data holds.
-			EventHandler<ElementResultCompletedEventArgs> completedHandler = (s, e) => { waitSource.SetResult(false); };
+			EventHandler<ElementResultCompletedEventArgs> completedHandler = (s, e) => { waitSource.TrySetResult(false); };
 
 			try
 			{
@@ -31,6 +31,10 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
 				// exception instead of hanging.
 				cancellationToken.Register(() => waitSource.TrySetCanceled());
 				session.ElementResultCompleted += completedHandler;
+				if (!session.IsGettingElements)
+				{
+					waitSource.TrySetResult(false);
+				}
 				await waitSource.Task.ConfigureAwait(false);
 			}
 			finally
