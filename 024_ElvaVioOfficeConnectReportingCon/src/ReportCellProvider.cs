@@ -285,9 +285,11 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
             foreach (ReportPart part in GetIntersectingCellParts(sheetDefinition, rows, columns))
             {
                 var cellAddress = LocationHelper.GetCellAddress(part.Location);
-                // Cell parts in the given rows or columns are only marked as added, never yielded,
-                // so those addresses are left out of the result.
-                addressAdded.Add(cellAddress);
+                // Cell parts in the given rows or columns are marked as added and yielded once.
+                if (addressAdded.Add(cellAddress))
+                {
+                    yield return cellAddress;
+                }
             }
 
             // Get all of the Rows with specific rows.
