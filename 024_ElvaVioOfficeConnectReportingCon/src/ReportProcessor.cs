@@ -328,7 +328,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
                 else
                 {
                     // If sheet count > 1 we call CheckSession in the outside asyncLock block. If sheet count == 1, still call CheckSession
-                    if (result.Requests.HasMoreThanOneItem())
+                    if (result.Requests.Any())
                     {
                         this.sessionCheckResult = await this.session.CheckSessionAsync().ConfigureAwait(true);
                     }
