@@ -71,9 +71,9 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
             }
             else if (defaultRequestId != Guid.Empty)
             {
-                // Same rule for the fallback id. If the default request has no defaults entry,
-                // this throws instead of returning null.
-                return this.defaultsForDefaultTypesOnSheet[defaultRequestId];
+                // For the fallback id, if the default request has no defaults entry,
+                // null is returned.
+                return this.defaultsForDefaultTypesOnSheet.TryGetValue(defaultRequestId, out var defaultCriteria) ? defaultCriteria : null;
             }
 
             return null;
