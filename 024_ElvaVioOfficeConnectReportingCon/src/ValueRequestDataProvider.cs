@@ -749,8 +749,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
 
             foreach (ReportElementIdentity i in elementIdentities.FilteredIdentities)
             {
-                // Only DaySlice sets containsTime; TimePeriod goes to the column side, but on its
-                // own it does not let the request be built.
+                // Both DaySlice and TimePeriod set containsTime, and both go to the column side.
                 bool hasTimeType = i.ElementType.KnownElementType == KnownElementType.DaySlice;
                 bool isTimeType = hasTimeType || i.ElementType.KnownElementType == KnownElementType.TimePeriod;
 
@@ -758,7 +757,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
                 {
                     if (!containsTime)
                     {
-                        containsTime = hasTimeType;
+                        containsTime = isTimeType;
                     }
 
                     columnCriteria.Add(i);
@@ -769,7 +768,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
                 }
             }
 
-            // Coordinates are added only when a DaySlice is present and the empty axis could be
+            // Coordinates are added only when a time element is present and the empty axis could be
             // filled; otherwise nothing is added, or a rebalanced request is made in its place.
             if (containsTime && this.FixEmptyCellRequestCriteria(cellProperties.CellAddress, requestBuildData, rowCriteria, columnCriteria, elementIdentities.RestrictedTypes))
             {
@@ -907,7 +906,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
                 return;
             }
 
-            ReportElementCriteria columnElementCriteria = this.GetElementCriteria(cell.CellProperties, requestBuildData);
+            ReportElementCriteria columnElementCriteria = this.GetElementCriteria(cell.ColumnProperties, requestBuildData);
 
             foreach (ReportElementIdentity i in elementIdentities.FilteredIdentities)
             {
