@@ -84,7 +84,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel
 		/// A missing duration type on either side becomes "0", the same value used for "no parent".
 		/// </summary>
 		public DatePartCalendarElementIdentity(int ordinalOrOffset, bool isRelative, ReportCalendarElement element, CalendarDurationType parentDurationType)
-			: this(ordinalOrOffset, isRelative, element?.Id.ElementType, element?.CalendarId, element?.DurationType.Id ?? "0", parentDurationType?.Id ?? "0")
+			: this(ordinalOrOffset, isRelative, element?.Id.ElementType, element?.CalendarId, element?.DurationType?.Id ?? "0", parentDurationType?.Id ?? "0")
 		{
 			if (element == null)
 			{
