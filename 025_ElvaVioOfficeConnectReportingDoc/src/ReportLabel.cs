@@ -223,8 +223,8 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel
                             else
                             {
                                 // This text contains a non-matching end tag, 
-                                // add the entire thing as text.
-                                tokenizedLabelText.Append(EscapeTags(expression));
+                                // add the rest from the brace on as text.
+                                tokenizedLabelText.Append(EscapeTags(expression.Substring(index)));
                                 expression = string.Empty;
                             }
                         }
