@@ -69,6 +69,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
             // Reset on each execution so a repeated run that throws does not expose the earlier
             // success.
             this.actionResult = new ActionResult(ActionEndState.Failure);
+            this.result.Clear();
 
             // Get the document that the action will apply to
             TimingEventSource.Log.SubEventStarted(EventType.ActionGroupsApply, EventType.DocumentManagerOrCreateReportingDocument, string.Empty);
