@@ -211,10 +211,10 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 				// A shallow clone is enough here because the source sheet is removed below, so
 				// nothing is left sharing its state.
 				Sheet sheet = info.SourceSheet.ShallowClone();
-				sheet.Name = info.TargetSheetName;
+				sheet.Name = info.TargetSheetName ?? info.SourceSheet.Name;
 				// The sheet id is written before AddSheet, unlike in Copy; both orders use the
-				// already assigned target name.
-				targetClient.GetWorksheetClient(info.TargetSheetName).SetSheetId(sheet.Id);
+				// already assigned name.
+				targetClient.GetWorksheetClient(sheet.Name).SetSheetId(sheet.Id);
 
 				this.targetDocument.AddSheet(sheet);
 				newSheets.Add(sheet);
