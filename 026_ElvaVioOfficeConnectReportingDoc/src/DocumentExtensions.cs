@@ -33,8 +33,14 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
             // exists in the workbook but not yet in the document takes the create branch.
             var found = await worksheetClient.IsReportingSheetAsync().ConfigureAwait(false);
 
-            Sheet sheet;
-            if (!found)
+            Sheet sheet = null;
+            if (found)
+            {
+                // A report sheet whose stored id is not in the document gets a null sheet here
+                // and takes the create branch below.
+                sheet = await document.GetSheetAsync(await worksheetClient.GetSheetIdAsync().ConfigureAwait(false)).ConfigureAwait(false);
+            }
+            if (sheet == null)
             {
                 // The sheet is added under the worksheet's current name, and its new id is written
                 // back to the worksheet so the next call finds it through GetSheetIdAsync.
@@ -49,10 +55,6 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
             }
             else
             {
-                // A report sheet whose stored id is not in the document is passed straight on to
-                // the next line, which then throws on a null sheet.
-                sheet = await document.GetSheetAsync(await worksheetClient.GetSheetIdAsync().ConfigureAwait(false)).ConfigureAwait(false);
-
                 // Guards sheets that were marked as report sheets but lost their definition, so
                 // the returned sheet always carries a ReportSheetDefinition.
                 if (sheet.GetOrCreateReportSheetDefinition() == null)
