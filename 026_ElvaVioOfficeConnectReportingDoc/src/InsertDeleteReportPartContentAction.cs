@@ -72,14 +72,13 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
                         return result;
                     case ActionEndState.Canceled:
                         // On cancel, the steps completed so far are undone by running the opposite
-                        // operation; if that rollback succeeds the loop goes on with the next
-                        // step, and only a rollback failure ends the run with that failure's
+                        // operation; if that rollback succeeds the run ends with the cancellation,
+                        // and a rollback failure ends the run with that failure's
                         // message.
-                        string rollbackMessage = shouldRevert ? RollbackActions(count, actions.Count, shouldRevert) : RollbackActions(0, count, shouldRevert);
+                        string rollbackMessage = shouldRevert ? RollbackActions(actions.Count - count, actions.Count, !shouldRevert) : RollbackActions(0, count, !shouldRevert);
                         if (string.IsNullOrEmpty(rollbackMessage))
                         {
-                            count += 1;
-                            continue;
+                            return result;
                         }
 
                         return new ActionResult(rollbackMessage);
@@ -136,7 +135,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
             {
                 // When reverting, the list is indexed from the far end, mirroring the reversed
                 // order in which the steps were applied.
-                ActionResult result = shouldRevert ? actions[endIndex - index - 1].Revert() : actions[index].Execute();
+                ActionResult result = shouldRevert ? actions[startIndex + endIndex - index - 1].Revert() : actions[index].Execute();
                 if (result.EndState == ActionEndState.Failed)
                 {
                     return result.Message;
