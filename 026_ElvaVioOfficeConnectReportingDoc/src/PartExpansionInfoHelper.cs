@@ -396,6 +396,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
                             // any of those types, injectedTypeFound is set. It then goes to the
                             // child update as its isRoot argument.
                             var expandedInjectedTypes = expansionChildCriteria.ElementIdentities.Except(expandInfo.ExpandEntities).Cast<ReportElementIdentity>().Select(x => x.ElementType);
+                            injectedTypeFound = false;
                             if (expandInfo.ExpandEntities.Cast<ReportElementIdentity>().Select(y => y.ElementType).Intersect(expandedInjectedTypes).Any())
                             {
                                 injectedTypeFound = true;
@@ -407,7 +408,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
                             }
                             else
                             {
-                                child = this.UpdateExpansionInfoInternal(expandInfo, childCriteria, session, reportDate, GetDepth(expandInfo.HierarchyOptions), expandInfo.HierarchyOptions.ExcludeUncategorized, excludeElimination, filter, injectedTypeFound, null, cancellationToken);
+                                child = this.UpdateExpansionInfoInternal(expandInfo, childCriteria, session, reportDate, GetDepth(expandInfo.HierarchyOptions), expandInfo.HierarchyOptions.ExcludeUncategorized, expandInfo.HierarchyOptions.ExcludeElimination, filter, injectedTypeFound, null, cancellationToken);
                             }
 
                             // Checked again after the recursive call, because count may have moved
