@@ -244,6 +244,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
             }
                 catch (COMException) {
                 Logger.WriteError("Error adding part");
+                return false;
             }
 
             // Locations are refreshed from the first inserted address on, so cached positions
