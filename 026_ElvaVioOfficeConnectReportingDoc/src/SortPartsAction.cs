@@ -159,21 +159,27 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
         }
 
         /// <summary>
-        /// Only suppression locations that moved are collected; if any moved, the whole list is
-        /// replaced by just those new locations.
+        /// Suppression locations that moved are mapped to their new places and the others are kept;
+        /// if any moved, the whole list is replaced by the mapped locations.
         /// </summary>
         private static void UpdateLocationsInSuppressions(PartSuppressions suppressions, Dictionary<Location, Location> locationMap)
         {
             var partSuppressions = new List<Location>();
+            var moved = false;
             foreach (var suppressionLocation in suppressions.SuppressionLocations)
             {
                 if (locationMap.TryGetValue(suppressionLocation, out Location value))
                 {
                     partSuppressions.Add(value);
+                    moved = true;
+                }
+                else
+                {
+                    partSuppressions.Add(suppressionLocation);
                 }
             }
 
-            if (partSuppressions.Count > 0)
+            if (moved)
             {
                 suppressions.ClearSuppressionLocations();
                 suppressions.AddSuppressionLocations(partSuppressions);
