@@ -311,8 +311,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
                 case UpdatePartExpansionAction.None:
                     return null;
                 case UpdatePartExpansionAction.Collapse:
-                    // A failed collapse still returns an offset for dynamic hierarchies, because
-                    // the offset depends only on the previous descendant count.
+                    // A failed collapse returns no offset, because nothing was removed.
                     bool reportPartCollapsed = CollapseReportPartAction.Execute(
                         this.locationManager,
                         this.bookName,
@@ -333,7 +332,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
                         this.updatedSheets.Add(sheet);
                     }
 
-                    if (!currentExpansionInfo.HierarchyOptions.IsDynamic)
+                    if (!reportPartCollapsed || !currentExpansionInfo.HierarchyOptions.IsDynamic)
                     {
                         return null;
                     }
