@@ -483,9 +483,8 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
                     // Other clients (such as pane) create relative dates by default. If the client has requested that we do the same thing, we need to make the
                     // calendar elements relative by getting the relative versions of them.
                     var keyedResult = await calendarElementAccess.GetRelativeElementIdentitiesAsync(new List<ReportCalendarElement> { calendarElement }, reportDate).ConfigureAwait(false);
-                    // If the service gives no relative identity, the result becomes null rather
-                    // than falling back to the absolute identity.
-                    calendarIdentity = keyedResult.AllResults.FirstOrDefault();
+                    // If the service gives no relative identity, the identity passed in is kept.
+                    calendarIdentity = keyedResult.AllResults.FirstOrDefault() ?? calendarIdentity;
                 }
 
                 return calendarIdentity;
