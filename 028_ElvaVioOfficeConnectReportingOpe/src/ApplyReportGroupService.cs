@@ -36,8 +36,8 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
         /// </summary>
         private IEnumerable<ILocationInfo> locationsToApply;
         /// <summary>
-        /// Stays null until Apply runs. ValidateInternal and RetrieveAllRules read it, so
-        /// validating before any apply dereferences null.
+        /// Set to the active workbook by Apply and by ValidateInternal; RetrieveAllRules reads
+        /// it.
         /// </summary>
         private IWorkbookClient workbookClient;
         private readonly IApplicationSettings applicationSettings;
@@ -316,6 +316,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
 
         private RuleResult ValidateInternal(IEnumerable<ILocationInfo> locations, ReportGroupApplyInput dataToApply)
         {
+            this.workbookClient = this.applicationClient.GetActiveWorkbookClient();
             var worksheetClient = this.workbookClient.GetActiveWorksheetClient();
             (Document document, Sheet sheet) = this.GetActiveDocumentAndSheet(worksheetClient);
 
