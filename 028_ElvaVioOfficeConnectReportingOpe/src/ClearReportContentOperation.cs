@@ -160,7 +160,12 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
             IEnumerable<ReportGroupInfo> reportGroupInfos)
         {
             IEnumerable<ReportMessage> reportMessages = Array.Empty<ReportMessage>();
-            // The sheet is dereferenced without a null check here, unlike in ClearAsync.
+            // A worksheet without a registered sheet has no report parts to remove.
+            if (sheet == null)
+            {
+                return reportMessages;
+            }
+
             var sheetDefinition = sheet.GetDefinition<ReportSheetDefinition>();
             var intersectingLocations = sheetDefinition.GetIntersectingLocations(locations, bookName, sheet.Id, false);
             if (intersectingLocations.IsNullOrEmpty())
