@@ -43,11 +43,12 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
             if (input.NewIdentities.IsNullOrEmpty() is false)
             {
                 var sourcePrimaryEntityIdentities = new HashSet<EntityIdentity>(
-                    reportGroup.PrimaryElementSets.SelectMany(s => s));
+                    reportGroup.PrimaryElementSets.SelectMany(s => s).Except(input.ExistingIdentities));
 
-                // This fails when any identity being replaced already belongs to a primary element
-                // set of the group.
-                isValid = !sourcePrimaryEntityIdentities.Overlaps(input.ExistingIdentities);
+                // This fails when any new identity is repeated or already belongs to a primary element
+                // set of the group other than the identities being replaced.
+                isValid = input.NewIdentities.Distinct().Count() == input.NewIdentities.Count()
+                    && !sourcePrimaryEntityIdentities.Overlaps(input.NewIdentities);
             }
 
             return new RuleResult()
