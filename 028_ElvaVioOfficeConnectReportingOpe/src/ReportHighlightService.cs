@@ -303,9 +303,8 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
                             var location = this.locationManager.GetLocation(formatLocation.CellLocation.LocationInfo, locationCache);
                             var address = LocationHelper.GetCellAddress(location);
 
-                            // Single cells are filtered only by the cell set; row or column
-                            // filters alone never select them here.
-                            if (!address.IsEmpty && (IsClearingAll(cellInclusions, rowInclusions, columnInclusions) || cellInclusions?.Contains(address) == true))
+                            // Single cells are filtered the same way Apply selected them.
+                            if (IsValidAddress(address, cellInclusions, rowInclusions, columnInclusions))
                             {
                                 existingAddresses.Add(address);
                                 existingLocations.Add(location);
