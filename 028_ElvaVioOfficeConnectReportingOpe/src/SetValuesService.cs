@@ -88,11 +88,11 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
             // The state is removed even when it is null. An empty workbook entry is dropped so
             // that IsSetValuesEnabled(workbook) stays accurate.
             sheetStates.Remove(sheetId);
-            await workbookClient.DeleteLocationMapAsync(LocationInfo.SetValuesCategory).ConfigureAwait(false);
 
             if (sheetStates.Count == 0)
             {
                 setValuesState.Remove(workbookClient.Identity);
+                await workbookClient.DeleteLocationMapAsync(LocationInfo.SetValuesCategory).ConfigureAwait(false);
             }
 
             SetValuesToggled?.Invoke(this, new SetValuesEventArgs(workbookClient.Identity, sheetId, false));
@@ -465,7 +465,8 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
                         cancellationTokenSource.Token).ConfigureAwait(false);
                 }
 
-                if (result.Messages != null)
+                // A clean write has no messages; its earlier error cells are cleared below.
+                if (result.Messages != null || result.Succeeded)
                 {
                     cancellationTokenSource.Token.ThrowIfCancellationRequested();
 
@@ -473,7 +474,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
 
                     // Only cell formula errors are mapped back to cells. Other messages are passed
                     // through in the result without formatting.
-                    foreach (var message in result.Messages.Where(m => m.MessageType == ResultMessageType.CellFormulaError))
+                    foreach (var message in (result.Messages ?? Enumerable.Empty<ReportMessage>()).Where(m => m.MessageType == ResultMessageType.CellFormulaError))
                     {
                         var currentLocation = state.SetValuesWorkbook.LocationManager.GetLocation(
                             GetLocationInfo(new CellAddress(message.Row, message.Column), state.SetValueSheetInfo, document.Name), cache);
@@ -508,6 +509,30 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
                         // Replaces the earlier error set, which is then used both to exclude
                         // errors and to reapply formatting.
                         state.SetErrorLocations(errorLocations);
+                    }
+                    else if (!state.ErrorSetValuesLocations.IsNullOrEmpty())
+                    {
+                        var staleErrorLocations = state.ErrorSetValuesLocations.ToList();
+                        state.SetErrorLocations(null);
+
+                        await ExecuteWithRetry(
+                            () =>
+                            {
+                                state.GridFormatter.ResetFormat(staleErrorLocations, FormatProperty.FontStyle);
+
+                                if (state.HasChanges)
+                                {
+                                    state.GridFormatter.SetFormat(
+                                        state.PendingChangesSetValuesLocations,
+                                        FormatProperty.FontStyle,
+                                        state.SetValuesWorkbook.GetFormat(applicationSettings.PendingChangesFontColor));
+                                }
+
+                                return true;
+                            },
+                            progressClient,
+                            Strings.WaitingToUpdateProgressStatusText,
+                            cancellationTokenSource.Token).ConfigureAwait(false);
                     }
                 }
 
