@@ -237,21 +237,22 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
             }
 
             var result = SwitchTimeElementRelativityResult.None;
+            var switchedWithinGroup = false;
 
             if (documentHasGroups)
             {
                 var groupInfo = ReportGroupInfo.GetReportGroupInfo(document, location.LocationInfo, workbookClient.LocationManager);
                 if (groupInfo.HasReportGroup)
                 {
-                    // SwitchWithinGroup returns None when its action completes normally. In that
-                    // case the fallback below runs as well and executes a second replacement on
-                    // this part with no group info.
+                    // SwitchWithinGroup returns None when its action completes normally. The
+                    // fallback below is skipped once the group path has been taken.
                     result = SwitchWithinGroup(sheet, reportSheetDefinition, part, groupInfo, timeElementItentitiesToReplace, groupBehavior);
+                    switchedWithinGroup = true;
                 }
             }
 
             // Unable to switch within group; do this one at a time
-            if (result == SwitchTimeElementRelativityResult.None)
+            if (!switchedWithinGroup && result == SwitchTimeElementRelativityResult.None)
             {
                 var replaceReportElementsRemoveGroupAction = new ReplaceReportElementsRemoveGroupAction(
                     workbookClient.FullName,
