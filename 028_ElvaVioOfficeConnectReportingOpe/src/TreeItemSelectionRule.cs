@@ -32,7 +32,8 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
              */
             if (input.TotalCount == 0
                 || input.NonSelectableItemCount > 0
-                || ((input.AllowMultiplePerCoordinateCount > 0 && input.PreventMultiplePerCoordinateCount > 0)
+                || ((input.AllowMultiplePerCoordinateCount > 0 && input.PreventMultiplePerCoordinateCount > 0
+                        && !(hasOneLocation && input.AllowMultiplePerCoordinateCount == 1 && input.PreventMultiplePerCoordinateCount == 1))
                     || (hasOneLocation && input.PreventMultiplePerCoordinateCount > 1)))
             {
                 valid = false;
