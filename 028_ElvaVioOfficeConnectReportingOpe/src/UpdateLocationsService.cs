@@ -143,11 +143,15 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
 
             LocationCacheCollection locationCaches = new LocationCacheCollection();
             
-            // Sheets are processed one at a time. A sheet without a report definition makes the
-            // per-sheet update throw, which stops the whole loop, and the caches collected so far
-            // are not returned.
+            // Sheets are processed one at a time. A sheet without a report definition is skipped
+            // and gets no entry in the returned collection.
             await foreach (Sheet sheet in document.GetSheetsAsync().ConfigureAwait(false))
             {
+                if (sheet.GetDefinition<ReportSheetDefinition>() == null)
+                {
+                    continue;
+                }
+
                 var locationCache = await UpdateAndGetLocationCacheAsync(bookName, sheet, deletePartsWithoutLocation)
                     .ConfigureAwait(false);
 
@@ -312,7 +316,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
                 // part that was empty before and is still empty is left alone.
                 if (deletePartsWithoutLocation && originalAddress != CellAddress.Empty && newAddress == CellAddress.Empty)
                 {
-                    orphanParts.Add(part);
+                    orphanParts.Add((Part)part);
                 }
 
                 // An empty new address never overwrites the stored location. A part that resolves
