@@ -261,10 +261,10 @@ namespace Jalvono.MAX.Client.DocumentInterface.Data
                         {
                             bool complete = true;
 
-                            // The loop runs maxCol - last.Column times, which is the width minus
-                            // one when last is the right end of a full row, so it checks the rest
+                            // The loop runs maxCol - info.Column times, which is the area's width
+                            // minus one, so it checks the rest
                             // of the new row beyond info.
-                            for (int col = 1; (col <= a.maxCol - last.Column); col++)
+                            for (int col = 1; (col <= a.maxCol - info.Column); col++)
                             {
                                 int next = i + col;
                                 if (next >= MyRegions.Count)
@@ -284,10 +284,10 @@ namespace Jalvono.MAX.Client.DocumentInterface.Data
                             if (complete)
                             {
                                 area = a;
-                                area.MultiCells.AddRange(MyRegions.GetRange(i, (a.maxCol - last.Column) + 1));
+                                area.MultiCells.AddRange(MyRegions.GetRange(i, (a.maxCol - info.Column) + 1));
                                 // Skips the cells just added so they are not placed in an area
                                 // again on later iterations.
-                                i += (a.maxCol - last.Column);
+                                i += (a.maxCol - info.Column);
                                 break;
                             }
                         }
