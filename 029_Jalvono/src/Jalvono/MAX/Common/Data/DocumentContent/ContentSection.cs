@@ -46,8 +46,8 @@ namespace Jalvono.MAX.Common.Data.DocumentContent
 
         /// <summary>
         /// Copy constructor: the activity info is cloned and Children is cloned through
-        /// Utilities.CloneList, while Name, ParentId and Index are copied as plain values. XbrlOnly
-        /// and IsNewItem are not carried over, so the copy keeps their defaults of false.
+        /// Utilities.CloneList, while Name, ParentId, Index and XbrlOnly are copied as plain values.
+        /// IsNewItem is not carried over, so the copy keeps its default of false.
         /// </summary>
         public ContentSection(ContentSection copy)
             : base(copy)
@@ -57,6 +57,7 @@ namespace Jalvono.MAX.Common.Data.DocumentContent
             this.Name = copy.Name;
             this.ParentId = copy.ParentId;
             this.Index = copy.Index;
+            this.XbrlOnly = copy.XbrlOnly;
 
             // This throws if the source's CurrentActivityInfo has been set to null.
             this.CurrentActivityInfo = copy.CurrentActivityInfo.Clone() as ContentActivityInfo; 
