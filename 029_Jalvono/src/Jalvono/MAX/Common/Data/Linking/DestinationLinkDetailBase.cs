@@ -150,8 +150,8 @@ namespace Jalvono.MAX.Common.Data.Linking
                 return false;
             }
 
-            // A null block id throws here.
-            if (!this.MyBlockId.Equals(other.MyBlockId))
+            // A null block id matches only another null block id.
+            if (!string.Equals(this.MyBlockId, other.MyBlockId))
             {
                 return false;
             }
