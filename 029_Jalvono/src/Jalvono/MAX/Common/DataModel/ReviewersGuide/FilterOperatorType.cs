@@ -25,7 +25,7 @@ namespace Jalvono.MAX.Common.DataModel.ReviewersGuide {
         Except,
         [Description( "EndsWith" )]
         EndsWith,
-        [Description( "EndsWith" )]
+        [Description( "NotEndsWith" )]
         NotEndsWith,
         [Description( "StartsWith" )]
         StartsWith
