@@ -67,13 +67,13 @@ namespace Jalvono.MAX.Common.Utilities
             {
                 if (!EventLog.SourceExists(sourceName))
                 {
-                    // After creating a new source the constructor returns: no listener is added
-                    // and the logging thread is not queued, so messages accumulate unwritten
-                    // during this run.
+                    // After creating a new source the logging thread is queued and the constructor
+                    // returns: no event log listener is added during this run.
                     EventLog.CreateEventSource(sourceName, logName);
                     Console.WriteLine("CreatedEventSource");
                     Console.WriteLine("Exiting, execute the application a second time to use the source.");
                     // The source is created.  Exit the application to allow it to be registered.
+                    ThreadPool.QueueUserWorkItem(LoggingThreadCallback);
                     return;
                 }
 
@@ -350,7 +350,14 @@ namespace Jalvono.MAX.Common.Utilities
                     }
                     else
                     {
-                        WriteIt(info.Msg, info);
+                        try
+                        {
+                            WriteIt(info.Msg, info);
+                        }
+                        catch (Exception ex)
+                        {
+                            Console.WriteLine("Failed to write to trace log: msg = {0} and exp = {1} ", info.Msg, ex.Message);
+                        }
                     }
                 }
             }
