@@ -108,7 +108,7 @@ namespace Jalvono.MAX.Crossfire.Data.Document
             {
                 // Under manual calculation the lookup above fails, so this branch runs only when
                 // calculation is automatic.
-                if (!MyDesignTemplate.IsCalculationAutomatic &&
+                if (MyDesignTemplate?.IsCalculationAutomatic != false &&
                     !this.ActiveDesignTemplateSheetName.Equals(wsInfo.Name, StringComparison.CurrentCulture))
                 {
                     this.ActiveDesignTemplateSheetName = wsInfo.Name;
