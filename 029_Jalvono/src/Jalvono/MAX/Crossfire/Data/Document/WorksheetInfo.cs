@@ -145,11 +145,15 @@ namespace Jalvono.MAX.Crossfire.Data.Document
 
 		/// <summary>
 		/// The parameter is used. This overrides the base and pushes the flag to every row, column
-		/// and cell entry, but not to the sheet-level nugget.
+		/// and cell entry, and to the sheet-level nugget.
 		/// </summary>
 		[SuppressMessage("Microsoft.Usage", "CA1801:ReviewUnusedParameters", MessageId = "isDirty")]
 		protected override void SetDirtyStatus(bool isDirty)
 		{
+			if (SheetLevelNuggetFolioCache != null)
+			{
+				SheetLevelNuggetFolioCache.IsDesignDirty = isDirty;
+			}
 			foreach (SpreadsheetCellData value in HashRowDataCollection.Values)
 			{
 				value.IsDesignDirty = isDirty;
