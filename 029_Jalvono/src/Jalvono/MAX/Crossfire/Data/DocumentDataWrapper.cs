@@ -168,7 +168,7 @@ namespace Jalvono.MAX.Crossfire.Data
             
             Logger.WriteVerbose("Serializing custom data to XML file.");
 
-            using (var fileStream = new FileStream(filePath, FileMode.OpenOrCreate, FileAccess.Write))
+            using (var fileStream = new FileStream(filePath, FileMode.Create, FileAccess.Write))
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(DocumentDataWrapper<T>));
 
