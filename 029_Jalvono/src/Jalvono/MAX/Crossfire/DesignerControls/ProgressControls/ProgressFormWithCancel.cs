@@ -71,6 +71,8 @@ namespace Jalvono.MAX.Crossfire.DesignerControls.ProgressControls
 			{
 				if (!this.CancelRichFormWaitHandler(sender, e))
 				{
+					// Keeps a modal form open when the cancel is refused.
+					this.DialogResult = System.Windows.Forms.DialogResult.None;
 					return;
 				}
 			}
