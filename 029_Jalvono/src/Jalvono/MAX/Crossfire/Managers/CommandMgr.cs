@@ -99,6 +99,7 @@ namespace Jalvono.MAX.Crossfire.Managers
             // it.
             if (briterelCmd.Execute())
             {
+                stackCmdsUndo.Push(briterelCmd);
                 // Copying the event to a local first would stop it from becoming null between this
                 // check and the call.
                 if (ExecuteSuccessfulEvent != null)
