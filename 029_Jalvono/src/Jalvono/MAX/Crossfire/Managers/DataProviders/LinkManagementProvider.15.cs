@@ -548,7 +548,15 @@ namespace Jalvono.MAX.Crossfire.Managers.DataProviders
             continue;
           }
 
-          this.SetSourceExcelFileName(lui);
+          try
+          {
+            this.SetSourceExcelFileName(lui);
+          }
+          catch (ApplicationException ex)
+          {
+            Logger.LogException(ex);
+          }
+
           if (lui.IsValid == false)
           {
             // Error text set by SetSourceExcelFilename
@@ -1109,24 +1117,27 @@ namespace Jalvono.MAX.Crossfire.Managers.DataProviders
       foreach (DestinationWordLinkDetail destinationDetail in lui.MySourceLinkInfo.DestinationLinks)
       {
         var sectionId = destTemplate.GetParentSectionId(new Guid(destinationDetail.MyBlockId));
-        // An empty section id means the block is document-level content, and validation returns at
-        // once.
+        // An empty section id means the block is document-level content, and validation moves on
+        // to the next destination.
         if (sectionId == string.Empty) // user is working on doclevel content
         {
-          return true;
+          result = true;
+          continue;
         }
 
         var section = DocumentDataManager.TheMgr.GetContentSections(this.documentId).GetSectionById(new Guid(sectionId));
-        // A section that cannot be found is treated as editable and validation returns.
+        // A section that cannot be found is treated as editable and validation moves on.
         if (section == null) // the system (Copy Footnotes) does not lock the section when copying footnote.  We should allow link copy when this happens.
         {
-          return true;
+          result = true;
+          continue;
         }
 
         // its checked out by the user
         if (section.IsLockedForEdit(user.UserName))
         {
-          return true;
+          result = true;
+          continue;
         }
         else if (section.IsUnavailableForEdit() || section.IsLockedForEditByOtherUser(user.UserName))
         {
