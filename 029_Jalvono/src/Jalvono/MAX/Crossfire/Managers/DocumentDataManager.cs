@@ -254,13 +254,14 @@ namespace Jalvono.MAX.Crossfire.Managers
 
         /// <summary>
         /// A null payload means nothing was saved with the document. The entry then falls back to
-        /// Word data, and its object type is reset to the template's document type.
+        /// Word data, or to the data already held for the id, and its object type is reset to the
+        /// template's document type.
         /// </summary>
         public void SetCrossfirePersistentData(ElvaVio.OfficeConnect.Reporting.Clients.DocumentContainerIdentity documentContainerId, DocumentData documentData)
         {
             if (documentData == null)
             {
-                documentData = GetOrCreateWordDocumentData(documentContainerId);
+                documentData = GetOrCreateWordDocumentData(documentContainerId) ?? GetDocumentData(documentContainerId);
                 documentData.MyNuggetInfo.MyObjectType = DocumentData.MyDesignTemplate.GetDocumentProperties().GetDocumentObjectType();
             }
 
@@ -740,9 +741,9 @@ namespace Jalvono.MAX.Crossfire.Managers
             // work out what to remove.
             designSheet.DesignModeResults = resultsToAdd;
             designSheet.DesignModeOrigFormats = origDisplayToSet;
-            // Query design mode is switched on whenever indicators were drawn, even if only
-            // tagging mode was on.
-            designSheet.AnalyticsCrossTracksOn = true;
+            // Query design mode keeps the state read from the active sheet. Drawing indicators
+            // does not change it.
+            designSheet.AnalyticsCrossTracksOn = MyQueryDesignModeOn;
 
             return true;
         }
