@@ -227,7 +227,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
         private bool WarnForFailedBusinessRule(Document document, Sheet sheet, IEnumerable<ILocationInfo> locations, ApplyActionInput input, ReportGroupApplyType groupApplyType)
         {
             bool isRuleValid = true;
-            var rules = this.RetrieveAllRules(document, sheet, locations, input, groupApplyType);
+            var rules = this.RetrieveAllRules(document, sheet, locations, input, groupApplyType, this.DataToApply);
             foreach (var rule in rules)
             {
                 var ruleResult = rule.IsValid();
@@ -246,7 +246,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
         /// Rule order sets which message wins when several rules fail: selection shape, existing
         /// group, element count, time, then the sibling or child/parent check.
         /// </summary>
-        private List<IBusinessRule> RetrieveAllRules(Document document, Sheet sheet, IEnumerable<ILocationInfo> locations, ApplyActionInput input, ReportGroupApplyType groupApplyType)
+        private List<IBusinessRule> RetrieveAllRules(Document document, Sheet sheet, IEnumerable<ILocationInfo> locations, ApplyActionInput input, ReportGroupApplyType groupApplyType, ReportGroupApplyInput dataToApply)
         {
             // A missing sheet is passed as an empty Guid rather than null. The location rule then
             // looks up a definition under that key.
@@ -255,9 +255,14 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
             {
                 new SingleRowOrColumnSelectionRule(locations),
                 new LocationInReportGroupRule(workbookClient.LocationManager, document, sheetKey, locations),
-                new AtLeastOneElementSelectedRule(this.DataToApply),
                 new ReportGroupTimeRule(input),
             };
+
+            // With no input to apply (Validate without data), the element rule is left out.
+            if (dataToApply != null)
+            {
+                rules.Insert(2, new AtLeastOneElementSelectedRule(dataToApply));
+            }
 
             // Sibling applies get the sibling selection rule. Every other apply type gets the
             // child/parent rule.
@@ -279,11 +284,12 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
         /// </summary>
         private RuleResult ValidateInternal(IEnumerable<ILocationInfo> locations, ReportGroupApplyInput dataToApply)
         {
-            // Reads the workbook client field, which is assigned only in Apply.
+            // Sets the workbook client field to the active workbook, as Apply does.
+            this.workbookClient = this.applicationClient.GetActiveWorkbookClient();
             IWorksheetClient worksheetClient = this.workbookClient.GetActiveWorksheetClient();
             var (document, sheet) = this.GetActiveDocumentAndSheet(worksheetClient);
             var input = new ApplyActionInput();
-            var rules = this.RetrieveAllRules(document, sheet, locations, input, dataToApply.GroupApplyType);
+            var rules = this.RetrieveAllRules(document, sheet, locations, input, dataToApply?.GroupApplyType ?? default(ReportGroupApplyType), dataToApply);
 
             foreach (var rule in rules)
             {
