@@ -13,10 +13,9 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
         public CellAddress CellAddress { get; }
 
         /// <summary>
-        /// Depends only on StringValue, so a result built from a decimal always reports as empty,
-        /// even when it holds a number.
+        /// True when the result holds neither a decimal value nor a non-blank string value.
         /// </summary>
-        public bool IsEmpty => string.IsNullOrWhiteSpace(StringValue);
+        public bool IsEmpty => !DecimalValue.HasValue && string.IsNullOrWhiteSpace(StringValue);
 
         public decimal? DecimalValue { get; }
 
