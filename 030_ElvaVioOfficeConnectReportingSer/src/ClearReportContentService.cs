@@ -115,9 +115,13 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
         }
         void PerformActions(Sheet sheet, IEnumerable<ILocationInfo> locations, Document document, bool breakGroupsAndHierarchies, IEnumerable<ReportGroupInfo> reportGroupInfos)
         {
-            // The sheet found earlier may be null or lack a report definition. Neither is checked
-            // here.
-            var reportSheetDefinition = sheet.GetDefinition<ReportSheetDefinition>();
+            // The sheet found earlier may be null or lack a report definition. In either case
+            // there is nothing to clear.
+            var reportSheetDefinition = sheet?.GetDefinition<ReportSheetDefinition>();
+            if (reportSheetDefinition == null)
+            {
+                return;
+            }
 
             var intersectingLocations = reportSheetDefinition.GetIntersectingLocations(locations, this.workbookClient.FullName, sheet.Id, false);
 
