@@ -260,10 +260,10 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                 switch (l.LabelType)
                 {
                     case LabelType.Element:
-                        // A missing element value becomes empty so string.Format always receives
-                        // one argument per placeholder.
-                        var elementResult = resolvedElementLabelDefinition.GetLabelDefinitionValue(l) ?? string.Empty;
-                        value = string.Join(Properties.Resources.LabelValueSeparator, new[] { elementResult });
+                        // A missing element value stays null. string.Format renders it as empty, so
+                        // every placeholder still receives one argument.
+                        var elementResult = resolvedElementLabelDefinition.GetLabelDefinitionValue(l);
+                        value = elementResult == null ? null : string.Join(Properties.Resources.LabelValueSeparator, new[] { elementResult });
                         break;
                     case LabelType.System:
                         // ResolvedSystemLabelDefinitions is null when the sheet had no system
