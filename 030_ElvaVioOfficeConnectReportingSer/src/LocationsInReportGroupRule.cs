@@ -51,7 +51,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
       {
         // Stops at the first grouped location, since one is enough to fail and the message does
         // not depend on which one.
-        if (sheetDefinition.GetGroup(location) != null)
+        if (sheetDefinition != null && sheetDefinition.GetGroup(location) != null)
         {
           toolTipText = this.message;
           break;
