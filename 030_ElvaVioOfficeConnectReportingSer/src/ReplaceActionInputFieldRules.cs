@@ -176,9 +176,8 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                     // Only the first primary entity identity is looked up; a group with none
                     // passes a default value to GetNode.
                     ReportElementNode primarySetNode = this.input.ReportElementResultProvider.GetNode(this.reportGroup.PrimaryEntityIdentities.FirstOrDefault());
-                    // If the node is null the HashSet constructor receives null and throws, so
-                    // GetNode must return a node for the first primary identity.
-                    var primaryValues = new HashSet<EntityIdentity>(primarySetNode?.Children.Select(n => n.Value?.Id));
+                    // If the node is null an empty set is used, so no child values are compared.
+                    var primaryValues = new HashSet<EntityIdentity>(primarySetNode?.Children.Select(n => n.Value?.Id) ?? Enumerable.Empty<EntityIdentity>());
                     // Also rejects new identities that are child values of the primary node, not
                     // only members of the primary sets.
                     isValid = !primaryValues.Overlaps(this.input.NewIdentities);
