@@ -305,6 +305,11 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                     // rather than a partial result.
                     cancellationToken.ThrowIfCancellationRequested();
 
+                    if (sheetRefreshResult == null)
+                    {
+                        return null;
+                    }
+
                     // **************************
                     // Additional Stats
                     // **************************
