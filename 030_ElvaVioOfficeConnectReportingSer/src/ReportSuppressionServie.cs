@@ -83,7 +83,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
             var document = this.documentManager.GetDocument(workbookClient.GetDocumentId());
             // When locations are not hidden, or no document or definition exists, the action runs
             // directly with no suppression toggling.
-            if ((document == null) || !document.GetDefinition<ReportDocumentDefinition>()?.AreLocationsHidden == true)
+            if ((document == null) || document.GetDefinition<ReportDocumentDefinition>()?.AreLocationsHidden != true)
             {
                 action();
                 return;
