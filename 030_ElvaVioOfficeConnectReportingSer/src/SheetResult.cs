@@ -78,6 +78,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
             new ConcurrentDictionary<CellAddress, CellResult>();
 
         private readonly ConcurrentBag<ReportMessage> messages = new ConcurrentBag<ReportMessage>();
+        private readonly object cellResultStateLock = new object();
         private IEnumerable<KeyValuePair<string, long>> refreshDetails = new List<KeyValuePair<string, long>>();
         private IEnumerable<KeyValuePair<string, long>> refreshSteps = new List<KeyValuePair<string, long>>();
 
@@ -123,27 +124,30 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
             }
 
 
-            // Label cells never count as data; HasData turns on at the first non-label cell and
-            // then never turns off.
-            if (!HasData && !cellResult.IsLabel)
+            lock (cellResultStateLock)
             {
-                HasData = true;
-            }
+                // Label cells never count as data; HasData turns on at the first non-label cell and
+                // then never turns off.
+                if (!HasData && !cellResult.IsLabel)
+                {
+                    HasData = true;
+                }
 
-            // Succeeded and HasData end up in step, since both turn true only on a non-label cell.
-            if (HasData && !cellResult.IsLabel)
-            {
-                Succeeded = true;
-            }
+                // Succeeded and HasData end up in step, since both turn true only on a non-label cell.
+                if (HasData && !cellResult.IsLabel)
+                {
+                    Succeeded = true;
+                }
 
-            // Update the bounding box of the result.
-            minRow = minRow == 0 ? cellResult.CellAddress.Row : Math.Min(minRow, cellResult.CellAddress.Row);
-            // Zero means "not set yet", so the first cell sets each bound and later cells only
-            // widen it. A real address of 0 would be treated as unset. Example: cells at (3,2)
-            // then (5,1) give rows 3-5 and columns 1-2.
-            minColumn = minColumn == 0 ? cellResult.CellAddress.Column : Math.Min(minColumn, cellResult.CellAddress.Column);
-            maxRow = maxRow == 0 ? cellResult.CellAddress.Row : Math.Max(maxRow, cellResult.CellAddress.Row);
-            maxColumn = maxColumn == 0 ? cellResult.CellAddress.Column : Math.Max(maxColumn, cellResult.CellAddress.Column);
+                // Update the bounding box of the result.
+                minRow = minRow == 0 ? cellResult.CellAddress.Row : Math.Min(minRow, cellResult.CellAddress.Row);
+                // Zero means "not set yet", so the first cell sets each bound and later cells only
+                // widen it. A real address of 0 would be treated as unset. Example: cells at (3,2)
+                // then (5,1) give rows 3-5 and columns 1-2.
+                minColumn = minColumn == 0 ? cellResult.CellAddress.Column : Math.Min(minColumn, cellResult.CellAddress.Column);
+                maxRow = maxRow == 0 ? cellResult.CellAddress.Row : Math.Max(maxRow, cellResult.CellAddress.Row);
+                maxColumn = maxColumn == 0 ? cellResult.CellAddress.Column : Math.Max(maxColumn, cellResult.CellAddress.Column);
+            }
         }
 
         internal void AddMessage(ReportMessage message)
