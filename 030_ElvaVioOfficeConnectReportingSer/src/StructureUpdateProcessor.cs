@@ -92,7 +92,10 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
             });
             // Registered before the input is marked ready, so Start can always find this sheet's
             // output once it sees the input.
-            this.outputTasks[sheetScope.SheetId] = outputTaskSource;
+            if (!this.outputTasks.TryAdd(sheetScope.SheetId, outputTaskSource))
+            {
+                throw new InvalidOperationException("This sheet has already been submitted and is still pending.");
+            }
 
             TaskCompletionSource<SheetUpdateStructureInput> inputTask;
             if (!this.inputs.TryGetValue(sheetScope.SheetId, out inputTask))
@@ -122,8 +125,8 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                             }
 
                             // Every remaining output is cancelled and both maps are cleared, so no
-                            // caller keeps waiting after cancellation.
-                            if (this.cancellationToken.IsCancellationRequested)
+                            // caller keeps waiting after cancellation or a failed loop.
+                            if (t.IsFaulted || this.cancellationToken.IsCancellationRequested)
                             {
                                 foreach (var task in this.outputTasks.Values)
                                 {
