@@ -134,6 +134,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
             isEmptyResult = valueResult?.HasResults != true;
             
             var valueProcessingData = result.ValueProcessingData;
+            axisId = null;
             HashSet<ReportElementType> defaultTypesToAdd = null;
             if (valueProcessingData is not null)
             {
