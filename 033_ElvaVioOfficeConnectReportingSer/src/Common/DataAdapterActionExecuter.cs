@@ -262,6 +262,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services.Common
                                     // The next prompt asks for fresh credentials rather than
                                     // reusing the stored ones.
                                     requireNewCredentials = true;
+                                    credentialResult = null;
                                     continue;
                                 }
 
