@@ -18,11 +18,10 @@ namespace ElvaVio.OfficeConnect.Reporting.Services.Hosted
         public async Task<bool> ValidateCredentialAsync(DataInstance dataInstance, ConnectionInfo connectionInfo,
             ICredential credential)
         {
-            // Nothing is null-checked here. The adapter validates its own Credential property, not
-            // the credential parameter.
+            // Nothing is null-checked here. The adapter validates the credential parameter.
             var result = await ExecuteActionAsync(
                 dataInstance, connectionInfo, credential,
-                d => d.ValidateCredentialAsync(d.Credential)).ConfigureAwait(false);
+                d => d.ValidateCredentialAsync(credential)).ConfigureAwait(false);
 
             return result;
         }
