@@ -201,14 +201,14 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
             ReportDocumentDefinition report = document.GetDefinition<ReportDocumentDefinition>();
             try
             {
-                // Parallel.ForEach with an async lambda does not wait for each MapCell to
-                // complete, so the loop can end while cells are still being mapped.
+                // Each iteration waits for its MapCell to complete, so the loop ends only after
+                // the cells are mapped.
                 await Task.Run(
                     () =>
                         Parallel.ForEach(
                         cellProperties.ToBlockingEnumerable(cancellationToken).Where(c => c.CellProperties?.Label == null),
                         parallelOptions,
-                        async (cell, loopState) =>
+                        (cell, loopState) =>
             {
                 if (cancellationToken.IsCancellationRequested)
                 {
@@ -217,7 +217,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                     loopState.Break();
                 }
 
-                await MapCell(sheetResult, reportSheetResult, elementHelper, cell, report).ConfigureAwait(false);
+                MapCell(sheetResult, reportSheetResult, elementHelper, cell, report).GetAwaiter().GetResult();
             })).ConfigureAwait(false);
             }
             catch (OperationCanceledException) {}
