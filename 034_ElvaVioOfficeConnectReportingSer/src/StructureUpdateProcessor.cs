@@ -128,6 +128,14 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                                                 if (t.Exception != null)
                                                 {
                                                     Logger.LogException(t.Exception);
+
+                                                    foreach (var output in this.outputTasks.Values)
+                                                    {
+                                                        output.TrySetException(t.Exception.GetBaseException());
+                                                    }
+
+                                                    this.outputTasks.Clear();
+                                                    this.inputs.Clear();
                                                 }
 
                                                 if (this.cancellationToken.IsCancellationRequested)
