@@ -83,17 +83,17 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
 
         protected T RunOnCurrentDispatcher<T>(Func<Task<T>> func)
         {
-            // The result is assigned inside the async delegate. If the task has not completed when
-            // Invoke returns, default(T) is returned.
-            var result = default(T);
-            this.currentDispatcher.Invoke(
-                async () =>
-                {
-                    result = await func().ConfigureAwait(false);
-                    return result;
-                });
+            // The task is started on the captured dispatcher and its result is waited for. On the
+            // dispatcher's own thread, messages keep being pumped while waiting.
+            var task = this.currentDispatcher.Invoke(func);
+            if (this.currentDispatcher.CheckAccess() && !task.IsCompleted)
+            {
+                var frame = new DispatcherFrame();
+                task.ContinueWith(_ => frame.Continue = false, TaskScheduler.Default);
+                Dispatcher.PushFrame(frame);
+            }
 
-            return result;
+            return task.GetAwaiter().GetResult();
         }
     }
 }
