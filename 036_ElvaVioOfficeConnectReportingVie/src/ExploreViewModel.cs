@@ -124,8 +124,8 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
         {
             var selectedLocations = applicationClient.LocationProvider.GetSelectedLocations();
 
-            // Multiple selections are never a root; an empty selection makes Single throw.
-            if (selectedLocations.HasMoreThanOneItem())
+            // Multiple selections are never a root, and neither is an empty selection.
+            if (selectedLocations.HasMoreThanOneItem() || !selectedLocations.Any())
             {
                 return false;
             }
@@ -205,8 +205,8 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
         private static bool CanModifyExpansion(ExpandCollapseData data)
         {
             // Modify works on exactly one location; a selection of more than one is rejected, and
-            // an empty one makes Single throw below.
-            if (data.SheetDefinition == null || data.Locations.HasMoreThanOneItem())
+            // so is an empty one.
+            if (data.SheetDefinition == null || data.Locations.HasMoreThanOneItem() || !data.Locations.Any())
             {
                 return false;
             }
