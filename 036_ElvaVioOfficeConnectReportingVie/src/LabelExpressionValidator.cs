@@ -75,8 +75,7 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
                     Math.Min(length, labelExpression.Length), true);
             }
 
-            // A '{' at the caret is examined by scanning backward to index 1; index 0 is never
-            // checked.
+            // A '{' at the caret is examined by scanning backward to index 0.
             if (labelExpression[i] == LabelExpressionValidator.LabelTokenStart)
             {
                 foundStart = true;
@@ -84,7 +83,7 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
 
                 // This may be a valid place for an insert, but we want to first make sure that it
                 // is not preceeded by an ending token '}' or another starting token '{' first.
-                for (var j = startIndex - 1; j > 0; j--)
+                for (var j = startIndex - 1; j >= 0; j--)
                 {
                     // A '}' found before any '{' means the caret is between tokens, so the caret
                     // position stands.
@@ -100,7 +99,7 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
                     {
                         // Move the expression insert point one charater after the first '{', 
                         // example {Dataset$..........|...}
-                        return new LabelInsertionValidationResult(start - j, length, false);
+                        return new LabelInsertionValidationResult(j + 1, length, false);
                     }
                 }
             }
