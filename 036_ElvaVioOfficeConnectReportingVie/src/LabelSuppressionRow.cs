@@ -59,7 +59,7 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels {
             if (selectedCells == null) {
                 throw new ArgumentNullException(nameof(selectedCells));
             }
-            // Value is set from an A1-style label, and Validate then re-parses it and rebuilds the
+            // Value is set from a row-number label, and Validate then re-parses it and rebuilds the
             // cells and the description.
             this.Value = GetSelectionLabel(selectedCells);
             this.Validate();
@@ -123,11 +123,11 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels {
             }
             var topLeft = new CellAddress(minRow, minColumn);
             var bottomRight = new CellAddress(maxRow, maxColumn);
-            // A box of one cell gets a single name and no divider.
-            if (topLeft == bottomRight) {
-                return GetExcelCellName(topLeft);
+            // A box of one row gets a single row number and no divider.
+            if (topLeft.Row == bottomRight.Row) {
+                return topLeft.Row.ToString(CultureInfo.CurrentCulture);
             }
-            return GetExcelCellName(topLeft) + ":" + GetExcelCellName(bottomRight);
+            return topLeft.Row.ToString(CultureInfo.CurrentCulture) + RangeDivider + bottomRight.Row.ToString(CultureInfo.CurrentCulture);
         }
 
         private static string GetExcelCellName(CellAddress cellAddress) {
