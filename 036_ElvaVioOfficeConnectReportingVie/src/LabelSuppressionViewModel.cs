@@ -299,7 +299,7 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
                     else if (addedSelection.Any())
                     {
                         // We added to some kind of selection
-                        if (string.IsNullOrEmpty(this.CurrentRow.Value))
+                        if (string.IsNullOrEmpty(this.CurrentRow?.Value))
                         {
                             // Add the selection to the current row
                             this.PopulateCurrentRow(addedSelection);
