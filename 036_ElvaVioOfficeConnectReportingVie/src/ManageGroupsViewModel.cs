@@ -166,8 +166,11 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
         /// </summary>
         public void Close()
         {
-            this.editGroupCommand.GroupRemoved -= this.EditGroupCommand_GroupRemoved;
-            this.editGroupCommand.GroupEdited -= this.EditGroupCommand_GroupEdited;
+            if (this.editGroupCommand != null)
+            {
+                this.editGroupCommand.GroupRemoved -= this.EditGroupCommand_GroupRemoved;
+                this.editGroupCommand.GroupEdited -= this.EditGroupCommand_GroupEdited;
+            }
 
             this.documentManager.SheetChanged -= this.OnSheetChanged;
             this.documentManager.DocumentChanged -= this.OnDocumentChanged;
