@@ -163,9 +163,8 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
                 {
                     if (!this.applicationSession.DocumentManager.TryGet(workbookClient.GetDocumentId(), out var document))
                     {
-                        // Leaves the loop early, so any remaining workbooks keep their colours
-                        // while their entries are still cleared below.
-                        return;
+                        // Skips this workbook; its entry is still cleared below.
+                        continue;
                     }
 
                     var service = this.CreateService(workbookClient, document);
