@@ -99,7 +99,7 @@ namespace ElvaVio.OfficeConnect.ViewModels
                 // Every read builds a new live-filtered view; items that are not TreeItem count as
                 // hidden. HasVisibleChildren is recomputed here without raising a change
                 // notification.
-                this.visibleChildren = new ListCollectionView(this.Children) { IsLiveFiltering = true, Filter = item => ((item as TreeItem)?.IsVisible ?? false) };
+                this.visibleChildren = new ListCollectionView(this.Children) { LiveFilteringProperties = { nameof(TreeItem.IsVisible) }, IsLiveFiltering = true, Filter = item => ((item as TreeItem)?.IsVisible ?? false) };
                 this.HasVisibleChildren = this.visibleChildren.Count > 0;
 
                 return this.visibleChildren;
