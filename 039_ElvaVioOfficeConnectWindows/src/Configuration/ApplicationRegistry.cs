@@ -144,7 +144,7 @@ namespace ElvaVio.OfficeConnect.Windows.Configuration
             }
 
             // A null byte array deletes the value instead of writing it. The delete goes through
-            // the Application key even for names that GetRegistrySource would send to Install.
+            // the key that GetRegistrySource picks for the name.
             if (value is null)
             {
                 DeleteValue(name);
@@ -245,11 +245,11 @@ namespace ElvaVio.OfficeConnect.Windows.Configuration
         }
 
         /// <summary>
-        /// Always deletes from the Application key, whatever the name. Update values kept under
-        /// Install are not reached this way.
+        /// Deletes from the key that GetRegistrySource picks for the name, so update values are
+        /// removed from Install and all others from Application.
         /// </summary>
         public static void DeleteValue(string name)
-            => DeleteValue(ApplicationRegistryKeyName, name);
+            => DeleteValue(GetRegistrySource(name), name);
 
         /// <summary>
         /// A stored value that can't be parsed as a bool yields the default instead of throwing.
