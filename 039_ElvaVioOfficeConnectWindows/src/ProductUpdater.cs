@@ -115,7 +115,7 @@ namespace ElvaVio.OfficeConnect.Windows
             }
 
             // Add the update info relative path to the end of the specified Web URI.
-            var updateInfoFilename = this.updateLocation.AbsolutePath.EndsWith("/", StringComparison.Ordinal) ? "updateInfo.xml" : "/updateInfo.xml";
+            var updateInfoFilename = this.updateLocation.AbsolutePath.EndsWith("/", StringComparison.Ordinal) ? "updateInfo.xml" : "./" + this.updateLocation.Segments[this.updateLocation.Segments.Length - 1] + "/updateInfo.xml";
             var updateInfoUri = new Uri(this.updateLocation, new Uri(updateInfoFilename, UriKind.Relative));
 
             ProductUpdateDefinition updateDefinition = null;
@@ -171,10 +171,14 @@ namespace ElvaVio.OfficeConnect.Windows
                         updateDefinition = ProductUpdateDefinition.Create(stream);
                     }
                 }
-                catch (FileNotFoundException ex)
+                catch (IOException ex)
                 {
-                    // Only a missing file is handled here; other I/O errors on the file location
-                    // propagate to the caller.
+                    // Missing files, directories and other I/O errors on the file location
+                    // become an error result.
+                    return this.HandleOpenUpdateInfoException(previousCheckFailed, updateInfoUri, ex);
+                }
+                catch (XmlFormatException ex)
+                {
                     return this.HandleOpenUpdateInfoException(previousCheckFailed, updateInfoUri, ex);
                 }
             }
@@ -327,7 +331,7 @@ namespace ElvaVio.OfficeConnect.Windows
             }
 
             // Handle the result of the check for update
-            if (this.updateDetail.UpdateCheckResult != ProductUpdateCheckResult.UpdateAvailable)
+            if (this.updateDetail == null || this.updateDetail.UpdateCheckResult != ProductUpdateCheckResult.UpdateAvailable)
             {
                 return ProductUpdateResult.None;
             }
