@@ -39,6 +39,8 @@ namespace ElvaVio.OfficeConnect.Windows.Wpf
 
         private void ManageConnectionsComboBoxLoaded(object sender, RoutedEventArgs e)
         {
+            Loaded -= ManageConnectionsComboBoxLoaded;
+
             if (DesignerProperties.GetIsInDesignMode(this))
             {
                 return;
