@@ -496,7 +496,7 @@ namespace ElvaVio.OfficeConnect.Windows.Wpf
         {
             // Fields are shown in DisplayOrder.
             var metadata = loginProvider.GetConnectionPropertyMetadata(connectionInfo)?.OrderBy(p => p.DisplayOrder);
-            ConnectionPropertyMetadata = new ObservableCollection<ConnectionPropertyMetadata>(metadata);
+            ConnectionPropertyMetadata = new ObservableCollection<ConnectionPropertyMetadata>(metadata ?? Enumerable.Empty<ConnectionPropertyMetadata>());
             OnPropertyChanged(nameof(ConnectionPropertyMetadata));
         }
 
