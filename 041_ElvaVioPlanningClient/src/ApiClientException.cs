@@ -21,8 +21,8 @@ namespace ElvaVio.Planning.Client
         }
 
         /// <summary>
-        /// This overload does not keep its message in the private field. Message therefore reports
-        /// the status text instead of the message passed in.
+        /// This overload keeps its message in the private field. Message therefore reports
+        /// the message passed in.
         /// </summary>
         public ApiClientException(
             HttpStatusCode statusCode, 
@@ -33,6 +33,7 @@ namespace ElvaVio.Planning.Client
         {
             StatusCode = statusCode;
             ReasonPhrase = reasonPhrase;
+            this.message = message;
         }
 
         public ApiClientException(string message)
