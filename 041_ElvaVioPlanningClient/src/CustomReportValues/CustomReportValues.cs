@@ -8,6 +8,7 @@ namespace ElvaVio.Planning.Client.CustomReportValues
     using System.ComponentModel;
     using System.Globalization;
     using System.Linq;
+    using System.Runtime.CompilerServices;
     using ElvaVio.Common;
     using System.Xml.Schema;
     using System.Xml.Serialization;
@@ -130,9 +131,22 @@ namespace ElvaVio.Planning.Client.CustomReportValues
             }
 
             axis.AxisType = axisType;
-            // Writing through the AxisType index means a second SetAxis for the same type replaces
-            // the earlier axis rather than adding another.
-            this.Axes[(int) axisType] = axis;
+            // A second SetAxis for the same type replaces the earlier axis rather than adding
+            // another. An axis whose slot is taken or missing, as after reading XML, is appended.
+            Axis existing = this.GetAxis(axisType);
+            int index = (int) axisType;
+            if (existing != null)
+            {
+                this.Axes[this.Axes.IndexOf(existing)] = axis;
+            }
+            else if (index < this.Axes.Count && this.Axes[index] == null)
+            {
+                this.Axes[index] = axis;
+            }
+            else
+            {
+                this.Axes.Add(axis);
+            }
         }
 
         /// <summary>
@@ -701,7 +715,7 @@ namespace ElvaVio.Planning.Client.CustomReportValues
         /// <summary>
         /// Gets the collection of elements in this tier.
         /// </summary>
-        public ICollection<RequestElement> Elements { get; } = new HashSet<RequestElement>(new GenericEqualityComparer<RequestElement>(e => e.ContentKey));
+        public ICollection<RequestElement> Elements { get; } = new HashSet<RequestElement>(new ElementComparer());
 
         /// <summary>
         /// Gets or sets the element type of this tier.
@@ -878,6 +892,27 @@ namespace ElvaVio.Planning.Client.CustomReportValues
             // The tier's type and entity id are mixed into each element hash before sorting, so
             // identical elements in tiers of different types produce different tier keys.
             this.contentKey = GeneralUtility.CombineHashCodes(this.Elements.Select(e => GeneralUtility.CombineHashCodes(this.ElementType, this.EntityId, e.ContentKey)).OrderBy(h => h));
+        }
+
+        /// <summary>
+        /// Compares elements by content key, and rollups, whose content changes, by reference.
+        /// </summary>
+        private sealed class ElementComparer : IEqualityComparer<RequestElement>
+        {
+            public bool Equals(RequestElement x, RequestElement y)
+            {
+                if (x is Rollup || y is Rollup)
+                {
+                    return ReferenceEquals(x, y);
+                }
+
+                return x.ContentKey == y.ContentKey;
+            }
+
+            public int GetHashCode(RequestElement obj)
+            {
+                return obj is Rollup ? RuntimeHelpers.GetHashCode(obj) : obj.ContentKey;
+            }
         }
 
         /// <summary>
