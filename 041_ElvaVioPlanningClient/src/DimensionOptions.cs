@@ -135,7 +135,12 @@ namespace ElvaVio.Planning.Client
             // Without the attribute, LinkedAttributeIds keeps whatever value it had, which is null
             // after the parameterless constructor.
             var linkedAttributeIds = element.GetAttributeValue(DimensionOptions.LinkedAttributeIdsAttributeName, default(string))?.Split(',');
-            if (!linkedAttributeIds.IsNullOrEmpty())
+            if (linkedAttributeIds != null && linkedAttributeIds.Length == 1 && linkedAttributeIds[0].Length == 0)
+            {
+                // An empty attribute stands for an empty collection.
+                this.LinkedAttributeIds = new System.Collections.ObjectModel.Collection<int>();
+            }
+            else if (!linkedAttributeIds.IsNullOrEmpty())
             {
                 // The writer joins with ", ". For example, "1, 2" splits to "1" and " 2", and
                 // int.Parse accepts the leading space. An empty item such as "1,,2" makes
@@ -174,8 +179,8 @@ namespace ElvaVio.Planning.Client
                 writer.WriteAttributeString(DimensionOptions.IncludeFilterAttributeName, "1");
             }
 
-            // An empty collection still writes linkedAttributeIds="", and on read that splits to
-            // one empty item.
+            // An empty collection still writes linkedAttributeIds="", and on read that becomes
+            // an empty collection.
             if (this.LinkedAttributeIds != null)
             {
                 var value = string.Join<int>(", ", this.LinkedAttributeIds);
