@@ -164,10 +164,10 @@ namespace ElvaVio.Planning.Client
                 switch (reader.LocalName)
                 {
                     case "include":
-                        // Include is written with versionID only when it differs from "-1", so "0"
+                        // Include is written with versionID only when it differs from "-1", so "-1"
                         // stands for an absent attribute on read.
-                        this.VersionId = reader.GetAttribute(VersionIdAttributeName) ?? "0";
-                        this.IncludeAttributes = reader.GetAttributeValue(IncludeAttributesAttributeName, false);
+                        this.VersionId = reader.GetAttribute(VersionIdAttributeName) ?? "-1";
+                        this.IncludeAttributes = reader.GetAttributeValue(IncludeAttributesAttributeName, true);
                         this.Uncategorized = reader.GetAttributeValue("uncategorized", false);
                         this.IsInternalCallForDisplayName = reader.GetAttributeValue("isInternalCallForDisplayName", false);
 
