@@ -72,7 +72,7 @@ namespace ElvaVio.Planning.Client
 
         #region IXmlSerializable Members
         /// <summary>
-        /// Only the attributes of the current element are read, and the reader is not advanced past
+        /// Only the attributes of the current element are read, and the reader is then advanced past
         /// it.
         /// </summary>
         public void ReadXml(XmlReader reader)
@@ -88,6 +88,7 @@ namespace ElvaVio.Planning.Client
             this.UserPermissions = reader.GetAttribute(InstanceInclude.UserPermissionsAttributeName);
             this.PasswordExpired = reader.GetAttributeValue(InstanceInclude.PasswordExpiredAttributeName, false);
             this.UserLocked = reader.GetAttributeValue(InstanceInclude.UserLockedAttributeName, false);
+            reader.Skip();
         }
 
         public void WriteXml(XmlWriter writer)
