@@ -473,17 +473,20 @@ namespace ElvaVio.Planning.Client
             // the response has been handled.
             using (Credential apiCredentials = new Credential(this.credential, this.instanceInfo))
             {
-                if (this.requestCustomization.CustomHeaders != null)
+                if (this.requestCustomization?.CustomHeaders != null)
                 {
                     request.ClientCustomHeaders.Add(this.requestCustomization.CustomHeaders);
                 }
 
                 // Add any overrides to the request
-                request.UriPathOverride = this.requestCustomization.GetUriOverridePath(request, this.uri);
-                request.UriQueryOverride = this.requestCustomization.GetUriOverrideQuery(request, this.instanceInfo.InstanceCode);
+                if (this.requestCustomization != null)
+                {
+                    request.UriPathOverride = this.requestCustomization.GetUriOverridePath(request, this.uri);
+                    request.UriQueryOverride = this.requestCustomization.GetUriOverrideQuery(request, this.instanceInfo.InstanceCode);
+                }
 
                 // Get the actual response for the request
-                TResponse response = await request.Submit(apiCredentials, this.requestCustomization.EnableBearerAuthentication, this.uri, request.IsPotentiallyLongRunning ? longRunningRequestTimeout : standardRequestTimeout, this.httpClientFactory, cancellationToken).ConfigureAwait(false);
+                TResponse response = await request.Submit(apiCredentials, this.requestCustomization?.EnableBearerAuthentication ?? false, this.uri, request.IsPotentiallyLongRunning ? longRunningRequestTimeout : standardRequestTimeout, this.httpClientFactory, cancellationToken).ConfigureAwait(false);
 
                 // Check success or failure and handle specific messages as necessary
                 if (response != null && !response.Success && response.Messages != null && !(request is Cancel.CancelRequest))
