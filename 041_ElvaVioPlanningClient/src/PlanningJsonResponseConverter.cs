@@ -42,8 +42,9 @@ namespace ElvaVio.Planning.Client
             // A response is created on the first token inside the object and starts as successful;
             // only an "error" property turns Success off.
             T? response = null;
-            // Reads to the end of the input rather than to the matching end of the object, so
-            // nested objects in unhandled properties are walked through token by token.
+            // Reads to the matching end of the object; only its own properties are handled, and
+            // values of unhandled properties are skipped whole.
+            var depth = reader.CurrentDepth;
             while (reader.Read())
             {
                 if(response is null)
@@ -54,11 +55,19 @@ namespace ElvaVio.Planning.Client
                     };
                 }
 
-                if (reader.TokenType == JsonTokenType.PropertyName)
+                if (reader.TokenType == JsonTokenType.EndObject && reader.CurrentDepth == depth)
+                {
+                    break;
+                }
+
+                if (reader.TokenType == JsonTokenType.PropertyName && reader.CurrentDepth == depth + 1)
                 {
                     var propertyName = reader.GetString();
 
-                    ReadProperty(ref reader, response, propertyName!, options);
+                    if (!ReadProperty(ref reader, response, propertyName!, options))
+                    {
+                        reader.Skip();
+                    }
                 }
             }
 
