@@ -294,14 +294,14 @@ namespace ElvaVio.Planning.Client
 
         internal XObject[] ToXmlContent()
         {
-            // Code, Name, ShortName and Id are passed without a null check, and XAttribute throws
-            // on a null value.
+            // Null Code, Name, ShortName and Id are written as empty attributes, because XAttribute
+            // throws on a null value.
             return new XObject[]
             {
-                new XAttribute("code", this.Code),
-                new XAttribute("label", this.Name),
-                new XAttribute("shortName", this.ShortName),
-                new XAttribute("id", this.Id),
+                new XAttribute("code", this.Code ?? string.Empty),
+                new XAttribute("label", this.Name ?? string.Empty),
+                new XAttribute("shortName", this.ShortName ?? string.Empty),
+                new XAttribute("id", this.Id ?? string.Empty),
                 this.InUse ? new XAttribute(InUseAttributeName, 1) : null,
                 this.IsDefault ? new XAttribute(IsDefaultAttributeName, 1) : null,
                 this.ChildStratum != null ? new XElement(Stratum.XmlElementName, this.ChildStratum.ToXmlContent()) : null
@@ -393,13 +393,18 @@ namespace ElvaVio.Planning.Client
             this.CalendarId = reader.GetAttribute(CalendarIdAttributeName);
             this.SequenceNumber = reader.GetAttributeValue<int>("seqNo", 0);
 
-            // ReadStartElement throws if the time element is empty (self-closing), because no end
-            // tag follows for ReadEndElement.
+            // An empty (self-closing) time element has no children and no end tag, so reading
+            // stops once it is consumed.
+            bool isEmptyElement = reader.IsEmptyElement;
             reader.ReadStartElement();
+            if (isEmptyElement)
+            {
+                return;
+            }
+
             while (reader.MoveToContent() == XmlNodeType.Element)
             {
-                // An unknown child element matches no case, is never consumed, and leaves this
-                // loop running forever.
+                // An unknown child element matches no case and is skipped.
                 switch (reader.LocalName)
                 {
                     // The initial-balance element is parsed as a Period, so it uses Period's
@@ -418,6 +423,10 @@ namespace ElvaVio.Planning.Client
                         Period child = new Period();
                         child.ReadXml(reader);
                         this.Periods.Add(child);
+                        break;
+
+                    default:
+                        reader.Skip();
                         break;
                 }
             }
