@@ -88,6 +88,19 @@ namespace ElvaVio.Planning.Client
             }
 
             this.ReadHeader(reader);
+            // The options element is written only when it has at least one attribute, so its absence
+            // means legacy information was turned off.
+            if (reader.MoveToContent() == XmlNodeType.Element && reader.LocalName.Equals(TimeRequest.OptionsElementName, StringComparison.OrdinalIgnoreCase))
+            {
+                string includeLegacyInformation = reader.GetAttribute(TimeRequest.IncludeLegacyInformationAttributeName);
+                this.IncludeLegacyInformation = includeLegacyInformation != null && XmlConvert.ToBoolean(includeLegacyInformation);
+                this.CalendarId = reader.GetAttribute(TimeRequest.CalendarIdAttributeName);
+            }
+            else
+            {
+                this.IncludeLegacyInformation = false;
+            }
+
             // If the reader is not already on a version element, it advances by exactly one node
             // and checks once more.
             if (reader.MoveToContent() != XmlNodeType.Element || !reader.LocalName.Equals(TimeRequest.VersionElementName, StringComparison.OrdinalIgnoreCase)) 
