@@ -318,6 +318,11 @@ namespace ElvaVio.Planning.Client.ExcelPlanning
                 writer.WriteAttributeString(LockCodeAttributeValue, LockCode);
             }
 
+            if (IsContra)
+            {
+                writer.WriteAttributeString(IsContraRowAttributeName, XmlConvert.ToString(IsContra));
+            }
+
             // Count is written for consumers only. Neither reader here uses it.
             if (children?.Count > 0)
             {
