@@ -36,9 +36,9 @@ namespace ElvaVio.Planning.Client.ExcelPlanning
                 throw new ArgumentNullException(nameof(element));
             }
 
-            // If there is no "tree" child, the ?. yields null and foreach throws
-            // NullReferenceException, so the element must contain a tree.
-            foreach (var planElement in element.Element(TreeElementName)?.Elements(PlanElementName))
+            // If there is no "tree" child, the ?. yields null and an empty
+            // sequence is used instead, so no plans are read.
+            foreach (var planElement in element.Element(TreeElementName)?.Elements(PlanElementName) ?? new XElement[0])
             {
                 Plans.Add(PlanValue.FromXElement(planElement));
             }
