@@ -148,7 +148,7 @@ namespace ElvaVio.Planning.Client.ExcelPlanning
         {
             var other = obj as Column;
             return other != null
-                && EncodedTimePeriod.Equals(other.EncodedTimePeriod, StringComparison.Ordinal)
+                && string.Equals(EncodedTimePeriod, other.EncodedTimePeriod, StringComparison.Ordinal)
                 && IsRelativeRoot == other.IsRelativeRoot
                 && ShowAll == other.ShowAll
                 && (string.IsNullOrEmpty(RootTimePeriodLabel) && string.IsNullOrEmpty(other.RootTimePeriodLabel) || string.Equals(RootTimePeriodLabel, other.RootTimePeriodLabel, StringComparison.Ordinal))
