@@ -92,7 +92,14 @@ namespace ElvaVio.Planning.Client.ExcelPlanning
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            unchecked
+            {
+                int hash = Id != null ? StringComparer.Ordinal.GetHashCode(Id) : 0;
+                hash = (hash * 397) ^ Offset;
+                hash = (hash * 397) ^ Order;
+                hash = (hash * 397) ^ (string.IsNullOrEmpty(Name) ? 0 : StringComparer.Ordinal.GetHashCode(Name));
+                return hash;
+            }
         }
 
         public override bool Equals(object obj)
