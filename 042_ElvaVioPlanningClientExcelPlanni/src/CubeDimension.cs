@@ -40,7 +40,7 @@ namespace ElvaVio.Planning.Client.ExcelPlanning
         /// <summary>
         /// Gets the type of the account dimenion.
         /// </summary>
-        public int TagType { get; }
+        public int TagType { get; private set; }
 
         /// <summary>
         /// Gets the name.
@@ -280,6 +280,7 @@ namespace ElvaVio.Planning.Client.ExcelPlanning
             dimensionValue.Code = element.Attribute(CodeAttributeName)?.Value;
             dimensionValue.IsEditable = element.GetAttributeValue(EditableAttributeName, true);
             dimensionValue.IsAttribute = element.GetAttributeValue(IsAttributeAttributeName, false);
+            dimensionValue.TagType = element.GetAttributeValue(TagTypeAttributeName, 0);
             dimensionValue.SelectedValueId = element.Attribute(SelectedValueIdAttribute)?.Value;
             // Values are appended to the existing collection, which is never cleared here. Reading
             // into an instance that already holds values keeps the old ones as well.
@@ -310,7 +311,7 @@ namespace ElvaVio.Planning.Client.ExcelPlanning
             return other != null
                    && Id == other.Id
                    && TagType == other.TagType
-                   && Name.Equals(other.Name, StringComparison.Ordinal)
+                   && string.Equals(Name, other.Name, StringComparison.Ordinal)
                    && (string.IsNullOrEmpty(Code) && string.IsNullOrEmpty(other.Code) || string.Equals(Code, other.Code, StringComparison.Ordinal))
                    && IsEditable == other.IsEditable
                    && IsAttribute == other.IsAttribute
