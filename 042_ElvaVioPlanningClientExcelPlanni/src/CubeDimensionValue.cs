@@ -163,6 +163,7 @@ namespace ElvaVio.Planning.Client.ExcelPlanning
             // A self-closing element has no children and no end tag to look for.
             if (!reader.IsEmptyElement)
             {
+                reader.Read();
                 while (reader.MoveToContent() != XmlNodeType.EndElement
                     || !reader.LocalName.Equals(RootElementName, StringComparison.Ordinal))
                 {
