@@ -191,7 +191,7 @@ namespace ElvaVio.Planning.Client.ExcelPlanning
 
         public override int GetHashCode()
         {
-            return GeneralUtility.CombineHashCodes(VerticalDimensionIds.Concat(new string[] { HorizontalDimensionId }));
+            return GeneralUtility.CombineHashCodes((VerticalDimensionIds ?? Enumerable.Empty<string>()).Concat(new string[] { HorizontalDimensionId }));
         }
 
         public override bool Equals(object obj)
@@ -200,8 +200,8 @@ namespace ElvaVio.Planning.Client.ExcelPlanning
             // Vertical ids and dimensions are compared in order, so the same items in a different
             // order are not equal.
             return other != null
-                   && HorizontalDimensionId.Equals(other.HorizontalDimensionId, StringComparison.Ordinal)
-                   && VerticalDimensionIds.SequenceEqual(other.VerticalDimensionIds)
+                   && string.Equals(HorizontalDimensionId, other.HorizontalDimensionId, StringComparison.Ordinal)
+                   && (VerticalDimensionIds ?? Enumerable.Empty<string>()).SequenceEqual(other.VerticalDimensionIds ?? Enumerable.Empty<string>())
                    && ((Dimensions == null && other.Dimensions == null) || Dimensions.SequenceEqual(other.Dimensions));
         }
         #endregion // Private Methods
