@@ -630,7 +630,7 @@ namespace ElvaVio.Planning.Client.ExcelPlanning
       reader.MoveToContent();
       // Loops until the closing call element. Each branch must move the reader forward, either by
       // consuming the whole element or by calling Read, or the loop never ends. Unknown elements
-      // fall into the default case, which continues without reading.
+      // fall into the default case, which skips the whole element.
       while (reader.MoveToContent() != XmlNodeType.EndElement || !reader.LocalName.Equals("call", StringComparison.OrdinalIgnoreCase))
       {
         XmlNodeType nodeType = reader.NodeType;
@@ -663,6 +663,7 @@ namespace ElvaVio.Planning.Client.ExcelPlanning
                 this.ViewState = XmlExtensions.ToObject<ViewState>(reader, (Func<ViewState>) (() => new ViewState()));
                 continue;
               default:
+                reader.Skip();
                 continue;
             }
             break;
