@@ -55,6 +55,7 @@ namespace ElvaVio.Planning.Client.ExcelPlanning
             }
 
             reader.MoveToContent();
+            var depth = reader.Depth;
 
             // Falls back to an empty collection when the current element is not Body, has no B
             // descendant, or B is self-closing, so callers never see a null collection.
@@ -63,8 +64,14 @@ namespace ElvaVio.Planning.Client.ExcelPlanning
                 reader.IsEmptyElement)
             {
                 this.AccountInfoCollection = Enumerable.Empty<AccountInfo>();
-                // Skips the current node to keep the reader advancing past the unreadable content.
+                // Returns to the starting element's level and skips past it, leaving the reader after this element.
+                while (reader.Depth > depth)
+                {
+                    reader.Read();
+                }
+
                 reader.Skip();
+                return;
             }
             else
             {
