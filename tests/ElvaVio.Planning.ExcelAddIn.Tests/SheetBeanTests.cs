@@ -47,6 +47,17 @@ namespace ElvaVio.Planning.ExcelAddIn.Tests
             Assert.Equal(new[] { "5", string.Empty, "5" }, rows.lookupNodeByAid("61").dataRow.Select(c => c.value));
         }
 
+        [Fact]
+        public void A_row_added_to_the_tree_is_counted()
+        {
+            Load(out AccountTree rows);
+            Assert.Equal(3, rows.count);
+
+            rows.InsertTreeNodeLastChild(rows.lookupNodeByAid("60"), "Travel", new GridCell[3], "63", false, null);
+
+            Assert.Equal(4, rows.count);
+        }
+
         private static SheetBean Load(out AccountTree rows)
         {
             SheetBean bean = SheetBean.Load(Response, Response, APSheetType.Standard, "4", new Version { Id = "2", Name = "Budget" }, "{}", out string message, out rows);
