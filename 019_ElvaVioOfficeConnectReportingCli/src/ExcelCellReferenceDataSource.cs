@@ -708,7 +708,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto
 
                     if (cellReferences.Any())
                     {
-                        HandeCellReferenceDelete(bookName, rangeInfo, category, cellReferences, deleteFromHiddenSheet);
+                        DeleteCellReferences(bookName, rangeInfo, category, cellReferences);
                     }
                 }
             }
