@@ -328,6 +328,11 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
             }
 
             var hiddenSheetInfo = await HiddenSheetClient.HiddenSheetInfo.CreateHiddenSheetInfoAsync(hiddenSheet).ConfigureAwait(false);
+            if (hiddenSheetInfo == null)
+            {
+                return;
+            }
+
             var deleteRanges = new List<RangeInfo>();
             var clearRanges = new List<RangeInfo>();
 
