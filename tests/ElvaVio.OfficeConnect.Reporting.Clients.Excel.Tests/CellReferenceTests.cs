@@ -111,6 +111,28 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Tests
         }
 
         /// <summary>
+        /// Deleting stored cells and rows in one call, with so many runs that the map's delete
+        /// address is split, takes out only their rows of the map.
+        /// </summary>
+        [Fact]
+        public async Task DeletingStoredCellsAndRowsTogetherKeepsTheOthers()
+        {
+            var bench = new Bench();
+            int[] cellKeys = await bench.StoreAsync(Enumerable.Range(0, 60).Select(i => bench.Cell(2 + i, 2)).ToArray());
+            int[] rowKeys = await bench.StoreAsync(Enumerable.Range(0, 60).Select(i => bench.Row(2 + i)).ToArray());
+            var deleted = cellKeys.Where((k, i) => i % 2 == 0).Concat(rowKeys.Where((k, i) => i % 4 < 2)).ToArray();
+            var stored = await bench.StoredAsync();
+
+            await bench.DataSource.DeleteLocationsAsync(deleted.Select(k => stored[k]));
+
+            stored = await bench.StoredAsync();
+            foreach (int key in cellKeys.Concat(rowKeys))
+            {
+                Assert.Equal(!deleted.Contains(key), stored.Contains(key));
+            }
+        }
+
+        /// <summary>
         /// Each report sheet has its own region of the map and its own keys, whatever its name and
         /// when it is renamed; cleaning up after a report sheet is gone takes out its region only.
         /// </summary>
