@@ -6,6 +6,8 @@ using ElvaVio.Connection;
 using ElvaVio.OfficeConnect.Clients.Interfaces;
 using ElvaVio.OfficeConnect.Reporting.Clients.Windows;
 using ElvaVio.OfficeConnect.Reporting.Services;
+using ElvaVio.Reporting.DataAdapter;
+using ElvaVio.Reporting.DataAdapter.Mock;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
@@ -73,6 +75,24 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller.Tests
             Assert.Equal(1, login.Prompts);
             Assert.False(session.IsLoggedIn);
             Assert.Null(session.GetDataSession(new StringIdentity(Guid.NewGuid().ToString())));
+        }
+
+        [Fact]
+        public void AnInstanceChangeThatIsCancelledLeavesTheCurrentInstanceAsItWas()
+        {
+            ApplicationSession session = BuildSession(new AnsweringLoginView());
+            Assert.True(session.Initialize());
+            DataSession dataSession = session.GetDataSession(new StringIdentity(Guid.NewGuid().ToString()));
+            DataInstance current = dataSession.DataInstance;
+            var color = new MockInstancePropertyValueIdentity(MockInstancePropertyIdentity.ColorIdentity, "color1");
+            dataSession.DataInstanceChanging += (sender, e) => e.IsCanceled = true;
+
+            dataSession.SetNewInstance(current, new[] { color });
+
+            Assert.Same(current, dataSession.DataInstance);
+            Assert.DoesNotContain(color, current.PropertyValues);
+            session.InvalidateSession();
+            session.Close(true);
         }
 
         private static ApplicationSession BuildSession(ILoginViewClient loginViewClient)
