@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using ElvaVio.Common;
 using ElvaVio.Connection;
 using ElvaVio.OfficeConnect.Clients.Interfaces;
 using ElvaVio.OfficeConnect.Reporting.Clients.Windows;
+using ElvaVio.OfficeConnect.Reporting.DocumentModel;
 using ElvaVio.OfficeConnect.Reporting.Services;
 using ElvaVio.Reporting.DataAdapter;
 using ElvaVio.Reporting.DataAdapter.Mock;
@@ -91,6 +93,25 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller.Tests
 
             Assert.Same(current, dataSession.DataInstance);
             Assert.DoesNotContain(color, current.PropertyValues);
+            session.InvalidateSession();
+            session.Close(true);
+        }
+
+        [Fact]
+        public async Task ARelativeDatePartWithoutAYearResolvesWithinTheYearOfTheReportDate()
+        {
+            ApplicationSession session = BuildSession(new AnsweringLoginView());
+            Assert.True(session.Initialize());
+            DataSession dataSession = session.GetDataSession(new StringIdentity(Guid.NewGuid().ToString()));
+            var yearNode = dataSession.GetElements().ElementTrees.Single(t => t.Value.Name == "Custom Calendar").Children.First();
+            var year = (ReportCalendarElement)yearNode.Value;
+            var quarter = (ReportCalendarElement)yearNode.Children.First().Value;
+            var currentQuarter = new DatePartCalendarElementIdentity(0, true, quarter, year.DurationType);
+
+            var resolved = await new CalendarElementResolver(dataSession.CalendarManager, dataSession.CalendarManager)
+                .GetResolvedCalendarIdentitySetAsync(new[] { currentQuarter }, quarter.EndDate);
+
+            Assert.Equal(quarter.CalendarElementId, Assert.Single(resolved.FilteredIdentities));
             session.InvalidateSession();
             session.Close(true);
         }
