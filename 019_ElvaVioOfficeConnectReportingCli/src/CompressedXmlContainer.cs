@@ -94,12 +94,11 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto
                 }
             }
 
-            // After the payload the reader may already be past the end element or still on it;
-            // either way it must be left positioned after this container.
+            // After the payload the reader may still be on the content or already on the end
+            // element; either way the end element is consumed so it is left after this container.
             if (reader.NodeType != XmlNodeType.EndElement)
                 reader.Read();    // Read again if reader didn't go to new element yet
-            else
-                reader.ReadEndElement();
+            reader.ReadEndElement();
         }
 
         /// <summary>
