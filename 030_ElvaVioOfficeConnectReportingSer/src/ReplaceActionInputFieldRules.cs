@@ -112,10 +112,11 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
             {
                 // All primary element sets are flattened into one set so a match in any of them
                 // counts.
-                var primarySetIdentities = new HashSet<EntityIdentity>(this.reportGroup.PrimaryElementSets.SelectMany(s => s));
-                // Fails if any identity being replaced is already in a primary set, even when the
-                // replacement would also be a primary member.
-                isValid = !primarySetIdentities.Overlaps(this.input.ExistingIdentities);
+                var primarySetIdentities = new HashSet<EntityIdentity>(this.reportGroup.PrimaryElementSets.SelectMany(s => s).Except(this.input.ExistingIdentities));
+                // Fails if any new identity is repeated or is already in a primary set other than
+                // the identities being replaced.
+                isValid = this.input.NewIdentities.Distinct().Count() == this.input.NewIdentities.Count()
+                    && !primarySetIdentities.Overlaps(this.input.NewIdentities);
             }
 
             return new RuleResult { IsValid = isValid, ErrorMessage = isValid ? null : Strings.NoReplacementMadeBecauseItWouldBreakGroupMessage };
