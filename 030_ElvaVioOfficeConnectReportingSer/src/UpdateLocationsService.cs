@@ -92,6 +92,11 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
             var locationCaches = new LocationCacheCollection();
             foreach (var sheet in document.Sheets)
             {
+                if (sheet.GetDefinition<ReportSheetDefinition>() == null)
+                {
+                    continue;
+                }
+
                 var locationCache = UpdateAndGetLocationCache(bookName, sheet, deletePartsWithoutLocation);
                 locationCaches.AddCache(sheet.Id, locationCache);
             }
