@@ -233,9 +233,8 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                         {
                             var location = locationManager.GetLocation(format.CellLocation.LocationInfo, cache);
                             var address = LocationHelper.GetCellAddress(location);
-                            // An empty address means the location no longer resolves to a cell, so
-                            // it is skipped.
-                            if (!address.IsEmpty && (IsClearingAll(cellInclusions, rowInclusions, columnInclusions) || cellInclusions?.Contains(address) == true))
+                            // Single cells are filtered the same way Apply selected them.
+                            if (IsValidAddress(address, cellInclusions, rowInclusions, columnInclusions))
                             {
                                 existingAddresses.Add(address);
                                 locationResults.Add(location);
