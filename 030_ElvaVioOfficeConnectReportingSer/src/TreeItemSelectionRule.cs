@@ -21,10 +21,11 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
             bool isValid = true;
             bool multipleColumnSelected = input.TotalLocationCount == 1;
             // Fails when nothing is chosen, any item is not selectable, items that allow and
-            // prevent multiple per coordinate are mixed, or a single location gets more than one
-            // preventing item.
+            // prevent multiple per coordinate are mixed (except one of each on a single location),
+            // or a single location gets more than one preventing item.
             if (input.TotalCount == 0 || input.NonSelectableItemCount > 0 ||
-                ((input.AllowMultiplePerCoordinateCount > 0 && input.PreventMultiplePerCoordinateCount > 0) ||
+                ((input.AllowMultiplePerCoordinateCount > 0 && input.PreventMultiplePerCoordinateCount > 0
+                    && !(multipleColumnSelected && input.AllowMultiplePerCoordinateCount == 1 && input.PreventMultiplePerCoordinateCount == 1)) ||
                 (multipleColumnSelected && input.PreventMultiplePerCoordinateCount > 1)))
             {
                 isValid = false;
