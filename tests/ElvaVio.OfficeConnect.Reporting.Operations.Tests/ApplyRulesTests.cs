@@ -65,6 +65,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations.Tests
         [InlineData("r1", 0, 0, 0, 0, false)]     // nothing chosen
         [InlineData("r1", 2, 1, 0, 0, false)]     // a placeholder is chosen
         [InlineData("r1 r2", 2, 0, 1, 1, false)]  // allow and prevent mixed
+        [InlineData("r1", 2, 0, 1, 1, true)]      // ... except one of each on one row
         [InlineData("r1", 2, 0, 0, 2, false)]     // two "one per coordinate" items on one row
         [InlineData("r1 r2", 2, 0, 0, 2, true)]   // ... on two rows
         [InlineData("r1", 3, 0, 3, 0, true)]
