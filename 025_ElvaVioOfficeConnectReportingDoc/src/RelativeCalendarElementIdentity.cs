@@ -17,15 +17,12 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel
         public override bool IsRelative => true;
 
         public RelativeCalendarElementIdentity(ReportCalendarElement calendarElement, int offset)
-            : this(calendarElement?.Id.ElementType, calendarElement?.CalendarId, calendarElement?.DurationType.Id ?? 0.ToString(), offset)
+            : this(calendarElement?.Id.ElementType, calendarElement?.CalendarId, calendarElement?.DurationType?.Id ?? 0.ToString(), offset)
         {
             if (calendarElement == null)
             {
                 throw new ArgumentNullException(nameof(calendarElement));
             }
-            // These lines repeat the values already set by the chained constructor.
-            DurationTypeId = calendarElement.DurationType.Id;
-            Offset = offset;
         }
 
         public RelativeCalendarElementIdentity(ReportElementType elementType, CalendarIdentity calendarId, string durationTypeId, int offset)
