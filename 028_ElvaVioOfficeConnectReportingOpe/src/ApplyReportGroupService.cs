@@ -151,8 +151,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
         /// <returns>The result of the apply validation.</returns>
         public RuleResult Validate(IEnumerable<ILocationInfo> locations)
         {
-            // Passing null data reaches dataToApply.GroupApplyType in ValidateInternal and throws
-            // NullReferenceException; only the overloads with data are usable.
+            // With no data the element rule is left out and the other rules run.
             return ValidateInternal(locations, null);
         }
 
@@ -271,7 +270,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
             bool valid = true;
 
             // Rules are evaluated in list order, so only the first failure is reported.
-            foreach (var rule in this.RetrieveAllRules(document, sheet, locations, input, groupApplyType))
+            foreach (var rule in this.RetrieveAllRules(document, sheet, locations, input, groupApplyType, this.DataToApply))
             {
                 RuleResult validationResult = rule.IsValid();
 
@@ -287,7 +286,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
             return valid;
         }
 
-        private List<IBusinessRule> RetrieveAllRules(Document document, Sheet sheet, IEnumerable<ILocationInfo> locations, ApplyActionInput input, ReportGroupApplyType groupApplyType)
+        private List<IBusinessRule> RetrieveAllRules(Document document, Sheet sheet, IEnumerable<ILocationInfo> locations, ApplyActionInput input, ReportGroupApplyType groupApplyType, ReportGroupApplyInput dataToApply)
         {
             // An empty Guid stands in for a sheet not yet known to the document, so the location
             // rule still gets a value.
@@ -296,9 +295,13 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
             {
                 new SingleRowOrColumnSelectionRule(locations),
                 new LocationInReportGroupRule(((IDocumentContainerClient)this.workbookClient).LocationManager, document, sheetId, locations),
-                new AtLeastOneElementSelectedRule(this.DataToApply),
                 new ReportGroupTimeRule(input),
             };
+
+            if (dataToApply != null)
+            {
+                rules.Insert(2, new AtLeastOneElementSelectedRule(dataToApply));
+            }
 
             // Before checks sibling selection; every other apply type checks parent and child
             // consistency instead.
@@ -324,7 +327,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
             // elements here, unlike in Apply.
             var applyActionInput = new ApplyActionInput();
 
-            foreach (var rule in this.RetrieveAllRules(document, sheet, locations, applyActionInput, dataToApply.GroupApplyType))
+            foreach (var rule in this.RetrieveAllRules(document, sheet, locations, applyActionInput, dataToApply?.GroupApplyType ?? default(ReportGroupApplyType), dataToApply))
             {
                 RuleResult result = rule.IsValid();
                 if (!result.IsValid)
