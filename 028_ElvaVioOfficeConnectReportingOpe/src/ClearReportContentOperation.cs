@@ -167,6 +167,11 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
             }
 
             var sheetDefinition = sheet.GetDefinition<ReportSheetDefinition>();
+            if (sheetDefinition == null)
+            {
+                return reportMessages;
+            }
+
             var intersectingLocations = sheetDefinition.GetIntersectingLocations(locations, bookName, sheet.Id, false);
             if (intersectingLocations.IsNullOrEmpty())
             {
