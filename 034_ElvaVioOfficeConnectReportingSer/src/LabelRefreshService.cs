@@ -343,10 +343,10 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                 switch (l.LabelType)
                 {
                     case LabelType.Element:
-                        var elementValue = resolvedElementLabelDefinition.GetLabelDefinitionValue(l) ?? string.Empty;
+                        var elementValue = resolvedElementLabelDefinition.GetLabelDefinitionValue(l);
                         // Joining a one-item array returns that item unchanged, so the separator
-                        // never appears here.
-                        values = string.Join(Strings.LabelValueSeparator, new[] { elementValue });
+                        // never appears here. A missing element value stays null.
+                        values = elementValue == null ? null : string.Join(Strings.LabelValueSeparator, new[] { elementValue });
                         break;
                     case LabelType.System:
                         // The system and instance results are null when the sheet had no
