@@ -334,6 +334,11 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                     // instead of a partial result.
                     cancellationToken.ThrowIfCancellationRequested();
 
+                    if (result == null)
+                    {
+                        return null;
+                    }
+
                     result.AddRefreshStep("dataRetrieval", dataRetrievalTime);
                     result.AddRefreshStep("expansionsUpdate", expansionsUpdateTime);
                     result.AddRefreshStep("mapping", stopwatch.ElapsedMilliseconds);
