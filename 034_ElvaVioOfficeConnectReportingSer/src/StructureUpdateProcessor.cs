@@ -92,7 +92,10 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                     outputTaskSource.SetCanceled();
                 }
             });
-            this.outputTasks[sheetScope.SheetId] = outputTaskSource;
+            if (!this.outputTasks.TryAdd(sheetScope.SheetId, outputTaskSource))
+            {
+                throw new InvalidOperationException("This sheet has already been submitted and is still pending.");
+            }
 
             // Find the input task associated with this sheet and give it the correct input.
             // We can do this outside of the lock as the next time we have multiple
