@@ -117,6 +117,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
             // a given type used on the other axis, e.x. if "USD Historical" is the default for currencies on the row axis
             // then we should include it here because it wasn't explicitly called out for filtering.
             var valueProcessingData = tempReportResult.ValueProcessingData;
+            axisId = default;
             HashSet<ReportElementType> defaultTypesToAdd = null;
             if (valueProcessingData != null)
             {
