@@ -72,8 +72,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients
                 hasStart = true;
                 startIndex = adjustedStart;
 
-                // The scan stops above index 0, so a brace at position 0 is never examined here.
-                for (int startInstanceCount = startIndex - 1; startInstanceCount > 0; startInstanceCount--)
+                for (int startInstanceCount = startIndex - 1; startInstanceCount >= 0; startInstanceCount--)
                 {
                     if (labelExpression[startInstanceCount] == LabelTokenEnd)
                     {
@@ -81,9 +80,8 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients
                     }
                     else if (labelExpression[startInstanceCount] == LabelTokenStart)
                     {
-                        // The returned start is the distance back to the earlier brace, not an
-                        // absolute index.
-                        return new LabelInsertionValidationResult(start - startInstanceCount, length, false);
+                        // The insertion point moves one character after the earlier brace.
+                        return new LabelInsertionValidationResult(startInstanceCount + 1, length, false);
                     }
                 }
             }
