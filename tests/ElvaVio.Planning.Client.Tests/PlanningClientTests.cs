@@ -77,6 +77,15 @@ namespace ElvaVio.Planning.Client.Tests
             Assert.Equal("error-authentication-failure", exception.MessageKey);
         }
 
+        [Fact]
+        public async Task AClientWithoutRequestCustomizationsSendsItsCalls()
+        {
+            string answer = "<response success=\"false\"><messages><message type=\"ERROR\" key=\"invalid-credentials\">Refused.</message></messages></response>";
+            var client = new PlanningClient(new Uri("http://127.0.0.1:1/api/v1"), new TokenCredential("ticket"), null, new AnsweringFactory(answer));
+
+            await Assert.ThrowsAsync<PlanningAuthenticationException>(() => client.SubmitAsync(new VersionRequest(), CancellationToken.None));
+        }
+
         private sealed class Customization : IRequestCustomization
         {
             public NameValueCollection CustomHeaders { get; } = new NameValueCollection();
