@@ -86,6 +86,16 @@ namespace ElvaVio.Planning.Client.Tests
             await Assert.ThrowsAsync<PlanningAuthenticationException>(() => client.SubmitAsync(new VersionRequest(), CancellationToken.None));
         }
 
+        [Fact]
+        public void PropertiesInsideAnUnreadValueAreNotTakenAsTheAnswersOwn()
+        {
+            var response = System.Text.Json.JsonSerializer.Deserialize<AffordanceResponse>("{\"owner\":{\"error\":\"none\"},\"affordances\":[\"edit\"]}");
+
+            Assert.True(response.Success);
+            Assert.Empty(response.Messages);
+            Assert.Equal(new[] { "edit" }, response.Affordances);
+        }
+
         private sealed class Customization : IRequestCustomization
         {
             public NameValueCollection CustomHeaders { get; } = new NameValueCollection();
