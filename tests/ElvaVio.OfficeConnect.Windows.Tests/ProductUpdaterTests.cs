@@ -53,6 +53,15 @@ namespace ElvaVio.OfficeConnect.Windows.Tests
         }
 
         [Fact]
+        public void AnUpdateLocationWithoutATrailingSlashIsReadFromItsFolder()
+        {
+            var client = new UpdateClient(Newer);
+            client.UpdateLocation = new Uri(client.UpdateLocation.LocalPath.TrimEnd(Path.DirectorySeparatorChar));
+
+            Assert.Equal(ProductUpdateCheckResult.UpdateAvailable, new ProductUpdater(client).CheckForDetailedUpdate(true).UpdateCheckResult);
+        }
+
+        [Fact]
         public void PostponingAnOfferIsRememberedAndTheNextCheckWithinTheIntervalIsSkipped()
         {
             var client = new UpdateClient(Newer) { UpdateCheckInterval = 24 };
