@@ -62,6 +62,14 @@ namespace ElvaVio.OfficeConnect.Windows.Tests
         }
 
         [Fact]
+        public void AMissingUpdateFolderIsAFailedCheck()
+        {
+            var client = new UpdateClient(Newer) { UpdateLocation = new Uri(Path.Combine(Path.GetTempPath(), "update-tests-missing-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar) };
+
+            Assert.Equal(ProductUpdateCheckResult.Error, new ProductUpdater(client).CheckForDetailedUpdate(true).UpdateCheckResult);
+        }
+
+        [Fact]
         public void PostponingAnOfferIsRememberedAndTheNextCheckWithinTheIntervalIsSkipped()
         {
             var client = new UpdateClient(Newer) { UpdateCheckInterval = 24 };
