@@ -83,6 +83,23 @@ namespace ElvaVio.OfficeConnect.DocumentModel.Tests
             Assert.False(definition.HasParts);
         }
 
+        [Fact]
+        public void PartMovedOntoAnotherPartsLocation_IsFoundWhereItMovesNext()
+        {
+            var definition = new ReportSheetDefinition();
+            var firstLocation = LocationFactory.Create(new RowLocationInfo(3, SheetInfo, "Book1"));
+            var secondLocation = LocationFactory.Create(new RowLocationInfo(4, SheetInfo, "Book1"));
+            var thirdLocation = LocationFactory.Create(new RowLocationInfo(6, SheetInfo, "Book1"));
+            var part = definition.GetOrCreatePart(firstLocation);
+            definition.GetOrCreatePart(secondLocation);
+
+            part.UpdateLocation(secondLocation);
+            part.UpdateLocation(thirdLocation);
+
+            Assert.Same(part, definition.GetPart(thirdLocation));
+            Assert.Null(definition.GetPart(secondLocation));
+        }
+
         private static T RoundTrip<T>(T value)
         {
             var writer = new StringWriter();
