@@ -57,6 +57,36 @@ namespace ElvaVio.OfficeConnect.Clients.Windows.Tests
             }
         }
 
+        [Fact]
+        public void ALockedLogInBeforeAnyOtherOffersTheRememberedUser()
+        {
+            ApplicationRegistry.Initialize(ProductIdentity.Excel, null);
+            ApplicationRegistry.SetStringValue(ApplicationRegistry.Entry.AdaptivePlanningUserName, "analyst");
+            try
+            {
+                var client = new LoginViewClient(new NoSizes());
+
+                // Without a name OK stays off, so the form is closed instead.
+                FormState locked = Answer(form =>
+                {
+                    PasswordBox(form).Text = "secret";
+                    if (!OkButton(form).Enabled)
+                    {
+                        form.Close();
+                    }
+                });
+                LoginResult result = client.GetCredential(new UserLoginProvider(), true);
+
+                Assert.Equal("analyst", locked.Seen.UserName);
+                Assert.False(locked.Seen.UserNameEnabled);
+                Assert.Equal("analyst", ((UserCredential)result.Credential).UserName);
+            }
+            finally
+            {
+                ApplicationRegistry.SetStringValue(ApplicationRegistry.Entry.AdaptivePlanningUserName, string.Empty);
+            }
+        }
+
         /// <summary>
         /// Plays the user at the next log-in form: notes what it shows, fills it in and presses OK.
         /// </summary>
