@@ -34,6 +34,19 @@ namespace ElvaVio.Connection.Tests
             Assert.Equal("t2", reread.Last().GetPropertyValue("Tenant"));
         }
 
+        [Fact]
+        public void ConnectionsFileWithNamespaceDeclarations_GetsNoExtraConnection()
+        {
+            string xml = "<connections xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" lastModified=\"2026-01-02T03:04:05\">"
+                + "<connectionInfo id=\"0f8fad5b-d9cb-469f-a165-70867728950e\" name=\"Main\"><property key=\"Tenant\" value=\"t1\" /></connectionInfo>"
+                + "</connections>";
+
+            var connections = Xml.DeserializeData<ConnectionInfoCollection>(new StringReader(xml));
+
+            Assert.Equal("Main", Assert.Single(connections).Name);
+            Assert.False(connections.HasBeenModified);
+        }
+
         /// <summary>
         /// Connections of an older version name their adapter by "Type"; a connection built from
         /// such properties gets the adapter id instead.
