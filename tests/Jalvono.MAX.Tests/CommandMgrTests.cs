@@ -12,7 +12,7 @@ namespace Jalvono.MAX.Tests
         [Fact]
         public void Undo_reverts_the_command_just_executed()
         {
-            var command = new RenameCommand();
+            var command = new UndoCountingCommand();
 
             Assert.True(CommandMgr.TheMgr.Execute(command));
             CommandMgr.TheMgr.Undo();
@@ -20,7 +20,7 @@ namespace Jalvono.MAX.Tests
             Assert.Equal(1, command.Undone);
         }
 
-        private sealed class RenameCommand : BriterelCmd
+        private sealed class UndoCountingCommand : BriterelCmd
         {
             public int Undone { get; private set; }
 
