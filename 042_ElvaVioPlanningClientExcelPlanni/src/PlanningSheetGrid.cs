@@ -172,8 +172,14 @@ namespace ElvaVio.Planning.Client.ExcelPlanning
                         continue;
                     case PlanningSheetGrid.ParElementName:
                         // ReadPElement leaves the reader on Par's end tag, or inside Par. The
-                        // shared Read then steps past it.
+                        // shared Read then steps past it. An empty Par is already passed.
+                        var parIsEmpty = reader.IsEmptyElement;
                         this.ColumnIds = ReadPElement(reader);
+                        if (parIsEmpty)
+                        {
+                            continue;
+                        }
+
                         break;
                 }
 
