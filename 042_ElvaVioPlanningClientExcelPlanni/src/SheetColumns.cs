@@ -60,6 +60,13 @@ namespace ElvaVio.Planning.Client.ExcelPlanning
                 this.NumberFrozen = XmlConvert.ToInt32(numFrozenValue);
             }
 
+            // A self-closing columns element has no children and no closing tag, so the reader
+            // is left on that element.
+            if (reader.IsEmptyElement)
+            {
+                return;
+            }
+
             // Exits positioned on the closing columns tag, which this method does not consume.
             while (reader.MoveToContent() != XmlNodeType.EndElement ||
                    !reader.LocalName.Equals(SheetColumns.RootElementName, StringComparison.Ordinal))
