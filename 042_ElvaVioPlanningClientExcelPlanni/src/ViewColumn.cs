@@ -1,6 +1,7 @@
 namespace ElvaVio.Planning.Client.ExcelPlanning
 {
     using System;
+    using System.Globalization;
     using System.Xml;
     using System.Xml.Linq;
     using System.Xml.Schema;
@@ -243,19 +244,20 @@ namespace ElvaVio.Planning.Client.ExcelPlanning
                 viewColumn.IsContra = XmlConvert.ToBoolean(contraAttribute.Value);
             }
 
-            // Any lowercase v anywhere in the name marks a shadow-version column, and the text
-            // after the last v must parse as an integer; for "Amountv2" the order is 2, while
-            // "overview" throws a FormatException because "iew" is not a number.
+            // A lowercase v followed, after the last v, by text that parses as an integer marks a
+            // shadow-version column; for "Amountv2" the order is 2, while "overview" is an
+            // ordinary column because "iew" is not a number.
             var shadowVersionIndex = viewColumn.Name.LastIndexOf("v", StringComparison.Ordinal);
-            if (shadowVersionIndex < 0)
+            int shadowVersionOrder;
+            if (shadowVersionIndex < 0
+                || !int.TryParse(viewColumn.Name.Substring(shadowVersionIndex + 1), NumberStyles.Integer, CultureInfo.InvariantCulture, out shadowVersionOrder))
             {
                 return;
             }
 
             // load shadow versions
             viewColumn.IsShadowVersion = true;
-            // A name ending in v gives an empty suffix, which also throws.
-            viewColumn.ShadowVersionOrder = XmlConvert.ToInt32(viewColumn.Name.Substring(shadowVersionIndex + 1));
+            viewColumn.ShadowVersionOrder = shadowVersionOrder;
         }
     }
 }
