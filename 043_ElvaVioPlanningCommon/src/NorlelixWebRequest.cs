@@ -88,7 +88,8 @@ namespace ElvaVio.Planning.Common
                 segments[idx + apiPathAppenedMoreThanOnceInCaseOfGatewayUrls] = this.baseApiUrl.Segments[idx];
                 if (this.baseApiUrl.Segments[idx] == "api/")
                 {
-                    segments[idx + apiPathAppenedMoreThanOnceInCaseOfGatewayUrls++ + 1] = this.ApiPath;
+                    segments[idx + apiPathAppenedMoreThanOnceInCaseOfGatewayUrls++ + 1] =
+                        string.IsNullOrEmpty(this.ApiPath) || this.ApiPath.EndsWith('/') ? this.ApiPath : this.ApiPath + "/";
                 }
             }
 
