@@ -12,10 +12,10 @@ namespace ElvaVio.Planning.Common
     public sealed class PlanningConfiguration
     {
         /// <summary>
-        /// Matches a path that already ends in "v" plus digits, such as "/api/v2", so
-        /// GetRelativeApiUrl does not append a second version.
+        /// Matches a path that already ends in "v" plus digits, with or without a trailing slash,
+        /// such as "/api/v2", so GetRelativeApiUrl does not append a second version.
         /// </summary>
-        private static readonly Regex versionCheck = new Regex(@"v[\d]+$");
+        private static readonly Regex versionCheck = new Regex(@"v[\d]+/?$");
         /// <summary>
         /// The pattern is not anchored, so "/api" anywhere in the path counts and "/x/api/y" gets
         /// no extra "api" segment.
