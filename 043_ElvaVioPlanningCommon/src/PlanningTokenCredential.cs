@@ -221,6 +221,7 @@ namespace ElvaVio.Planning.Common
             var planningCredential = credential as PlanningTokenCredential;
 
             return (planningCredential != null)
+                && planningCredential.UserName != null
                 && planningCredential.UserName.Equals(this.UserName, StringComparison.OrdinalIgnoreCase);
         }
 
