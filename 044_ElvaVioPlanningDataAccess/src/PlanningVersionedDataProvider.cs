@@ -117,7 +117,7 @@ namespace ElvaVio.Planning.DataAccess
                     // only if its stored version matches the main one ordinally. A missing version
                     // file excludes it. Without a version, sources of type None are dropped.
                     ModelVersionResponse versionResponse = GetVersion(dataSource);
-                    if (versionResponse?.Output?.ModelVersion?.CurrentVersion.Equals(MostCurrentVersion, StringComparison.Ordinal) == true)
+                    if (versionResponse?.Output?.ModelVersion?.CurrentVersion?.Equals(MostCurrentVersion, StringComparison.Ordinal) == true)
                     {
                         serviceableDataSources.Add(dataSource);
                     }
