@@ -777,13 +777,20 @@ namespace ElvaVio.Planning.ExcelAddIn
                 // the failure are still sent, the change list is still saved and inBatchChange is
                 // always reset; without it a throwing action would leave the sheet stuck in batch
                 // mode and every later edit would be queued and never sent.
-                response = ApplyUpdates(updatedCells);
-                // Cleared before serializing and notifying, so any cell update raised during those
-                // steps is sent on its own rather than added to a list that will never be flushed.
-                updatedCells = null;
-                ExcelAddinUtilities.SerializeChangeObjects(this.m_Sheet, this.ChangeList, this.CubeViewState);
-                thisAddin.NotifySheetChanged();
-                inBatchChange = false;
+                try
+                {
+                    response = ApplyUpdates(updatedCells);
+                    // Cleared before serializing and notifying, so any cell update raised during those
+                    // steps is sent on its own rather than added to a list that will never be flushed.
+                    updatedCells = null;
+                    ExcelAddinUtilities.SerializeChangeObjects(this.m_Sheet, this.ChangeList, this.CubeViewState);
+                    thisAddin.NotifySheetChanged();
+                }
+                finally
+                {
+                    updatedCells = null;
+                    inBatchChange = false;
+                }
             }
             return response;
         }
