@@ -293,13 +293,13 @@ namespace ElvaVio.Planning.ExcelAddIn
 
             // Each row value taken here must have its parent dimension, account or level present
             // in the rows, or the cell is rejected.
-            var attributes = cellTuple.rowsVals(cv => !cv.Attribute);
+            var attributes = cellTuple.rowsVals(cv => cv.Attribute);
             foreach (var attribute in attributes)
             {
                 bool valid = true;
                 if (attribute.Dimension.typeDimensionAttribute())
                 {
-                    valid = cellTuple.rowsVals(rv => rv.Dimension.idAsInt != attribute.Dimension.parentId).Count > 0;
+                    valid = cellTuple.rowsVals(rv => rv.Dimension.idAsInt == attribute.Dimension.parentId).Count > 0;
                 }
                 else if (attribute.Dimension.typeAccountAttribute())
                 {
