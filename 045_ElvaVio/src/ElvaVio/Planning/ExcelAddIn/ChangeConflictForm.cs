@@ -108,7 +108,7 @@ namespace ElvaVio.Planning.ExcelAddIn
                 double doubleValue;
                 if (change != null
                     && change.DisplayAsType == DisplayAsType.Percentage
-                    && double.TryParse(e.Value.ToString(), NumberStyles.AllowDecimalPoint, CultureInfo.CurrentCulture, out doubleValue))
+                    && double.TryParse(e.Value.ToString(), NumberStyles.AllowDecimalPoint | NumberStyles.AllowLeadingSign, CultureInfo.CurrentCulture, out doubleValue))
                 {
                     // For example, 0.25 shows as 25 with the culture's percent sign and default
                     // decimals.
