@@ -18,7 +18,7 @@ namespace ElvaVio.Planning.ExcelAddIn
     public class CubeDimensionController
     {
         private ThisAddIn m_addIn;
-        private List<String> yDimIdList;
+        private List<String> yDimIdList = new List<String>();
         private CubeDimensions previousCollection;
         private String _xDimId = "";
 
@@ -29,7 +29,7 @@ namespace ElvaVio.Planning.ExcelAddIn
 
         /// <summary>
         /// Rebuilds the pickers from the collection kept by the last loadHeader. Before any header
-        /// has loaded, yDimIdList is null, so addCubeDimensionsToStackPanel throws here.
+        /// has loaded, yDimIdList is empty.
         /// </summary>
         public void reloadCubeDimensionPanel()
         {
@@ -78,7 +78,7 @@ namespace ElvaVio.Planning.ExcelAddIn
             // the CubeViewState it sets.
             ElvaVio.OfficeConnect.Planning.Sheets.AdaptiveAPI.LoadCubeSheetInfo(m_addIn.activeSheet, response);
             // When there is no view state, the axis ids left over from the previous load stay in
-            // use. On a first load yDimIdList stays null and the HashSet built from it throws.
+            // use. On a first load yDimIdList stays empty.
             if (m_addIn.activeSheet.CubeViewState != null)
             {
                 _xDimId = m_addIn.activeSheet.CubeViewState.HorizontalAxisDimension;
@@ -158,12 +158,17 @@ namespace ElvaVio.Planning.ExcelAddIn
         /// <summary>
         /// Sorts the selected members by axis: dimensions on neither axis go to the available list
         /// and the horizontal one to its own list. The vertical list follows the order of
-        /// yDimIdList. If activeSheet or CubeViewState is null, foreach throws on the null
-        /// collection.
+        /// yDimIdList. With no active sheet nothing is added; with no CubeViewState only the
+        /// vertical list is filled.
         /// </summary>
         public void addCubeDimensionsToStackPanel()
         {   
-            foreach (var pair in m_addIn.activeSheet?.CubeViewState?.SelectedMembers)
+            if (m_addIn.activeSheet == null)
+            {
+                return;
+            }
+            if (m_addIn.activeSheet.CubeViewState?.SelectedMembers != null)
+            foreach (var pair in m_addIn.activeSheet.CubeViewState.SelectedMembers)
             {
                 String name;
                 m_addIn.activeSheet.CubeDimensionIdToName.TryGetValue(pair.Key, out name);
