@@ -25,6 +25,7 @@ namespace ElvaVio.Planning.ExcelAddIn {
         private Dictionary<string, StratumState> stratumStates;
         private readonly APSheetType sheetType;
         private readonly IEnumerable<global::ElvaVio.Planning.Client.Period> leafPeriods;
+        private List<Column> hiddenColumns;
         
         /// <summary>
         /// The view state the options are associated with
@@ -368,7 +369,7 @@ namespace ElvaVio.Planning.ExcelAddIn {
             this.ViewState.ViewStateInfo.PropertyChanged += this.ViewStateOnPropertyChanged;
 
             // Each version date has a fallback code: LeftScroll before StartScroll, EndPlan before
-            // EndVersion, StartVersion before StartPlan. A code that is empty or matches no period
+            // EndVersion, StartPlan before StartVersion. A code that is empty or matches no period
             // leaves the date null.
             var start = string.IsNullOrEmpty(version.LeftScroll) ? version.StartScroll : version.LeftScroll;
             if (!string.IsNullOrEmpty(start)) {
@@ -388,7 +389,7 @@ namespace ElvaVio.Planning.ExcelAddIn {
                 }
             }
 
-            var planStartCode = string.IsNullOrEmpty(version.StartVersion) ? version.StartPlan : version.StartVersion;
+            var planStartCode = string.IsNullOrEmpty(version.StartPlan) ? version.StartVersion : version.StartPlan;
             if (!string.IsNullOrEmpty(planStartCode)) {
                 var period = this.ClientTimeHelper.GetPeriodWithCode(planStartCode);
                 if (period != null) {
@@ -434,7 +435,8 @@ namespace ElvaVio.Planning.ExcelAddIn {
             // Keyed by PlanningColumn.EncodedTimePeriod so a root period still in range keeps its
             // earlier column and visibility choices. ToDictionary throws if two columns share a
             // key.
-            var existing = this.Columns.Where(c => !string.IsNullOrEmpty(c.EncodedTimePeriod)).ToDictionary(c => c.PlanningColumn.EncodedTimePeriod);
+            var existing = this.Columns.Concat(this.hiddenColumns ?? Enumerable.Empty<Column>()).Where(c => !string.IsNullOrEmpty(c.EncodedTimePeriod)).ToDictionary(c => c.PlanningColumn.EncodedTimePeriod);
+            this.hiddenColumns = null;
             this.Columns.Clear();
             this.ViewState.ViewStateInfo.Time.Calendar.Columns.Clear();
             // Columns are marked as relative roots only for a Plan or Current start. Reused
@@ -619,8 +621,11 @@ namespace ElvaVio.Planning.ExcelAddIn {
                 this.UpdateColumns();
             } else {
                 // An invalid range shows no columns, while the calendar's columns are left as they
-                // were.
-                this.Columns = new ColumnCollection();
+                // were. The removed columns are kept so a later valid range can reuse them.
+                if (this.Columns.Count > 0) {
+                    this.hiddenColumns = this.Columns.ToList();
+                }
+                this.Columns.Clear();
             }
             this.ShowColumns = this.Columns.Count > 0;
         }
