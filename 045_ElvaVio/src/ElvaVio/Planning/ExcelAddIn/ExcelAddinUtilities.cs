@@ -72,7 +72,7 @@ namespace ElvaVio.Planning.ExcelAddIn
                 // The positional true values follow Protect's parameter order. EnableOutlining is
                 // set after protecting so that the grouping buttons keep working on the protected
                 // sheet.
-                sheet.Protect(System.Type.Missing, System.Type.Missing, System.Type.Missing, System.Type.Missing, System.Type.Missing, true, true, true, System.Type.Missing, System.Type.Missing, System.Type.Missing, System.Type.Missing, System.Type.Missing, System.Type.Missing, true, System.Type.Missing );
+                sheet.Protect(System.Type.Missing, System.Type.Missing, System.Type.Missing, System.Type.Missing, true, true, true, true, System.Type.Missing, System.Type.Missing, System.Type.Missing, System.Type.Missing, System.Type.Missing, System.Type.Missing, true, System.Type.Missing );
                 sheet.EnableOutlining = true;
             }
             else
@@ -743,8 +743,8 @@ namespace ElvaVio.Planning.ExcelAddIn
                 }
 
                 map.Add("grid", grid);
-                // This dereferences grid without a null check, so a failed load throws here.
-                if (grid.LoadSheetStructureResponse.Sheet.ViewState?.ViewStateInfo?.CubeDimensions != null)
+                // Cube metadata is read only when the grid loaded.
+                if (grid != null && grid.LoadSheetStructureResponse.Sheet.ViewState?.ViewStateInfo?.CubeDimensions != null)
                 {
                     // Note: This is a nested deserialization point
                     CubeMetaDataModel cubeMDM = CubeMetaDataModel.GetCubeMetadataModel(
