@@ -142,10 +142,10 @@ namespace ElvaVio.Planning.ExcelAddIn
             // If we haven't found any cells to return, yield a change with a single cell so we can validate the "Required" column
             if (this.sheet.HasDimensionAndDriverColumns && !cellsReturned)
             {
-                // Only the first row is used; its first change with a column ID supplies the one
-                // cell sent.
-                KeyValuePair<string, RowChanges> anyRow = this.sheet.ChangeList.Rows.FirstOrDefault();
-                var anyChange = anyRow.Value.Changes.Where(c => c.ColumnId != default(ColumnId)).FirstOrDefault();
+                // Only the first row with a change list is used; its first change with a column ID
+                // supplies the one cell sent.
+                KeyValuePair<string, RowChanges> anyRow = this.sheet.ChangeList.Rows.Where(r => r.Value?.Changes != null).FirstOrDefault();
+                var anyChange = anyRow.Value?.Changes.Where(c => c.ColumnId != default(ColumnId)).FirstOrDefault();
                 if (anyChange != null)
                 {
                     yield return new List<Cell>
