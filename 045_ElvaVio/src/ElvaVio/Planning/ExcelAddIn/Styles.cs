@@ -517,7 +517,7 @@ namespace ElvaVio.Planning.ExcelAddIn
             if (modeledSheet &&
                 ((row.ChildSplit && sheetCol != null && !sheetCol.CanSplit) //  row is split but column isn't
                 || (row.IsSplit && row.FirstChild != null && sheetCol != null && row.FirstChild.ChildSplit && sheetCol.CanSplit) // column is split but row isn't
-                || !hdr.isEditable || sheetCol.IsReadOnly || !row.CanEdit)) // read only column or row
+                || !hdr.isEditable || (sheetCol != null && sheetCol.IsReadOnly) || !row.CanEdit)) // read only column or row
             {
                 rg.Interior.Color = lckColor;
             }
