@@ -118,7 +118,7 @@ namespace ElvaVio.Planning.ExcelAddIn.TaskPane
             {
                 e.Effects = DragDropEffects.Move;
                 String dragSource = (string)e.Data.GetData("dragSource");
-                if (dragSource.Equals("yDimensionsList", StringComparison.CurrentCulture))
+                if (string.Equals(dragSource, "yDimensionsList", StringComparison.CurrentCulture))
                 {
                     this.AvailableDimensionsList.AllowDrop = true;
                 }
@@ -161,7 +161,7 @@ namespace ElvaVio.Planning.ExcelAddIn.TaskPane
             // The column list accepts only dimensions coming from the available list. A drag from
             // the rows is sent back towards the available list instead.
             String dragSource = (string)e.Data.GetData("dragSource");
-            if (dragSource.Equals("AvailableDimensionsList", StringComparison.CurrentCulture))
+            if (string.Equals(dragSource, "AvailableDimensionsList", StringComparison.CurrentCulture))
             {
                 this.xAxisDimensionsList.AllowDrop = true;
             }
@@ -209,7 +209,7 @@ namespace ElvaVio.Planning.ExcelAddIn.TaskPane
             {
                 e.Effects = DragDropEffects.Move;
                 String dragSource = (string)e.Data.GetData("dragSource");
-                if (dragSource.Equals("AvailableDimensionsList", StringComparison.CurrentCulture))
+                if (string.Equals(dragSource, "AvailableDimensionsList", StringComparison.CurrentCulture))
                 {
                     this.yAxisDimensionsList.AllowDrop = true;
                 }
