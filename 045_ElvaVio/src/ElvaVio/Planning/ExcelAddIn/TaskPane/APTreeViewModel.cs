@@ -409,7 +409,7 @@ namespace ElvaVio.Planning.ExcelAddIn.TaskPane
 
 			Instance = sheetContext.Instance;
 
-			if (sheetContext.Instance != null)
+			if (sheetContext.Instance != null && InstancesViewModel != null)
 			{
 				InstancesViewModel.SetSelectedItem(sheetContext.Instance.Id);
 			}
