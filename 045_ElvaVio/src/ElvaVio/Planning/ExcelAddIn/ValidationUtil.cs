@@ -104,8 +104,8 @@ namespace ElvaVio.Planning.ExcelAddIn
         private static int hashToCleanColumn(Excel.Worksheet sheet, string key)
         {
             int max_columns = sheet.Columns.Count;
-            // GetHashCode can be negative, hence Math.Abs; the value may also be 0.
-            int hashedColumn = Math.Abs(key.GetHashCode()%max_columns);
+            // GetHashCode can be negative, hence Math.Abs; one is added since Excel columns start at 1.
+            int hashedColumn = Math.Abs(key.GetHashCode()%max_columns) + 1;
             Excel.Range c1 = null;
             Excel.Range c2 = null;
             int restarted = 0;
