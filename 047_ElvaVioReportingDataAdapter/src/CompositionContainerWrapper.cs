@@ -176,11 +176,11 @@ namespace ElvaVio.Reporting.DataAdapter
         private static IEnumerable<DataAdapter> ExecuteOnCompositionContainer(Func<CompositionContainer, IEnumerable<DataAdapter>> containerAction)
         {
             // The type on all of these should be the same as the exports and throw (in the debugger) if they are not.
-            var catalogs = from t in compositionRootTypes
-                           select new AssemblyCatalog(t.Assembly);
+            var catalogs = from a in compositionRootTypes.Select(t => t.Assembly).Distinct()
+                           select new AssemblyCatalog(a);
 
-            // Each root type adds its whole assembly; two types from the same assembly add that
-            // assembly twice, which would duplicate exports and make Single fail.
+            // Each root type's assembly is added once; adding the same assembly twice would
+            // duplicate exports and make Single fail.
             using (var catalog = new AggregateCatalog(catalogs))
             using (var container = new CompositionContainer(catalog, false))
             {
