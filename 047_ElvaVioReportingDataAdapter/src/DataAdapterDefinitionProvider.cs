@@ -16,9 +16,8 @@ namespace ElvaVio.Reporting.DataAdapter
 
         /// <summary>
         /// The cache is static, so it is shared by every provider instance and every loader; the
-        /// first loader to create an adapter ID owns that entry for the process. Lazy with the
-        /// default thread-safe mode only protects creating the dictionary, not the Add and
-        /// TryGetValue calls made on it.
+        /// first loader to create an adapter ID owns that entry for the process. Lazy protects
+        /// creating the dictionary; the TryGetValue and Add calls on it run under a lock on it.
         /// </summary>
         private static readonly Lazy<Dictionary<int, DataAdapter>> connectionlessAdapters = new Lazy<Dictionary<int, DataAdapter>>();
 
@@ -211,16 +210,18 @@ namespace ElvaVio.Reporting.DataAdapter
             // like any other ID.
             Throw.IfNegative(adapterId, nameof(adapterId));
 
-            // A lookup and an Add with no lock between them: two threads missing the same ID can
-            // both create an instance, and the second Add throws ArgumentException, which Execute
-            // then wraps like any other adapter failure.
-            if (!connectionlessAdapters.Value.TryGetValue(adapterId, out var adapter))
+            // The lookup and the Add run under one lock, so only one instance is created per ID.
+            DataAdapter adapter;
+            lock (connectionlessAdapters.Value)
             {
-                // The settings provider given here is the one passed on the first request for this
-                // ID. For calls that go through the overload without settings, it is null.
-                adapter = this.adapterLoader.CreateDefinitionOnlyInstance(adapterId, settingsProvider);
+                if (!connectionlessAdapters.Value.TryGetValue(adapterId, out adapter))
+                {
+                    // The settings provider given here is the one passed on the first request for this
+                    // ID. For calls that go through the overload without settings, it is null.
+                    adapter = this.adapterLoader.CreateDefinitionOnlyInstance(adapterId, settingsProvider);
 
-                connectionlessAdapters.Value.Add(adapterId, adapter);
+                    connectionlessAdapters.Value.Add(adapterId, adapter);
+                }
             }
 
             // Only the first non-null settings provider sticks to a cached adapter. Later callers
