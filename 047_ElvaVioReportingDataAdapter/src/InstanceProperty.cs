@@ -96,10 +96,8 @@ namespace ElvaVio.Reporting.DataAdapter
 		/// <returns>The hash code for this instance property.</returns>
 		public override int GetHashCode()
 		{
-			// The hash also mixes in InstanceIdentity, which Equals ignores. Two properties that
-			// are equal but belong to different instances can therefore hash differently, which
-			// breaks the Equals/GetHashCode contract for hashed collections.
-			return GeneralUtility.CombineHashCodes(Identity, InstanceIdentity);
+			// The hash uses only Identity, matching Equals.
+			return Identity.GetHashCode();
 		}
 	}
 }
