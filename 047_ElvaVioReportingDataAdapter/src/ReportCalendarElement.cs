@@ -88,8 +88,8 @@ namespace ElvaVio.Reporting.DataAdapter
 		public bool Contains(DateTime date)
 		{
 			// Inclusive on both ends. A date with a time part after midnight on the end day falls
-			// outside, because EndDate is truncated to midnight.
-			return StartDate <= date && EndDate >= date;
+			// inside, because only its day is compared with the truncated EndDate.
+			return StartDate <= date && EndDate >= date.Date;
 		}
 
 		private string DebuggerDisplay => FormattableString.Invariant($"Name: {Name} ({StartDate.ToShortDateString()}-{EndDate.ToShortDateString()}); Duration type: {DurationType.Name}");
