@@ -362,9 +362,9 @@ namespace ElvaVio.Reporting.DataAdapter
             bool found = false;
             foreach (var node in parent.Children)
             {
-                if (++index == limit)
+                if (index++ == limit)
                 {
-                    index = 0;
+                    index = 1;
                     batchIndex++;
                     batchStart = node;
                 }
