@@ -8,8 +8,8 @@ namespace ElvaVio.Reporting.DataAdapter
     public sealed class SetValuesResult : Result
     {
         /// <summary>
-        /// Concurrent dictionary allows coordinates to be added from several threads, but each
-        /// inner list is a plain List and not synchronized.
+        /// Concurrent dictionary allows coordinates to be added from several threads; each
+        /// inner list is a plain List, so additions to it lock on the list.
         /// </summary>
         private readonly ConcurrentDictionary<EquatableSet<long>, List<ResultMessage>> coordinateMessages = new ConcurrentDictionary<EquatableSet<long>, List<ResultMessage>>();
 
@@ -28,7 +28,11 @@ namespace ElvaVio.Reporting.DataAdapter
             Throw.IfNull(message, "message");
 
             // Messages for the same element set, in any order, accumulate in one list.
-            this.coordinateMessages.GetOrAdd(elements.ToEquatableSet(), _ => new List<ResultMessage>()).Add(message);
+            List<ResultMessage> list = this.coordinateMessages.GetOrAdd(elements.ToEquatableSet(), _ => new List<ResultMessage>());
+            lock (list)
+            {
+                list.Add(message);
+            }
         }
 
         public IEnumerable<ResultMessage> GetCoordinateMessages(IEnumerable<ReportElementIdentity> elements)
