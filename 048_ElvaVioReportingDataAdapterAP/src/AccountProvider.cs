@@ -76,7 +76,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
             this.ProcessMessages(response);
 
             // A null response, a null output or an empty account list all yield no tree.
-            if (response?.Output.Accounts.IsNullOrEmpty() ?? true)
+            if (response?.Output?.Accounts.IsNullOrEmpty() ?? true)
             {
                 return null;
             }
@@ -169,7 +169,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
                         CanAddToTheReport = canAddToTheReport,
                     };
 
-                    if (reuseElements)
+                    if (reuseElements && parentResponseAccount.Id != null)
                     {
                         // Add throws on a duplicate id, which cannot happen here because
                         // ShouldCreateNewElement has just failed the lookup for this id.
@@ -199,7 +199,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
             {
                 // TryGetValue sets element as a side effect, so on a hit the shared element is
                 // appended without creating a new one.
-                return !reuseElements || !this.elementLookup.TryGetValue(parentResponseAccount.Id, out element);
+                return !reuseElements || parentResponseAccount.Id == null || !this.elementLookup.TryGetValue(parentResponseAccount.Id, out element);
             }
 
             if (isGeneralLedgerNode)
