@@ -32,7 +32,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
             ProcessMessages(currencyResponse);
 
             // A null response, a null output or an empty currency list all give no tree.
-            if (currencyResponse?.Output.Currencies.IsNullOrEmpty() != false)
+            if (currencyResponse?.Output?.Currencies.IsNullOrEmpty() != false)
             {
                 return null;
             }
