@@ -35,8 +35,8 @@ namespace ElvaVio.Reporting.DataAdapter.AP
         private Dictionary<string, IReportElement<EntityIdentity>> uncategorizedElementLookup;
 
         /// <summary>
-        /// Counted across all dimensions and never reset, so the flag on the root reports more than
-        /// one top-level hierarchy anywhere in the tree.
+        /// Counted across all dimensions and reset at the start of each tree, so the flag on the root
+        /// reports more than one top-level hierarchy anywhere in the tree.
         /// </summary>
         private int topLevelHierarchyCount;
 
@@ -83,6 +83,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
 
             ReportElementGroup root_element = new ReportElementGroup(new StringEntityIdentity("Dimension.GroupId"), this.RootElementName);
             ReportElementNode root_node = new ReportElementNode(root_element);
+            this.topLevelHierarchyCount = 0;
             var dimensions = await this.GetSecuredDimensionsAsync(dataInstance, cancellationToken).ConfigureAwait(false);
             // Dimensions of time type are marked restricted. The same flag is also passed down as
             // the default flag for their values.
@@ -137,8 +138,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
                 }
                 foreach (DimensionValue element in dimension.DimensionValues)
                 {
-                    // Sets up the shared lookup before AddChildren runs, because AddChildren reads
-                    // elementLookup without a null check whenever reuse is on.
+                    // Sets up the shared lookup before AddChildren runs for a top-level value.
                     if (element.IsTopLevelHierarchy)
                     {
                         if (elementLookup == null)
@@ -184,6 +184,11 @@ namespace ElvaVio.Reporting.DataAdapter.AP
             // Reused elements are appended under several parents as the same instance, so one
             // element can sit in more than one branch.
             IReportElement<EntityIdentity> element;
+
+            if (reuseElements && this.elementLookup == null)
+            {
+                this.elementLookup = new Dictionary<string, IReportElement<EntityIdentity>>();
+            }
 
             if (!(reuseElements && this.elementLookup.TryGetValue(dimensionValue.Id, out element)))
             {
