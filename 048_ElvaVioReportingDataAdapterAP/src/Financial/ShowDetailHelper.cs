@@ -84,7 +84,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP.Financial
                     {
                         DebugHelper.Serialize(guid, showDetailResponse, ShowDetailHelper.DebugOutputSubdirectory, adapterSettings);
                     }
-                    else if (!showDetailResponse.Success)
+                    else if (showDetailResponse != null && !showDetailResponse.Success)
                     {
                         DebugHelper.LogError(guid, showDetailResponse, ShowDetailHelper.DebugOutputSubdirectory, adapterSettings);
                         // clean up the process files
