@@ -136,6 +136,11 @@ namespace ElvaVio.Reporting.DataAdapter.AP.Financial
 
                 // When two requests race, both fetch, and only the first insert is kept.
                 this.detailFieldInstanceCache.TryAdd(dataInstance, detailFieldNameCache);
+
+                if (detailFields == null)
+                {
+                    return new ShowDetailsResult(Strings.ShowDetailsNotConfiguredMessage);
+                }
             }
             else if (!detailFieldNameCache.TryGetValue(detailFieldId.DetailFieldsId, out detailFields))
             {
