@@ -260,7 +260,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
 						// Cell locks are added even when the row itself has no lock code.
 						if (rowLockInfo.CellsLockInfo != null)
 						{
-							foreach (var cellLockInfo in rowLockInfo.CellsLockInfo)
+							foreach (var cellLockInfo in rowLockInfo.CellsLockInfo.Where(c => !string.IsNullOrEmpty(c.LockCode)))
 							{
 								lockDetails.TryGetValue(cellLockInfo.LockCode, out LockDetails details);
 								var cellLock = new CoordinateInfo(isReadOnly: true, details?.Description);
