@@ -97,6 +97,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
                 new PlanningElementTypeIdentity(EntityType.Level),
                 RootElementName);
             var levelsRootNode = new ReportElementNode(levelsRoot);
+            this.topLevelHierarchyCount = 0;
 
             foreach (Level level in levels)
             {
@@ -120,8 +121,8 @@ namespace ElvaVio.Reporting.DataAdapter.AP
                         this.eliminationElementLookup = new Dictionary<string, IReportElement<EntityIdentity>>();                            
                     }
 
-                    // The count is never reset, so on a reused instance it keeps adding up across
-                    // calls.
+                    // The count is reset at the start of each tree build, so it covers only this
+                    // call.
                     this.topLevelHierarchyCount++;
                 }
 
