@@ -11,11 +11,6 @@ namespace ElvaVio.Reporting.DataAdapter.AP
     public class PlanningCalendarElementIdentity : CalendarElementIdentity, IPlanningElementIdentity
     {
         private const string DefaultCalendarId = "1000";
-        /// <summary>
-        /// Each instance draws its own sequence number, so two instances with equal Id still have
-        /// different deterministic identifiers even though they compare equal.
-        /// </summary>
-        private readonly long correlationId = SequenceUtility.GetUniqueSequence();
 
         public static SimpleCalendarIdentity DefaultCalendarIdentity { get; } = new SimpleCalendarIdentity(DefaultCalendarId);
 
@@ -61,13 +56,13 @@ namespace ElvaVio.Reporting.DataAdapter.AP
 
         protected override long GetDeterministicUniqueIdentifierInternal()
         {
-            return correlationId;
+            // Built from the fields EqualsInternal compares, so equal identities share it.
+            return GeneralUtility.CreateDeterministicUniqueIdentifier(ElementType, Id);
         }
 
         public override XElement ToXml()
         {
-            // Writes only the id, calendar and element type; LegacyId and the correlation id are
-            // not part of the XML.
+            // Writes only the id, calendar and element type; LegacyId is not part of the XML.
             return new XElement(XmlElementName,
                 new XAttribute(IdAttributeName, Id),
                 CalendarId.ToXml(),
