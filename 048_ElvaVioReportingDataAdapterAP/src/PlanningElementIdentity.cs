@@ -10,8 +10,8 @@ namespace ElvaVio.Reporting.DataAdapter.AP {
     /// Note that this class has non-standard <see cref="object.Equals(object)"/> and <see cref="object.GetHashCode"/>
     /// behaviors that must be considered when attempting to use it in containers such as dictionaries and hash sets
     /// or in compare/sort methods where exact comparisons operations are important.  Instances compare their <see cref="Id"/>s
-    /// ordinally together with the rollup mode; <see cref="GetHashCode"/> returns a combined hash code of the <see cref="Id"/>,
-    /// the element type and the rollup mode.
+    /// ordinally together with the element type and the rollup mode; <see cref="GetHashCode"/> returns a combined hash code
+    /// of the <see cref="Id"/>, the element type and the rollup mode.
     /// </remarks>
     [System.Diagnostics.DebuggerDisplay("{PlanningElementType.Name} {Id}")]
     public class PlanningElementIdentity : ReportElementIdentity, IPlanningElementIdentity {
@@ -95,14 +95,12 @@ namespace ElvaVio.Reporting.DataAdapter.AP {
                 return false;
             }
 
-            // The element type is not compared here, so two identities with the same Id and rollup
-            // mode but different types are equal, even though their hash codes differ.
-            return this.Id.EqualsOrdinal(other.Id) && this.RollupMode == other.RollupMode;
+            // Ids are unique only within a type (a level and a version can both be "2"), so the
+            // element type is compared as it is hashed.
+            return this.Id.EqualsOrdinal(other.Id) && Equals(this.ElementType, other.ElementType) && this.RollupMode == other.RollupMode;
         }
 
         protected override int GetHashCodeInternal() {
-            // The element type is part of the hash but not of EqualsInternal, so the same Id under
-            // two types lands in different buckets of a dictionary or hash set.
             return GeneralUtility.CombineHashCodes(this.Id, this.ElementType, this.RollupMode);
         }
 
