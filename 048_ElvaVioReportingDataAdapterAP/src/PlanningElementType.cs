@@ -133,8 +133,8 @@ namespace ElvaVio.Reporting.DataAdapter.AP {
                     );
                 case EntityType.Time:
                     return TimeElementType;
-                // Context is not handled here and returns null, even though ContextElementType
-                // exists.
+                case EntityType.Context:
+                    return ContextElementType;
                 default:
                     return null;
             }
