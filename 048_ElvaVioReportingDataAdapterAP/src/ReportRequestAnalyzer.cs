@@ -97,7 +97,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
         /// <returns>A report axis the contains the specified element type, or <c>null</c> if that type is not specified in the request.</returns>
         public ReportAxis GetAxisForType(ReportElementType type)
         {
-            for (var i = 0; i < this.axisTypes.Length; ++i)
+            for (var i = 0; i < this.axisTypes.Length && i < this.reportAxes.Length; ++i)
             {
                 // Time is also reported on the chosen time axis when it comes only from the
                 // defaults. The first matching axis wins.
@@ -220,9 +220,12 @@ namespace ElvaVio.Reporting.DataAdapter.AP
                             }
                         }
 
-                        // Every type is recorded, including those without a planning identity, so
-                        // the conflict check sees all of them.
-                        this.axisTypes[i].Add(type);
+                        // Every type on the first two axes is recorded, including those without a
+                        // planning identity, so the conflict check sees all of them.
+                        if (i < this.axisTypes.Length)
+                        {
+                            this.axisTypes[i].Add(type);
+                        }
                     }
                 }
 
