@@ -50,9 +50,9 @@ namespace ElvaVio.Reporting.DataAdapter.AP
 
         protected override int GetHashCodeInternal()
         {
-            // This hash is case-sensitive while Equals ignores case, so equal identities such as
-            // "Abc" and "ABC" can hash differently.
-            return Id.GetHashCode(System.StringComparison.Ordinal);
+            // This hash ignores case, as Equals does, so equal identities such as
+            // "Abc" and "ABC" hash alike.
+            return Id.GetHashCode(System.StringComparison.OrdinalIgnoreCase);
         }
 
         #endregion
