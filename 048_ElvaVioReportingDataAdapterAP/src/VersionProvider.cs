@@ -18,8 +18,8 @@ namespace ElvaVio.Reporting.DataAdapter.AP
 		/// </summary>
 		private VersionElement firstPlanningVersion;
 		/// <summary>
-		/// Both fields persist across calls on the same instance, so a second GetElementTree sees
-		/// state left by the first.
+		/// Both fields persist across calls on the same instance and are reset before each tree is
+		/// walked in GetElementTree.
 		/// </summary>
 		private bool foundDefault;
 
@@ -50,6 +50,9 @@ namespace ElvaVio.Reporting.DataAdapter.AP
 
 			var typeGroup = new ReportElementTypeGroup(new PlanningElementTypeIdentity(EntityType.Version), RootElementName);
 			var rootNode = new ReportElementNode(typeGroup);
+
+			foundDefault = false;
+			firstPlanningVersion = null;
 
 			foreach (var version in response.Output.Versions)
 			{
