@@ -279,8 +279,7 @@ namespace ElvaVio.Reporting.DataAdapter.Mock
         /// <returns>month obj</returns>
         private static MockCalendarElement CreateMonth(int month, int year, TimeHierarchyIdentity timeHierarchyIdentity)
         {
-            // Month names and the day count come from the current culture, so display names vary
-            // by machine locale.
+            // Month names come from the current culture, so display names vary by machine locale.
             var culture = System.Globalization.CultureInfo.CurrentCulture;
             var monthType = CreateDurationTypeWithTimehierarchy(CalendarDurationType.Month, timeHierarchyIdentity);
             monthType.SetIsMonth();
@@ -291,7 +290,7 @@ namespace ElvaVio.Reporting.DataAdapter.Mock
                   culture.DateTimeFormat.MonthNames[month - 1] + " " + year.ToString(CultureInfo.CurrentCulture),
                   null,
                   new DateTime(year, month, 1),
-                  new DateTime(year, month, culture.Calendar.GetDaysInMonth(year, month)),
+                  new DateTime(year, month, DateTime.DaysInMonth(year, month)),
                   monthType);
             }
 
@@ -301,7 +300,7 @@ namespace ElvaVio.Reporting.DataAdapter.Mock
           culture.DateTimeFormat.MonthNames[month - 1] + " " + year.ToString(CultureInfo.CurrentCulture),
           null,
           new DateTime(year, month, 1),
-          new DateTime(year, month, culture.Calendar.GetDaysInMonth(year, month)),
+          new DateTime(year, month, DateTime.DaysInMonth(year, month)),
           monthType);
         }
 
@@ -326,7 +325,7 @@ namespace ElvaVio.Reporting.DataAdapter.Mock
                         "Q" + quarterNumber.ToString(culture) + " " + year.ToString(culture),
                         null,
                         new DateTime(year, startMonth, 1),
-                        new DateTime(year, endMonth, culture.Calendar.GetDaysInMonth(year, endMonth)),
+                        new DateTime(year, endMonth, DateTime.DaysInMonth(year, endMonth)),
                         quarterType);
             }
 
@@ -336,7 +335,7 @@ namespace ElvaVio.Reporting.DataAdapter.Mock
                             "Q" + quarterNumber.ToString(culture) + " " + year.ToString(culture),
                             null,
                             new DateTime(year, startMonth, 1),
-                            new DateTime(year, endMonth, culture.Calendar.GetDaysInMonth(year, endMonth)),
+                            new DateTime(year, endMonth, DateTime.DaysInMonth(year, endMonth)),
                             quarterType);
         }
 
@@ -438,7 +437,7 @@ namespace ElvaVio.Reporting.DataAdapter.Mock
             var dayType = CreateDurationTypeWithTimehierarchy(CalendarDurationType.Day, timeHierarchyIdentity);
             // The upper bound is re-evaluated each pass but is fixed for a given year and month.
             // February yields 29 days in leap years.
-            for (int day = 1; day <= culture.Calendar.GetDaysInMonth(year, month); day++)
+            for (int day = 1; day <= DateTime.DaysInMonth(year, month); day++)
             {
                 // The day number is appended without padding. So 1 May 2010 and 11 May 2010 give
                 // 2010051 and 20100511, and days 1 through 9 produce shorter identifiers.
