@@ -105,7 +105,7 @@ namespace ElvaVio.Planning.Common
                 throw new ArgumentNullException("credential");
 
             var tokenCredential = credential as FinancialsTokenCredential;
-            return tokenCredential != null && tokenCredential.UserName.Equals(this.UserName, StringComparison.OrdinalIgnoreCase);
+            return tokenCredential != null && tokenCredential.UserName != null && tokenCredential.UserName.Equals(this.UserName, StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>
