@@ -134,7 +134,7 @@ namespace ElvaVio.Reporting.DataAdapter
         {
             // Both bounds are inclusive, spanning from the earliest element start to the latest
             // element end.
-            return date >= StartDate && date <= EndDate;
+            return date >= StartDate && date.Date <= EndDate;
         }
 
         public IEnumerable<ReportCalendarElement> Elements(CalendarDurationType durationType)
@@ -486,7 +486,7 @@ namespace ElvaVio.Reporting.DataAdapter
                     return -1;
                 }
 
-                if (dt > e.EndDate)
+                if (dt.Date > e.EndDate)
                 {
                     return 1;
                 }
