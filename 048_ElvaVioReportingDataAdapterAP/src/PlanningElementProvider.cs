@@ -97,8 +97,8 @@ namespace ElvaVio.Reporting.DataAdapter.AP {
             SecuredDimensionsRequest request = new SecuredDimensionsRequest();
             var response = await this.PlanningDataProvider.SubmitAsync(request, cancellationToken, cacheResponse: true).ConfigureAwait(false);
 
-            // A null response gives an empty collection, so callers never get null here.
-            return response?.Output.SecuredDimensions ?? new Collection<SecuredDimension>();
+            // A null response or a null output gives an empty collection, so callers never get null here.
+            return response?.Output?.SecuredDimensions ?? new Collection<SecuredDimension>();
         }
 
         /// <summary>
