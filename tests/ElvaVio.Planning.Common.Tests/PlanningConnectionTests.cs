@@ -28,6 +28,7 @@ namespace ElvaVio.Planning.Common.Tests
         [Theory]
         [InlineData("PlanningApiBaseUrl=http://127.0.0.1:8090/|PlanningLoginUrl=http://127.0.0.1:8090/|ApiVersion=v1", "http://127.0.0.1:8090/api/v1", "http://127.0.0.1:8090/")]
         [InlineData("PlanningApiBaseUrl=http://127.0.0.1:8090/api|PlanningLoginUrl=http://127.0.0.1:8090/|ApiVersion=v1", "http://127.0.0.1:8090/api/v1", "http://127.0.0.1:8090/")]
+        [InlineData("PlanningApiBaseUrl=http://127.0.0.1:8090/api/v1/|PlanningLoginUrl=http://127.0.0.1:8090/|ApiVersion=v1", "http://127.0.0.1:8090/api/v1/", "http://127.0.0.1:8090/")]
         [InlineData("AdaptivePlanningUrl=https://gw.example/x/api/v9|PlanningApiBaseUrl=http://base.example/|PlanningLoginUrl=http://base.example/login|ApiVersion=v1", "https://gw.example/x/api/v9", "https://gw.example/")]
         [InlineData("AdaptivePlanningUrl=https://gw.example/|AdaptivePlanningLoginUrl=https://sso.example/in|PlanningLoginUrl=http://base.example/login|ApiVersion=v2", "https://gw.example/api/v2", "https://sso.example/in")]
         public void ANewConnectionTakesTheServiceAddressesFromTheSettings(string settings, string apiUrl, string loginUrl)
