@@ -79,6 +79,23 @@ namespace ElvaVio.Planning.DataAccess.Tests
             Assert.Equal(firstVersion, response.Output.Versions[0].Name);
         }
 
+        [Fact]
+        public async Task TheVersionedProviderSkipsACacheWhoseModelVersionHasNoCurrentVersion()
+        {
+            XmlCache cache = this.NewCache();
+            cache.CacheResponse(new ModelVersionResponse { Output = new ModelVersionOutput { ModelVersion = new ModelVersion() } }, new ModelVersionRequest().UniqueName);
+            var stored = new VersionResponse { Success = true, Output = new VersionOutput() };
+            stored.Output.Versions.Add(new Version { Id = "99", Name = "Cached" });
+            cache.CacheResponse(stored, new VersionRequest().UniqueName);
+
+            var provider = new PlanningVersionedDataProvider();
+            provider.RegisterDataSource(new XmlDataSource(cache, false));
+            provider.RegisterDataSource(this.ServiceSource());
+            VersionResponse response = await provider.SubmitAsync(new VersionRequest(), CancellationToken.None);
+
+            Assert.Equal("Actuals", response.Output.Versions[0].Name);
+        }
+
         private XmlCache NewCache() => new XmlCache(this.root, this.credential, "DEMO", new string[] { null }, 8);
 
         private PlanningClientDataSource ServiceSource() => new PlanningClientDataSource(this.service.ApiUrl, this.credential, new Customization(), 0, new InstanceInfo("DEMO"), new HttpClientFactory());
