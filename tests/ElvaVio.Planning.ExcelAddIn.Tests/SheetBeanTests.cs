@@ -58,6 +58,17 @@ namespace ElvaVio.Planning.ExcelAddIn.Tests
             Assert.Equal(4, rows.count);
         }
 
+        [Fact]
+        public void A_column_whose_name_has_a_v_without_a_version_number_is_an_ordinary_column()
+        {
+            string response = Response.Replace("y1", "avg");
+
+            SheetBean bean = SheetBean.Load(response, response, APSheetType.Standard, "4", new Version { Id = "2", Name = "Budget" }, "{}", out string message, out _);
+
+            Assert.True(bean != null, message);
+            Assert.Equal(new[] { "Account", "Jan", "Feb", "FY" }, bean.header.Select(h => h.value).ToArray());
+        }
+
         private static SheetBean Load(out AccountTree rows)
         {
             SheetBean bean = SheetBean.Load(Response, Response, APSheetType.Standard, "4", new Version { Id = "2", Name = "Budget" }, "{}", out string message, out rows);
