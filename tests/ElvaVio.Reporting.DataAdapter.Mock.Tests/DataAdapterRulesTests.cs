@@ -111,6 +111,21 @@ namespace ElvaVio.Reporting.DataAdapter.Mock.Tests
         }
 
         [Fact]
+        public async Task NavigatingToAnElementGivesThePageOfItsSiblingsThatHoldsIt()
+        {
+            var adapter = await LoadAdapterAsync();
+            var instance = (await adapter.GetDataInstancesAsync()).GetDefaultInstance();
+            var elements = await adapter.RetrieveReportElementsAsync(instance, false, CancellationToken.None);
+            var accounts = GetTree(elements, "Accounts");
+            var children = accounts.Children.ToArray();
+
+            // In pages of two, the fourth account is on the second page, after the third.
+            var result = await new ReportElementAccess(elements).NavigateToElement(accounts.Value.Id, children[3].Value.Id, 2);
+
+            Assert.Equal(children.Skip(2).Take(2).Select(n => n.Value.Id), result.Element.Children.Select(n => n.Value.Id));
+        }
+
+        [Fact]
         public async Task TheAccessorKeepsALoggedInAdapterWhileTheConnectionStaysTheSame()
         {
             Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
