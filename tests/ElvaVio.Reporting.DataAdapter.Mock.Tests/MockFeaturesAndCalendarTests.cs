@@ -49,5 +49,18 @@ namespace ElvaVio.Reporting.DataAdapter.Mock.Tests
             Assert.Equal(Id(year.Children.First()), calendars.GetElement(calendarId, CalendarDurationType.Quarter, date).Id);
             Assert.Equal("Q1 2015", calendars.GetElement(calendarId, CalendarDurationType.Quarter, date).Name);
         }
+
+        [Fact]
+        public async Task ATimeOfDayOnAQuartersLastDayLiesInThatQuarter()
+        {
+            var adapter = await LoadAdapterAsync();
+            var instance = (await adapter.GetDataInstancesAsync()).GetDefaultInstance();
+            var year = GetTree(await adapter.RetrieveReportElementsAsync(instance, false, CancellationToken.None), "Custom Calendar").Children.First();
+            var calendars = await adapter.GetCalendarsAsync(instance);
+
+            // 30 September 2014, in the afternoon: the last day of Q1 2015.
+            var date = new DateTime(2014, 9, 30, 15, 0, 0);
+            Assert.Equal(Id(year.Children.First()), calendars.GetElement(calendars.Calendars.Single().Id, CalendarDurationType.Quarter, date)?.Id);
+        }
     }
 }
