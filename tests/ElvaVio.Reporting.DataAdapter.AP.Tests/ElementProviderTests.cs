@@ -42,6 +42,21 @@ namespace ElvaVio.Reporting.DataAdapter.AP.Tests
             Assert.Equal(tree, Describe(root));
         }
 
+        [Fact]
+        public async Task AnAccountWhoseParentTheUserMayNotSeeStaysUnderAnUnselectableGroup()
+        {
+            // The service sends a parent the user may not see without its id.
+            Directory.CreateDirectory(this.folder);
+            File.WriteAllText(Path.Combine(this.folder, new AccountRequest().UniqueName + ".xml"), "<response success=\"true\"><output><accounts><account code=\"Revenue\" name=\"Revenue\" isTopLevelHierarchy=\"true\"><account id=\"4100\" code=\"ProductRevenue\" name=\"Product Revenue\" /></account></accounts></output></response>");
+            var provider = new PlanningDataProvider();
+            provider.RegisterDataSource(new XmlDataSource(this.folder));
+
+            ReportElementNode root = await new AccountProvider(provider, Factory, 1).GetElementTree(null, CancellationToken.None);
+
+            Assert.Equal("Revenue(Product Revenue)", Describe(root));
+            Assert.False(((ReportElementGroup)root.Children.Single().Value).CanAddToTheReport);
+        }
+
         private static string Describe(ReportElementNode root)
         {
             return string.Join("|", root.Children.Select(Describe1));
