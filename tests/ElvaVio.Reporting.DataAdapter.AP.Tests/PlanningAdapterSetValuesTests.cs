@@ -61,6 +61,25 @@ namespace ElvaVio.Reporting.DataAdapter.AP.Tests
             Assert.Equal(value, values.GetResult(cell)?.Value);
         }
 
+        [Fact]
+        public async Task AGridWithOnlyARowAxisIsRefusedForWritingWithoutAnError()
+        {
+            // Levels in the rows; account, version and month come from the defaults.
+            PlanningAdapter adapter = await this.LogInAsync();
+            DataInstance demo = (await adapter.GetDataInstancesAsync()).DataInstances.Single();
+            ReportElementResult elements = await adapter.RetrieveReportElementsAsync(demo, false, CancellationToken.None);
+            ReportElementIdentity Id(string name) => (ReportElementIdentity)elements.ElementTrees.SelectMany(t => t.Descendants).First(n => n.Value.Name == name).Value.Id;
+            CalendarResult calendars = await adapter.GetCalendarsAsync(demo);
+
+            var grid = new ReportRequest();
+            grid.AddAxis(0).AddCoordinate(new[] { Id("Sales") });
+            grid.AddDefault(Id("Product Revenue"));
+            grid.AddDefault(Id("Budget 2026"));
+            grid.AddDefault(Id("Feb 2026"));
+
+            Assert.False(adapter.GetWritableCoordinates(demo, grid, calendars, CancellationToken.None).Success);
+        }
+
         /// <summary>
         /// Logs in on the service's log-in page, as the adapter's web log-in does, and gives the
         /// adapter the ticket it hands out.
