@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -55,6 +56,17 @@ namespace ElvaVio.Reporting.DataAdapter.AP.Tests
 
             Assert.Equal("Revenue(Product Revenue)", Describe(root));
             Assert.False(((ReportElementGroup)root.Children.Single().Value).CanAddToTheReport);
+        }
+
+        [Fact]
+        public void ALevelAndAVersionWithTheSameIdAreTwoElements()
+        {
+            // Ids are unique only within a type: the level "2" is not the version "2".
+            var level = new PlanningElementIdentity("2", PlanningElementType.LevelElementType);
+            var version = new PlanningElementIdentity("2", PlanningElementType.VersionElementType);
+
+            Assert.NotEqual<ReportElementIdentity>(level, version);
+            Assert.Equal(2, new HashSet<ReportElementIdentity> { level, version, new PlanningElementIdentity("2", PlanningElementType.LevelElementType) }.Count);
         }
 
         private static string Describe(ReportElementNode root)
