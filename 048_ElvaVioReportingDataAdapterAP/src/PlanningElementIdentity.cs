@@ -104,13 +104,8 @@ namespace ElvaVio.Reporting.DataAdapter.AP {
             return GeneralUtility.CombineHashCodes(this.Id, this.ElementType, this.RollupMode);
         }
 
-        /// <summary>
-        /// Every instance takes a fresh sequence number, so two identities that compare equal still
-        /// return different deterministic identifiers.
-        /// </summary>
-        private readonly long correlationId = SequenceUtility.GetUniqueSequence();
         protected override long GetDeterministicUniqueIdentifierInternal() {
-            return this.correlationId;
+            return GeneralUtility.CreateDeterministicUniqueIdentifier(this.Id, this.ElementType, this.RollupMode);
         }
 
         /// <summary>
