@@ -33,7 +33,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
         /// </summary>
         private Dictionary<string, IReportElement<EntityIdentity>> elementLookup;
         /// <summary>
-        /// This count is never reset, so repeated calls on the same instance keep adding to it.
+        /// This count is reset at the start of each tree, so it covers only that call.
         /// </summary>
         private int topLevelHierarchyCount;
 
@@ -81,6 +81,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
                 return null;
             }
 
+            this.topLevelHierarchyCount = 0;
             var groupElement = new ReportElementTypeGroup(new PlanningElementTypeIdentity(EntityType.Account), this.RootElementName);
             var rootNode = new ReportElementNode(groupElement);
             foreach (var account in response.Output.Accounts)
