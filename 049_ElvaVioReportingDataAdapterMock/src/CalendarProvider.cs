@@ -432,8 +432,6 @@ namespace ElvaVio.Reporting.DataAdapter.Mock
         /// <param name="timeHierarchyIdentity">time hierarchy identity</param>
         private static void AppendDays(ReportElementNode monthNode, int year, int month, TimeHierarchyIdentity timeHierarchyIdentity)
         {
-            var culture = System.Globalization.CultureInfo.CurrentCulture;
-
             var dayType = CreateDurationTypeWithTimehierarchy(CalendarDurationType.Day, timeHierarchyIdentity);
             // The upper bound is re-evaluated each pass but is fixed for a given year and month.
             // February yields 29 days in leap years.
