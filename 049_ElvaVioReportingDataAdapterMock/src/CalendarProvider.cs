@@ -125,11 +125,11 @@ namespace ElvaVio.Reporting.DataAdapter.Mock
                     new MockReportElementGroupIdentity("Time"), MockCalendarElementIdentity.CalendarIdentity, "Time"));
 
 
-            var defaultTimhiereryNode = new ReportElementNode(new ReportElementTimeHierarchyGroup(calendarTypeIdentity1, MockCalendarElementIdentity.CalendarIdentity, defaultTimeHirerchy, "DefaultTimeHierarchy"));
-            rootNode.AppendChild(defaultTimhiereryNode);
+            var defaultTimeHierarchyNode = new ReportElementNode(new ReportElementTimeHierarchyGroup(calendarTypeIdentity1, MockCalendarElementIdentity.CalendarIdentity, defaultTimeHirerchy, "DefaultTimeHierarchy"));
+            rootNode.AppendChild(defaultTimeHierarchyNode);
 
-            var altTimhiereryNode = new ReportElementNode(new ReportElementTimeHierarchyGroup(calendarTypeIdentity2, MockCalendarElementIdentity.CalendarIdentity, altTimeHirerchy, "AlternateTimeHierarchy"));
-            rootNode.AppendChild(altTimhiereryNode);
+            var altTimeHierarchyNode = new ReportElementNode(new ReportElementTimeHierarchyGroup(calendarTypeIdentity2, MockCalendarElementIdentity.CalendarIdentity, altTimeHirerchy, "AlternateTimeHierarchy"));
+            rootNode.AppendChild(altTimeHierarchyNode);
 
             // Start years step by two from 2005 while below 2016. That gives six biennials,
             // 2005-2006 through 2015-2016, each expanded into two full years.
@@ -137,12 +137,12 @@ namespace ElvaVio.Reporting.DataAdapter.Mock
             {
                 // This overload gives the biennial no hierarchy identity even though its years
                 // carry the default one.
-                var biennialYearNode = defaultTimhiereryNode.AppendChild(new ReportElementNode(CreateBiennial(biennialStartYear, biennialStartYear + 1)));
+                var biennialYearNode = defaultTimeHierarchyNode.AppendChild(new ReportElementNode(CreateBiennial(biennialStartYear, biennialStartYear + 1)));
                 AppendYears(biennialYearNode, biennialStartYear, biennialStartYear + 1, defaultTimeHirerchy);
             }
 
             var contextGroupNode = new ReportElementNode(new ReportElementTypeGroup(contextTypeIdentity, "Context"));
-            defaultTimhiereryNode.AppendChild(contextGroupNode);
+            defaultTimeHierarchyNode.AppendChild(contextGroupNode);
             // AppendChild returns the new child node, so Parent goes back to the context group and
             // YTD is appended as QTD's sibling.
             contextGroupNode.AppendChild(QtdContext).Parent.AppendChild(YtdContext);
@@ -199,21 +199,21 @@ namespace ElvaVio.Reporting.DataAdapter.Mock
                     new MockReportElementGroupIdentity("Time"), MockCalendarElementIdentity.CalendarIdentity, "Time"));
 
 
-            var defaultTimhiereryNode = new ReportElementNode(new ReportElementTimeHierarchyGroup(calendarTypeIdentity1, MockCalendarElementIdentity.CalendarIdentity, defaultTimeHirerchy, "DefaultTimeHierarchy"));
-            rootNode.AppendChild(defaultTimhiereryNode);
+            var defaultTimeHierarchyNode = new ReportElementNode(new ReportElementTimeHierarchyGroup(calendarTypeIdentity1, MockCalendarElementIdentity.CalendarIdentity, defaultTimeHirerchy, "DefaultTimeHierarchy"));
+            rootNode.AppendChild(defaultTimeHierarchyNode);
 
-            var altTimhiereryNode = new ReportElementNode(new ReportElementTimeHierarchyGroup(calendarTypeIdentity2, MockCalendarElementIdentity.CalendarIdentity, altTimeHirerchy, "AlternateTimeHierarchy"));
-            rootNode.AppendChild(altTimhiereryNode);
+            var altTimeHierarchyNode = new ReportElementNode(new ReportElementTimeHierarchyGroup(calendarTypeIdentity2, MockCalendarElementIdentity.CalendarIdentity, altTimeHirerchy, "AlternateTimeHierarchy"));
+            rootNode.AppendChild(altTimeHierarchyNode);
 
             for (var biennialStartYear = 2005; biennialStartYear < 2016; biennialStartYear += 2)
             {
-                var biennialYearNode = defaultTimhiereryNode.AppendChild(new ReportElementNode(CreateBiennial(biennialStartYear, biennialStartYear + 1,
+                var biennialYearNode = defaultTimeHierarchyNode.AppendChild(new ReportElementNode(CreateBiennial(biennialStartYear, biennialStartYear + 1,
                     defaultTimeHirerchy)));
                 AppendYears(biennialYearNode, biennialStartYear, biennialStartYear + 1, defaultTimeHirerchy);
             }
 
             var contextGroupNode = new ReportElementNode(new ReportElementTypeGroup(contextTypeIdentity, "Context"));
-            defaultTimhiereryNode.AppendChild(contextGroupNode);
+            defaultTimeHierarchyNode.AppendChild(contextGroupNode);
 
             // The alternate hierarchy gets only one biennial, 2015-2016, because the loop runs
             // exactly once.
@@ -221,7 +221,7 @@ namespace ElvaVio.Reporting.DataAdapter.Mock
             {
                 // The element identifiers match those under the default hierarchy. The two trees
                 // differ only by hierarchy identity.
-                var biennialYearNode = altTimhiereryNode.AppendChild(new ReportElementNode(CreateBiennial(biennialStartYear, biennialStartYear + 1,
+                var biennialYearNode = altTimeHierarchyNode.AppendChild(new ReportElementNode(CreateBiennial(biennialStartYear, biennialStartYear + 1,
                     altTimeHirerchy)));
                 AppendYears(biennialYearNode, biennialStartYear, biennialStartYear + 1, altTimeHirerchy);
             }
