@@ -171,17 +171,17 @@ namespace ElvaVio.Reporting.DataAdapter
         {
             // Creates the per-type list on first use, so a restricted default can be stored even
             // before its type is recorded as restricted.
-            void AddRestrictedElement(ReportElementType by, ReportElement @do)
+            void AddRestrictedElement(ReportElementType elementType, ReportElement element)
             {
                 List<ReportElement> restrictedDefaults;
 
-                if (!this.restrictedElements.TryGetValue(by, out restrictedDefaults))
+                if (!this.restrictedElements.TryGetValue(elementType, out restrictedDefaults))
                 {
                     restrictedDefaults = new List<ReportElement>();
-                    this.restrictedElements.Add(by, restrictedDefaults);
+                    this.restrictedElements.Add(elementType, restrictedDefaults);
                 }
 
-                restrictedDefaults.Add(@do);
+                restrictedDefaults.Add(element);
             }
 
             if (elementTree == null)
@@ -198,25 +198,25 @@ namespace ElvaVio.Reporting.DataAdapter
             // Index element nodes for quick lookup and
             // Compile restricted defaults for restricted elements and
             // Compile all non-restricted defaults.
-            foreach (ReportElementNode cube in elementTree)
+            foreach (ReportElementNode node in elementTree)
             {
                 // SortOrder follows the tree's enumeration order.
-                cube.SortOrder = sortOrderCounter++;
+                node.SortOrder = sortOrderCounter++;
 
                 // elementLookup is used by Calendar Grouping editor.
                 // For fiscal calendar views different instances of the same year node can appear
                 // for each fiscal start period - first of all years view. To reduce memory footprint
                 // we don't store all these duplicate nodes when processing a Calendar Grouping request.
-                if (!((cube.Value as ReportCalendarElement)?.TimeHierarchyIdentity?.IsDefault == false && this.elementLookup.ContainsKey(cube.Value.Id)))
+                if (!((node.Value as ReportCalendarElement)?.TimeHierarchyIdentity?.IsDefault == false && this.elementLookup.ContainsKey(node.Value.Id)))
                 {
                     // Later nodes overwrite earlier ones with the same identity, except the
                     // skipped calendar duplicates, so the last node visited wins.
-                    this.elementLookup[cube.Value.Id] = cube;
+                    this.elementLookup[node.Value.Id] = node;
                 }
 
-                if (cube.Value is ReportElementTypeGroup typeGroup)
+                if (node.Value is ReportElementTypeGroup typeGroup)
                 {
-                    this.elementTypeNodeLookup.Add(typeGroup.Id, cube);
+                    this.elementTypeNodeLookup.Add(typeGroup.Id, node);
 
                     if (typeGroup.FilterOnly)
                     {
@@ -225,21 +225,21 @@ namespace ElvaVio.Reporting.DataAdapter
                 }
                 else
                 {
-                    if (cube.Value is ReportElement typeElement && typeElement.IsType)
+                    if (node.Value is ReportElement typeElement && typeElement.IsType)
                     {
-                        this.elementTypeNodeLookup.Add(typeElement.Id.ElementType.Id, cube);
+                        this.elementTypeNodeLookup.Add(typeElement.Id.ElementType.Id, node);
                     }
                 }
 
-                var elementIdentity = cube.Value.Id as ReportElementIdentity;
+                var elementIdentity = node.Value.Id as ReportElementIdentity;
 
                 if (elementIdentity == null)
                 {
                     // Calendar group nodes carry no element identity, so they are collected here
                     // and get no type bookkeeping.
-                    if (cube.Value is ReportElementCalendarGroup)
+                    if (node.Value is ReportElementCalendarGroup)
                     {
-                        this.calendarGroupNodes.Add(cube);
+                        this.calendarGroupNodes.Add(node);
                     }
 
                     continue;
@@ -300,9 +300,9 @@ namespace ElvaVio.Reporting.DataAdapter
                     }
                 }
 
-                if (!(cube.Value is ReportElement)) continue;
+                if (!(node.Value is ReportElement)) continue;
 
-                ReportElement element = (ReportElement)cube.Value;
+                ReportElement element = (ReportElement)node.Value;
 
                 // A default of a restricted type goes only to its restricted list and never into
                 // Defaults.
