@@ -60,10 +60,9 @@ public class GeneratedMockReportElementType : ReportElementType
     {
         get
         {
-            // The double cast through object lets the compile succeed whatever the declared type
-            // of Id. It throws InvalidCastException if this instance was built with an identity
+            // The cast throws InvalidCastException if this instance was built with an identity
             // that is not a MockReportElementTypeIdentity.
-            var identity = (MockReportElementTypeIdentity)(object)base.Id;
+            var identity = (MockReportElementTypeIdentity)base.Id;
             switch (identity.EntityType)
             {
                 case EntityType.Calendar:
