@@ -169,12 +169,10 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
                 throw new ArgumentNullException(nameof(dataInstance));
             }
 
-            ReportValueResult result = await ExecuteActionAsync(async d =>
+            return await ExecuteActionAsync(async d =>
             {
-                var res = await d.GetValuesAsync(dataInstance, reportValueRequest, calendarResult, cancellationToken).ConfigureAwait(false);
-                return res;
+                return await d.GetValuesAsync(dataInstance, reportValueRequest, calendarResult, cancellationToken).ConfigureAwait(false);
             }, true, true, false, false, operationToken).ConfigureAwait(false);
-            return result;
         }
 
         public async Task<SetValuesResult> SetValuesAsync(DataInstance dataInstance, SetValuesRequest request, CalendarResult calendarResult, CancellationToken cancellationToken)
@@ -183,13 +181,10 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
             Throw.IfNull(request, nameof(request));
 
 
-            SetValuesResult result = await ExecuteActionAsync(async d =>
+            return await ExecuteActionAsync(async d =>
             {
-                var res = await d.SetValuesAsync(dataInstance, request, calendarResult, cancellationToken).ConfigureAwait(false);
-                return res;
+                return await d.SetValuesAsync(dataInstance, request, calendarResult, cancellationToken).ConfigureAwait(false);
             },true).ConfigureAwait(false);
-
-            return result;
         }
 
         public ReportCoordinateResult GetWritableCoordinates(DataInstance dataInstance, ReportRequest reportRequest, 
@@ -219,8 +214,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
             {
                 throw new ArgumentNullException(nameof(dataInstance));
             }
-            var result = await GetElementsInternalAsync(dataInstance, getElementsOption, cancellationToken).ConfigureAwait(false);
-            return result;
+            return await GetElementsInternalAsync(dataInstance, getElementsOption, cancellationToken).ConfigureAwait(false);
         }
 
         private async Task<ReportElementResult> GetElementsInternalAsync(DataInstance dataInstance, GetElementsOption getElementsOption, CancellationToken cancellationToken)
@@ -247,8 +241,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
             // Calendar listeners are notified even when the result is null.
             var calendarResult = await ExecuteActionAsync(async d =>
             {
-                var res = await d.GetCalendarsAsync(dataInstance).ConfigureAwait(false);
-                return res;
+                return await d.GetCalendarsAsync(dataInstance).ConfigureAwait(false);
             }).ConfigureAwait(false);
 
             UpdateCalendarResult(dataInstance, calendarResult);
@@ -273,9 +266,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
 
         public async Task<InstanceProductFeatures> GetSupportedInstanceFeaturesAsync(DataInstance dataInstance)
         {
-            var productFeatures = await ExecuteActionAsync(d => d.GetSupportedInstanceFeaturesAsync(dataInstance), true, true).ConfigureAwait(false);
-
-            return productFeatures;
+            return await ExecuteActionAsync(d => d.GetSupportedInstanceFeaturesAsync(dataInstance), true, true).ConfigureAwait(false);
         }
 
         public IReportSettings GetAdapterReportSettings()
@@ -285,16 +276,13 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
 
         public async Task<ModelInformation> GetModelInformationAsync(Identity elementsVersionId, DataInstance dataInstance)
         {
-            var modelInformation = await ExecuteActionAsync(
+            return await ExecuteActionAsync(
                 async d =>
                 {
                     // This calls the field rather than d. The two are the same because
                     // SetActiveAdapter assigns the field just before the action runs.
-                    var res = await dataAdapter.GetModelInformationAsync(elementsVersionId, dataInstance).ConfigureAwait(false);
-                    return res;
+                    return await dataAdapter.GetModelInformationAsync(elementsVersionId, dataInstance).ConfigureAwait(false);
                 }, false, true).ConfigureAwait(false);
-
-            return modelInformation;
         }
 
         public async Task<bool> ValidateCredentialAsync()
@@ -309,10 +297,9 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
 
             // revalidateCredential asks the executer to check the credential again. If validation
             // is cancelled, false is returned.
-            bool result = await ExecuteActionAsync(d => d.ValidateCredentialAsync(), 
+            return await ExecuteActionAsync(d => d.ValidateCredentialAsync(), 
                 handleLoginExceptionsOnly: false, updateSessionTimeout: true, 
                 throwOnCancellation: false, revalidateCredential: true).ConfigureAwait(false);
-            return result;
         }
 
         public void InvalidateCredential()
