@@ -533,8 +533,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
 
             var calendar = GetCalendar(relativeIdentity.CalendarId);
             // The offset counts periods of the duration type from the one that contains the date.
-            var element = calendar.GetElement(durationType, date, relativeIdentity.Offset);
-            return element;
+            return calendar.GetElement(durationType, date, relativeIdentity.Offset);
         }
 
         /// <summary>

@@ -100,8 +100,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
 
         public async Task<ReportElementResult> GetElementsAsync(GetElementsOption getElementsOption, CancellationToken cancellationToken)
         {
-            var result = await GetElementsAsync(getElementsOption, false, cancellationToken).ConfigureAwait(false);
-            return result;
+            return await GetElementsAsync(getElementsOption, false, cancellationToken).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -157,8 +156,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
 
         public async Task<bool> CheckSessionAsync()
         {
-            var result = await DataProvider.ValidateCredentialAsync().ConfigureAwait(false);
-            return result;
+            return await DataProvider.ValidateCredentialAsync().ConfigureAwait(false);
         }
 
         public void TrackTelemetry(TelemetryData telemetryData)
@@ -168,8 +166,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
 
         public async Task<InstanceProductFeatures> GetSupportedInstanceFeaturesAsync()
         {
-            var result = await this.DataProvider.GetSupportedInstanceFeaturesAsync(this.DataInstance).ConfigureAwait(false);
-            return result;
+            return await this.DataProvider.GetSupportedInstanceFeaturesAsync(this.DataInstance).ConfigureAwait(false);
         }
         public IReportSettings GetReportSettings()
         {
@@ -178,8 +175,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
 
         public async Task<ReportValueResult> GetValuesAsync(ReportValueRequest request, DataAdapterOperationToken operationToken, CancellationToken cancellationToken)
         {
-            var result = await this.DataProvider.GetValuesAsync(this.DataInstance, request, operationToken, cancellationToken).ConfigureAwait(false);
-            return result;
+            return await this.DataProvider.GetValuesAsync(this.DataInstance, request, operationToken, cancellationToken).ConfigureAwait(false);
         }
 
         internal ReportCoordinateResult GetWritableCoordinates(ReportRequest request, DataAdapterOperationToken operationToken, CancellationToken cancellationToken)

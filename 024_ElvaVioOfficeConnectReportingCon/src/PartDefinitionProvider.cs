@@ -51,8 +51,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
 
         public async Task<IEnumerable<ReportPart>> GetPartsAsync(string bookName, Sheet sheet, IEnumerable<CoreCommon.CellAddress> cellAddresses)
         {
-            IEnumerable<ReportPart> result = await this.GetDefinitionAsync(bookName, sheet, cellAddresses, false, false).ConfigureAwait(false);
-            return result;
+            return await this.GetDefinitionAsync(bookName, sheet, cellAddresses, false, false).ConfigureAwait(false);
         }
 
         /// <summary>

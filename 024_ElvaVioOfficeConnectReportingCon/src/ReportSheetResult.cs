@@ -162,8 +162,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
         /// <inheritdoc />
         public bool HasError(int row)
         {
-            var rowResult = this.GetMessageList(row, 0) != null && this.GetMessageList(row, 0).Any(m => m.MessageType == ResultMessageType.Error);
-            return rowResult;
+            return this.GetMessageList(row, 0) != null && this.GetMessageList(row, 0).Any(m => m.MessageType == ResultMessageType.Error);
         }
 
         /// <inheritdoc />

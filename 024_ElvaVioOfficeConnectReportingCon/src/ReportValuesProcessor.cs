@@ -51,8 +51,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
             var valueRequest = ElvaVio.Common.Throw.IfNotOfType<ReportValueRequest>(request, nameof(request));
             // ConfigureAwait(false) means the continuation does not need to return to the caller's
             // context, for example the Office UI thread.
-            var result = await this.session.GetValuesAsync(valueRequest, operationToken, cancellationToken).ConfigureAwait(false);
-            return result;
+            return await this.session.GetValuesAsync(valueRequest, operationToken, cancellationToken).ConfigureAwait(false);
         }
 
         /// <inheritdoc/>

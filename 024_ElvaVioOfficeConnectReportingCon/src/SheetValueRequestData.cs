@@ -486,9 +486,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
                 // Post-request processing is needed in three cases: when no main request was set,
                 // when there is more than one request, or when the sheet has dynamic expansions
                 // with default types on rows or columns.
-                var result = this.MainRequestId == Guid.Empty || requestData.Count > 1 || (this.HasDynamicExpansions && (this.DefaultTypesOnRows.Any() || this.DefaultTypesOnColumns.Any()));
-
-                return result;
+                return this.MainRequestId == Guid.Empty || requestData.Count > 1 || (this.HasDynamicExpansions && (this.DefaultTypesOnRows.Any() || this.DefaultTypesOnColumns.Any()));
             }
         }
 
