@@ -31,13 +31,11 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
 
             // The request is identified by its correlation ID and sheet name. Its zero-result and
             // elements-version settings come from the sheet data.
-            var request = new ReportValueRequest(correlationId, requestData.Sheet.Name)
+            return new ReportValueRequest(correlationId, requestData.Sheet.Name)
             {
                 IncludeZeroResults = requestData.IncludeZeroResults,
                 ElementsVersion = requestData.ElementsVersion,
             };
-
-            return request;
         }
     }
 }
