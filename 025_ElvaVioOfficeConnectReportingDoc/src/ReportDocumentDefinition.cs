@@ -385,7 +385,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel
         /// </summary>
         private ReportDocumentDefinition DeepClone(bool includeGroups)
         {
-            ReportDocumentDefinition clone = new ReportDocumentDefinition
+            return new ReportDocumentDefinition
             {
                 ReportDate = ReportDate,
                 AreLocationsHidden = AreLocationsHidden,
@@ -403,8 +403,6 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel
                     e => new HashSet<ReportGroupSheetCorrelation>(e.Value.Select(v => v.DeepClone())))
                 : new Dictionary<GroupEntity, HashSet<ReportGroupSheetCorrelation>>()
             };
-
-            return clone;
         }
 
         private void WriteReportSettingsXml(XmlWriter writer)

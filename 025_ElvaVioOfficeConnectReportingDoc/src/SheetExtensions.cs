@@ -190,8 +190,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel
         {
             // The part location is rebuilt relative to this book and sheet; false is passed as the
             // second argument of CreateLocationAsync.
-            Location sheetLocation = await locationManager.CreateLocationAsync(LocationHelper.GetLocationInfo(bookName, sheet.Id, location.LocationInfo), false).ConfigureAwait(false);
-            return sheetLocation;
+            return await locationManager.CreateLocationAsync(LocationHelper.GetLocationInfo(bookName, sheet.Id, location.LocationInfo), false).ConfigureAwait(false);
         }
     }
 }
