@@ -118,8 +118,7 @@ namespace ElvaVio.Reporting.DataAdapter.Mock
         {
             // Runs the synchronous build on a pool thread so the caller is not blocked while the
             // tree is first generated.
-            ReportElementResult result = await Task.Run(() => this.GetReportElements(dataInstance, forceRefresh)).ConfigureAwait(false);
-            return result;
+            return await Task.Run(() => this.GetReportElements(dataInstance, forceRefresh)).ConfigureAwait(false);
         }
 
         protected override ReportElementResult GetReportElements(DataInstance dataInstance, bool forceRefresh)

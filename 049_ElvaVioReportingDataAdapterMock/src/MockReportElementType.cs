@@ -143,8 +143,7 @@ namespace ElvaVio.Reporting.DataAdapter.Mock
             {
                 var entityType = (this.Id as MockReportElementTypeIdentity)?.EntityType ?? EntityType.Unknown;
                 // All Dimension types share one anonymized name; other types show their real Name.
-                var name = (entityType == EntityType.Dimension) ? "Dimension" : this.Name;
-                return name;
+                return (entityType == EntityType.Dimension) ? "Dimension" : this.Name;
             }
         }
     }
