@@ -98,9 +98,9 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel
         /// </summary>
         private Dictionary<GroupEntity, HashSet<ReportGroupSheetCorrelation>> groups = new Dictionary<GroupEntity, HashSet<ReportGroupSheetCorrelation>>();
 
-        public int Version { get; set; } = 26;
+        public int Version { get; set; } = ReportDocumentVersion.LatestVersion;
 
-        public int Revision { get; set; } = 1;
+        public int Revision { get; set; } = ReportDocumentVersion.LatestRevision;
 
         public ReportInstanceInfo InstanceInfo { get; private set; }
 
