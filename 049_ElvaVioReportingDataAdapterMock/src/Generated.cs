@@ -625,7 +625,7 @@ namespace ElvaVio.Reporting.DataAdapter.Mock
             {
                 int month = firstMonth + i;
                 int year = startingYear;
-                if (month > 12)
+                if (month > standardYearPeriodCount)
                 {
                     month -= standardYearPeriodCount;
                     year += 1;
