@@ -47,8 +47,8 @@ public class GeneratedMockReportElementType : ReportElementType
             // Label ids 1 and 2 must stay in step with the cases in GetLabelDisplayName.
             return new[]
             {
-                new ReportElementLabelDefinition(1, 0, this.Id),
-                new ReportElementLabelDefinition(2, 0, this.Id)
+                new ReportElementLabelDefinition(BuiltInLabel.Name, 0, this.Id),
+                new ReportElementLabelDefinition(BuiltInLabel.Description, 0, this.Id)
             };
         }
     }
@@ -90,9 +90,9 @@ public class GeneratedMockReportElementType : ReportElementType
         // gives "Account Name" and id 2 gives "Account Description".
         switch (id)
         {
-            case 1:
+            case BuiltInLabel.Name:
                 return this.Name + " Name";
-            case 2:
+            case BuiltInLabel.Description:
                 return this.Name + " Description";
             // Any other id yields an empty string rather than an exception.
             default:

@@ -33,8 +33,8 @@ namespace ElvaVio.Reporting.DataAdapter.Mock
                 // Label ids 1 and 2 must match the cases in GetLabelDisplayName.
                 return new[]
                 {
-                    new ReportElementLabelDefinition(1, 1, Id),
-                    new ReportElementLabelDefinition(2, 1, Id)
+                    new ReportElementLabelDefinition(BuiltInLabel.Name, 1, Id),
+                    new ReportElementLabelDefinition(BuiltInLabel.Description, 1, Id)
                 };
             }
         }
@@ -43,9 +43,9 @@ namespace ElvaVio.Reporting.DataAdapter.Mock
         {
             switch (id)
             {
-                case 1:
+                case BuiltInLabel.Name:
                     return "Name";
-                case 2:
+                case BuiltInLabel.Description:
                     return "Description";
                 default:
                     // Unknown label ids give an empty string rather than throwing.

@@ -32,9 +32,9 @@ namespace ElvaVio.Reporting.DataAdapter.Mock
         {
             switch (labelId)
             {
-                case 1:
+                case BuiltInLabel.Name:
                     return this.Name;
-                case 2:
+                case BuiltInLabel.Description:
                     return this.Description;
                 default:
                     return string.Empty;
