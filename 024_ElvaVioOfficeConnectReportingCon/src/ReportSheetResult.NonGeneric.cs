@@ -264,11 +264,11 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
                 if (address.IsEmpty)
                 {
                     // This may be a message that refers to a location within a Taskpane sheet through its tag
-                    var letter = m.Tag as LocationTag;
-                    if (letter != null)
+                    var tag = m.Tag as LocationTag;
+                    if (tag != null)
                     {
-                        address = letter.Address;
-                        message = new ReportMessage(m.Message, m.MessageType, letter.SheetKey, letter.Address.Row, letter.Address.Column);
+                        address = tag.Address;
+                        message = new ReportMessage(m.Message, m.MessageType, tag.SheetKey, tag.Address.Row, tag.Address.Column);
                     }
                 }
 
