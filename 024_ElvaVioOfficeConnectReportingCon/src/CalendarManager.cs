@@ -285,7 +285,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
             // Get duration type used for offsets for this date, if applicable
             var offsetDurationType = GetDurationType(elementIdentity.ParentDurationTypeId);
 
-            var element2Ordinal = 0;
+            var relativeOffset = 0;
             ReportCalendarElement datePartElement = null;
             if (offsetDurationType != null)
             {
@@ -300,14 +300,14 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
                 // The stored offset is the distance between the element's own ordinal and the
                 // ordinal of the reference date: element 3 with the reference date in period 5 is
                 // stored as -2.
-                element2Ordinal = element.Ordinal - offset;
+                relativeOffset = element.Ordinal - offset;
             }
             else
             {
                 // Need to find a date part element that is within the same relative duration type as the original element.
                 var offset = calendar.GetElementOrdinal(element.DurationType, date);
-                element2Ordinal = element.Ordinal - offset;
-                datePartElement = calendar.GetElement(element.DurationType, date, element2Ordinal);
+                relativeOffset = element.Ordinal - offset;
+                datePartElement = calendar.GetElement(element.DurationType, date, relativeOffset);
                 if (datePartElement == null)
                 {
                     return null;
@@ -316,7 +316,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
 
             // Create a new identity offset from the original
             return new DatePartCalendarElementIdentity(
-                element2Ordinal,
+                relativeOffset,
                 true,
                 datePartElement.Id.ElementType,
                 calendar.Id,
