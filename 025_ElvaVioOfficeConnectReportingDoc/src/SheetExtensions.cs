@@ -173,8 +173,8 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel
 
                     foreach (Location suppressionLocation in part.Suppressions.SuppressionLocations)
                     {
-                        Location location1 = await CreateSheetLocationAsync(locationManager, bookName, sheet, suppressionLocation).ConfigureAwait(false);
-                        locations.Add(location1);
+                        Location suppressionSheetLocation = await CreateSheetLocationAsync(locationManager, bookName, sheet, suppressionLocation).ConfigureAwait(false);
+                        locations.Add(suppressionSheetLocation);
                     }
                 }
 
