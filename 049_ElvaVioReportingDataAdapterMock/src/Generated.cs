@@ -428,7 +428,7 @@ namespace ElvaVio.Reporting.DataAdapter.Mock
             var randomGen = this.settings.DataGenerator;
             // A single counter runs across all dimensions, so member identifiers never repeat
             // between dimensions. Dimension type identifiers start at 100000 instead.
-            int calSeed = 0;
+            int memberSeed = 0;
             for (int i = 0; i < settings.DimensionCount; ++i)
             {
                 GeneratedMockReportElementType eltType = new GeneratedMockReportElementType(new MockReportElementTypeIdentity(EntityType.Dimension, dimSeed), 
@@ -437,12 +437,12 @@ namespace ElvaVio.Reporting.DataAdapter.Mock
                 var dimNode = rootNode.AppendChild(dimension);
                 for (int j = 0; j < settings.DimensionMemberCount; ++j)
                 {
-                    var elt = new Dimension(new MockReportElementIdentity(calSeed++, eltType), randomGen.NextString(settings.DimensionLength), false);
+                    var elt = new Dimension(new MockReportElementIdentity(memberSeed++, eltType), randomGen.NextString(settings.DimensionLength), false);
                     var eltNode = dimNode.AppendChild(elt);
 
                     // Depth starts at 0 here, so members themselves count as level 0 and children
                     // are added up to MaxChildLevels below them.
-                    AddChildren(eltNode, this.settings, 0, eltType, ref calSeed);
+                    AddChildren(eltNode, this.settings, 0, eltType, ref memberSeed);
                 }
                 ++dimSeed;
             }
