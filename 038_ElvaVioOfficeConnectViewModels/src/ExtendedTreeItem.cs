@@ -26,15 +26,13 @@ namespace ElvaVio.OfficeConnect.ViewModels
         protected ExtendedTreeItem(string name, int id, ExtendedTreeItem<TValue, TItemType> parent, TValue value)
           : this(name, id, value)
         {
-            ExtendedTreeItem<TValue, TItemType> extendedTreeItem = this;
-            ExtendedTreeItem<TValue, TItemType> extendedTreeItem1 = parent;
             // The null check runs after the chained constructor, so Name, Id and Value are already
             // set when a null parent throws; the exception names the parent parameter.
-            if((object)parent == null)
+            if(parent == null)
             {
                 throw new ArgumentNullException(nameof(parent));
             }
-            extendedTreeItem.Parent = extendedTreeItem1;
+            this.Parent = parent;
             // ParentId is copied once here and will not follow later changes to Parent or the
             // parent's Id.
             this.ParentId = parent.Id;
