@@ -287,7 +287,7 @@ namespace ElvaVio.OfficeConnect.Windows.Wpf
 
         public async Task<string> GetActiveElementTagNameAsync()
         {
-            string tagName = await Dispatcher.Invoke(async () =>
+            return await Dispatcher.Invoke(async () =>
             {
                 if(Source == null)
                 {
@@ -296,10 +296,8 @@ namespace ElvaVio.OfficeConnect.Windows.Wpf
 
                 // The tag name is returned as a JSON-encoded string, still wrapped in quotes, for
                 // example "\"INPUT\"".
-                var result = await ExecuteScriptAsync(GetDocumentActiveTagNameJs).ConfigureAwait(false);
-                return result;
+                return await ExecuteScriptAsync(GetDocumentActiveTagNameJs).ConfigureAwait(false);
             }).ConfigureAwait(false);
-            return tagName;
         }
 
         /// <summary>
