@@ -37,8 +37,7 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
 				return false;
 			}
 			(bool _, IEnumerable<ITreeItem> items) tuple = FindReplaceCommandUtilitites.CastFindParameter(parameter);
-			IEnumerable<ITreeItem> item = tuple.items;
-			return FindReplaceCommandUtilitites.DoAllHaveElementIdentity(item);
+			return FindReplaceCommandUtilitites.DoAllHaveElementIdentity(tuple.items);
 		}
 
 		protected override void ExecuteInternal(object parameter)
@@ -48,18 +47,18 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
 				return;
 			}
 			(bool findInBook, IEnumerable<ITreeItem> items) tuple = FindReplaceCommandUtilitites.CastFindParameter(parameter);
-			bool item = tuple.findInBook;
-			IEnumerable<ITreeItem> item2 = tuple.items;
-			FindReplaceScope findReplaceScope = FindReplaceCommandUtilitites.GetFindReplaceScope(item);
-			IEnumerable<ReportElementIdentity> elementIdentities = FindReplaceCommandUtilitites.GetElementIdentities(item2);
+			bool findInBook = tuple.findInBook;
+			IEnumerable<ITreeItem> items = tuple.items;
+			FindReplaceScope findReplaceScope = FindReplaceCommandUtilitites.GetFindReplaceScope(findInBook);
+			IEnumerable<ReportElementIdentity> elementIdentities = FindReplaceCommandUtilitites.GetElementIdentities(items);
 			TimingEventSource.Log.EventStarted(EventType.FindAll, string.Empty);
-			IEnumerable<Location> enumerable = findReplaceService.FindAll(findReplaceScope, elementIdentities);
+			IEnumerable<Location> locations = findReplaceService.FindAll(findReplaceScope, elementIdentities);
 			// The action receives the locations before the empty check, so it also runs with an
 			// empty result.
-			base.Action(enumerable);
+			base.Action(locations);
 			TimingEventSource.Log.EventCompleted(EventType.FindAll, string.Empty);
 			// Any() may enumerate the result a second time if FindAll returns a lazy sequence.
-			if (!enumerable.Any())
+			if (!locations.Any())
 			{
 				dialogClient.ShowMessage(Strings.FindReplaceElementNotFound);
 			}

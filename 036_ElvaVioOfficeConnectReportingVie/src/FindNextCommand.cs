@@ -37,8 +37,7 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
 				return false;
 			}
 			(bool _, IEnumerable<ITreeItem> items) tuple = FindReplaceCommandUtilitites.CastFindParameter(parameter);
-			IEnumerable<ITreeItem> item = tuple.items;
-			return FindReplaceCommandUtilitites.DoAllHaveElementIdentity(item);
+			return FindReplaceCommandUtilitites.DoAllHaveElementIdentity(tuple.items);
 		}
 
 		protected override void ExecuteInternal(object parameter)
@@ -48,10 +47,10 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
 				return;
 			}
 			(bool findInBook, IEnumerable<ITreeItem> items) tuple = FindReplaceCommandUtilitites.CastFindParameter(parameter);
-			bool item = tuple.findInBook;
-			IEnumerable<ITreeItem> item2 = tuple.items;
-			FindReplaceScope findReplaceScope = FindReplaceCommandUtilitites.GetFindReplaceScope(item);
-			IEnumerable<ReportElementIdentity> elementIdentities = FindReplaceCommandUtilitites.GetElementIdentities(item2);
+			bool findInBook = tuple.findInBook;
+			IEnumerable<ITreeItem> items = tuple.items;
+			FindReplaceScope findReplaceScope = FindReplaceCommandUtilitites.GetFindReplaceScope(findInBook);
+			IEnumerable<ReportElementIdentity> elementIdentities = FindReplaceCommandUtilitites.GetElementIdentities(items);
 			TimingEventSource.Log.EventStarted(EventType.FindNext, string.Empty);
 			// A null location means nothing further was found, and the user is told instead of the
 			// selection moving.
