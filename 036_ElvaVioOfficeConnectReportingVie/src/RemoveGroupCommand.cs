@@ -25,11 +25,11 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
 		/// </summary>
 		protected override bool CanExecuteInternal(object parameter)
 		{
-			if (!(parameter is IEnumerable<ManageGroupsViewModelItem> enumerable))
+			if (!(parameter is IEnumerable<ManageGroupsViewModelItem> items))
 			{
 				return false;
 			}
-			if (enumerable.IsNullOrEmpty())
+			if (items.IsNullOrEmpty())
 			{
 				return false;
 			}
@@ -45,11 +45,11 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
 		/// </summary>
 		protected override void ExecuteInternal(object parameter)
 		{
-			if (!(parameter is IEnumerable<ManageGroupsViewModelItem> enumerable))
+			if (!(parameter is IEnumerable<ManageGroupsViewModelItem> items))
 			{
 				return;
 			}
-			if (enumerable.IsNullOrEmpty())
+			if (items.IsNullOrEmpty())
 			{
 				return;
 			}
@@ -58,7 +58,7 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
 				return;
 			}
 			// Only items the view model accepts are removed; if none are, nothing happens.
-			IEnumerable<ManageGroupsViewModelItem> removableItems = viewModel.GetRemovableItems(enumerable);
+			IEnumerable<ManageGroupsViewModelItem> removableItems = viewModel.GetRemovableItems(items);
 			if (!removableItems.IsNullOrEmpty())
 			{
 				viewModel.RemoveItems(removableItems);
