@@ -72,14 +72,12 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
 
       private ReplaceResult AttemptRemoval(IEnumerable<ReportElementIdentity> existingIdentities)
       {
-         var replaceResult = this.findReplaceService.Remove(existingIdentities);
-         return replaceResult;
+         return this.findReplaceService.Remove(existingIdentities);
       }
 
       private ReplaceResult AttemptReplacement(IEnumerable<ReportElementIdentity> existingIdentities, IEnumerable<ReportElementIdentity> newIdentities)
       {
-         var replaceResult = this.findReplaceService.Replace(existingIdentities, newIdentities);
-         return replaceResult;
+         return this.findReplaceService.Replace(existingIdentities, newIdentities);
       }
 
       /// <summary>
