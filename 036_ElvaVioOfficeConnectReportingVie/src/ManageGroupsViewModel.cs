@@ -185,22 +185,21 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
             // Selected group ids are taken before Items is cleared, because reloading creates new
             // item instances. Selection is restored by group id, not by reference. OfType also
             // drops null entries.
-            var groupId = (this.SelectedItems?.OfType<ManageGroupsViewModelItem>().Select(i => i.ReportGroupInfo.Group.Id) ?? Array.Empty<Guid>());
-            var hashSet = new HashSet<Guid>(groupId);
-            var list = new List<ManageGroupsViewModelItem>();
+            var selectedGroupIds = new HashSet<Guid>(this.SelectedItems?.OfType<ManageGroupsViewModelItem>().Select(i => i.ReportGroupInfo.Group.Id) ?? Array.Empty<Guid>());
+            var itemsToSelect = new List<ManageGroupsViewModelItem>();
             this.Items.Clear();
             // Sorted by sheet position, then by the group's first location within that sheet.
             foreach (var i in this.CreateItems(this.Document, worksheetClients).OrderBy(i => i.SheetIndex).ThenBy(i => i.FirstLocation))
             {
                 this.Items.Add(i);
-                if (hashSet.Contains(i.ReportGroupInfo.Group.Id))
+                if (selectedGroupIds.Contains(i.ReportGroupInfo.Group.Id))
                 {
-                    list.Add(i);
+                    itemsToSelect.Add(i);
                 }
             }
             // Always a new list, even an empty one, so bindings are told the selection changed
             // after every load.
-            this.SelectedItems = list;
+            this.SelectedItems = itemsToSelect;
         }
 
         /// <summary>
@@ -239,9 +238,9 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
         /// keeps track of sheet protection values provided in the dictionary across multiple calls.
         /// </remarks>
         /// <param name="item">The list item to check for usability.</param>
-        /// <param name="dictionary">The dictionary of sheet protection flags.</param>
+        /// <param name="protectedSheets">The dictionary of sheet protection flags.</param>
         /// <returns>Returns true if the list item is usable, otherwise false.</returns>
-        private bool IsRemovableItem(ManageGroupsViewModelItem item, Dictionary<Guid, bool> dictionary)
+        private bool IsRemovableItem(ManageGroupsViewModelItem item, Dictionary<Guid, bool> protectedSheets)
         {
             if (!item.ReportGroupInfo.HasReportGroup)
             {
@@ -255,13 +254,13 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
             }
             // Each sheet's IsProtected is read at most once per cache. With 5 items on 2 sheets,
             // the worksheet client is queried twice.
-            if (dictionary.TryGetValue(item.ReportGroupInfo.Sheet.Id, out bool isProtected))
+            if (protectedSheets.TryGetValue(item.ReportGroupInfo.Sheet.Id, out bool isProtected))
             {
                 return !isProtected;
             }
             var worksheetClient = this.workbookClient.GetWorksheetClient(item.ReportGroupInfo.Sheet.Id);
             bool isSheetProtected = worksheetClient.IsProtected;
-            dictionary[item.ReportGroupInfo.Sheet.Id] = isSheetProtected;
+            protectedSheets[item.ReportGroupInfo.Sheet.Id] = isSheetProtected;
             return !isSheetProtected;
         }
 
