@@ -244,7 +244,7 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
                     : new TreeItem(elementText, element, treeId);
             }
 
-            ((ViewItem<object>)elementItem).Description = element?.Description;
+            elementItem.Description = element?.Description;
             elementItem.AllowOnlySingleSelection = type.PreventMultiplePerCoordinate;
             elementItem.IsExpanded = false;
             // The checked state comes from the element set, not from the tracked adds and removes.
