@@ -68,10 +68,9 @@ namespace Jalvono.MAX.Crossfire.Data
         {
             // The null check comes before the assignment, so this constructor never leaves Folio
             // null.
-            var tmp1 = data;
             if (data == null) { throw new ArgumentNullException(nameof(data)); }
 
-            this.Folio = tmp1;
+            this.Folio = data;
         }
 
         /// <summary>

@@ -1020,15 +1020,14 @@ namespace Jalvono.MAX.Crossfire.Managers.DataProviders
         var document = new Aspose.Words.Document();
         var builder = new DocumentBuilder(document);
 
-        var iDw = wordExporter;
         // SpacesToDecrement is replaced whenever it is null or holds entries, so every conversion
         // starts from an empty map.
-        if (iDw.SpacesToDecrement == null || iDw.SpacesToDecrement.Count > 0)
+        if (wordExporter.SpacesToDecrement == null || wordExporter.SpacesToDecrement.Count > 0)
         {
-          iDw.SpacesToDecrement = new Dictionary<double, double>();
+          wordExporter.SpacesToDecrement = new Dictionary<double, double>();
         }
 
-        var table = iDw.GetDocumentPart(range.Worksheet, range, document, builder);
+        var table = wordExporter.GetDocumentPart(range.Worksheet, range, document, builder);
         builder.CurrentSection.Body.AppendChild(table);
         // A new Aspose.Words Document starts with one empty paragraph. It is removed so that the
         // exported file holds only the table.
