@@ -321,8 +321,7 @@ namespace Jalvono.MAX.Crossfire.Data
         {
             // Returns the first section with a matching RecId, or null when none matches. A null
             // sequence throws ArgumentNullException.
-            var foundSection = sections.FirstOrDefault(y => y.RecId == sectionId);
-            return foundSection;
+            return sections.FirstOrDefault(y => y.RecId == sectionId);
         }
         #endregion
     }

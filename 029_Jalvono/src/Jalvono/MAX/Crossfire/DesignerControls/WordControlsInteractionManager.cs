@@ -932,9 +932,7 @@ namespace Jalvono.MAX.Crossfire.DesignerControls
             using (new CursorHelper(Cursors.WaitCursor))
             {
                 // Empty section name and id mean that no section filter is added.
-                FilterParameterPackage filterPackage = CreatePredefinedFilterPackage(filterType, string.Empty, 
-                                                                                     string.Empty);
-                return filterPackage;
+                return CreatePredefinedFilterPackage(filterType, string.Empty, string.Empty);
             }
         }
 

@@ -1165,8 +1165,7 @@ namespace Jalvono.MAX.Crossfire.Managers
 
             if (worksheetNames == null)
             {
-                var dictionaryUnfilered = orderedSheetNames.ToDictionary(x => x, x => x);
-                return dictionaryUnfilered;
+                return orderedSheetNames.ToDictionary(x => x, x => x);
             }
 
             var intersect = worksheetNames.Intersect(orderedSheetNames);
