@@ -1546,17 +1546,17 @@ namespace Jalvono.MAX.Crossfire.Managers.DataProviders
       newDetailTable = new DetailTable();
       newDetailTable.MyNuggetFolioCache = oldDetailTable.MyNuggetFolioCache;
 
-      var badNFCs = false;
-      var xrid = new Dictionary<string, int>();
-      var xcid = new Dictionary<string, int>();
+      var placed = false;
+      var newRowIndexById = new Dictionary<string, int>();
+      var newColIndexById = new Dictionary<string, int>();
       foreach (var keyVal in newRowIds)
       {
-        xrid[keyVal.Value] = keyVal.Key;
+        newRowIndexById[keyVal.Value] = keyVal.Key;
       }
 
       foreach (var keyVal in newColIds)
       {
-        xcid[keyVal.Value] = keyVal.Key;
+        newColIndexById[keyVal.Value] = keyVal.Key;
       }
 
       var rowsFound = new List<string>();
@@ -1568,56 +1568,54 @@ namespace Jalvono.MAX.Crossfire.Managers.DataProviders
 
         foreach (var dnfc in oldDetailTable.AllNFCs)
         {
-          badNFCs = false;
+          placed = false;
           // A row tag sits at column 0 or below, a column tag at row 0 or below, and a cell has
           // both indexes positive. The block-level tag at 0,0 is skipped.
           if (dnfc.Row > 0 && dnfc.Column <= 0)
           {
-            if (!string.IsNullOrEmpty(dnfc.ExcelLinkId) && xrid.ContainsKey(dnfc.ExcelLinkId))
+            if (!string.IsNullOrEmpty(dnfc.ExcelLinkId) && newRowIndexById.ContainsKey(dnfc.ExcelLinkId))
             {
               // the row was found in this table, so mark it so.
               rowsFound.Add(dnfc.ExcelLinkId);
 
               // Now update the location of it.
-              dnfc.UpdateLocation(xrid[dnfc.ExcelLinkId], dnfc.Column, moduleId);
+              dnfc.UpdateLocation(newRowIndexById[dnfc.ExcelLinkId], dnfc.Column, moduleId);
               newDetailTable.SetNuggetFolioCache(dnfc.Row, dnfc.Column, dnfc);
-              // Despite its name, badNFCs is true when the tag was matched and placed in the new
-              // table.
-              badNFCs = true;
+              placed = true;
             }
 
             // else the row wasn't found, so it was removed from excel
           }
           else if (dnfc.Column > 0 && dnfc.Row <= 0)
           {
-            if (!string.IsNullOrEmpty(dnfc.ExcelLinkId) && xcid.ContainsKey(dnfc.ExcelLinkId))
+            if (!string.IsNullOrEmpty(dnfc.ExcelLinkId) && newColIndexById.ContainsKey(dnfc.ExcelLinkId))
             {
               // the row was found in this table, so mark it so.
               colsfound.Add(dnfc.ExcelLinkId);
 
               // Now update the location of it.
-              dnfc.UpdateLocation(dnfc.Row, xcid[dnfc.ExcelLinkId], moduleId);
+              dnfc.UpdateLocation(dnfc.Row, newColIndexById[dnfc.ExcelLinkId], moduleId);
               newDetailTable.SetNuggetFolioCache(dnfc.Row, dnfc.Column, dnfc);
-              badNFCs = true;
+              placed = true;
             }
 
             // else the col wasn't found, so it was removed from excel
           }
           else if (dnfc.Column > 0 && dnfc.Row > 0)
           {
-            string klist;
+            string oldColId;
             // A cell tag has no id of its own. Its old row and column ids are found first, then
             // mapped to their new positions.
-            if (oldRowIds.TryGetValue(dnfc.Row, out var rlist))
+            if (oldRowIds.TryGetValue(dnfc.Row, out var oldRowId))
             {
-              if (oldColIds.TryGetValue(dnfc.Column, out klist))
+              if (oldColIds.TryGetValue(dnfc.Column, out oldColId))
               {
-                if (xrid.ContainsKey(rlist) && xcid.ContainsKey(klist))
+                if (newRowIndexById.ContainsKey(oldRowId) && newColIndexById.ContainsKey(oldColId))
                 {
                   // Now update the location of it.
-                  dnfc.UpdateLocation(xrid[rlist], xcid[klist], moduleId);
+                  dnfc.UpdateLocation(newRowIndexById[oldRowId], newColIndexById[oldColId], moduleId);
                   newDetailTable.SetNuggetFolioCache(dnfc.Row, dnfc.Column, dnfc);
-                  badNFCs = true;
+                  placed = true;
                 }
 
                 // else the row or col was removed from excel
@@ -1631,7 +1629,7 @@ namespace Jalvono.MAX.Crossfire.Managers.DataProviders
 
           // Unmatched query tags become orphaned items so the user can still see them. Other
           // unmatched tags are dropped.
-          if (!badNFCs)
+          if (!placed)
           {
             if (dnfc.IsQueryNFC())
             {
