@@ -172,7 +172,7 @@ namespace Briterel.Crossfire.WordDesigner
                     else if (ControlsInteractionManager<WordControlsInteractionManager, TabbedPaneHostControl>.TheMgr.MyDragDrop.Data is GridItem[])
                     {
                         var dataObjects = ControlsInteractionManager<WordControlsInteractionManager, TabbedPaneHostControl>.TheMgr.MyDragDrop.Data as GridItem[];
-                        NuggetFolioCache cache1 = null;
+                        NuggetFolioCache cache = null;
                         // Only the first grid item whose value is a cache factory is used. Later
                         // items are skipped.
                         foreach (var item in dataObjects)
@@ -180,15 +180,15 @@ namespace Briterel.Crossfire.WordDesigner
                             if (item.Value != null && item.Value is INuggetFolioCacheFactory)
                             {
                                 var cacheFactory = item.Value as INuggetFolioCacheFactory;
-                                cache1 = cacheFactory.GetNuggetFolioCache(KeyTypeKey.Empty.CategoryKey, null, LocationHelper.GetLocation(LocationManager.Instance, null, Guid.Empty, CellAddress.Empty));
+                                cache = cacheFactory.GetNuggetFolioCache(KeyTypeKey.Empty.CategoryKey, null, LocationHelper.GetLocation(LocationManager.Instance, null, Guid.Empty, CellAddress.Empty));
                                 break;
                             }
                         }
 
                         // If no item produced a cache, the result stays null.
-                        if (cache1 != null)
+                        if (cache != null)
                         {
-                            dragCaches = new[] { cache1 };
+                            dragCaches = new[] { cache };
                         }
                     }
                     else

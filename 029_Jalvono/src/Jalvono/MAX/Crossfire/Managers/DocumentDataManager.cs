@@ -810,8 +810,8 @@ namespace Jalvono.MAX.Crossfire.Managers
         /// </summary>
         private static DesignDisplayBase BuildDesignModeResult(SpreadsheetCellData columnData, SpreadsheetCellData rowData, SpreadsheetCellData cellData, bool isDesignModeOn)
         {
-            var cada = GetCellAddressFromSpreadsheetCellDatas(rowData, columnData, cellData);
-            DesignDisplayBase dmr = new DesignDisplayBase(cada);
+            var cellAddress = GetCellAddressFromSpreadsheetCellDatas(rowData, columnData, cellData);
+            DesignDisplayBase dmr = new DesignDisplayBase(cellAddress);
 
             if (columnData == null && rowData == null && cellData == null)
             {
@@ -820,7 +820,7 @@ namespace Jalvono.MAX.Crossfire.Managers
 
             // The row or column is never positive for an Empty address, so missing addresses are
             // rejected here.
-            if (cada.Row <= 0 || cada.Column <= 0)
+            if (cellAddress.Row <= 0 || cellAddress.Column <= 0)
             {
                 return null;
             }
