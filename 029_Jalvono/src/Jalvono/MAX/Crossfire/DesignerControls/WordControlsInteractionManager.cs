@@ -614,7 +614,7 @@ namespace Jalvono.MAX.Crossfire.DesignerControls
             WordDocumentData document = DocumentDataManager.TheMgr.GetWordDocumentData(documentContainerId);
             LinkManagementProvider linkManagementProvider = new LinkManagementProvider(documentContainerId);
             // Holds exactly one link, so the manager opens focused on the current selection.
-            List<LinkedFolioInfo> null_id = new List<LinkedFolioInfo>();
+            List<LinkedFolioInfo> linksToShow = new List<LinkedFolioInfo>();
             LinkedFolioInfo linkInfoToUpdate;
             // The blockId is parsed as a Guid here, so an id in another form throws
             // FormatException.
@@ -624,9 +624,9 @@ namespace Jalvono.MAX.Crossfire.DesignerControls
                 return;
             }
 
-            null_id.Add(linkInfoToUpdate);
+            linksToShow.Add(linkInfoToUpdate);
 
-            designTemplate.ShowLinkManager(CrossfireLinkingPath.RightMouseClick.ToString(), linkManagementProvider.TransformLinkInfoToLinkDisplay(new List<LinkedFolioInfo>(null_id)), noteTagger);
+            designTemplate.ShowLinkManager(CrossfireLinkingPath.RightMouseClick.ToString(), linkManagementProvider.TransformLinkInfoToLinkDisplay(new List<LinkedFolioInfo>(linksToShow)), noteTagger);
         }
 
         public void UpdateLinkedItemForCurrentSelection(DocumentContainerIdentity documentContainerId, INoteTagger noteTagger)

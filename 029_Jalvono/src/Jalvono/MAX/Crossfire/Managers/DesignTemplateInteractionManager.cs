@@ -43,11 +43,11 @@ namespace Jalvono.MAX.Crossfire.Managers
         /// <summary>
         /// Sets the default design template.
         /// </summary>
-        /// <param name="itemp">design template</param>
-        public void SetDefaultDesignTemplateTempCodeOnly(IDesignTemplate itemp)
+        /// <param name="designTemplate">design template</param>
+        public void SetDefaultDesignTemplateTempCodeOnly(IDesignTemplate designTemplate)
         {
             // Replaces any template set earlier; nothing here checks for null.
-            this.defaultDesignTemplate = itemp;
+            this.defaultDesignTemplate = designTemplate;
         }
 
         /// <summary>

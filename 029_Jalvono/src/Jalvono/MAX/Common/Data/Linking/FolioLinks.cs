@@ -186,8 +186,8 @@ namespace Jalvono.MAX.Common.Data.Linking
                 this.DeleteLink(blockId.ToString(), curGuid);
                 // The password is carried over from the link that already owns the header, or set
                 // to empty if there is none.
-                string bogusPassword = (found != null) ? found.MyPassword : string.Empty;
-                this.AddLink(header, source, dest, bogusPassword);
+                string password = (found != null) ? found.MyPassword : string.Empty;
+                this.AddLink(header, source, dest, password);
             }
         }
 
