@@ -270,9 +270,9 @@ namespace Jalvono.MAX.Common.Utilities
 
         private static string GetName(string _key)
         {
-            var tmp = ConfigurationManager.AppSettings.Get(_key);
-            if (!String.IsNullOrEmpty(tmp))
-                return tmp;
+            var setting = ConfigurationManager.AppSettings.Get(_key);
+            if (!String.IsNullOrEmpty(setting))
+                return setting;
             else
                 return EventLogSource;
         }
@@ -303,9 +303,9 @@ namespace Jalvono.MAX.Common.Utilities
 
         private static String GetAssemblyName(string _key)
         {
-            var tmp = ConfigurationManager.AppSettings.Get(_key);
+            var setting = ConfigurationManager.AppSettings.Get(_key);
             // GetExecutingAssembly is the assembly holding this class, not the host application.
-            var name = string.IsNullOrEmpty(tmp) ? Assembly.GetExecutingAssembly().GetName().Name : tmp;
+            var name = string.IsNullOrEmpty(setting) ? Assembly.GetExecutingAssembly().GetName().Name : setting;
 
             return name;
         }
@@ -315,7 +315,7 @@ namespace Jalvono.MAX.Common.Utilities
         /// 5 seconds, so items queued during a write are picked up by the next timeout at the
         /// latest.
         /// </summary>
-        public static void LoggingThreadCallback(Object tmp)
+        public static void LoggingThreadCallback(Object state)
         {
             while (true)
             {
