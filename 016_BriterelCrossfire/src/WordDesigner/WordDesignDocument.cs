@@ -559,7 +559,7 @@ namespace Briterel.Crossfire.WordDesigner
 
         public string GetActiveSheetName()
         {
-            //bugfix 43639.  Don't return the document name if the thread has been closed by user.
+            //Don't return the document name if the thread has been closed by user.
             if (theDocument == null || theDocument.Application == null || theDocument.Application.Documents == null || theDocument.Application.Documents.Count == 0)
                 return null;
             else
@@ -609,7 +609,7 @@ namespace Briterel.Crossfire.WordDesigner
                 Microsoft.Office.Interop.Word.Range selectionRange = theDocument.Application.Selection.Range;
                 parentMarkup = GetParentMarkupLink(selectionRange);
 
-                // Feature 36502: [Forms 2.8 Document Encryption Performance] Check to see if cursor is at the end of markup, if yes, then use previous markup as parent markup.
+                // Check to see if cursor is at the end of markup, if yes, then use previous markup as parent markup.
                 // Backend has double checks to make sure that only parent markup (DetailBlock) can contain Application Notes, 
                 // so we don't have to worry about the cursor being between the end of Markup A and the beginning of text area for Application Notes.
                 if (IsCursorAtEndOfMarkup())
@@ -629,7 +629,6 @@ namespace Briterel.Crossfire.WordDesigner
                 // current section.
                 bool doSetBlockKey = true;
 
-                // see bugs 36036 and 30006
                 if (theDocument.Application.Selection.Type != WdSelectionType.wdSelectionIP)
                 {
                     doSetBlockKey = false;
@@ -750,7 +749,7 @@ namespace Briterel.Crossfire.WordDesigner
                         tmpTable.AddHiddenTopRow(ref firstTable);
                     }
 
-                    //added to fix issue in DeferHistory where the first create table would not show up in the navigator
+                    //without this, in DeferHistory the first create table would not show up in the navigator
                     //since this code is not being fired in other instances of the parent table, doing it now in Word 2007+
                     //will only be for this particular code path which happens to be this lower DeferHistory code
                     DetailBlockKey tableBlockId = CreateMarkupLink(parentTableRange, false);
@@ -758,7 +757,7 @@ namespace Briterel.Crossfire.WordDesigner
                     // updates the blockId return links information
                     blockKey.DetailBlockId = tableBlockId.DetailBlockId;
 
-                    //bugfix 30157 - create a child table metadata object.
+                    //create a child table metadata object.
                     //also do this in the tableUpdatedSelectionChanged
                     DetailTable dTable = new DetailTable();
                     dTable.Id = new Guid(blockKey.DetailBlockId);
@@ -1015,7 +1014,7 @@ namespace Briterel.Crossfire.WordDesigner
                 }
                 excelLinkPublish.Selection = theDocument.Application.Selection;
 
-                // Fixed bug 30473,31308. Retrieve the Markuplink parent of current range where cursor is set at the end of a markup,
+                // Retrieve the Markuplink parent of current range where cursor is set at the end of a markup,
                 // so it can help us to adjust the range of parent markup after the table is inserted.
                 WordMarkupLink selectRangeParentMarkup = null;
                 // This is recorded before insertion, so that markup can be extended afterwards to
@@ -1053,7 +1052,6 @@ namespace Briterel.Crossfire.WordDesigner
                     }
 
 
-                    // Fix for 40250
                     excelLinkPublish.NewTable.Select();
                     excelLinkPublish.NewTable.AutoFitBehavior(WdAutoFitBehavior.wdAutoFitWindow);
                 }
@@ -1096,7 +1094,6 @@ namespace Briterel.Crossfire.WordDesigner
             bool result = false;
             errorInfo = null;
             ExcelLinkWordPublish excelLinkPublish = null;
-            // bug 34304
             bool origTrackRevisions = false;
             bool wasProtected = IsProtected();
             bool origShowHidden = theDocument.Bookmarks.ShowHidden;
@@ -1111,7 +1108,6 @@ namespace Briterel.Crossfire.WordDesigner
                 // When there is no old table, nothing is changed and the method returns false.
                 if (oldDetailTable != null)
                 {
-                    // bug 34304
                     if (wasProtected)
                     {
                         Unprotect();
@@ -1189,7 +1185,6 @@ namespace Briterel.Crossfire.WordDesigner
 
                         if (result)
                         {
-                            // bug fix - 35109
                             MyNoteblockInfo.DetailLevelBlocks[newDetailTable.BlockId] = newDetailTable;
                         }
                     
@@ -1210,7 +1205,7 @@ namespace Briterel.Crossfire.WordDesigner
 
                     if (excelLinkPublish.ErrorMessage != string.Empty)
                     {
-                        // bug 33740,33094 - the selection was messed up at this point,
+                        // the selection was messed up at this point,
                         // we need to throw an exception for messaging without this exception the Refresh for loop would continue,
                         // and for update excel links we would post the doc to the server.
                         throw new System.Exception(excelLinkPublish.ErrorMessage);
@@ -1241,7 +1236,6 @@ namespace Briterel.Crossfire.WordDesigner
                     ReApplyContentControl(contentControlBookmark, contentControlTag, contentControlTitle, contentControlLockContents, wasProtected);
                 }
                 
-                // bug 34304
                 if (origTrackRevisions)
                 {
                     DocumentTrackChanges = origTrackRevisions;
@@ -1251,8 +1245,8 @@ namespace Briterel.Crossfire.WordDesigner
                 if (!origShowHidden)
                     theDocument.Bookmarks.ShowHidden = false;
 
-                // bug 34304 - re-apply protection if doc was protect prior to refresh link.
-                // Protect the document after table insert to avoid displaying the borders, due to Bug 34387
+                // re-apply protection if doc was protect prior to refresh link.
+                // Protect the document after table insert to avoid displaying the borders.
                 if (wasProtected && !IsProtected())
                     Protect();
             }
