@@ -9,7 +9,7 @@ using MaxCrossfireData = Jalvono.MAX.Crossfire.Data;
 using MaxCommonResources = Jalvono.MAX.Common.Resources;
 using MaxCommonData = Jalvono.MAX.Common.Data;
 using MaxCommonDataModel = Jalvono.MAX.Common.DataModel;
-using MaxCrossfireManagersDataProvidersLinkManagement = Jalvono.MAX.Crossfire.Managers.DataProviders.LinkManagementProvider;
+using LinkManagementProvider = Jalvono.MAX.Crossfire.Managers.DataProviders.LinkManagementProvider;
 
 namespace Jalvono.MAX.Crossfire.DesignerControls.ExcelLinking
 {
@@ -20,8 +20,8 @@ namespace Jalvono.MAX.Crossfire.DesignerControls.ExcelLinking
     {
         public MaxCommonData.LibraryObjectHeader MyHeader;
         public List<string> MyWorkSheets;
-        public Dictionary<string, List<MaxCrossfireManagersDataProvidersLinkManagement.ExcelRangeInfo>> MyRangeInfos =
-            new Dictionary<string, List<MaxCrossfireManagersDataProvidersLinkManagement.ExcelRangeInfo>>();
+        public Dictionary<string, List<LinkManagementProvider.ExcelRangeInfo>> MyRangeInfos =
+            new Dictionary<string, List<LinkManagementProvider.ExcelRangeInfo>>();
         public string MyPassword = string.Empty;
     }
     /// <summary>
@@ -41,7 +41,7 @@ namespace Jalvono.MAX.Crossfire.DesignerControls.ExcelLinking
         //make sure this isn't 'none'
         public NodeType MyType = NodeType.None;
         public List<CrossfireLinkTreeItem> MyChildren = new List<CrossfireLinkTreeItem>();
-        public MaxCrossfireManagersDataProvidersLinkManagement.ExcelRangeInfo MyRangeInfo;
+        public LinkManagementProvider.ExcelRangeInfo MyRangeInfo;
         public MaxCommonData.LibraryObjectHeader MyHeader;
         //Only valid at the root level.
         public string MyPassword = string.Empty;
@@ -52,10 +52,10 @@ namespace Jalvono.MAX.Crossfire.DesignerControls.ExcelLinking
     /// </summary>
     public class LinkCreatorPresenter : ILinkCreatorPresenter
     {
-        readonly MaxCrossfireManagersDataProvidersLinkManagement provider;
+        readonly LinkManagementProvider provider;
         public IUCCrossfireLinksView PanelView { get; set; }
         readonly List<CrossfireLinkSourceInfo> sourceInfos = new List<CrossfireLinkSourceInfo>();
-        public LinkCreatorPresenter(MaxCrossfireManagersDataProvidersLinkManagement provider)
+        public LinkCreatorPresenter(LinkManagementProvider provider)
         {
             this.provider = provider;
         }
@@ -72,7 +72,7 @@ namespace Jalvono.MAX.Crossfire.DesignerControls.ExcelLinking
                 // sources.
                 header.ObjectRelativeLocation = MaxCrossfireData.ShareCollection.PathToUnc(header.ObjectRelativeLocation);
             }
-            Dictionary<string, List<MaxCrossfireManagersDataProvidersLinkManagement.ExcelRangeInfo>> rangeInfos;
+            Dictionary<string, List<LinkManagementProvider.ExcelRangeInfo>> rangeInfos;
             List<string> workSheets;
             string password;
             if (!provider.TryGetLinkableRangeNamesBySheet(header, out rangeInfos, out workSheets, out password, out errorMessage))
@@ -110,7 +110,7 @@ namespace Jalvono.MAX.Crossfire.DesignerControls.ExcelLinking
         CrossfireLinkTreeItem BuildCrossfireLinkTree(
             MaxCommonData.LibraryObjectHeader header,
             List<string> workSheets, 
-            Dictionary<string, List<MaxCrossfireManagersDataProvidersLinkManagement.ExcelRangeInfo>> rangeInfos,
+            Dictionary<string, List<LinkManagementProvider.ExcelRangeInfo>> rangeInfos,
             string password)
         {
             CrossfireLinkTreeItem rootItem = new CrossfireLinkTreeItem()
@@ -123,7 +123,7 @@ namespace Jalvono.MAX.Crossfire.DesignerControls.ExcelLinking
             };
             foreach(var workSheet in workSheets)
             {
-                List<MaxCrossfireManagersDataProvidersLinkManagement.ExcelRangeInfo> rangeInfo;
+                List<LinkManagementProvider.ExcelRangeInfo> rangeInfo;
                 // Both group nodes are always created for a sheet that has ranges, even if one of
                 // them stays empty.
                 if (rangeInfos.TryGetValue(workSheet, out rangeInfo))
@@ -194,7 +194,7 @@ namespace Jalvono.MAX.Crossfire.DesignerControls.ExcelLinking
         /// </summary>
         public bool ApplyRangeName(
             MaxCommonData.LibraryObjectHeader header,
-            MaxCrossfireManagersDataProvidersLinkManagement.ExcelRangeInfo rangeInfo, 
+            LinkManagementProvider.ExcelRangeInfo rangeInfo, 
             bool dragDrop,
             MaxCommonDataModel.CrossfireLinkingDragDropPath path, 
             string password,
@@ -245,7 +245,7 @@ namespace Jalvono.MAX.Crossfire.DesignerControls.ExcelLinking
         /// table range meets a detail table, when a detail table cell is already linked, when an
         /// empty cell is linked outside a table, or when the selection touches markup.
         /// </summary>
-        bool CanApplyToCurrentSelection(MaxCrossfireManagersDataProvidersLinkManagement.ExcelRangeInfo rangeInfo)
+        bool CanApplyToCurrentSelection(LinkManagementProvider.ExcelRangeInfo rangeInfo)
         {
             // Disable link creation from the Design Template when selection is on a block
             var selectedBlock = WordControlsInteractionManager.GetCurrentlySelectedDetailBlock(provider.CurrentNoteBlock);
