@@ -979,8 +979,7 @@ namespace Briterel.Crossfire.WordDesigner
 
         public bool CrossfireLinkInsideTable(System.Guid blockId)
         {
-            Microsoft.Office.Interop.Word.Table tmpTable = GetWordTableFromChild(ConvertGuidToBookmarkId(blockId));
-            return tmpTable != null;
+            return GetWordTableFromChild(ConvertGuidToBookmarkId(blockId)) != null;
         }
 
         public void HighlightDestinationParagraph(System.Guid blockId)

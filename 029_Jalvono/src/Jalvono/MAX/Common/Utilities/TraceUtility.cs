@@ -305,9 +305,7 @@ namespace Jalvono.MAX.Common.Utilities
         {
             var setting = ConfigurationManager.AppSettings.Get(_key);
             // GetExecutingAssembly is the assembly holding this class, not the host application.
-            var name = string.IsNullOrEmpty(setting) ? Assembly.GetExecutingAssembly().GetName().Name : setting;
-
-            return name;
+            return string.IsNullOrEmpty(setting) ? Assembly.GetExecutingAssembly().GetName().Name : setting;
         }
 
         /// <summary>

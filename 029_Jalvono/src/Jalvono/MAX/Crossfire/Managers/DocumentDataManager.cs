@@ -1021,9 +1021,7 @@ namespace Jalvono.MAX.Crossfire.Managers
 
             // Filtering and sorting read the shared list, not the filter that was just built.
             var filteredUnsortedExplorerItems = GetFilteredUnsortedExplorerItems(filterPackage);
-            var returnValue = OrganizeExplorerItems(comparerSheet, comparerNoteBlock, filteredUnsortedExplorerItems);
-
-            return returnValue;
+            return OrganizeExplorerItems(comparerSheet, comparerNoteBlock, filteredUnsortedExplorerItems);
         }
 
         private TaggingListFilter GetTaggingListFilter(ElvaVio.OfficeConnect.Reporting.Clients.DocumentContainerIdentity documentContainerId, FilterParameterPackage filterPackage)
@@ -1169,9 +1167,7 @@ namespace Jalvono.MAX.Crossfire.Managers
             }
 
             var intersect = worksheetNames.Intersect(orderedSheetNames);
-            var dictionary = intersect.ToDictionary(x => x, x => x);
-
-            return dictionary;
+            return intersect.ToDictionary(x => x, x => x);
         }
 
         private List<IExplorerItem> BuildSortedLeafCollection(IEnumerable<IExplorerItem> explorerItems, ExplorerItem sg, IComparer<IExplorerItem> comparer, IComparer<IExplorerItem> noteblockComparer, List<ExplorerType> searchForTypes, string label)

@@ -18,9 +18,7 @@ namespace Jalvono.MAX.Crossfire.Presenters.ReviewersGuide.Comparers
                 return true;
             
             // Throws when x has no RegionKey; matching rests entirely on IRegionKey's own Equals.
-            var equals = x.RegionKey.Equals(y.RegionKey);
-
-            return equals;
+            return x.RegionKey.Equals(y.RegionKey);
         }
 
         public int GetHashCode(IExplorerItem obj)
