@@ -497,8 +497,8 @@ namespace ElvaVio.Planning.ExcelAddIn {
             }
 
             using (var form = new SplitAddEditForm(DialogMode.Add)) {
-                var math = form.ShowDialog(ApplicationMessageBox.DefaultOwner);
-                if (math == DialogResult.OK) {
+                var result = form.ShowDialog(ApplicationMessageBox.DefaultOwner);
+                if (result == DialogResult.OK) {
                     activeSheet.SplitController.AddSplitToSelectedRow(form.SplitName);
                 }
             }
@@ -530,8 +530,8 @@ namespace ElvaVio.Planning.ExcelAddIn {
 
             using (var form = new SplitAddEditForm(DialogMode.Rename)) {
                 form.SplitName = activeSheet.SelectedRow.name;
-                var math = form.ShowDialog(ApplicationMessageBox.DefaultOwner);
-                if (math == DialogResult.OK) {
+                var result = form.ShowDialog(ApplicationMessageBox.DefaultOwner);
+                if (result == DialogResult.OK) {
                     activeSheet.SplitController.RenameSplitAtSelectedRow(form.SplitName);
                 }
             }
