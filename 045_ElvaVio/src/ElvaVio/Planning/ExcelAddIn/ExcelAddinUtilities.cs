@@ -997,11 +997,11 @@ namespace ElvaVio.Planning.ExcelAddIn
 
         public static bool isApplicationInEditMode(Application app)
         {
-            object mothingness = System.Type.Missing;
+            object missing = System.Type.Missing;
             CommandBarControl theControl;
             // A disabled control with ID 18 on the worksheet menu bar is taken to mean cell edit
             // mode.
-            theControl = app.CommandBars["Worksheet Menu Bar"].FindControl(1, 18, mothingness, mothingness, true);
+            theControl = app.CommandBars["Worksheet Menu Bar"].FindControl(1, 18, missing, missing, true);
 
             if (theControl != null)
             {
