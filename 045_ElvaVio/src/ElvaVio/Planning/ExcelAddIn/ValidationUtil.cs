@@ -106,17 +106,17 @@ namespace ElvaVio.Planning.ExcelAddIn
             int max_columns = sheet.Columns.Count;
             // GetHashCode can be negative, hence Math.Abs; one is added since Excel columns start at 1.
             int hashedColumn = Math.Abs(key.GetHashCode()%max_columns) + 1;
-            Excel.Range c1 = null;
-            Excel.Range c2 = null;
+            Excel.Range column = null;
+            Excel.Range firstCell = null;
             int restarted = 0;
             while (true)
             {
-                c1 = sheet.Columns[hashedColumn];
-                c2 = c1.Cells[1, 1];
-                string cell2Value = c2.Value == null ? null : c2.Value.ToString();
+                column = sheet.Columns[hashedColumn];
+                firstCell = column.Cells[1, 1];
+                string firstCellValue = firstCell.Value == null ? null : firstCell.Value.ToString();
                 // A column is taken when its first cell is empty or already holds this key, so the
                 // same list always lands on its own column.
-                if (string.IsNullOrEmpty(cell2Value) || cell2Value == key || restarted > 2)
+                if (string.IsNullOrEmpty(firstCellValue) || firstCellValue == key || restarted > 2)
                 {
                     break;
                 }
