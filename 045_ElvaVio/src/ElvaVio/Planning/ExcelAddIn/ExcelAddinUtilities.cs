@@ -227,17 +227,17 @@ namespace ElvaVio.Planning.ExcelAddIn
                                    // if statement handles single level grouping
                                    if (g.first != g.last)
                                    {
-                                       Range r1 = (Range)sheet.Rows[g.first.xlRow];
-                                       Range r2 = (Range)sheet.Rows[g.last.xlRow];
-                                       Range r3 = sheet.get_Range(r1, r2);
-                                       r3.Group();
+                                       Range firstRow = (Range)sheet.Rows[g.first.xlRow];
+                                       Range lastRow = (Range)sheet.Rows[g.last.xlRow];
+                                       Range groupRows = sheet.get_Range(firstRow, lastRow);
+                                       groupRows.Group();
                                    }
                                    else
                                    {
                                        if (!g.first.head)
                                        {
-                                           Range r1 = (Range)sheet.Rows[g.first.xlRow];
-                                           r1.Group();
+                                           Range firstRow = (Range)sheet.Rows[g.first.xlRow];
+                                           firstRow.Group();
                                        }
                                    }
                                });
