@@ -345,7 +345,7 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets.AccountSplit
                 return;
             }
 
-            var temp = this.AdaptiveAPI.DeleteRow(
+            var response = this.AdaptiveAPI.DeleteRow(
                 this.SelectedSheet.VersionId, 
                 this.ConnectionInfoProvider, 
                 this.SelectedSheet.SerialId,
@@ -365,7 +365,7 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets.AccountSplit
                 return;
             }
 
-            if (temp == null || !temp.success)
+            if (response == null || !response.success)
             {
                 return;
             }
@@ -373,7 +373,7 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets.AccountSplit
             // Timeslots are read before the node is removed, while the split row still holds its
             // data.
             var splitRow = row;
-            var slots = this.SelectedSheet.GetTimeslots(splitRow, temp.Results.cells, false);
+            var slots = this.SelectedSheet.GetTimeslots(splitRow, response.Results.cells, false);
 
             // A split that was added and not yet committed is simply dropped from the change list.
             // For a committed split, its pending changes are removed and a delete change is
@@ -420,7 +420,7 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets.AccountSplit
                 this.SelectedSheet.ApplyRowFormatting(splitRow.parent.xlRow);
             }
 
-            this.SelectedSheet.PopulateRow(splitRow.parent, temp.Results.cells, Change.ChangeType.deleteSplit);
+            this.SelectedSheet.PopulateRow(splitRow.parent, response.Results.cells, Change.ChangeType.deleteSplit);
             rowSplitHelper.UpdateRow(splitRow.parent.xlRow);
 
             this.SelectedSheet.GroupAccounts();
@@ -436,7 +436,7 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets.AccountSplit
                 var change = new Change(Change.ChangeType.deleteSplit);
                 // Uses the first command of the response, so an empty command list would throw
                 // here.
-                this.SelectedSheet.AddChange(temp.Results.command[0].args.id,
+                this.SelectedSheet.AddChange(response.Results.command[0].args.id,
                     new RowInfo(levelId, accountId, splitRow.acctId, null, splitRow.name, true),
                     change);
                 // After the last split is removed, the parent's restored values are also recorded
