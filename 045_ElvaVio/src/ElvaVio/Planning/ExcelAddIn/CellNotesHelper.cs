@@ -124,8 +124,8 @@ namespace ElvaVio.Planning.ExcelAddIn
         {
             try
             {
-                Worksheet part = Target.Worksheet as Worksheet;
-                Range dataRange = ExcelAddinUtilities.GetAdaptiveDataRange(part);
+                Worksheet worksheet = Target.Worksheet as Worksheet;
+                Range dataRange = ExcelAddinUtilities.GetAdaptiveDataRange(worksheet);
                 Range intersect = Globals.ThisAddIn.Application.Intersect(dataRange, Target);
                 bool overrideForTotals = false;
                 if (sheet == null)
