@@ -124,7 +124,7 @@ namespace ElvaVio.Planning.ExcelAddIn
         {
             try
             {
-                Worksheet worksheet = Target.Worksheet as Worksheet;
+                Worksheet worksheet = Target.Worksheet;
                 Range dataRange = ExcelAddinUtilities.GetAdaptiveDataRange(worksheet);
                 Range intersect = Globals.ThisAddIn.Application.Intersect(dataRange, Target);
                 bool overrideForTotals = false;
