@@ -422,8 +422,7 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets
                 throw new ArgumentNullException("tree");
             }
 
-            AccountTreeNode head = new AccountTreeNode(tree, name);
-            return head;
+            return new AccountTreeNode(tree, name);
         }
         public void restoreCanEditAttribute()
         {
