@@ -517,8 +517,7 @@ namespace ElvaVio.Planning.ExcelAddIn {
         }
 
         private global::ElvaVio.Planning.Client.Period GetComparisonPeriod() {
-            var period = this.ClientTimeHelper.GetPeriodByEncodedKey(this.ViewState?.ViewStateInfo.Time.Calendar.VersionComparisonInfo?.RootTime);
-            return period;
+            return this.ClientTimeHelper.GetPeriodByEncodedKey(this.ViewState?.ViewStateInfo.Time.Calendar.VersionComparisonInfo?.RootTime);
         }
 
         private void ViewStateOnPropertyChanged(object sender, PropertyChangedEventArgs propertyChangedEventArgs) {
