@@ -660,9 +660,7 @@ namespace ElvaVio.Planning.ExcelAddIn
                 writer.WriteLine(CdataEndTag);
             }
 
-            CustomXMLPart xmlPart = LoadCustomXmlPartFromFile(addIn, tempFilePath);
-
-            return xmlPart;
+            return LoadCustomXmlPartFromFile(addIn, tempFilePath);
         }
 
         public static void serializeGrid(ThisAddIn m_addIn, SheetBean grid, Worksheet sheet, String levelId)
