@@ -1059,7 +1059,7 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets
                                 PlanningCell excelCell = header.IsHiddenColumn
                                     ? null
                                     : this.ActiveSheet.GetPlanningCell(
-                                        new CellAddress((int)node.xlRow, index));
+                                        new CellAddress(node.xlRow, index));
 
                                 if (c.Value.IsBlank)
                                 {
