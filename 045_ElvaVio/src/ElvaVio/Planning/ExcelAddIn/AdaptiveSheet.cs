@@ -1048,7 +1048,7 @@ namespace ElvaVio.Planning.ExcelAddIn
 
             if (grid.dimsAndDrivers.TryGetValue(cell.Coordinate.Column, out ColumnItem dimension) && (dimension is Dimension))
             {
-                string dimValueIndexStr = (string)cell.Value.StringValue;
+                string dimValueIndexStr = cell.Value.StringValue;
                 // An empty index means the cell covers more than one dimension value, so the
                 // shared placeholder text is returned.
                 if (string.IsNullOrEmpty(dimValueIndexStr))
