@@ -671,7 +671,7 @@ namespace ElvaVio.Planning.ExcelAddIn
             if (row == null) { return null; }
 
             int column = GetExcelColumnIndex(coordinate.ColumnId);
-            if (column == -1) { return null; }
+            if (column == InvalidColumnIndex) { return null; }
 
             return this.m_Sheet.Cells[row, column] as Excel.Range;
         }
@@ -1789,7 +1789,7 @@ namespace ElvaVio.Planning.ExcelAddIn
         private void SetColumnLock(string columnId, AccountTreeNode accountTreeNode, bool isLocked)
         {
             int xlColumn = grid.GetExcelColumnIndex(new ColumnId(columnId), FirstColumn);
-            if (xlColumn == -1)
+            if (xlColumn == InvalidColumnIndex)
             {
                 return;
             }
@@ -1815,11 +1815,11 @@ namespace ElvaVio.Planning.ExcelAddIn
             int xlColumn = grid.GetExcelColumnIndex(new ColumnId(firstTimespanColumnId), FirstColumn);
             // An unknown timespan column falls back to the first timespan, input or checkbox
             // column; if that is not found either, nothing is locked.
-            if (xlColumn == -1)
+            if (xlColumn == InvalidColumnIndex)
             {
                 string firstColumnId = GetFirstTimeSpanColumnId();
                 xlColumn = grid.GetExcelColumnIndex(new ColumnId(firstColumnId), FirstColumn);
-                if (xlColumn == -1) { return; }
+                if (xlColumn == InvalidColumnIndex) { return; }
             }
 
             var canSplit = grid.sheetColumns.Values.OfType<InputGrid>().FirstOrDefault()?.CanSplit ?? false;
