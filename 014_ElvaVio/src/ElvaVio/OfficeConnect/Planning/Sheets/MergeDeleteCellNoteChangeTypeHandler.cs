@@ -64,7 +64,7 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets
 
             mergeItem.Row = row;
             int colIndex = adaptiveSheet.GetExcelColumnIndex(change.ColumnId);
-            if (colIndex != -1)
+            if (colIndex != BaseSheet.InvalidColumnIndex)
             {
                 mergeItem.Column = adaptiveSheet.GetGridCellHeader(colIndex);
             }

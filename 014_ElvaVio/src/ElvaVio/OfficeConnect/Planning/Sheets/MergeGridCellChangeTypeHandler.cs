@@ -70,7 +70,7 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets
             mergeItem.NewValue = change.IsFormula ? Strings.FormulaCellChangeText : change.value;
 
             int colIndex = adaptiveSheet.GetExcelColumnIndex(change.ColumnId);
-            if (colIndex != -1)
+            if (colIndex != BaseSheet.InvalidColumnIndex)
             {
                 // Here the header is looked up by column id, where the note handlers use the
                 // column index.

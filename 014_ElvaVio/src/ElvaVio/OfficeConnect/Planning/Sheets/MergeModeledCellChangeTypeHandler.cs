@@ -114,7 +114,7 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets
                 // produced per changed cell.
                 var columnId = new ColumnId(cellChange.Key);
                 int index = this.adaptiveSheet.GetExcelColumnIndex(columnId);
-                if (index != -1)
+                if (index != BaseSheet.InvalidColumnIndex)
                 {
                     mergeItem.Column = this.adaptiveSheet.GetGridCellHeader(columnId);
                 }
