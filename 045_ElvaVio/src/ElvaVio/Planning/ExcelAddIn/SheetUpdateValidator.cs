@@ -306,7 +306,7 @@ namespace ElvaVio.Planning.ExcelAddIn
                         string[] split = columnAndRowIds.Split(':'); // [0] is the row ID and [1] is the column ID
                         int? excelRowNumber = this.sheet.GetExcelRowNumber(split[0]);
                         int excelColIndex = this.sheet.GetExcelColumnIndex(split[1]);
-                        if (excelRowNumber.HasValue && excelColIndex != -1)
+                        if (excelRowNumber.HasValue && excelColIndex != BaseSheet.InvalidColumnIndex)
                         {
                             CellAddress address = new CellAddress(excelRowNumber.Value, excelColIndex);
                             requiredDimensionMessages.TryAdd(address, new DocumentMessage(Strings.RequiredColumnErrorMessage, ResultMessageType.Error, this.excelSheetName, excelRowNumber.Value, excelColIndex));
