@@ -454,7 +454,7 @@ namespace ElvaVio.OfficeConnect.Planning.Sheets
                                     splitable = colItem.CanSplit;
                                 }
 
-                                int index = 0; // default to first visible column  (i.e. a1)
+                                int index = 0;
                                 // A cell whose column id is unknown has no header and is skipped.
                                 if (!this.ActiveSheet.SheetModel.sheetColumnsById.TryGetValue(c.Coordinate.Column, out index))
                                 {
