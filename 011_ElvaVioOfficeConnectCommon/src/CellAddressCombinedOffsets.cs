@@ -40,7 +40,7 @@ public class CellAddressCombinedOffsets
 
 	public CellAddress Apply(CellAddress address)
 	{
-		int num = 0;
+		int rowShift = 0;
 		if (address.Row > 0)
 		{
 			// An offset applies to indices after its target, and also to the target when its flag
@@ -50,34 +50,34 @@ public class CellAddressCombinedOffsets
 			{
 				if (rowOffset.Value.Item2 && address.Row >= rowOffset.Key)
 				{
-					num += rowOffset.Value.Item1;
+					rowShift += rowOffset.Value.Item1;
 				}
 				else if (address.Row > rowOffset.Key)
 				{
-					num += rowOffset.Value.Item1;
+					rowShift += rowOffset.Value.Item1;
 				}
 			}
 		}
-		int num2 = 0;
+		int columnShift = 0;
 		if (address.Column > 0)
 		{
 			foreach (KeyValuePair<int, (int, bool)> columnOffset in columnOffsets)
 			{
 				if (columnOffset.Value.Item2 && address.Column >= columnOffset.Key)
 				{
-					num2 += columnOffset.Value.Item1;
+					columnShift += columnOffset.Value.Item1;
 				}
 				else if (address.Column > columnOffset.Key)
 				{
-					num2 += columnOffset.Value.Item1;
+					columnShift += columnOffset.Value.Item1;
 				}
 			}
 		}
-		if (num == 0 && num2 == 0)
+		if (rowShift == 0 && columnShift == 0)
 		{
 			return address;
 		}
 		// Offset throws if the summed shift takes a row or column below 0.
-		return address.Offset(num, num2);
+		return address.Offset(rowShift, columnShift);
 	}
 }
