@@ -28,8 +28,8 @@ public struct CellAddress : IEquatable<CellAddress>, IComparable<CellAddress>, I
 	/// </summary>
 	private static readonly Comparer<CellAddress> columnFirstComparer = Comparer<CellAddress>.Create(delegate(CellAddress x, CellAddress y)
 	{
-		int num = x.Column.CompareTo(y.Column);
-		return (num == 0) ? x.Row.CompareTo(y.Row) : num;
+		int comparison = x.Column.CompareTo(y.Column);
+		return (comparison == 0) ? x.Row.CompareTo(y.Row) : comparison;
 	});
 	
     public int Row { get; set; }
@@ -142,20 +142,20 @@ public struct CellAddress : IEquatable<CellAddress>, IComparable<CellAddress>, I
 			}
 			return 1;
 		}
-		int num = Row.CompareTo(other.Row);
-		if (num == 0)
+		int comparison = Row.CompareTo(other.Row);
+		if (comparison == 0)
 		{
 			return Column.CompareTo(other.Column);
 		}
-		return num;
+		return comparison;
 	}
 
 	public int CompareToColumnFirst(CellAddress other)
 	{
-		int num = Column.CompareTo(other.Column);
-		if (num != 0)
+		int comparison = Column.CompareTo(other.Column);
+		if (comparison != 0)
 		{
-			return num;
+			return comparison;
 		}
 		return Row.CompareTo(other.Row);
 	}
