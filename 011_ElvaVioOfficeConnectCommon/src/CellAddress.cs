@@ -163,13 +163,12 @@ public struct CellAddress : IEquatable<CellAddress>, IComparable<CellAddress>, I
 	public int CompareTo(object obj)
 	{
 		// Throws for null or any argument that is not a CellAddress, because the cast unboxes.
-		CellAddress other = (CellAddress)obj;
-		return CompareTo(other);
+		return CompareTo((CellAddress)obj);
 	}
 
 	public XElement ToXml()
 	{
-		return new XElement("cellAddress", new XAttribute("row", (object)Row), new XAttribute("column", (object)Column));
+		return new XElement("cellAddress", new XAttribute("row", Row), new XAttribute("column", Column));
 	}
 
 	public static CellAddress FromXml(XElement element)
