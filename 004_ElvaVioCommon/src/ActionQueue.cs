@@ -72,8 +72,7 @@ namespace ElvaVio.Common
                 // Works before Start; after Stop this replaces the completed collection, and
                 // actions still queued in the old one are dropped.
                 var jobs = GetOrCreateJobs();
-                bool enqueued = jobs.TryAdd(action);
-                return enqueued;
+                return jobs.TryAdd(action);
             }
 
             throw new ArgumentNullException(nameof(action));

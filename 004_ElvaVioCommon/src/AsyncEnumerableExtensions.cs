@@ -12,8 +12,7 @@ namespace ElvaVio.Common
         /// </summary>
         public static async Task<List<T>> ToListAsync<T>(this IAsyncEnumerable<T> source)
         {
-            var result = await source.ToListAsync(CancellationToken.None).ConfigureAwait(false);
-            return result;
+            return await source.ToListAsync(CancellationToken.None).ConfigureAwait(false);
         }
 
         public static async Task<List<T>> ToListAsync<T>(this IAsyncEnumerable<T> source, CancellationToken cancellationToken)
@@ -65,8 +64,7 @@ namespace ElvaVio.Common
         /// </summary>
         public static async Task<bool> AnyAsync<T>(this IAsyncEnumerable<T> source)
         {
-            var result = await source.AnyAsync(_ => true).ConfigureAwait(false);
-            return result;
+            return await source.AnyAsync(_ => true).ConfigureAwait(false);
         }
     }
 }

@@ -137,8 +137,7 @@ public class HierarchicalSet<T> : IEnumerable<T>
 			return Enumerable.Empty<T>();
 
 		// This is the internal set itself, so it reflects later changes to the item's children.
-		IEnumerable<T> immutableChildren = children.Children;
-		return immutableChildren;
+		return children.Children;
 	}
 
 	public IEnumerable<T> GetDescendants(T item)

@@ -46,8 +46,7 @@ namespace ElvaVio.OfficeConnect.DocumentModel
 
             if (this.xmlDataStoreClients.TryGetValue(id, out var dataOperations))
             {
-                var result = await dataOperations.GetContentAsync().ConfigureAwait(false);
-                return result;
+                return await dataOperations.GetContentAsync().ConfigureAwait(false);
             }
             // A sheet with no registered client yields null instead of throwing.
             return null;
