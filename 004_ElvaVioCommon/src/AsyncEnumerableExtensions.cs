@@ -39,10 +39,10 @@ namespace ElvaVio.Common
             {
                 while (await enumerator.MoveNextAsync())
                 {
-                    var tmp = enumerator.Current;
+                    var current = enumerator.Current;
                     // Stops at the first match; the finally block still disposes the enumerator on
                     // that early return.
-                    if (predicate(tmp))
+                    if (predicate(current))
                     {
                         return true;
                     }

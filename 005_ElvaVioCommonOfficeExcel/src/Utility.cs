@@ -107,9 +107,9 @@ namespace ElvaVio.Common.Office.Excel
 
             if (val.Length >= extra)
             {
-                var tmp = formatParams.ToArray();
-                tmp[indexOfParamToBeTruncated] = val.Substring(0, val.Length - extra);
-                return String.Format(CultureInfo.CurrentCulture, format, tmp);
+                var truncatedParams = formatParams.ToArray();
+                truncatedParams[indexOfParamToBeTruncated] = val.Substring(0, val.Length - extra);
+                return String.Format(CultureInfo.CurrentCulture, format, truncatedParams);
             }
             else
             {
