@@ -220,7 +220,7 @@ namespace ElvaVio.OfficeConnect.Locations.Spreadsheet
                 var found = cellReference == null ? null : await this.FindAsync(cellReference, locationCache as LocationCache).ConfigureAwait(false);
                 if (cellReference == null || found != null)
                 {
-                    result.Add(LocationFactory.Create((ILocationInfo)found ?? locationInfo));
+                    result.Add(LocationFactory.Create(found ?? locationInfo));
                 }
                 else if (create)
                 {
