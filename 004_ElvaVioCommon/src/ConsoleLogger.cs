@@ -45,8 +45,7 @@ namespace ElvaVio.Common
             // Format the log message
             string formattedMessage = formatter(state, exception);
 
-            var logLevelString = LogLevelExtensions.ToLogLevelString(logLevel.ToLogLevel());
-            var formattedLogLevel = logLevelString;
+            var formattedLogLevel = LogLevelExtensions.ToLogLevelString(logLevel.ToLogLevel());
             // The category named "Default" is left out; any other gets a leading space, e.g.
             // "[...] [Info] Orders: text".
             var formattedCategoryName = categoryName == "Default" ? string.Empty : " " + categoryName;
