@@ -237,8 +237,8 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
             try {
                 // A false return means nothing was inserted, so no parts are created and the
                 // method reports no change.
-                bool canance = worksheetClientInfo.WorksheetClient.InsertRowsOrColumns(lastLocation.LocationInfo, items.Count, true);
-                if (!canance) {
+                bool inserted = worksheetClientInfo.WorksheetClient.InsertRowsOrColumns(lastLocation.LocationInfo, items.Count, true);
+                if (!inserted) {
                     return false;
                 }            
             }
