@@ -76,8 +76,8 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
 			}
 
 			var workbookSheet = worksheetClient.GetSheetId();
-			var dreamSheet = document.GetSheet(workbookSheet);
-			var reportDefinition = dreamSheet?.GetDefinition<ReportSheetDefinition>();
+			var sheet = document.GetSheet(workbookSheet);
+			var reportDefinition = sheet?.GetDefinition<ReportSheetDefinition>();
 			if (reportDefinition == null)
 			{
 				throw new InvalidOperationException("The given document didn't contain a sheet for the given worksheet client.");
