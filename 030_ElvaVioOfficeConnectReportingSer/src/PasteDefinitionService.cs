@@ -116,18 +116,18 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
 
                 // The mapping is lazy, so Any, CopyOverExistingData and ApplyData each enumerate
                 // it afresh.
-                IEnumerable<(CellAddress, CellAddress)> result2 = GetMapping(sourceAddresses.Keys, destinationAddresses);
+                IEnumerable<(CellAddress, CellAddress)> mapping = GetMapping(sourceAddresses.Keys, destinationAddresses);
 
                 TimingEventSource.Log.SubEventCompleted(EventType.Paste, EventType.PopulateReportPartContent, string.Empty);
 
                 // An empty mapping, or the user declining the overwrite or hierarchy prompts, ends
                 // the paste with nothing applied.
-                if (!result2.Any() || !this.CopyOverExistingData(this.workbookClient, document, this.documentManager, result2.Select(r => r.Item2)))
+                if (!mapping.Any() || !this.CopyOverExistingData(this.workbookClient, document, this.documentManager, mapping.Select(r => r.Item2)))
                 {
                     return;
                 }
 
-                this.ApplyPasteContent(document, sourceAddresses, result2);
+                this.ApplyPasteContent(document, sourceAddresses, mapping);
             }
             finally
             {
