@@ -192,14 +192,14 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
 
             TimingEventSource.Log.SubEventStarted(EventType.ReportGroupApply, EventType.ReportRendering,
                 this.DataToApply.DisplayName);
-            ActionResult result1 = applyGroupReportAction.Execute();
+            ActionResult actionResult = applyGroupReportAction.Execute();
             TimingEventSource.Log.SubEventCompleted(EventType.ReportGroupApply, EventType.ReportRendering,
                 this.DataToApply.DisplayName);
             TimingEventSource.Log.SubEventStarted(EventType.ReportGroupApply, EventType.GridSurface,
                 this.DataToApply.DisplayName);
             // The description is written only when the action ends normally. The timing events
             // below are logged in either case.
-            if (result1.EndState == ActionEndState.Completed)
+            if (actionResult.EndState == ActionEndState.Completed)
             {
                 this.DisplayContentToGridSurface(
                     this.documentManager.GetOrCreateReportingDocument(
@@ -217,7 +217,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
             TimingEventSource.Log.EventCompleted(EventType.ReportGroupApply, dataToApply.DisplayName);
 
             // The result is true only for Success, even if the end state was normal.
-            return result1 == ActionResult.Success;
+            return actionResult == ActionResult.Success;
         }
 
         /// <summary>
