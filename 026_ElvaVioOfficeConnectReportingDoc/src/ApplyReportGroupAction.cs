@@ -143,7 +143,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
                 {
                     var criteria =
                         new PrimaryElementSet(reportPart.Criteria.GetElementIdentities(dataInstance));
-                    newGroup.AddPart(criteria, (Part)reportPart);
+                    newGroup.AddPart(criteria, reportPart);
                     internalResult.Add(new ApplyResultInfo
                         {Criteria = reportPart.Criteria, Location = location, GroupName = newGroup.DisplayName});
                 }

@@ -22,7 +22,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 		/// <param name="locationManager">The location manager.</param>
 		/// <param name="locations">The List of Locations from which we will remove Report Definitions.</param>
 		public RemoveReportPartContentsAction(DocumentManager documentManager, Document document, ILocationManager locationManager, IEnumerable<Location> locations)
-			: base(documentManager, document, (ILocationManagerAsync)locationManager, locations)
+			: base(documentManager, document, locationManager, locations)
 		{
 		}
 

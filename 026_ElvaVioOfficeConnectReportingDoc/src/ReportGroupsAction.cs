@@ -424,7 +424,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
                 return Enumerable.Empty<ReportElementIdentity>();
             }
 
-            ReportPart part = (ReportPart)groupInfo.Group.GetPart(primarySet);
+            ReportPart part = groupInfo.Group.GetPart(primarySet);
             IEnumerable<ReportElementIdentity> secondaryCriteria = part.Criteria.GetElementIdentities(dataInstance).Except(primarySet);
             return secondaryCriteria;
         }
