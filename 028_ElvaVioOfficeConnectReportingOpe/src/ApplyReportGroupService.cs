@@ -77,9 +77,9 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
             this.dataInstance = Throw.IfNull(dataInstance, nameof(dataInstance));
             // The cast assumes the application client also implements the async interface; any
             // other client throws InvalidCastException here.
-            this.applicationSettings = ((ISpreadsheetApplicationClientAsync)this.applicationClient).ApplicationSettings;
+            this.applicationSettings = this.applicationClient.ApplicationSettings;
             this.calendarInfoProvider = calendarInfoProvider;
-            this.reportHierarchyService = reportHierarchyService ?? new ReportHierarchyService(this.documentManager, ((IDocumentContainerClient)this.applicationClient.GetActiveWorkbookClient()).LocationManager, this.applicationClient.SettingsProvider);
+            this.reportHierarchyService = reportHierarchyService ?? new ReportHierarchyService(this.documentManager, this.applicationClient.GetActiveWorkbookClient().LocationManager, this.applicationClient.SettingsProvider);
             this.reportSettings = Throw.IfNull(reportSettings, nameof(reportSettings));
         }
 
@@ -189,7 +189,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
             // The hierarchy prompt only runs when locations were explicitly selected. If the user
             // declines, Apply returns false before any business rule runs.
             if (!this.DataToApply.SelectedLocations.IsNullOrEmpty() && !ApplyReportPartContentHelper.ConditionallyPromptAndRemoveHierarchy(activeSheetClient, this.applicationClient.DialogClient,
-                this.reportHierarchyService, this.DataToApply.SelectedLocations, ((IDocumentContainerClient)workbookClient).LocationManager, document))
+                this.reportHierarchyService, this.DataToApply.SelectedLocations, workbookClient.LocationManager, document))
             {
                 return false;
             }
@@ -248,7 +248,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
             {
                 // GetOrCreateReportingDocument is used because the action may have just created
                 // the document that was null before.
-                this.DisplayContentToGridSurface(this.documentManager.GetOrCreateReportingDocument((IDocumentContainerClient)workbookClient, validReportDate, new ReportInstanceInfo(this.dataInstance), this.applicationSettings), ((IApplyAction)applyAction).Result, applyInputToAction, workbookClient);
+                this.DisplayContentToGridSurface(this.documentManager.GetOrCreateReportingDocument(workbookClient, validReportDate, new ReportInstanceInfo(this.dataInstance), this.applicationSettings), ((IApplyAction)applyAction).Result, applyInputToAction, workbookClient);
             }
 
             TimingEventSource.Log.SubEventCompleted(EventType.ApplyGroup, EventType.RetrieveDescriptionInfo, this.DataToApply.DisplayName);
@@ -294,7 +294,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
             var rules = new List<IBusinessRule>()
             {
                 new SingleRowOrColumnSelectionRule(locations),
-                new LocationInReportGroupRule(((IDocumentContainerClient)this.workbookClient).LocationManager, document, sheetId, locations),
+                new LocationInReportGroupRule(this.workbookClient.LocationManager, document, sheetId, locations),
                 new ReportGroupTimeRule(input),
             };
 
@@ -342,7 +342,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
 
         private (Document document, Sheet sheet) GetActiveDocumentAndSheet(IWorksheetClient worksheetClient)
         {
-            Document document = this.documentManager.GetDocument((IDocumentContainerClient)this.workbookClient);
+            Document document = this.documentManager.GetDocument(this.workbookClient);
             Sheet sheet = document?.GetSheet(worksheetClient.GetSheetId());
             return (document, sheet);
         }

@@ -392,7 +392,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
                     // The casts to object make the type test run on the runtime type of the
                     // identity rather than on its static type.
                     EntityIdentity entityIdentity = identity;
-                    if ((object)entityIdentity is ReportingCalendarElementTypeIdentity || (object)entityIdentity is CalendarElementIdentity)
+                    if (entityIdentity is ReportingCalendarElementTypeIdentity || entityIdentity is CalendarElementIdentity)
                     {
                         errorMessage = Strings.CreateGroupsTimeElementError;
                         break;

@@ -390,7 +390,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
                 {
                     input.DataSession.TrackTelemetry(new TelemetryFeatureData(
                                                          DateTime.UtcNow,
-                                                         ((Instance<DataInstance>)this.session.CurrentInstance).Id.ToString(),
+                                                         this.session.CurrentInstance.Id.ToString(),
                                                          CommonStrings.ProductName,
                                                          result.UndefinedTableInfo,
                                                          FeatureUse.MissingCoordinateAction.GetDescription()));
@@ -428,7 +428,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
 
             input.DataSession.TrackTelemetry(new TelemetryPerformanceData(
                 DateTime.UtcNow,
-                ((Instance<DataInstance>)this.session.CurrentInstance).Id.ToString(),
+                this.session.CurrentInstance.Id.ToString(),
                 CommonStrings.ProductName,
                 Guid.NewGuid(),
                 input.WorkbookClient.GetDocumentId().ToString("N"),

@@ -224,7 +224,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
                 //Update part and suppression locations
                 foreach ((ReportPart part, Location location) in updateInfo.PartsToUpdate)
                 {
-                    ((Part)part).Location = location;
+                    part.Location = location;
                     locationChanged = true;
                 }
 
@@ -244,7 +244,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
                 }
 
                 // Check for locations that belong to the report sheet and no longer have a report part associated with them. Those will be part of this list.
-                var invalidHighlightLocations = ValidateHierarchiesHelper.GetInvalidHierarchies(sheetDefinition, updateInfo.PartsToUpdate.Select(p => ((Part)p.Item1).Location));
+                var invalidHighlightLocations = ValidateHierarchiesHelper.GetInvalidHierarchies(sheetDefinition, updateInfo.PartsToUpdate.Select(p => p.Item1.Location));
                 if (invalidHighlightLocations.Any())
                 {
                     RemoveHierarchyAction.Execute(sheet, invalidHighlightLocations);
@@ -306,9 +306,9 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
             foreach (ReportPart part in sheetDefinition.GetParts()) 
             {
                 // Get original location
-                CellAddress originalAddress = ((Part)part).Location.GetCellAddress();
+                CellAddress originalAddress = part.Location.GetCellAddress();
 
-                Location newLocation = await locationManager.GetLocationAsync(LocationHelper.GetLocationInfo(bookName, sheetKey, ((Part)part).Location.LocationInfo), locationCache).ConfigureAwait(false);
+                Location newLocation = await locationManager.GetLocationAsync(LocationHelper.GetLocationInfo(bookName, sheetKey, part.Location.LocationInfo), locationCache).ConfigureAwait(false);
 
                 CellAddress newAddress = newLocation.GetCellAddress();
 
@@ -316,7 +316,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
                 // part that was empty before and is still empty is left alone.
                 if (deletePartsWithoutLocation && originalAddress != CellAddress.Empty && newAddress == CellAddress.Empty)
                 {
-                    orphanParts.Add((Part)part);
+                    orphanParts.Add(part);
                 }
 
                 // An empty new address never overwrites the stored location. A part that resolves
