@@ -109,7 +109,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services.Bridge
             // The cast makes progressClient also implement IProgress<ProgressStatus>, or an
             // InvalidCastException is thrown here after the cache update has run. The token goes
             // both to RefreshDocument and to WithCancellation, so it also covers enumeration.
-            await foreach (IReportResult result in refreshService.RefreshDocument(document, scope, locationManager, locationCache, workbookInfo, connectionInfo, accessToken, StructureUpdater, (IProgress<ProgressStatus>)progressClient, cancellationToken).WithCancellation(cancellationToken).ConfigureAwait(false))
+            await foreach (IReportResult result in refreshService.RefreshDocument(document, scope, locationManager, locationCache, workbookInfo, connectionInfo, accessToken, StructureUpdater, progressClient, cancellationToken).WithCancellation(cancellationToken).ConfigureAwait(false))
             {
                 yield return result;
             }
