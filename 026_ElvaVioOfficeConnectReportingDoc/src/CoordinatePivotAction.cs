@@ -194,8 +194,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
             // Only the Hierarchy type uses the user's expand depth; every other type gets 0.
             var expandDepth = hierarchyType == HierarchyType.Hierarchy ? this.actionInput.SelectionResult.CoordinatePivotUserSelection.ExpandDepth: 0;
             var excludeOpts = HierarchyExcludeOptionsFactory.Create(excludeUncategorized, excludeElimination, isAttributeSelectable, isChildrenSelectable);
-            var rowHierarchyOptions = new HierarchyOptions(hierarchyType, expandDepth, expandRow, excludeOpts, showParentRow);
-            return rowHierarchyOptions;
+            return new HierarchyOptions(hierarchyType, expandDepth, expandRow, excludeOpts, showParentRow);
         }
 
         // Helper class to correlate the report parts and their indexes as the indexes are not for createLocationResult

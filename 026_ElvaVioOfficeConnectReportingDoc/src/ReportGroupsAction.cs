@@ -194,8 +194,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
 
             // Single() throws unless the group has exactly one primary entity identity.
             EntityIdentity primaryEntityIdentity = groupInfo.Group.PrimaryEntityIdentities.Single();
-            ReportElementNode parentNode = reportElementResultProvider.GetNode(primaryEntityIdentity);
-            return parentNode;
+            return reportElementResultProvider.GetNode(primaryEntityIdentity);
         }
 
         protected bool AddParts(WorksheetClientInfo worksheetClientInfo, ReportGroupInfo groupInfo, Location lastLocation, Func<ReportElementIdentity, bool> isEnabled) {
@@ -425,8 +424,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
             }
 
             ReportPart part = groupInfo.Group.GetPart(primarySet);
-            IEnumerable<ReportElementIdentity> secondaryCriteria = part.Criteria.GetElementIdentities(dataInstance).Except(primarySet);
-            return secondaryCriteria;
+            return part.Criteria.GetElementIdentities(dataInstance).Except(primarySet);
         }
 
         protected void OnLocationsChanged(WorksheetClientInfo worksheetClientInfo, LocationInfoIdentity locationInfoIdentity) {
