@@ -30,8 +30,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
         {
             // Passing false keeps every EntityIdentity in the data, including ones whose element
             // type cannot group.
-            ApplyActionInput ApplyActionInput = await ToApplyActionInput(data, locations, false, reportDate, areDatesRelativeByDefault, elementAccess, calendarElementAccess, dataInstance).ConfigureAwait(false);
-            return ApplyActionInput;
+            return await ToApplyActionInput(data, locations, false, reportDate, areDatesRelativeByDefault, elementAccess, calendarElementAccess, dataInstance).ConfigureAwait(false);
         }
 
         #endregion Public

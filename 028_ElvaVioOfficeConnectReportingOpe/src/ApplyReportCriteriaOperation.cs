@@ -74,8 +74,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
         /// </summary>
         public async Task<bool> CanApplyAsync(IEnumerable<ILocationInfo> locations)
         {
-            bool canApply = await CanApplyAsync(locations, dataToApply: null).ConfigureAwait(false);
-            return canApply;
+            return await CanApplyAsync(locations, dataToApply: null).ConfigureAwait(false);
         }
 
         public async Task<bool> CanApplyAsync(IEnumerable<ILocationInfo> locations, IEnumerable<EntityIdentity> dataToApply)
@@ -113,19 +112,17 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
                     dataInstance
                     ).ConfigureAwait(false);
 
-            var result = await ValidateInternal(
+            return await ValidateInternal(
                 input,
                 bookInfo.Document,
                 bookInfo.WorkbookClient,
                 bookInfo.BookName
                 ).ConfigureAwait(false);
-            return result;
         }
 
         public async Task<RuleResult> ValidateAsync(IEnumerable<ILocationInfo> locations)
         {
-            var result = await ValidateAsync(locations, dataToApply: null).ConfigureAwait(false);
-            return result;
+            return await ValidateAsync(locations, dataToApply: null).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -300,13 +297,12 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
 
         private async Task<ReportGroupInfo> GetGroupInfo(string bookName, Document document, Guid sheetKey, ILocationInfo locationinfo)
         {
-            var groupInfo = await ReportGroupInfo.GetReportGroupInfoAsync(
+            return await ReportGroupInfo.GetReportGroupInfoAsync(
                 applicationClient.LocationManagerAsync,
                 bookName,
                 document,
                 sheetKey,
                 locationinfo).ConfigureAwait(false);
-            return groupInfo;
         }
 
         private async Task DisplayContentToGridSurface(
@@ -536,9 +532,8 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
                 document,
                 bookName,
                 sheetClient).ConfigureAwait(false);
-            var response = await userClient.ShouldReplaceExistingElementsAsync(
+            return await userClient.ShouldReplaceExistingElementsAsync(
                 input.Locations, canReplace, mustReplace, mustReplaceElementType).ConfigureAwait(false);
-            return response;
         }
 
         private async Task<(bool CanReplace, bool MustReplace, string MustReplaceElementType)> FindReplaceableElementsAndTypes(

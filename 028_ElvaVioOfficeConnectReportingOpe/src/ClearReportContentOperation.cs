@@ -137,8 +137,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
                 // Locations are brought up to date, for instance after a worksheet rename, before
                 // intersecting parts are looked up by location.
                 await updateLocationsService.UpdateAsync(bookName, false).ConfigureAwait(false);
-                var returnMessages = await this.PerformActions(bookName, sheet, locations, document, breakGroupsAndHierarchies, reportGroupInfoDictionary.Values).ConfigureAwait(false);
-                return returnMessages;
+                return await this.PerformActions(bookName, sheet, locations, document, breakGroupsAndHierarchies, reportGroupInfoDictionary.Values).ConfigureAwait(false);
             }
             finally
             {

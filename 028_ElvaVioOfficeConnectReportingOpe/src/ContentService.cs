@@ -161,10 +161,8 @@ public class ContentService : IContentService, IContentServiceAsync
         {
             // GetPart is assumed to return a part here; its Criteria is read without a null check.
             var part = sheetDefinition.GetPart(location);
-            var description =
-                await GetDescriptionByApplyInfo(new ApplyResultInfo
+            return await GetDescriptionByApplyInfo(new ApplyResultInfo
                     {Criteria = part.Criteria, GroupName = null, Location = location}, excludeFromDescriptionTypes).ConfigureAwait(false);
-            return description;
         }
 
         return string.Empty;
@@ -211,8 +209,7 @@ public class ContentService : IContentService, IContentServiceAsync
             return string.Empty;
         }
 
-        var description = await this.GetDescription(elementSet, excludeFromDescriptionTypes).ConfigureAwait(false);
-        return description;
+        return await this.GetDescription(elementSet, excludeFromDescriptionTypes).ConfigureAwait(false);
     }
 
     /// <summary>

@@ -159,8 +159,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
                 }
             }
 
-            CoordinatePivotSelectionResult result = new CoordinatePivotSelectionResult(userSelection, columnElements, filterOnlyElements, rowElements);
-            return result;
+            return new CoordinatePivotSelectionResult(userSelection, columnElements, filterOnlyElements, rowElements);
         }
 
         private void AddReport(CoordinatePivotSelectionResult coordinatePivotSelectionResult)

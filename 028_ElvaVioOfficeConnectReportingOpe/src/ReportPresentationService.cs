@@ -39,8 +39,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
         /// <inheritdoc/>
         public async Task<ReportPresentationResult> UpdateAsync(Services.CellValueSheetResult sheetRefreshResult)
         {
-            var result = await this.UpdateAsync(sheetRefreshResult, null, CancellationToken.None).ConfigureAwait(false);
-            return result;
+            return await this.UpdateAsync(sheetRefreshResult, null, CancellationToken.None).ConfigureAwait(false);
         }
 
         /// <inheritdoc />

@@ -252,8 +252,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
         /// <returns>The result of show details</returns>
         public async Task<RuleResult> ShowDetails()
         {
-            var showDetailsResult = await this.ShowDetails(null).ConfigureAwait(false);
-            return showDetailsResult;
+            return await this.ShowDetails(null).ConfigureAwait(false);
         }
 
         /// <summary>
