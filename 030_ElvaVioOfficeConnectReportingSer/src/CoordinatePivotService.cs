@@ -167,8 +167,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
 				}
 			}
 
-			var coordinatePivotSelectionResult = new CoordinatePivotSelectionResult(userSelection, columnElements, otherCoordinateElements, rowElements);
-			return coordinatePivotSelectionResult;
+			return new CoordinatePivotSelectionResult(userSelection, columnElements, otherCoordinateElements, rowElements);
 		}
 
 		private void AddReport(CoordinatePivotSelectionResult coordinatePivotSelectionResult)

@@ -1254,8 +1254,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                 if (reportCalendarElement != null)
                 {
                     EntityIdentity id = reportCalendarElement.Id;
-                    ReportElementNode node = reportElementResult.GetElementNode(id);
-                    return node;
+                    return reportElementResult.GetElementNode(id);
                 }
             }
 
