@@ -162,8 +162,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
             }
 
             // Completes when the batch containing this sheet finishes, fails or is cancelled.
-            var result = await outputTaskSource.Task.ConfigureAwait(false);
-            return result;
+            return await outputTaskSource.Task.ConfigureAwait(false);
         }
 
         private async Task Start()

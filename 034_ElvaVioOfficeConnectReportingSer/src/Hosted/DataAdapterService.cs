@@ -80,8 +80,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services.Hosted
             // just the adapter.
             Func<DataAdapterActionArguments, Task<T>> wrapperActionAsync = async args =>
             {
-                var result = await action(args.DataAdapter).ConfigureAwait(false);
-                return result;
+                return await action(args.DataAdapter).ConfigureAwait(false);
             };
 
             // The executer also gets the accessor, adapter id and connection, not only the adapter

@@ -89,8 +89,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services.Hosted
 		/// <param name="useRestrictedTypeRollup">Represents whether or not to use restricted rollups for type elements</param>
 		public async Task<ReportElementHelper> CreateElementHelperAsync(bool useRestrictedTypeRollup)
 		{
-			var helper = new ReportElementHelper(this.elementResult, this.DataInstance, await this.GetCalendarProviderAsync().ConfigureAwait(false), useRestrictedTypeRollup);
-			return helper;
+			return new ReportElementHelper(this.elementResult, this.DataInstance, await this.GetCalendarProviderAsync().ConfigureAwait(false), useRestrictedTypeRollup);
 		}
 
 		public ReportElementResult GetElements() => this.elementResult;
@@ -106,8 +105,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services.Hosted
 		/// </summary>
 		public async Task<InstanceProductFeatures> GetInstanceProductFeaturesAsync()
 		{
-			var features = await this.instanceService.GetInstanceProductFeaturesAsync(this.DataInstance, this.connectionInfo, this.credential).ConfigureAwait(false);
-			return features;
+			return await this.instanceService.GetInstanceProductFeaturesAsync(this.DataInstance, this.connectionInfo, this.credential).ConfigureAwait(false);
 		}
 
 		/// <summary>
@@ -122,8 +120,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services.Hosted
 		{
 			// Passes the cached calendar result, which is null if GetCalendarProviderAsync has not
 			// run before this call.
-			var result = await this.getValuesService.GetValuesAsync(this.DataInstance, this.connectionInfo, this.credential, valueRequest, this.calendarResult, cancellationToken).ConfigureAwait(false);
-			return result;
+			return await this.getValuesService.GetValuesAsync(this.DataInstance, this.connectionInfo, this.credential, valueRequest, this.calendarResult, cancellationToken).ConfigureAwait(false);
 		}
 
 		/// <summary>
