@@ -99,8 +99,8 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
             // The hierarchy check runs before the definition is read and before the sheet is
             // checked for null. A hierarchy violation is therefore reported even when the sheet or
             // its definition is missing.
-            var rr = ApplyReportPartContentHelper.DoesLocationIntersectHierarchy(reportSheetDefinition, reportHierarchyService, new[] { location });
-            if (!rr.IsValid)
+            var hierarchyResult = ApplyReportPartContentHelper.DoesLocationIntersectHierarchy(reportSheetDefinition, reportHierarchyService, new[] { location });
+            if (!hierarchyResult.IsValid)
             {
                 return CanSwitchTimeElementRelativityResult.MustPromptForHierarchyRuleViolation;
             }
