@@ -269,8 +269,8 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                                                                                         this.GetNewTimeElementIdentities(elementIdentitiesNotInGroup),
                                                                                         groupInfo,
                                                                                         this.workbookClient.LocationManager);
-                    ActionResult actionResult1 = switchCurrentPartTimeElementsOnly.Execute();
-                    return ActionResultToSwitchTimeElementRelativityResult(actionResult1);
+                    ActionResult currentPartResult = switchCurrentPartTimeElementsOnly.Execute();
+                    return ActionResultToSwitchTimeElementRelativityResult(currentPartResult);
 
                 // Keep applies the same replacement to every part of the group, looked up by
                 // location on this sheet, so the group stays consistent. No group info is passed,
@@ -287,8 +287,8 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                                                                                 this.GetNewTimeElementIdentities(elementIdentitiesNotInGroup),
                                                                                 null,
                                                                                 this.workbookClient.LocationManager);
-                    ActionResult actionResult2 = switchAllPartTimeElements.Execute();
-                    return ActionResultToSwitchTimeElementRelativityResult(actionResult2);
+                    ActionResult allPartsResult = switchAllPartTimeElements.Execute();
+                    return ActionResultToSwitchTimeElementRelativityResult(allPartsResult);
 
                 // Any other response, including a dismissed prompt, is treated as a cancel and
                 // changes nothing.
