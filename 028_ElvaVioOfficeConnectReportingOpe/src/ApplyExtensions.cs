@@ -180,11 +180,11 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
             var elementAccessResults = await elementAccess.GetElementsAsync(ElementNavigationOptions.Children, result.FirstSelectedIdentity).ConfigureAwait(false);
             result.FirstSelectedNode = elementAccessResults.FirstOrDefault()?.Element;
 
-            var elementAccessResults1 = await elementAccess.GetElementsAsync(ElementNavigationOptions.Parent, result.FirstSelectedIdentity).ConfigureAwait(false);
+            var parentAccessResults = await elementAccess.GetElementsAsync(ElementNavigationOptions.Parent, result.FirstSelectedIdentity).ConfigureAwait(false);
             // The parent is taken from the element returned by the Parent navigation. When nothing
             // is returned, FirstParent stays null, and any item with a parent then counts as a
             // different parent.
-            result.FirstParent = elementAccessResults1.FirstOrDefault()?.Element.Parent;
+            result.FirstParent = parentAccessResults.FirstOrDefault()?.Element.Parent;
 
             return result;
         }
