@@ -139,7 +139,7 @@ namespace ElvaVio.OfficeConnect.Reporting.DocumentModel.Actions
             // Parts are grouped by sheet, and within each sheet row parts come before column
             // parts, with all other parts last. The row offsets are therefore recorded before the
             // column offsets for the same sheet.
-            IEnumerable<ValueTuple<Guid, IOrderedEnumerable<ReportPart>>> rootParts = this.rootParts.GroupBy((ReportPart p) => p.Location.GetSheetInfo().SheetKey).Select((Func<IGrouping<Guid, ReportPart>, ValueTuple<Guid, IOrderedEnumerable<ReportPart>>>)((IGrouping<Guid, ReportPart> g) => new ValueTuple<Guid, IOrderedEnumerable<ReportPart>>(g.Key, g.OrderBy(new Func<ReportPart, int>(this.GetPartLocationTypeSortOrder)))));
+            IEnumerable<ValueTuple<Guid, IOrderedEnumerable<ReportPart>>> rootParts = this.rootParts.GroupBy((ReportPart p) => p.Location.GetSheetInfo().SheetKey).Select((IGrouping<Guid, ReportPart> g) => new ValueTuple<Guid, IOrderedEnumerable<ReportPart>>(g.Key, g.OrderBy(new Func<ReportPart, int>(this.GetPartLocationTypeSortOrder))));
 
             foreach (var t in rootParts)
             {
