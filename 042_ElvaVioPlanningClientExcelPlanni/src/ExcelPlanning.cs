@@ -25,7 +25,7 @@ namespace ElvaVio.Planning.Client.ExcelPlanning
 
     public bool IsActualsByDelta { get; private set; }
 
-    public XmlSchema GetSchema() => (XmlSchema) null;
+    public XmlSchema GetSchema() => null;
 
     public static CumulativeAccount FromXElement(XElement element)
     {
@@ -82,7 +82,7 @@ namespace ElvaVio.Planning.Client.ExcelPlanning
 
     public int Precision { get; private set; }
 
-    public XmlSchema GetSchema() => (XmlSchema) null;
+    public XmlSchema GetSchema() => null;
 
     public static Currency FromXElement(XElement element)
     {
@@ -144,10 +144,10 @@ namespace ElvaVio.Planning.Client.ExcelPlanning
     public string ColumnIds { get; private set; }
 
     [JsonIgnore]
-    public IEnumerable<string> SplitColumnsIds => (IEnumerable<string>) this.ColumnIds?.Split(new char[1]
+    public IEnumerable<string> SplitColumnsIds => this.ColumnIds?.Split(new char[1]
     {
       ','
-    }).Select<string, string>((Func<string, string>) (s => s.Trim())) ?? Enumerable.Empty<string>();
+    }).Select<string, string>(s => s.Trim()) ?? Enumerable.Empty<string>();
 
     [JsonProperty("timeSpan")]
     public string Timespan { get; private set; }
@@ -178,7 +178,7 @@ namespace ElvaVio.Planning.Client.ExcelPlanning
     /// <summary>
     /// Holds only the top-level values; child values sit in each parent's own Values collection.
     /// </summary>
-    public ICollection<DimensionValue> Values { get; } = (ICollection<DimensionValue>) new Collection<DimensionValue>();
+    public ICollection<DimensionValue> Values { get; } = new Collection<DimensionValue>();
 
     public Dimension()
     {
@@ -231,7 +231,7 @@ namespace ElvaVio.Planning.Client.ExcelPlanning
       if (element == null)
         throw new ArgumentNullException(nameof (element));
       Dimension dimension = new Dimension();
-      ColumnItem.InitializeFromXElement((ColumnItem) dimension, element);
+      ColumnItem.InitializeFromXElement(dimension, element);
       return dimension;
     }
 
@@ -310,7 +310,7 @@ namespace ElvaVio.Planning.Client.ExcelPlanning
       writer.WriteEndElement();
     }
 
-    public IEnumerable<DimensionValue> FlattenDimensionValueList() => this.Values.FlattenTree<DimensionValue>((Func<DimensionValue, IEnumerable<DimensionValue>>) (dv => dv.Values));
+    public IEnumerable<DimensionValue> FlattenDimensionValueList() => this.Values.FlattenTree<DimensionValue>(dv => dv.Values);
   }
 }
 
@@ -348,7 +348,7 @@ namespace ElvaVio.Planning.Client.ExcelPlanning
 
     public bool IsRootPhantom { get; private set; }
 
-    public ICollection<DimensionValue> Values { get; } = (ICollection<DimensionValue>) new Collection<DimensionValue>();
+    public ICollection<DimensionValue> Values { get; } = new Collection<DimensionValue>();
 
     private DimensionValue()
     {
@@ -377,7 +377,7 @@ namespace ElvaVio.Planning.Client.ExcelPlanning
         this.Values.Add(child);
     }
 
-    public XmlSchema GetSchema() => (XmlSchema) null;
+    public XmlSchema GetSchema() => null;
 
     public static DimensionValue FromXElement(XElement element)
     {
@@ -418,8 +418,8 @@ namespace ElvaVio.Planning.Client.ExcelPlanning
     private static void InitializeFromXElement(DimensionValue dimensionValue, XElement element)
     {
       dimensionValue.Id = element.GetAttributeValue<int>("id");
-      dimensionValue.code = element.GetAttributeValue("code", (string) null);
-      dimensionValue.displayName = element.GetAttributeValue("displayName", (string) null);
+      dimensionValue.code = element.GetAttributeValue("code", null);
+      dimensionValue.displayName = element.GetAttributeValue("displayName", null);
       dimensionValue.Level = element.GetAttributeValue<int>("level", 0);
       // A missing parentId reads as -1, not 0. Dimension treats only 0 as "no parent", so a value
       // without the attribute is still looked up as a child of id -1 and becomes a root only when
@@ -446,7 +446,7 @@ namespace ElvaVio.Planning.Client.ExcelPlanning
       if (element == null)
         throw new ArgumentNullException(nameof (element));
       Driver driver = new Driver();
-      ColumnItem.InitializeFromXElement((ColumnItem) driver, element);
+      ColumnItem.InitializeFromXElement(driver, element);
       return driver;
     }
   }
@@ -618,9 +618,9 @@ namespace ElvaVio.Planning.Client.ExcelPlanning
     /// Returns the first filter with this id, or null; duplicate ids added through AddLevel are
     /// kept.
     /// </summary>
-    public LevelFilter GetLevel(int levelId) => this.LevelElements.FirstOrDefault<LevelFilter>((Func<LevelFilter, bool>) (l => l.Id == levelId));
+    public LevelFilter GetLevel(int levelId) => this.LevelElements.FirstOrDefault<LevelFilter>(l => l.Id == levelId);
 
-    public XmlSchema GetSchema() => (XmlSchema) null;
+    public XmlSchema GetSchema() => null;
 
     public void ReadXml(XmlReader reader)
     {
@@ -640,10 +640,10 @@ namespace ElvaVio.Planning.Client.ExcelPlanning
             switch (reader.LocalName)
             {
               case "sheet":
-                this.Sheet = XmlExtensions.ToObject<Sheet>(reader, (Func<Sheet>) (() => new Sheet()));
+                this.Sheet = XmlExtensions.ToObject<Sheet>(reader, () => new Sheet());
                 continue;
               case "format":
-                this.Format = XmlExtensions.ToObject<Format>(reader, (Func<Format>) (() => new Format()));
+                this.Format = XmlExtensions.ToObject<Format>(reader, () => new Format());
                 continue;
               case "filters":
                 this.ReadFilters(reader);
@@ -657,10 +657,10 @@ namespace ElvaVio.Planning.Client.ExcelPlanning
                 this.RequestJson = JsonConvert.DeserializeObject<RequestJson>(reader.Value);
                 break;
               case "version":
-                this.Version = XmlExtensions.ToObject<Version>(reader, (Func<Version>) (() => new Version()));
+                this.Version = XmlExtensions.ToObject<Version>(reader, () => new Version());
                 continue;
               case "view-state":
-                this.ViewState = XmlExtensions.ToObject<ViewState>(reader, (Func<ViewState>) (() => new ViewState()));
+                this.ViewState = XmlExtensions.ToObject<ViewState>(reader, () => new ViewState());
                 continue;
               default:
                 reader.Skip();
@@ -697,7 +697,7 @@ namespace ElvaVio.Planning.Client.ExcelPlanning
       {
         // The request body is sent as one-line JSON inside CDATA, matching what ReadXml expects
         // back.
-        string str = JsonConvert.SerializeObject((object) this.RequestJson, Newtonsoft.Json.Formatting.None, new JsonSerializerSettings());
+        string str = JsonConvert.SerializeObject(this.RequestJson, Newtonsoft.Json.Formatting.None, new JsonSerializerSettings());
         writer.WriteStartElement("requestJSON");
         writer.WriteCData(str);
         writer.WriteEndElement();
@@ -728,7 +728,7 @@ namespace ElvaVio.Planning.Client.ExcelPlanning
           while (reader.MoveToContent() != XmlNodeType.EndElement || !reader.Name.Equals("levels", StringComparison.OrdinalIgnoreCase))
           {
             if (reader.LocalName.Equals("level", StringComparison.OrdinalIgnoreCase))
-              this.LevelElements.Add(XmlExtensions.ToObject<LevelFilter>(reader, (Func<LevelFilter>) (() => new LevelFilter())));
+              this.LevelElements.Add(XmlExtensions.ToObject<LevelFilter>(reader, () => new LevelFilter()));
             else
               reader.Read();
           }
@@ -765,7 +765,7 @@ namespace ElvaVio.Planning.Client.ExcelPlanning
   {
     public PlanningSheet Sheet { get; private set; }
 
-    public XmlSchema GetSchema() => (XmlSchema) null;
+    public XmlSchema GetSchema() => null;
 
     public void ReadXml(XmlReader reader)
     {
@@ -780,7 +780,7 @@ namespace ElvaVio.Planning.Client.ExcelPlanning
       // descendant; otherwise the response carries no sheet and Sheet stays null.
       if (!reader.LocalName.Equals("output") || !reader.ReadToDescendant("Sheet"))
         return;
-      this.Sheet = XmlExtensions.ToObject<PlanningSheet>(reader, (Func<PlanningSheet>) (() => new PlanningSheet()));
+      this.Sheet = XmlExtensions.ToObject<PlanningSheet>(reader, () => new PlanningSheet());
     }
 
     public void WriteXml(XmlWriter writer)
@@ -835,7 +835,7 @@ namespace ElvaVio.Planning.Client.ExcelPlanning
 
     public bool IncludeUnmappedItems { get; set; }
 
-    public XmlSchema GetSchema() => (XmlSchema) null;
+    public XmlSchema GetSchema() => null;
 
     public void ReadXml(XmlReader reader)
     {
@@ -885,7 +885,7 @@ namespace ElvaVio.Planning.Client.ExcelPlanning
       return formula;
     }
 
-    public XmlSchema GetSchema() => (XmlSchema) null;
+    public XmlSchema GetSchema() => null;
 
     public void ReadXml(XmlReader reader)
     {
@@ -909,8 +909,8 @@ namespace ElvaVio.Planning.Client.ExcelPlanning
     private static void InitializeFromXElement(Formula formula, XElement element)
     {
       // Missing attributes leave Id and Value null rather than empty.
-      formula.Id = element.Attribute((XName) "id")?.Value;
-      formula.Value = element.Attribute((XName) "value")?.Value;
+      formula.Id = element.Attribute("id")?.Value;
+      formula.Value = element.Attribute("value")?.Value;
     }
   }
 }
