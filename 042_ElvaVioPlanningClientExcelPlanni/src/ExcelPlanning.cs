@@ -266,16 +266,16 @@ namespace ElvaVio.Planning.Client.ExcelPlanning
         // Dictionary.Add throws ArgumentException when two values share an id, so a duplicate id
         // fails the whole dimension read.
         dictionary.Add(dimensionValue.Id, dimensionValue);
-        DimensionValue dimensionValue2;
-        if (dimensionValue.ParentId != 0 && dictionary.TryGetValue(dimensionValue.ParentId, out dimensionValue2))
-          dimensionValue2.Values.Add(dimensionValue);
+        DimensionValue parentValue;
+        if (dimensionValue.ParentId != 0 && dictionary.TryGetValue(dimensionValue.ParentId, out parentValue))
+          parentValue.Values.Add(dimensionValue);
         else
           this.Values.Add(dimensionValue);
       }
-      XElement element1 = element.Element("lookup-table");
-      if (element1 == null)
+      XElement lookupTableElement = element.Element("lookup-table");
+      if (lookupTableElement == null)
         return;
-      this.LookupTable = LookupTable.FromXElement(element1);
+      this.LookupTable = LookupTable.FromXElement(lookupTableElement);
     }
 
     protected override void WriteItemXml(XmlWriter writer)
