@@ -121,8 +121,7 @@ namespace ElvaVio.Planning.Client
 
         public virtual async Task<TResponse> Submit(Credential credential, bool submitCredentialInHeader, Uri uri, int timeout, IHttpClientFactory httpClientFactory, CancellationToken cancellationToken)
         {
-            var response = await Submit(credential, submitCredentialInHeader, uri, timeout, null, httpClientFactory, cancellationToken).ConfigureAwait(false);
-            return response;
+            return await Submit(credential, submitCredentialInHeader, uri, timeout, null, httpClientFactory, cancellationToken).ConfigureAwait(false);
         }
 
         public virtual async Task<TResponse> Submit(Credential credential,

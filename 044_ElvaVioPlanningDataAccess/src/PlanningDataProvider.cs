@@ -330,8 +330,7 @@ namespace ElvaVio.Planning.DataAccess
             await semaphore.WaitAsync(cancellationToken).ConfigureAwait(false);
             try
             {
-                T result = await action().ConfigureAwait(false);
-                return result;
+                return await action().ConfigureAwait(false);
             }
             finally
             {

@@ -374,14 +374,13 @@ namespace ElvaVio.Reporting.DataAdapter.AP
 				requestCoordinates.Add(new LockRequestCoordinate(indexedCoordinate));
 			}
 
-			var result = new AxisInfo
+			return new AxisInfo
 			{
 				ElementsMap = coordinatesData.GetElementsMap(),
 				DimensionSets = coordinatesData.DimensionSets,
 				Coordinates = requestCoordinates,
 				InvalidCoordinates = coordinatesData.InvalidCoordinates,
 			};
-			return result;
 		}
 
 		private static DimensionMember ToDimensionMember(ReportElementIdentity element)

@@ -21,7 +21,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
         /// </summary>
         public IReportSettings DeepClone()
         {
-            var planningReportSettings = new PlanningReportSettings
+            return new PlanningReportSettings
             {
                 AreDatesRelativeDefault = this.AreDatesRelativeDefault,
                 ClearDataOnSaveDefault = this.ClearDataOnSaveDefault,
@@ -29,7 +29,6 @@ namespace ElvaVio.Reporting.DataAdapter.AP
                 UseLevelCurrency = this.UseLevelCurrency,
                 EnableUnknownFilters = this.EnableUnknownFilters
             };
-            return planningReportSettings;
         }
 
         public XmlSchema GetSchema()

@@ -259,8 +259,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP.Financial
 			{
 				SetPlanningProviderFactory();
 			}
-			var result = await ExecutePlanningClientActionAsync(() => showDetailsProcessor.GetShowDetailsResult(DataProviderFactory, Credential, actionRequest, dataInstance, customRequest.Payload.CalendarResult, CreateRequestCustomization(Credential), cancellationToken)).ConfigureAwait(false);
-			return result;
+			return await ExecutePlanningClientActionAsync(() => showDetailsProcessor.GetShowDetailsResult(DataProviderFactory, Credential, actionRequest, dataInstance, customRequest.Payload.CalendarResult, CreateRequestCustomization(Credential), cancellationToken)).ConfigureAwait(false);
 		}
 
 		protected override IRequestCustomization CreateRequestCustomization(ICredential credential)
