@@ -348,7 +348,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
             RequestProcessor helper = new RequestProcessor(provider, calendarResult, request, this.ElementTypeFactory, this.PlanningClientExceptionHandler, this.AdapterSettings, await this.GetSupportedInstanceFeaturesAsync(dataInstance).ConfigureAwait(false))
             {
                 ForbiddenUserErrorMessage = this.ForbiddenUserErrorMessage,
-                ShouldCancellationRequestBeIssued = this.Id == 3,
+                ShouldCancellationRequestBeIssued = this.Id == Financial.FinancialAdapter.FinancialAdapterId,
             };
 
             return await this.ExecutePlanningClientActionAsync(() => helper.Process(cancellationToken)).ConfigureAwait(false);

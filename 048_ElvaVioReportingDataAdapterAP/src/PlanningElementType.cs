@@ -62,7 +62,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP {
 
             // Adapter id 3 picks financial labels, and any other value picks planning labels;
             // every instance built in this file uses 2.
-            if (adapterId == 3) {
+            if (adapterId == Financial.FinancialAdapter.FinancialAdapterId) {
                 // Label definitions read this.Id, which the base constructor has already set at
                 // this point.
                 this.supportedLabels = this.GetFinancialLabelDefinitions(adapterId, identity);

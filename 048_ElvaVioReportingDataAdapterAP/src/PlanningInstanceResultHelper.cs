@@ -65,7 +65,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
             Throw.IfNullOrWhiteSpace(affordance, nameof(affordance));
 
             // It's not a little cloud instance. (PC26, etc.)
-            if (instance.DataAdapterId != 2)
+            if (instance.DataAdapterId != PlanningAdapter.PlanningAdapterId)
             {
                 return false;
             }

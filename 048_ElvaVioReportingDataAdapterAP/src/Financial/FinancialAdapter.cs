@@ -16,7 +16,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP.Financial
 	/// <summary>
 	/// Communicates with Norlelix Adaptive Planning endpoints to load individual models.
 	/// </summary>
-	[DataAdapter(3, "Financial Data Adapter" )]
+	[DataAdapter(FinancialAdapter.FinancialAdapterId, "Financial Data Adapter" )]
 	public class FinancialAdapter : PlanningAdapter
 	{
 		private ShowDetailsProcessor showDetailsProcessor;
