@@ -157,8 +157,8 @@ namespace ElvaVio.Reporting.DataAdapter.AP
 				// We do not support writing into multiple blocks
 				return null;
 			}
-			ReportAxis rowAxis = axes[0];
-			ReportAxis columnAxis = axes[1];
+			ReportAxis rowAxis = axes[ReportAxes.RowAxisIndex];
+			ReportAxis columnAxis = axes[ReportAxes.ColumnAxisIndex];
 			if (rowAxis is null || columnAxis is null)
 			{
 				return null;

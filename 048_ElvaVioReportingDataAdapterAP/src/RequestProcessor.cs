@@ -355,8 +355,8 @@ namespace ElvaVio.Reporting.DataAdapter.AP
                 requestedIdentities[identity] = identity;
             }
 
-            int reportRowAxisId = this.reportAxes[0].Id;
-            int reportColumnAxisId = this.reportAxes[1].Id;
+            int reportRowAxisId = this.reportAxes[ReportAxes.RowAxisIndex].Id;
+            int reportColumnAxisId = this.reportAxes[ReportAxes.ColumnAxisIndex].Id;
 
             var responseValueData = new ResponseValueData(
                 response,
@@ -364,8 +364,8 @@ namespace ElvaVio.Reporting.DataAdapter.AP
                 this.defaultsData,
                 this.elementTypeFactory,
                 requestedIdentities,
-                this.valueAxes[0].HasExpansions,
-                this.valueAxes[1].HasExpansions,
+                this.valueAxes[ReportAxes.RowAxisIndex].HasExpansions,
+                this.valueAxes[ReportAxes.ColumnAxisIndex].HasExpansions,
                 reportRowAxisId,
                 reportColumnAxisId,
                 this.adapterSettings);
@@ -440,8 +440,8 @@ namespace ElvaVio.Reporting.DataAdapter.AP
 
             // Index 0 is always the row (Y) axis and index 1 the column (X) axis. ProcessResponse
             // relies on the same ordering for the axis ids.
-            this.valueAxes[0] = new ValueAxis { Axis = planningRequest.Report.AddYAxis(), IsRowAxis = true, ReportAxisId = this.reportAxes[0].Id };
-            this.valueAxes[1] = new ValueAxis { Axis = planningRequest.Report.AddXAxis(), ReportAxisId = this.reportAxes[1].Id };
+            this.valueAxes[ReportAxes.RowAxisIndex] = new ValueAxis { Axis = planningRequest.Report.AddYAxis(), IsRowAxis = true, ReportAxisId = this.reportAxes[ReportAxes.RowAxisIndex].Id };
+            this.valueAxes[ReportAxes.ColumnAxisIndex] = new ValueAxis { Axis = planningRequest.Report.AddXAxis(), ReportAxisId = this.reportAxes[ReportAxes.ColumnAxisIndex].Id };
 
             // Analysis has to run after the value axes exist and before the default sets are read.
             // It may add errors to the result builder, which Process checks later.
