@@ -688,7 +688,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
             // The second data source uses Id 3, the same value that enables cancellation requests
             // in GetValuesInternalAsync.
             DataSourceItem finicalProductDataSource = new DataSourceItem(
-                3,
+                Financial.FinancialAdapter.FinancialAdapterId,
                 Strings.FinanicalSourceName,
                 new FinancialsCredentialExchanger(this.SettingsProvider),
                 false);
