@@ -680,7 +680,7 @@ namespace ElvaVio.Reporting.DataAdapter.AP
         /// <inheritdoc/>
         public override IEnumerable<LoginProvider> GetLoginProviders()
         {
-            DataSourceItem norlelixFinancialsDataSource = new DataSourceItem(
+            DataSourceItem planningDataSource = new DataSourceItem(
                 PlanningAdapterId,
                 Strings.PlanningSourceName,
                 new PlanningCredentialExchanger(this.SettingsProvider),
@@ -697,8 +697,8 @@ namespace ElvaVio.Reporting.DataAdapter.AP
             {
                 new PlanningLoginProvider(this.SettingsProvider),
                 new NorlelixLoginProvider(
-                    norlelixFinancialsDataSource,
-                    new[] { norlelixFinancialsDataSource, finicalProductDataSource },
+                    planningDataSource,
+                    new[] { planningDataSource, finicalProductDataSource },
                     this.SettingsProvider),
             };
         }
