@@ -697,9 +697,9 @@ namespace ElvaVio.Planning.Client.ExcelPlanning
       {
         // The request body is sent as one-line JSON inside CDATA, matching what ReadXml expects
         // back.
-        string str = JsonConvert.SerializeObject(this.RequestJson, Newtonsoft.Json.Formatting.None, new JsonSerializerSettings());
+        string requestJsonText = JsonConvert.SerializeObject(this.RequestJson, Newtonsoft.Json.Formatting.None, new JsonSerializerSettings());
         writer.WriteStartElement("requestJSON");
-        writer.WriteCData(str);
+        writer.WriteCData(requestJsonText);
         writer.WriteEndElement();
       }
       if (this.Format != null)
