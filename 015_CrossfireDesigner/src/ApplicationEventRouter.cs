@@ -500,8 +500,7 @@ namespace CrossfireDesigner
         /// </summary>
         private bool OnCopy()
         {
-            bool canCopy = this.applicationViewModel.RibbonViewModel.CopyReportDefinition(false);
-            return canCopy;
+            return this.applicationViewModel.RibbonViewModel.CopyReportDefinition(false);
         }
 
         /// <summary>
@@ -509,8 +508,7 @@ namespace CrossfireDesigner
         /// </summary>
         private bool OnCut()
         {
-            bool canCopy = this.applicationViewModel.RibbonViewModel.CopyReportDefinition(true);
-            return canCopy;
+            return this.applicationViewModel.RibbonViewModel.CopyReportDefinition(true);
         }
 
         /// <summary>
