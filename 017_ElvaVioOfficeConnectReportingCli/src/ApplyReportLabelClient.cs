@@ -144,8 +144,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients
             {
                 // Quotes each label, e.g. A and B become 'A', 'B'.
                 var labelList = "'" + string.Join("', '", unrecognizedLabels) + "'";
-                var response = await workbookClient.DialogClient.GetYesNoInputAsync(string.Format(CultureInfo.CurrentCulture, Strings.UnrecognizedLabelMessage, labelList)).ConfigureAwait(false);
-                return response;
+                return await workbookClient.DialogClient.GetYesNoInputAsync(string.Format(CultureInfo.CurrentCulture, Strings.UnrecognizedLabelMessage, labelList)).ConfigureAwait(false);
             }
 
             return true;

@@ -82,8 +82,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients
 
         public async Task<bool> WarnAboutApplyingToMultipleCellsAsync()
         {
-            var result = await dialogClient.GetYesNoInputAsync(Resources.ApplyToMultipleCellsMessage).ConfigureAwait(false);
-                return result;
+            return await dialogClient.GetYesNoInputAsync(Resources.ApplyToMultipleCellsMessage).ConfigureAwait(false);
         }
 
         /// <summary>

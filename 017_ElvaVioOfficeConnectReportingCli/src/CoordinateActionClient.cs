@@ -27,8 +27,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients
 
         public async Task<bool> CanExecute()
         {
-            var result = await this.CreateOperation().CanExecute().ConfigureAwait(false);
-            return result;
+            return await this.CreateOperation().CanExecute().ConfigureAwait(false);
         }
 
         public async Task Execute(CancellationToken cancellationToken)

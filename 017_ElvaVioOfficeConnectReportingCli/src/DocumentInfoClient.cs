@@ -27,8 +27,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients
 		public async Task<DocumentInformation> GetDocumentInfo(IWorkbookClientAsync workbookClient)
 		{
 			Throw.IfNull(workbookClient, nameof(workbookClient));
-			var docInfo = await GetDocumentInfoCore(workbookClient).ConfigureAwait(false);
-			return docInfo;
+			return await GetDocumentInfoCore(workbookClient).ConfigureAwait(false);
 		}
 
 		private async Task<DocumentInformation> GetDocumentInfoCore(IWorkbookClientAsync workbookClient)
