@@ -1021,8 +1021,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel
         private async Task<IEnumerable<LocationTypeRangeInfo>> GetLocationTypeRangeAsync(Guid sheetKey, IWorksheetClientAsync hiddenSheet, bool create)
         {
             var locationTypes = new LocationInfoIdentity[] { LocationInfo.RowLocationInfoIdentity, LocationInfo.ColumnLocationInfoIdentity, LocationInfo.CellLocationInfoIdentity };
-            var infos = await this.GetLocationTypeRangeAsync(sheetKey, hiddenSheet, create, locationTypes).ConfigureAwait(false);
-            return infos;
+            return await this.GetLocationTypeRangeAsync(sheetKey, hiddenSheet, create, locationTypes).ConfigureAwait(false);
         }
 
         /// <summary>
