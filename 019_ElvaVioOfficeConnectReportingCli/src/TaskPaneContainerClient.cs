@@ -180,8 +180,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto
             // fire visibility or dock events.
             taskPaneInfo.AddEventHandlers();
 
-            var viewModel = GetViewModel(containerIdentity);
-            return viewModel;
+            return GetViewModel(containerIdentity);
         }
 
         public virtual void RemoveTaskPane(Common.Identity containerIdentity)

@@ -496,8 +496,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto
             return locationCategories.Select(l =>
             {
                 string sheetName = this.hiddenSheetClient.GetHiddenSheetName(l);
-                Microsoft.Office.Interop.Excel.Worksheet worksheet = this.GetWorksheet(sheetName);
-                return worksheet;
+                return this.GetWorksheet(sheetName);
             });
         }
 

@@ -115,8 +115,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto
                 {
                     // The stored text is parsed with the invariant culture, matching how
                     // SetValueInternal writes it.
-                    var val = (T)converter.ConvertFromInvariantString(prop.Value);
-                    return val;
+                    return (T)converter.ConvertFromInvariantString(prop.Value);
                 }
                 catch (FormatException fex)
                 {
