@@ -40,7 +40,7 @@ namespace CrossfireDesigner
         private const string LogSource = EventLogConstants.SourceName;
 
         /// <summary>The event log category of Excel.</summary>
-        private const short ExcelEventLogCategory = 1;
+        private const short ExcelEventLogCategory = EventLogConstants.ExcelCategoryId;
 
         /// <summary>The assemblies that hold the document upgrade steps.</summary>
         private const string UpgradeAssemblies = "ElvaVio.OfficeConnect.Reporting.Upgrade.dll";
