@@ -832,8 +832,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto
                     // When a flush happened inside HandleRangeDelete, the rows above this one have
                     // already moved up by deletedRowCount, so the new section starts that many
                     // rows higher.
-                    int shrinkageOffset = adjustedIndex - deletedRowCount;
-                    adjustedIndex = shrinkageOffset;
+                    adjustedIndex -= deletedRowCount;
                     startSectionRow = adjustedIndex;
                 }
 
