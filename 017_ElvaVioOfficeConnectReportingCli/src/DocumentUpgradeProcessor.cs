@@ -35,10 +35,10 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients
 
 			// The definition upgrade works on a wrapper around the document; the container upgrade
 			// gets the document itself.
-			var updateDocument = new UpgradeDocument(document);
+			var upgradeDocument = new UpgradeDocument(document);
 
 			TimingEventSource.Log.SubEventStarted(EventType.Upgrade, EventType.UpgradeDocumentDefinition, string.Empty);
-			var upgradeDocumentResults = await this.documentUpgrader.UpgradeDocumentAsync(dataInstance, updateDocument).ConfigureAwait(false);
+			var upgradeDocumentResults = await this.documentUpgrader.UpgradeDocumentAsync(dataInstance, upgradeDocument).ConfigureAwait(false);
 			TimingEventSource.Log.SubEventCompleted(EventType.Upgrade, EventType.UpgradeDocumentDefinition, string.Empty);
 
 			TimingEventSource.Log.SubEventStarted(EventType.Upgrade, EventType.UpgradeDocumentContainer, string.Empty);
