@@ -511,25 +511,25 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto
 
             // The target's 1-based index is read after the copy or move, so it reflects any shift
             // caused by removing sheets from the same workbook.
-            int c = targetWorksheet.Index;
+            int targetIndex = targetWorksheet.Index;
 
             // Excel's "After" placement skips hidden sheets that directly follow the target. This
-            // loop advances c past each following sheet whose Visible is not -1, so the block is
-            // found where Excel actually put it.
+            // loop advances targetIndex past each following sheet whose Visible is not -1, so the
+            // block is found where Excel actually put it.
             if (afterTarget)
             {
                 var nextSheet = targetWorksheet.Next;
                 while (nextSheet != null && nextSheet.Visible != -1)
                 {
-                    c++;
+                    targetIndex++;
                     nextSheet = nextSheet.Next;
                 }
             }
             var n = sheetList.Count;
             // Example with n = 2: after a target at index 5 the new sheets are 6 and 7; before a
             // target at index 5 they are 3 and 4.
-            var start = afterTarget ? c + 1 : c - n;
-            var end = afterTarget ? c + n : c - 1;
+            var start = afterTarget ? targetIndex + 1 : targetIndex - n;
+            var end = afterTarget ? targetIndex + n : targetIndex - 1;
             var info = new StringBuilder();
             for (var i = start; i <= end; i++)
             {
