@@ -76,12 +76,11 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients
             var name = Throw.IfNull(elementType, nameof(elementType)).Name;
             // The type item is keyed by the type id, not an element identity, and starts expanded
             // so its elements are visible.
-            var parentItem = new IdentityTreeItem(name, treeId, elementType.Id)
+            return new IdentityTreeItem(name, treeId, elementType.Id)
             {
                 Expanded = true,
                 AllowOnlySingleSelection = elementType.PreventMultiplePerCoordinate
             };
-            return parentItem;
         }
 
         /// <summary>
