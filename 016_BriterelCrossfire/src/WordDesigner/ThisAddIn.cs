@@ -26,7 +26,7 @@ namespace Briterel.Crossfire.WordDesigner
         /// <summary>
         /// The event log category of the Word add-in (the Excel add-in logs under 1).
         /// </summary>
-        private const short WordEventLogCategory = 2;
+        private const short WordEventLogCategory = EventLogConstants.WordCategoryId;
 
         private DocumentClosedMonitor documentClosedMonitor;
         private WordDesignTemplate designTemplate;
