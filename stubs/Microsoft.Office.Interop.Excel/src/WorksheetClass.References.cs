@@ -79,17 +79,17 @@ namespace Microsoft.Office.Interop.Excel
                     return reference.Value;
                 }
 
-                string first1 = reference.Groups[rows ? "r1" : "k1"].Value, first2 = reference.Groups[rows ? "r2" : "k2"].Value;
-                int a = Move(Number(first1, rows), out bool aDeleted);
-                int b = Move(Number(first2, rows), out bool bDeleted);
-                if (aDeleted && bDeleted)
+                string startPart = reference.Groups[rows ? "r1" : "k1"].Value, endPart = reference.Groups[rows ? "r2" : "k2"].Value;
+                int startPartNumber = Move(Number(startPart, rows), out bool startPartDeleted);
+                int endPartNumber = Move(Number(endPart, rows), out bool endPartDeleted);
+                if (startPartDeleted && endPartDeleted)
                 {
                     return "#REF!";
                 }
 
-                a = aDeleted ? first + count : a;
-                b = bDeleted ? first + count - 1 : b;
-                return prefix + Part(first1, rows, a) + ":" + Part(first2, rows, b);
+                startPartNumber = startPartDeleted ? first + count : startPartNumber;
+                endPartNumber = endPartDeleted ? first + count - 1 : endPartNumber;
+                return prefix + Part(startPart, rows, startPartNumber) + ":" + Part(endPart, rows, endPartNumber);
             });
         }
 
