@@ -51,25 +51,25 @@ namespace Microsoft.Office.Interop.Excel
         /// </summary>
         public static string Format(RangeArea area, bool rowAbsolute, bool columnAbsolute)
         {
-            string r = rowAbsolute ? "$" : string.Empty;
-            string c = columnAbsolute ? "$" : string.Empty;
+            string rowMark = rowAbsolute ? "$" : string.Empty;
+            string columnMark = columnAbsolute ? "$" : string.Empty;
             if (area.IsWholeRows)
             {
-                return r + area.Row1.ToString(CultureInfo.InvariantCulture) + ":" + r + area.Row2.ToString(CultureInfo.InvariantCulture);
+                return rowMark + area.Row1.ToString(CultureInfo.InvariantCulture) + ":" + rowMark + area.Row2.ToString(CultureInfo.InvariantCulture);
             }
 
             if (area.IsWholeColumns)
             {
-                return c + ColumnName(area.Column1) + ":" + c + ColumnName(area.Column2);
+                return columnMark + ColumnName(area.Column1) + ":" + columnMark + ColumnName(area.Column2);
             }
 
-            string first = c + ColumnName(area.Column1) + r + area.Row1.ToString(CultureInfo.InvariantCulture);
+            string first = columnMark + ColumnName(area.Column1) + rowMark + area.Row1.ToString(CultureInfo.InvariantCulture);
             if (area.RowCount == 1 && area.ColumnCount == 1)
             {
                 return first;
             }
 
-            return first + ":" + c + ColumnName(area.Column2) + r + area.Row2.ToString(CultureInfo.InvariantCulture);
+            return first + ":" + columnMark + ColumnName(area.Column2) + rowMark + area.Row2.ToString(CultureInfo.InvariantCulture);
         }
 
         /// <summary>
