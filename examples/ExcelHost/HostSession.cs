@@ -84,12 +84,12 @@ namespace ExcelHost
         /// </summary>
         private void ShowWindow(Excel.Workbook workbook, Excel.Window window)
         {
-            var stand = (Excel.WindowClass)window;
-            if (!this.windows.Any(w => w.Handle.ToInt32() == stand.Hwnd))
+            var windowClass = (Excel.WindowClass)window;
+            if (!this.windows.Any(w => w.Handle.ToInt32() == windowClass.Hwnd))
             {
                 var form = new Form { Text = workbook.Name };
                 this.windows.Add(form);
-                stand.Hwnd = form.Handle.ToInt32();
+                windowClass.Hwnd = form.Handle.ToInt32();
             }
         }
 
