@@ -111,7 +111,7 @@ namespace Microsoft.Office.Interop.Excel
 
         private static bool AreEqual(object first, object second)
         {
-            if (first is string firstText || second is string)
+            if (first is string || second is string)
             {
                 return string.Equals(Convert.ToString(first, CultureInfo.InvariantCulture), Convert.ToString(second, CultureInfo.InvariantCulture), StringComparison.OrdinalIgnoreCase);
             }
@@ -239,8 +239,7 @@ namespace Microsoft.Office.Interop.Excel
 
         private object FormulaTextOfCell(RangeClass cell)
         {
-            string formula = cell.Worksheet.GetCell(cell.Row, cell.Column)?.Formula;
-            return formula ?? (object)ErrorNotAvailable;
+            return cell.Worksheet.GetCell(cell.Row, cell.Column)?.Formula ?? (object)ErrorNotAvailable;
         }
 
         private static object Index(object source, int row, int column)
