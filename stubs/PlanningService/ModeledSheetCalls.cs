@@ -202,16 +202,16 @@ namespace PlanningService
             // The commit applies the uploaded rows to a copy of the stored records, which replaces
             // them only when every row can be stored.
             List<ModeledRecord> stored = StoredRecords(call.Instance, sheet.Grid.Sheet);
-            var records = new ModeledSheet(sheet.Grid, call.Instance, Records(call.Instance, sheet.Grid, null));
+            var copy = new ModeledSheet(sheet.Grid, call.Instance, Records(call.Instance, sheet.Grid, null));
             int nextId = stored.Select(r => r.Id).DefaultIfEmpty(0).Max() + 1;
             foreach (XElement row in upload.Elements("row"))
             {
                 int.TryParse((string)row.Attribute("acct-split-id"), NumberStyles.Integer, CultureInfo.InvariantCulture, out int id);
                 int.TryParse((string)row.Attribute("parent-acct-split-id"), NumberStyles.Integer, CultureInfo.InvariantCulture, out int parentId);
                 string levelId = (string)row.Attribute("plan");
-                ModeledRecord record = records.Records.FirstOrDefault(r => r.Id == id && id > 0);
+                ModeledRecord record = copy.Records.FirstOrDefault(r => r.Id == id && id > 0);
                 bool delete = (string)row.Attribute("delete") == "yes";
-                bool added = id < 0 && !delete && (parentId == 0 || records.Records.Any(r => r.Id == parentId));
+                bool added = id < 0 && !delete && (parentId == 0 || copy.Records.Any(r => r.Id == parentId));
                 if (!sheet.Grid.Editable || (string)row.Attribute("acct-id") != sheet.Account.Id || (!string.IsNullOrEmpty(levelId) && levelId != sheet.Grid.Level.Id) || (record == null && !added))
                 {
                     return Responses.Error("show-message", "Sheet control save failed: the row is not a record of the sheet.");
@@ -219,15 +219,15 @@ namespace PlanningService
 
                 if (delete)
                 {
-                    var deleted = new HashSet<int>(Below(records, record).Select(r => r.Id));
-                    records.Records.RemoveAll(r => deleted.Contains(r.Id));
+                    var deleted = new HashSet<int>(Below(copy, record).Select(r => r.Id));
+                    copy.Records.RemoveAll(r => deleted.Contains(r.Id));
                     continue;
                 }
 
                 if (added)
                 {
                     record = new ModeledRecord { Id = nextId++, ParentId = parentId, VersionId = sheet.Grid.Version.Id, LevelId = sheet.Grid.Level.Id, Label = (string)row.Attribute("acct-split-label") ?? string.Empty };
-                    records.Records.Add(record);
+                    copy.Records.Add(record);
                     sheet.Dimensions.ForEach(d => record.Dimensions[d.Id] = sheet.DefaultValue(d));
                 }
 
@@ -251,7 +251,7 @@ namespace PlanningService
             }
 
             stored.RemoveAll(r => r.VersionId == sheet.Grid.Version.Id && r.LevelId == sheet.Grid.Level.Id);
-            stored.AddRange(records.Records);
+            stored.AddRange(copy.Records);
             Unsaved.Remove(key);
             call.Instance.RaiseSheetSerial(sheet.Grid.Sheet.Id);
             return Responses.Success(new XElement("Sheet", sheet.Grid.SheetAttributes(call.Instance.SheetSerial(sheet.Grid.Sheet.Id), call.User.Id)));
