@@ -407,7 +407,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto
                 throw new ArgumentException("The target sheet name cannot be null or empty.", nameof(targetSheetName));
             }
 
-            return CopyMoveSheets(bookName, sheets, targetBookName, copy: true, targetSheetName: targetSheetName, copyAfterTarget: true);
+            return CopyMoveSheets(bookName, sheets, targetBookName, copy: true, targetSheetName: targetSheetName, copyAfterTarget: copyAfter);
         }
 
         /// <inheritdoc />

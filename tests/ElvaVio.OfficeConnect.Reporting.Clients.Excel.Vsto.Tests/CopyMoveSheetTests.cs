@@ -8,8 +8,8 @@ using XL = Microsoft.Office.Interop.Excel;
 namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto.Tests
 {
     /// <summary>
-    /// Report sheets copied or moved to the end of another workbook: the result names the sheets
-    /// where they landed, and a moved sheet leaves its report keys behind.
+    /// Report sheets copied or moved to the end of another workbook, or copied beside a sheet: the
+    /// result names the sheets where they landed, and a moved sheet leaves its report keys behind.
     /// </summary>
     public class CopyMoveSheetTests
     {
@@ -40,6 +40,20 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto.Tests
             Assert.Equal(targetKey, await targetSheet.GetSheetIdAsync());
             Assert.Equal(copy ? new[] { report.SheetKey, other.SheetKey } : new[] { System.Guid.Empty, System.Guid.Empty },
                 await Task.WhenAll(names.Skip(1).Select(async n => await (await targetBook.GetWorksheetClientAsync(n)).GetSheetIdAsync())));
+        }
+
+        [Theory]
+        [InlineData(true, new[] { "Report", "Sheet1", "Report (2)" })]
+        [InlineData(false, new[] { "Report", "Report (2)", "Sheet1" })]
+        public async Task SheetCopiedAfterOrBeforeATargetSheet(bool copyAfter, string[] expected)
+        {
+            var bench = new Bench();
+            var report = await bench.AddReportSheetAsync("Report");
+
+            var result = bench.ApplicationClient.CopySheets(bench.BookName, new[] { report }, bench.BookName, "Sheet1", copyAfter);
+
+            Assert.Equal(expected, bench.Application.ActiveWorkbook.Worksheets.Cast<XL.Worksheet>().Select(w => w.Name));
+            Assert.Equal("Report (2)", result.SheetResults.Single().NewSheet.SheetName);
         }
     }
 }
