@@ -198,8 +198,9 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto
 
             this.progressFormWithCancel.HideIcon();
             this.progressFormWithCancel.HideMinimizeAndMaximizeButtons();
-            // In modal mode ShowDialog blocks this call until the window closes, so shown is only
-            // set afterwards and further reports from this thread wait until then.
+            // In modal mode ShowDialog blocks this call until the window closes, so shown is set
+            // first and reports that its message loop dispatches meanwhile only reach the view model.
+            this.shown = true;
             if (this.showAsModalDialog)
             {
                 this.progressFormWithCancel.ShowDialog(this.parentWindowInfoProvider.WindowHandle);
@@ -208,7 +209,6 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto
             {
                 this.progressFormWithCancel.Show(this.parentWindowInfoProvider.WindowHandle);
             }
-            this.shown = true;
         }
 
         /// <summary>
