@@ -890,10 +890,11 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto
                        p.SelectSingleNode("//" + CustomXmlElementNames.LegacyDocumentDataElementName + " | //AdaptiveCompressedXml") != null;
             }
 
-            // The query is lazy. Each part is tested through COM as the loop deletes earlier ones.
+            // The parts are listed before any is deleted: deleting from the live COM collection
+            // while enumerating it shifts the indices and skips the part after each deleted one.
             var parts = this.workbook.CustomXMLParts
                 .OfType<CustomXMLPart>()
-                .Where(HasReportingXml);
+                .Where(HasReportingXml).ToList();
 
             foreach (var part in parts)
             {
