@@ -490,7 +490,8 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto
 
         private static void ClearCustomProperties(Worksheet sheet)
         {
-            var existingCustomProperties = sheet.CustomProperties.OfType<CustomProperty>().Where(p => allCustomPropertyNames.Value.Contains(p.Name));
+            // Listed first: deleting while enumerating the live COM collection skips properties.
+            var existingCustomProperties = sheet.CustomProperties.OfType<CustomProperty>().Where(p => allCustomPropertyNames.Value.Contains(p.Name)).ToList();
 
             foreach (var property in existingCustomProperties)
             {
