@@ -186,7 +186,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Interfaces
         /// <param name="sheets">The information about sheets to copy</param>
         /// <param name="targetBookName">Name of the book that will received the copied sheets</param>
         /// <param name="targetSheetName">Name of the sheet near where the selected sheet must be copied</param>
-        /// <param name="copyAfter">True will copy sheet Before and False to copy After sheet</param>
+        /// <param name="copyAfter">True will copy sheet After and False to copy Before sheet</param>
         CopyMoveSheetResult CopySheets(string bookName, IEnumerable<SheetInfo> sheets, string targetBookName,
                                   string targetSheetName, bool copyAfter);
 
