@@ -514,6 +514,12 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
         /// </summary>
         private void SetDataInstance(DataInstance dataInstance)
         {
+            // Elements kept for another instance are not this one's.
+            if (!dataInstance.Equals(this.dataInstance))
+            {
+                this.reportElementResult = null;
+            }
+
             this.dataInstance = dataInstance;
         }
 
