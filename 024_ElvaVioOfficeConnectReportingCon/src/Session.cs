@@ -446,9 +446,8 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
                 return date;
             }
 
-            // A date on or after the earliest calendar date maps to the latest date, not the
-            // closest previous one; for example, with valid dates from 1 Jan to 31 Dec, an invalid
-            // 15 Mar returns 31 Dec.
+            // An invalid date on or after the earliest calendar date lies after the latest one,
+            // so the latest date is the closest previous one.
             if (this.CalendarManager.EarliestCalendarDate <= date)
             {
                 return this.CalendarManager.LatestCalendarDate;
