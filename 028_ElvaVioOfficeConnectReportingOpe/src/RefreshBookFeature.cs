@@ -20,7 +20,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
         }
 
         public RefreshBookFeature(IWorkbookClientAsync workbookClient, IDocumentManager documentManager, ConcurrentTracker<Identity, System.Threading.CancellationTokenSource> refreshTracker)
-            : base(workbookClient, documentManager)
+            : base(workbookClient, documentManager, refreshTracker)
         {
         }
 
