@@ -97,13 +97,13 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
                 throw new ArgumentException("Value can't be null or empty.", nameof(locations));
             }
 
-            // Cell addresses are resolved from the locations as given, before the location refresh
-            // below runs.
-            var reportCells = reportCellProvider.GetReportCellAddresses(sheet, locations).ToArray(); // Materialize the collection to avoid multiple enumerations
-
             // Only this sheet's locations are refreshed, unlike the full refresh in the whole-book
             // overload.
             await updateLocationService.UpdateAsync(bookName, sheet, false).ConfigureAwait(false); // Update the Locations before doing changes
+
+            // Cell addresses are resolved after the location refresh, so they are the cells' current
+            // positions.
+            var reportCells = reportCellProvider.GetReportCellAddresses(sheet, locations).ToArray(); // Materialize the collection to avoid multiple enumerations
 
             if (reportCells.Any())
             {
