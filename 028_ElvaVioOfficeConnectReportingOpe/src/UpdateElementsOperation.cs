@@ -59,14 +59,12 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
             }
             finally
             {
-                // The flag is cleared even on failure. However, an exception skips the re-enable
-                // below, so the features stay disabled.
+                // The flag is cleared and the features are enabled again even on failure.
                 elementStatusProvider.SetElementUpdatingState(false);
+                this.featureAvailablityClient.UpdateAvailability(
+                    new List<string>() { this.Identifier }.Concat(this.AssociatedFeatures),
+                    Array.Empty<string>());
             }
-
-            this.featureAvailablityClient.UpdateAvailability(
-                new List<string>() { this.Identifier }.Concat(this.AssociatedFeatures),
-                Array.Empty<string>());
         }
 
         /// <inheritdoc />
