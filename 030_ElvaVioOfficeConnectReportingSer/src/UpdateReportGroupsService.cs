@@ -25,7 +25,8 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
         private readonly ISpreadsheetApplicationClient applicationClient;
         /// <summary>
         /// Only the four-argument constructor assigns this field; after the three-argument
-        /// constructor it stays null and UpdateGroups and UpdateGroup dereference it.
+        /// constructor it stays null and UpdateGroups and UpdateGroup use a service over the
+        /// workbook's locations instead.
         /// </summary>
         private readonly IUpdateLocationsService updateLocationService;
 
@@ -214,7 +215,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                 foreach (Sheet sheet in document.Sheets)
                 {
                     stopwatch.Restart();
-                    ILocationCache locationCache = this.updateLocationService.UpdateAndGetLocationCache(documentName, sheet, true);
+                    ILocationCache locationCache = (this.updateLocationService ?? new UpdateLocationsService(workbookClient.LocationManager, this.DocumentManager, document)).UpdateAndGetLocationCache(documentName, sheet, true);
                     cacheRefreshTimes.AddCache(sheet.Id, locationCache);
                     stopwatch.Stop();
 
@@ -290,7 +291,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
 
                 // All location caches for the document are refreshed here, not only the group's
                 // sheet, and no timings are kept.
-                LocationCacheCollection cacheRefreshTimes = this.updateLocationService.UpdateAndGetLocationCaches(documentName, true);
+                LocationCacheCollection cacheRefreshTimes = (this.updateLocationService ?? new UpdateLocationsService(workbookClient.LocationManager, this.DocumentManager, document)).UpdateAndGetLocationCaches(documentName, true);
 
                 try
                 {
