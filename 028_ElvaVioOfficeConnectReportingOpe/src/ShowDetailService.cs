@@ -155,7 +155,10 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
                         }
                         finally
                         {
-                            dataSession.ElementResultCompleted -= elementResultCompletedHandler;
+                            if (e?.IsDefinitiveResult == true)
+                            {
+                                dataSession.ElementResultCompleted -= elementResultCompletedHandler;
+                            }
                         }
                     };
 
