@@ -375,10 +375,10 @@ namespace ElvaVio.OfficeConnect.Reporting.Operations
 				definition.Criteria = new ReportCriteria();
 			}
 			// Reuses the existing element set for the session's data instance or adds one, then
-			// adds this copy's element to it.
+			// makes this copy's element the only one of its type in it.
 			var elementSet = definition.Criteria.GetElementSet(session.DataInstance)
 				?? definition.Criteria.AddElementSet(session.DataInstance);
-			elementSet.AddElementIdentity(repeatingReportElement);
+			elementSet.ReplaceElementsOfSameType(new[] { repeatingReportElement });
 			definition.IsCriteriaEnabled = true;
 			// force a full refresh
 			definition.LastRefreshTime = DateTime.MinValue;

@@ -373,10 +373,11 @@ namespace ElvaVio.OfficeConnect.Reporting.Services
                 rsd.Criteria = new ReportCriteria();
             }
 
-            // Adds the element to the existing element set for this data instance, creating the
-            // set only when missing, so criteria copied from the source are kept.
+            // Puts the element in the existing element set for this data instance, creating the
+            // set only when missing, so criteria copied from the source are kept except the
+            // elements of its type, which it replaces.
             var set = rsd.Criteria.GetElementSet(this.session.DataInstance) ?? rsd.Criteria.AddElementSet(this.session.DataInstance);
-            set.AddElementIdentity(repeatingReportElement);
+            set.ReplaceElementsOfSameType(new[] { repeatingReportElement });
 
             // Enabling criteria and clearing the refresh time marks the copy as never refreshed
             // with pending changes, so it is refreshed against its own element.
