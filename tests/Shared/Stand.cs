@@ -4,11 +4,12 @@ using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
 using System.Threading.Tasks;
 
-namespace ElvaVio.OfficeConnect.Reporting.Operations.Tests
+namespace ElvaVio.OfficeConnect.Reporting
 {
     /// <summary>
     /// A stand-in for an interface the code is handed: each member answers with what the test gives
-    /// for its name (a null answer: the default value, a completed task of it for an async member).
+    /// for its name (a null answer: the default value, a completed task of it for an async member);
+    /// shared by the Operations and Services test projects.
     /// </summary>
     internal sealed class Stand<T> : RealProxy
     {
