@@ -672,7 +672,7 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
                     var service = new UpdateReportGroupsService(this.ApplicationSession.DocumentManager, dataSession, this.ApplicationClient, new UpdateLocationsService(workbookClient.LocationManager, this.ApplicationSession.DocumentManager, document));
                     this.ReportHighlightViewModel.ExecuteWithoutFormatting(workbookClient, () =>
                     {
-                        IEnumerable<ReportMessage> messages = service.UpdateGroups(workbookClient).ReportMessages;
+                        IEnumerable<ReportMessage> messages = service.UpdateGroups(workbookClient, new ReportScope(applicableWorksheets.Select(s => s.GetSheetId()))).ReportMessages;
                         if (messages.Any())
                         {
                             sheetsNotUpdated = true;
