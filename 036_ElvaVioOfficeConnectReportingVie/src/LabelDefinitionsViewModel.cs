@@ -301,15 +301,13 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels {
         }
 
         private bool ValidateLabelExpression(string labelExpression) {
-            // This returns before clearing, so the error list from an earlier check is kept when
-            // the text becomes blank.
+            // Clear any error status before validate.
+            ClearInvalidLabelTokens();
             if (string.IsNullOrWhiteSpace(labelExpression)) {
                 // Nothing to validate (empty is OK)
                 return true;
             }
 
-            // Clear any error status before validate.
-            ClearInvalidLabelTokens();
             // Compares the expression against the known display texts and returns the tokens that
             // do not match.
             var tokenErrors = LabelExpressionValidator.ValidateLabelExpression(
