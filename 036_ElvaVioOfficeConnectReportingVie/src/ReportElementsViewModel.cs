@@ -57,6 +57,9 @@ namespace ElvaVio.OfficeConnect.Reporting.ViewModels
         /// <summary>Gets the element tree; the collection stays the same, its items are replaced when elements are loaded.</summary>
         public ObservableCollection<TreeItem> ElementTree { get; } = new ObservableCollection<TreeItem>();
 
+        /// <summary>Gets the lock that the element tree is changed under, for the view to read it under.</summary>
+        public object ElementTreeLock => this.treeLock;
+
         /// <summary>Gets the items selected in the element tree.</summary>
         public IEnumerable<TreeItem> SelectedItems => this.selectedItems;
 

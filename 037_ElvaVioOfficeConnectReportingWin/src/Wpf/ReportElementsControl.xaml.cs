@@ -39,8 +39,8 @@ namespace ElvaVio.OfficeConnect.Reporting.Windows.Wpf
             FindMenuItem.Command = vm.FindCommand;
             FindMenuItem.CommandParameter = ElementsTree.SelectedItems;
             // Lets the element tree collection be changed from other threads while the tree is
-            // bound to it.
-            BindingOperations.EnableCollectionSynchronization(vm.ElementTree, new object());
+            // bound to it, under the lock the view model changes it under.
+            BindingOperations.EnableCollectionSynchronization(vm.ElementTree, vm.ElementTreeLock);
             if (vm.ApplyGroupsVisible)
             {
                 ApplyChildrenGroupMenuItem.Command = vm.ApplyChildrenGroupContextMenuCommand;
