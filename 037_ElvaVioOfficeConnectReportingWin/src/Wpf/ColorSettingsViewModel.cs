@@ -120,16 +120,16 @@ namespace ElvaVio.OfficeConnect.Reporting.Windows.Wpf
 
         public void SetSettings()
         {
-            // Each selection must be non-null here. It is null when the saved color matched no
-            // palette entry and nothing was picked since. Value is set only on items built with
-            // setValueToExcelColor: true, which the int cast depends on.
-            applicationSettingsClient.ElementCellsFillColor = (int)ElementCellColor.Value;
-            applicationSettingsClient.LabelCellsFillColor = (int)LabelCellColor.Value;
+            // A selection is null when the saved color matched no palette entry and nothing was
+            // picked since; the saved color is then kept. Value is set only on items built with
+            // setValueToExcelColor: true, which the ExcelColor cast depends on.
+            applicationSettingsClient.ElementCellsFillColor = (int)((ExcelColor?)ElementCellColor?.Value ?? (ExcelColor)applicationSettingsClient.ElementCellsFillColor);
+            applicationSettingsClient.LabelCellsFillColor = (int)((ExcelColor?)LabelCellColor?.Value ?? (ExcelColor)applicationSettingsClient.LabelCellsFillColor);
             if (SetValuesSupported)
             {
-                applicationSettingsClient.EditableCellsFillColor = setValuesEditableCellColor.Color;
-                applicationSettingsClient.PendingChangesFontColor = SetValuesPendingColor.Color;
-                applicationSettingsClient.ErrorChangesFontColor = SetValuesErrorColor.Color;
+                applicationSettingsClient.EditableCellsFillColor = setValuesEditableCellColor?.Color ?? applicationSettingsClient.EditableCellsFillColor;
+                applicationSettingsClient.PendingChangesFontColor = SetValuesPendingColor?.Color ?? applicationSettingsClient.PendingChangesFontColor;
+                applicationSettingsClient.ErrorChangesFontColor = SetValuesErrorColor?.Color ?? applicationSettingsClient.ErrorChangesFontColor;
             }
         }
 
