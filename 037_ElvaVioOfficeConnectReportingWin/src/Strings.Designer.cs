@@ -881,6 +881,12 @@ namespace ElvaVio.OfficeConnect.Reporting.Windows {
             }
         }
         
+        public static string Tan {
+            get {
+                return ResourceManager.GetString("Tan", resourceCulture);
+            }
+        }
+        
         public static string Teal {
             get {
                 return ResourceManager.GetString("Teal", resourceCulture);

@@ -22,6 +22,16 @@ namespace ElvaVio.OfficeConnect.Reporting.Windows.Tests
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "reporting-windows-tests-" + Guid.NewGuid().ToString("N")));
         }
 
+        [Fact]
+        public void TanKeepsItsColourAndNameThroughTheConversions()
+        {
+            Color tan = ExcelColor.Tan.ToColor();
+
+            Assert.Equal(Color.Tan, tan);
+            Assert.Equal(ExcelColor.Tan, tan.ToExcelColor());
+            Assert.Equal("Tan", ExcelColor.Tan.ToStringValue());
+        }
+
         /// <summary>
         /// Saving the dialog keeps a stored colour that the palette lacks (here the default fill of
         /// editable cells, and an olive green element fill) when the user picked no other.

@@ -58,6 +58,8 @@ namespace ElvaVio.OfficeConnect.Reporting.Windows.Legacy
                     return Color.LightSkyBlue;
                 case ExcelColor.OliveGreen:
                     return Color.Olive;
+                case ExcelColor.Tan:
+                    return Color.Tan;
 
                 // code doesn't support an equivalent
                 case ExcelColor.NoFill:
@@ -119,6 +121,8 @@ namespace ElvaVio.OfficeConnect.Reporting.Windows.Legacy
                     return ExcelColor.VeryLightBlue;
                 case "Olive":
                     return ExcelColor.OliveGreen;
+                case "Tan":
+                    return ExcelColor.Tan;
                 // Covers Color.Empty and every colour outside the palette.
                 default:
                     return ExcelColor.NoFill;
@@ -174,6 +178,8 @@ namespace ElvaVio.OfficeConnect.Reporting.Windows.Legacy
                     return Strings.VeryLightBlue;
                 case ExcelColor.OliveGreen:
                     return Strings.OliveGreen;
+                case ExcelColor.Tan:
+                    return Strings.Tan;
                 // Undefined enum values share the NoFill label.
                 case ExcelColor.NoFill:
                 default:
