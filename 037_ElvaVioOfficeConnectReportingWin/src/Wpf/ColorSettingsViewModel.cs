@@ -122,9 +122,9 @@ namespace ElvaVio.OfficeConnect.Reporting.Windows.Wpf
         {
             // A selection is null when the saved color matched no palette entry and nothing was
             // picked since; the saved color is then kept. Value is set only on items built with
-            // setValueToExcelColor: true, which the ExcelColor cast depends on.
-            applicationSettingsClient.ElementCellsFillColor = (int)((ExcelColor?)ElementCellColor?.Value ?? (ExcelColor)applicationSettingsClient.ElementCellsFillColor);
-            applicationSettingsClient.LabelCellsFillColor = (int)((ExcelColor?)LabelCellColor?.Value ?? (ExcelColor)applicationSettingsClient.LabelCellsFillColor);
+            // setValueToExcelColor: true, which the int cast depends on.
+            applicationSettingsClient.ElementCellsFillColor = (int)(ElementCellColor?.Value ?? applicationSettingsClient.ElementCellsFillColor);
+            applicationSettingsClient.LabelCellsFillColor = (int)(LabelCellColor?.Value ?? applicationSettingsClient.LabelCellsFillColor);
             if (SetValuesSupported)
             {
                 applicationSettingsClient.EditableCellsFillColor = setValuesEditableCellColor?.Color ?? applicationSettingsClient.EditableCellsFillColor;
