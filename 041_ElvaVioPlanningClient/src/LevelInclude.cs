@@ -140,12 +140,13 @@ namespace ElvaVio.Planning.Client
         #endregion Xml elements, attributes
 
         /// <summary>
-        /// IncludeAttributes starts false despite DefaultValue(true). Because false differs from
-        /// the declared default, attributes="false" is written unless the caller sets it to true.
+        /// IncludeAttributes starts at its DefaultValue(true), so attributes is written only when a
+        /// caller sets it to false.
         /// </summary>
         public LevelInclude()
         {
             this.VersionId = Constants.InvalidId;
+            this.IncludeAttributes = true;
         }
     }
 }

@@ -96,6 +96,17 @@ namespace ElvaVio.Planning.Client.Tests
             Assert.Equal(new[] { "edit" }, response.Affordances);
         }
 
+        [Fact]
+        public void ALevelIncludeLeftAloneAsksForTheLevelAttributes()
+        {
+            using (var stream = new System.IO.MemoryStream())
+            {
+                XmlRequestSerializer.Serialize(stream, new LevelRequest { Include = new LevelInclude { Uncategorized = true } });
+
+                Assert.DoesNotContain("attributes=\"false\"", Encoding.UTF8.GetString(stream.ToArray()));
+            }
+        }
+
         private sealed class Customization : IRequestCustomization
         {
             public NameValueCollection CustomHeaders { get; } = new NameValueCollection();
