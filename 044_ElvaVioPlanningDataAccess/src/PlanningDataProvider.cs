@@ -180,9 +180,12 @@ namespace ElvaVio.Planning.DataAccess
         /// </summary>
         public void ClearCache()
         {
-            foreach (IDataCache dataCache in dataCaches)
+            lock (generalLock)
             {
-                dataCache?.Clear();
+                foreach (IDataCache dataCache in dataCaches)
+                {
+                    dataCache?.Clear();
+                }
             }
         }
 
@@ -222,7 +225,10 @@ namespace ElvaVio.Planning.DataAccess
                 throw new ArgumentNullException(nameof(dataCache));
             }
 
-            dataCaches.Add(dataCache);
+            lock (generalLock)
+            {
+                dataCaches.Add(dataCache);
+            }
         }
 
         /// <summary>
@@ -235,8 +241,15 @@ namespace ElvaVio.Planning.DataAccess
         protected async Task CacheResponse(Response response, string uniqueRequestName, CancellationToken cancellationToken)
         {
             // Caches are written one after another in registration order. Cancellation stops
-            // before the remaining caches, and those already written keep the response.
-            foreach (IDataCache dataCache in dataCaches)
+            // before the remaining caches, and those already written keep the response. The list is
+            // copied under generalLock, so a cache registered meanwhile waits for the next response.
+            IDataCache[] caches;
+            lock (generalLock)
+            {
+                caches = dataCaches.ToArray();
+            }
+
+            foreach (IDataCache dataCache in caches)
             {
                 if (cancellationToken.IsCancellationRequested)
                 {

@@ -96,9 +96,54 @@ namespace ElvaVio.Planning.DataAccess.Tests
             Assert.Equal("Actuals", response.Output.Versions[0].Name);
         }
 
+        [Fact]
+        public async Task ACacheRegisteredWhileAResponseIsBeingCachedLeavesTheSubmitWhole()
+        {
+            XmlCache stored = this.NewCache();
+            stored.CacheResponse(new VersionResponse { Success = true, Output = new VersionOutput() }, new VersionRequest().UniqueName);
+            var release = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            var first = new PausingCache(release.Task);
+            var provider = new PlanningDataProvider();
+            provider.RegisterDataCache(first);
+            provider.RegisterDataSource(new XmlDataSource(stored, false));
+
+            Task<VersionResponse> submit = provider.SubmitAsync(new VersionRequest(), CancellationToken.None);
+            await first.Reached.Task;
+            provider.RegisterDataCache(new PausingCache(Task.FromResult(true)));
+            release.SetResult(true);
+
+            Assert.True((await submit).Success);
+        }
+
         private XmlCache NewCache() => new XmlCache(this.root, this.credential, "DEMO", new string[] { null }, 8);
 
         private PlanningClientDataSource ServiceSource() => new PlanningClientDataSource(this.service.ApiUrl, this.credential, new Customization(), 0, new InstanceInfo("DEMO"), new HttpClientFactory());
+
+        private sealed class PausingCache : IDataCache
+        {
+            private readonly Task<bool> release;
+
+            public PausingCache(Task<bool> release)
+            {
+                this.release = release;
+            }
+
+            public TaskCompletionSource<bool> Reached { get; } = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+
+            public bool SupportsAsync => true;
+
+            public Task<bool> CacheResponseAsync(Response response, string uniqueName, CancellationToken cancellationToken)
+            {
+                this.Reached.SetResult(true);
+                return this.release;
+            }
+
+            public bool CacheResponse(Response response, string uniqueName) => true;
+
+            public void Clear()
+            {
+            }
+        }
 
         private sealed class Customization : IRequestCustomization
         {
