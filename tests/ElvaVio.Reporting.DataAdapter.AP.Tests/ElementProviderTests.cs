@@ -69,6 +69,17 @@ namespace ElvaVio.Reporting.DataAdapter.AP.Tests
             Assert.Equal(2, new HashSet<ReportElementIdentity> { level, version, new PlanningElementIdentity("2", PlanningElementType.LevelElementType) }.Count);
         }
 
+        [Fact]
+        public void AnIdentityReadBackFromItsXmlKeepsItsDeterministicIdentifier()
+        {
+            var account = new PlanningElementIdentity("4100", PlanningElementType.AccountElementType);
+
+            var read = (ReportElementIdentity)new PlanningAdapter().CreateIdentity(account.ToXml());
+
+            Assert.Equal(account, read);
+            Assert.Equal(account.GetDeterministicUniqueIdentifier(), read.GetDeterministicUniqueIdentifier());
+        }
+
         private static string Describe(ReportElementNode root)
         {
             return string.Join("|", root.Children.Select(Describe1));
