@@ -125,11 +125,12 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
                                 // raise CalendarResultCompleted and the handler would otherwise
                                 // replace the manager being built.
                                 this.initializingCalendarManager = true;
-                                // The tuple is assigned before the calendars are registered, so
-                                // another thread that skips the lock can see a manager with no
+                                // The tuple is assigned only after the calendars are registered, so
+                                // another thread that skips the lock never sees a manager with no
                                 // calendars yet.
-                                this.calendarManager = (this.CurrentInstance, new CalendarManager());
-                                this.calendarManager.Manager!.RegisterCalendars(this.adapterManager!.Value.GetCalendars(this.dataInstance!));
+                                (DataInstance Instance, CalendarManager Manager) newCalendarManager = (this.CurrentInstance, new CalendarManager());
+                                newCalendarManager.Manager.RegisterCalendars(this.adapterManager!.Value.GetCalendars(this.dataInstance!));
+                                this.calendarManager = newCalendarManager;
                             }
                             finally
                             {
@@ -293,9 +294,12 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
             lock (this.calendarLock)
             {
                 // Assignment and registration happen under the same lock as the getter, so no
-                // rebuild in the getter can interleave with this one.
-                this.calendarManager = (e.Instance, new CalendarManager());
-                this.calendarManager.Manager.RegisterCalendars(e.CalendarResult);
+                // rebuild in the getter can interleave with this one; the tuple is assigned only
+                // after the calendars are registered, so a getter that skips the lock never sees
+                // a manager with no calendars yet.
+                (DataInstance Instance, CalendarManager Manager) newCalendarManager = (e.Instance, new CalendarManager());
+                newCalendarManager.Manager.RegisterCalendars(e.CalendarResult);
+                this.calendarManager = newCalendarManager;
             }
         }
 
