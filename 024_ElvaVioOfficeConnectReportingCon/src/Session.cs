@@ -310,15 +310,17 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
         {
             // Completion runs off the calling thread so that awaiting continuations do not run
             // inline on the event-raising thread, which is often the UI thread.
+            // The source is taken now, so a request started before the task runs keeps its own
+            // source and is not completed with this result.
+            var taskCompletionSource = this.getElementsTaskCompletionSource;
             Task.Run(() =>
             {
                 lock (this.taskCompletionSourceLock)
                 {
-                    // Checked under the lock because a new request may have replaced the source;
-                    // an already completed or cancelled source is left alone.
-                    if (this.getElementsTaskCompletionSource?.Task.IsCompleted == false)
+                    // An already completed or cancelled source is left alone.
+                    if (taskCompletionSource?.Task.IsCompleted == false)
                     {
-                        this.getElementsTaskCompletionSource!.TrySetResult(result);
+                        taskCompletionSource!.TrySetResult(result);
                     }
                 }
             });
