@@ -394,15 +394,19 @@ namespace ElvaVio.OfficeConnect.Reporting.Controller
             // whatever that request completes with, or a cancellation.
             if (waitForFinalResult && this.IsRetrievingElements)
             {
+                // The joined request's source is taken once, so a later cancellation cannot reach a
+                // newer request that has replaced it.
+                var taskCompletionSource = this.getElementsTaskCompletionSource!;
+
                 // Allow the task to be cancelled along with the rest of our async/ribbon functions.
                 cancellationToken.Register(() =>
                 {
                     // A cancellation cancels the shared source, so it also ends the wait for every
                     // other caller waiting on the same request.
-                    this.getElementsTaskCompletionSource!.TrySetCanceled();
+                    taskCompletionSource.TrySetCanceled();
                 });
 
-                return await this.getElementsTaskCompletionSource!.Task.ConfigureAwait(false);
+                return await taskCompletionSource.Task.ConfigureAwait(false);
             }
 
             // Checked only on this path; a caller that joins a running request is cancelled
