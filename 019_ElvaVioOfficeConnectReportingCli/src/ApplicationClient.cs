@@ -814,12 +814,41 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto
         }
 
         /// <inheritdoc />
-        public Task ExecuteWithoutScreenUpdatesAsync(Func<Task> action)
+        public async Task ExecuteWithoutScreenUpdatesAsync(Func<Task> action)
         {
-            // This blocks until the async action finishes, so screen updates stay off for its
-            // whole run. The returned task is always already complete.
-            this.ExecuteWithoutScreenUpdates(() => action().GetAwaiter().GetResult());
-            return Task.CompletedTask;
+            // The settings are read and switched off as the synchronous overload does, and
+            // restored only when the action's task completes, so screen updates stay off for its
+            // whole run without blocking the calling thread while it is awaited.
+            bool screenUpdating = application.ScreenUpdating;
+            bool enableEvents = application.EnableEvents;
+            bool hasActiveSheet = application.ActiveSheet != null;
+            bool displayPageBreaks = hasActiveSheet && application.ActiveSheet.DisplayPageBreaks;
+            XlCalculation calculate = application.Calculation;
+
+            try
+            {
+                application.ScreenUpdating = false;
+                application.EnableEvents = false;
+                if (hasActiveSheet)
+                {
+                    application.ActiveSheet.DisplayPageBreaks = false;
+                }
+
+                ExcelCalculationUtility.SetCalculation(application, XlCalculation.xlCalculationManual);
+
+                await action().ConfigureAwait(false);
+            }
+            finally
+            {
+                application.ScreenUpdating = screenUpdating;
+                application.EnableEvents = enableEvents;
+                if (hasActiveSheet)
+                {
+                    application.ActiveSheet.DisplayPageBreaks = displayPageBreaks;
+                }
+
+                ExcelCalculationUtility.SetCalculation(application, calculate);
+            }
         }
 
         private void FireSheetCalculate(object sheet)
