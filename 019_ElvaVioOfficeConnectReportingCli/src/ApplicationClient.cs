@@ -534,9 +534,8 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto
             var info = new StringBuilder();
             for (var i = start; i <= end; i++)
             {
-                // Worksheets counts only worksheets, so this index matches Index only when the
-                // workbook has no chart sheets ahead of it.
-                dynamic insertedSheet = targetWorkbook.Worksheets[i];
+                // Sheets counts chart sheets too, so its index matches the sheets' Index.
+                dynamic insertedSheet = targetWorkbook.Sheets[i];
                 // i - start maps the workbook position back to the 0-based position in the
                 // caller's list.
                 var sheetInfo = sheetList[i - start];
@@ -594,7 +593,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto
             var info = new StringBuilder();
             for (int i = 0; i < sheetList.Count; i++)
             {
-                // Sheets includes chart sheets, unlike Worksheets in the other overload.
+                // Sheets includes chart sheets, so its index matches the sheets' Index.
                 dynamic insertedSheet = targetWorkbook.Sheets[insertIndex + i];
                 var sheetInfo = sheetList[i];
                 int index = insertedSheet.Index;
