@@ -270,11 +270,11 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto
             }
 
             // Office Value2 property runtime error when only one cell is set
-            rangeInfo = HandleOneCellUpdate(rangeInfo);
+            var readRangeInfo = HandleOneCellUpdate(rangeInfo);
 
             // Reads Formula rather than Value2, so formula cells come back as their formula text
             // and other cells as their constants.
-            return ToCellValueCollection(rangeInfo, (object[,])GetRange(rangeInfo).Formula);
+            return ToCellValueCollection(rangeInfo, (object[,])GetRange(readRangeInfo).Formula);
         }
 
         public void SetCellValues(CellValueItemCollection cellValues)
@@ -327,7 +327,8 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto
                 // Maps array indices back to sheet coordinates, e.g. with StartRow 5 and lower
                 // bound 1, index 3 gives row 7.
                 var overlappedRow = rangeInfo.StartRow + (i - firstRow);
-                for (var j = firstColumn; j <= cellValues.GetUpperBound(1); j++)
+                // Only the requested columns are read, not a column added to read a single cell.
+                for (var j = firstColumn; j < firstColumn + rangeInfo.ColumnCount; j++)
                 {
                     var overlappedColumn = rangeInfo.StartColumn + (j - firstColumn);
                     var cellValue = cellValues[i, j];
@@ -351,8 +352,7 @@ namespace ElvaVio.OfficeConnect.Reporting.Clients.Excel.Vsto
             }
 
             // Widens a single-cell range by one column so that Formula returns a two-dimensional
-            // array and the cast to object[,] holds; the extra cell only adds a value if it is
-            // non-empty.
+            // array and the cast to object[,] holds; the extra cell's value is not kept.
             return new RangeInfo(
                 rangeInfo.StartRow, rangeInfo.StartColumn, rangeInfo.EndRow, rangeInfo.EndColumn + 1);
         }
